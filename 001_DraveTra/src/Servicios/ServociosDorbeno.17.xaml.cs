@@ -1,0 +1,8 @@
+using Microsoft.Maui.Controls;
+
+namespace DraveTra.Servicios
+{
+    public partial class ServociosDorbeno : ContentPage
+    {
+    }
+}
