@@ -27,21 +27,6 @@ namespace DraveTra.Servicios;
 
 public partial class ServociosDorbeno : ContentPage
 {
-	public ServociosDorbeno()
-	{
-		InitializeComponent();
-        // Not awaited, so the constructor returns before the query ends and the label fills in
-        // later.
-        ObtenerDatosClientes();
-    }
-
-    public async void  ObtenerDatosClientes()
-    {
-        // GnVariables.InfoOrganizacion must already be set when the page is created.
-        DataTable Tabla = await EjecutarConsulta.EjecutarConsultSql_conrow(GnCn.ConnectionString($"SELECT TOP 1 * FROM Organizacion WITH (NOLOCK) where id_Organizacion = {GnVariables.InfoOrganizacion!.Id_organizacion} "));
-        // Reads only the first row and expects the query to return one.
-        nombre_lb.Text = Tabla.Rows[0]["nombre_org"].ToString();
-    }
 
     private DataTemplate CrearPlantillaCalles()
     {
@@ -60,20 +45,5 @@ public partial class ServociosDorbeno : ContentPage
 
     private void Pentry_saldos_Tapped(object sender, TappedEventArgs e)
     {
-    }
-
-    public async static Task ReporteFact_Electronicas(string Id_ClienteSrv)
-    {
-    }
-
-    private async void Pentry_saldos_reserva_Tapped(object sender, TappedEventArgs e)
-    {
-        string Id_ClienteSRV = "4456";
-        await ReporteFact_Electronicas(Id_ClienteSRV);
-
-        var document = new ReportDocument2();
-        // The file name is fixed, so every tap writes to the same path.
-        string pdfPath = $"{GnConfiguracion.CapetaPictures3}/MyDocument.pdf";
-        document.GeneratePdf(pdfPath);  // QuestPDF
     }
 }
