@@ -37,8 +37,8 @@ public partial class Adminfacts : ContentView
 			{
 				{ "facSt", pagados.IsToggled ? 2 : facturados.IsToggled ? 1 : 0 },
 				{ "facClient", cliente.SelectedItem == null || cliente.SelectedIndex == 0 ? 0 : ((Servicios.Clientes)cliente.SelectedItem).Id },
-				{ "dateIni", fechaini.Date.ToString("yyyy-MM-dd") },
-				{ "dateFin", fechafin.Date.ToString("yyyy-MM-dd") },
+				{ "dateIni", fechaini.Date?.ToString("yyyy-MM-dd") },
+				{ "dateFin", fechafin.Date?.ToString("yyyy-MM-dd") },
 				{ "criterio", string.IsNullOrEmpty(criterio.Text) ? "" : criterio.Text }
 			},
 			commandText = "FacturasDorbeno",

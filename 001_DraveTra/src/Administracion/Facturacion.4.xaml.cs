@@ -1,5 +1,4 @@
 using CapaDeNegocio;
-using DraveTra.CfdiClasses;
 using DraveTra.Usuarios;
 using HtmlAgilityPack;
 using Microsoft.Maui.Controls;
@@ -10,7 +9,6 @@ using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
 using static DraveTra.Administracion.Facturacion;
-using Cliente = DraveTra.Administracion.Ventas.Cliente;
 
 namespace DraveTra.Administracion;
 

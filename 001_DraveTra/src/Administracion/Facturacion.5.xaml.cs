@@ -14,9 +14,7 @@ using Newtonsoft.Json;
 using HtmlAgilityPack;
 using CalendarView.MAUI;
 using System.Xml;
-using SIPSorcery.Net;
 using static DraveTra.MainPage;
-using DraveTra.EnviarCorreo;
 using System.Net.Mail;
 
 public partial class Facturacion : ContentView

@@ -1,5 +1,4 @@
 using CapaDeNegocio;
-using ExceptionServices;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,16 +14,13 @@ using Microsoft.Maui.Graphics.Platform;
 using static Microsoft.Maui.ApplicationModel.Permissions;
 using SAT_Catalogos;
 using System.Security.Cryptography.X509Certificates;
-using Factura40;
 using System.Data;
 using Microsoft.Maui.Storage;
-using DraveTra.Menu;
 using Microsoft.Maui.Controls.Shapes;
 using wsTestTimbrado;
 using System.Xml.Serialization;
 using wsTimbrado;
 using CalendarView.MAUI;
-using DraveTra.Turnos;
 using static Microsoft.Maui.Controls.VisualStateManager;
 using static System.Net.WebRequestMethods;
 

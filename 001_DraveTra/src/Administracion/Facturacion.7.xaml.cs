@@ -1,28 +1,16 @@
 using CapaDeNegocio;
-using CapaDeNegocio.PruebasYComprobaciones;
-using CapaModelo;
-using CapaPresentacion;
-using TestRegistroFactura;
-using wsFactura;
-using DraveTra.cancelaciones;
-using Configuration = wsFactura.Configuration;
 using System.Text.Json;
 using System.Net.WebSockets;
 using System.Text.Json.Nodes;
 using System.Data.Common;
-using EditarTable;
-using static CapaDeNegocio.StoreProcedures;
 using Exception = System.Exception;
 using Microsoft.Maui.Dispatching;
-using wsRegistrarFactura;
 using System.Threading.Tasks;
 using SAT_Catalogos;
 using Microsoft.Extensions.Primitives;
 using String = System.String;
-using wsCancelacion;
 using System.Numerics;
 using wsTimbrado;
-using wsAutenticacionTimbrado;
 
 namespace DraveTra.Administracion;
 

@@ -1,5 +1,4 @@
 using CapaDeNegocio;
-using DraveTra.Processes;
 using DraveTra.Usuarios;
 using Microsoft.Maui.Controls;
 using System;
@@ -332,7 +331,7 @@ public partial class PermisosFaltas : ContentView
                 {
                     { "iCmpId", 0 },
                     { "iUsrId", DataAplication.GetInstance().dt.Rows[0]["usr_id"].ToString() },
-                    { "dtDate", fecha.Date.ToString("yyyy-MM-dd") }
+                    { "dtDate", fecha.Date?.ToString("yyyy-MM-dd") }
                 },
                 commandText = "employee_get_attendance_time"
             };
@@ -636,7 +635,7 @@ public partial class PermisosFaltas : ContentView
                 cnnCommand.dataCommand = new Dictionary<string, object>
                 {
                     { "iCmpId", empresa.SelectedItem != null ? ((DataRow)empresa.SelectedItem)["cmp_id"].ToString() : "0" },
-                    { "dtDate", fecha.Date.ToString("yyyy-MM-dd") },
+                    { "dtDate", fecha.Date?.ToString("yyyy-MM-dd") },
                     { "pStart", ((Label)grid.Children[3]).Text },
                     { "pEnd", ((Label)grid.Children[4]).Text },
                     { "iEmpId", ((Label)grid.Children[0]).Text },
@@ -661,7 +660,7 @@ public partial class PermisosFaltas : ContentView
         {
             dataCommand = new Dictionary<string, object>
                 {
-                    { "dtDate", fecha.Date.ToString("yyyy-MM-dd") },
+                    { "dtDate", fecha.Date?.ToString("yyyy-MM-dd") },
                     { "iEmpId", ((Label)((Grid)labelEMPSelected.Parent).Children[0]).Text },
                     { "iUi", DataAplication.GetInstance().dt.Rows[0]["usr_id"].ToString() }
                 },

@@ -1,0 +1,7 @@
+namespace DraveTra.Administracion;
+
+public class Cliente
+{
+    public string Id { get; set; }
+    public string Descripcion { get; set; }
+}
