@@ -1,5 +1,3 @@
-using DraveTra.Models;
-using DraveTra.ViewModels;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Storage;
 

@@ -1,9 +1,6 @@
 using System.Runtime.CompilerServices;
 using System.Timers;
-using BcProps;
 using CapaDeNegocio;
-using DraveTra.Catalogos;
-using DraveTra.Ventas;
 using HtmlAgilityPack;
 using Microsoft.Maui.Media;
 using Newtonsoft.Json;

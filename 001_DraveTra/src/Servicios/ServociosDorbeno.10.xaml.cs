@@ -2,11 +2,6 @@ using CapaDeNegocio;
 using System.Data;
 using System.Text.Json;
 using System.Net.Sockets;
-using DraveTra.JsonModels;
-    using aspnetapp;
-using aspnetapp.Models;
-using Capa.Datos;
-using DraveTra.Applications;
 using System.Security.Cryptography;
 #if ANDROID
       using Android;

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using CapaDeNegocio;
-using static DraveTra.Servicios.SService;
 #if WINDOWS
 using Microsoft.UI.Xaml; //Para la CalendarView
 using Microsoft.UI.Xaml.Controls;
@@ -41,7 +40,7 @@ public partial class ServociosDorbeno : ContentPage
 
         var TitlePagOrig = new Label
         {
-            Text = "Busca la Ubicación: ".toUpper(),
+            Text = "Busca la Ubicación: ".ToUpper(),
             FontSize = 22,
             Padding = new Thickness(5),
             VerticalTextAlignment = TextAlignment.Center
@@ -139,7 +138,7 @@ public partial class ServociosDorbeno : ContentPage
 
         var TitlePagOrig = new Label
         {
-            Text = "Busca la Ubicación: ".toUpper(),
+            Text = "Busca la Ubicación: ".ToUpper(),
             FontSize = 22,
             Padding = new Thickness(5),
             VerticalTextAlignment = TextAlignment.Center
@@ -218,7 +217,7 @@ public partial class ServociosDorbeno : ContentPage
         Pentry_termino_hora.IsVisible = false;
     }
 
-    void EntryTermino()
+    void ParpadearHoraTermino()
     {
         var selectEntryHora = Pentry_termino_hora;
         _ = Task.Run(async () =>
@@ -305,7 +304,7 @@ public partial class ServociosDorbeno : ContentPage
         try
         {
             Pentry_termino_hora.IsVisible = true;
-            EntryTermino();
+            ParpadearHoraTermino();
         }
         catch { }
     }

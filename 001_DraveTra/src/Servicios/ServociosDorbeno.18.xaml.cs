@@ -12,11 +12,6 @@ namespace DraveTra.Servicios;
 
 public partial class ServociosDorbeno : ContentPage
 {
-    public ServociosDorbeno()
-    {
-        InitializeComponent();
-    }
-
     private DataTemplate CreateOperadorTemplate()
     {
         // The factory runs once per created row, so each cell gets its own Label and Tapped

@@ -1,6 +1,4 @@
 using CapaDeNegocio;
-using DraveTra.Globales;
-using DraveTra.Welcome;
 using Newtonsoft.Json;
 using System.Data;
 using Microsoft.Maui.Controls;

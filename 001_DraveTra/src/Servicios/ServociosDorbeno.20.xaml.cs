@@ -3,7 +3,6 @@
  * item's street_dx, and tapping it calls Pentry_calle_Tapped.
  */
 using CapaDeNegocio;
-using DraveTra.login;
 using Microsoft.Maui.Graphics.Platform;
 using Microsoft.Maui.Storage;
 using Newtonsoft.Json.Linq;

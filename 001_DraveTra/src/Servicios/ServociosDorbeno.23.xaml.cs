@@ -3,9 +3,6 @@ using System.Net.Sockets;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Storage;
-using VideocallMAUI;
-using Channel = DraveTra.Clases.Channel;
-using Frame = DraveTra.Clases.Frame;
 
 namespace DraveTra.Servicios
 {

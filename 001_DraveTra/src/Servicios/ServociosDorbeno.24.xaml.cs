@@ -5,22 +5,9 @@
  * one shared handler.
  */
 using System.Data;
-using DraveTra.Controles.Otros;
-using DraveTra.CorreosMail;
-using DraveTra.DataBase;
 using Microsoft.Maui.Controls;
-using DocumentFormat.OpenXml.Wordprocessing;
-using CapaDeNegocios;
 using System.Net.NetworkInformation;
-using QuestPDF.Fluent;
 using SkiaSharp;
-using DraveTra.Reportes.Admin.VentaProducto;
-using QuestPDF.Helpers;
-using QuestPDF.Infrastructure;
-using DraveTra.Documentos;
-using DraveTra.Reportes.Admin.Almacen;
-using DraveTra.Reportes.Entidades;
-using QuestPDF.Previewer;
 using CapaDeDatos;
 
 namespace DraveTra.Servicios;

@@ -1,8 +1,6 @@
 using System.Data;
 using CapaDeNegocio;
 
-using DraveTra.Assets.Scripts;
-using DraveTra.Document;
 using DraveTra.Usuarios;
 
 using Microsoft.Maui.Controls.Shapes;

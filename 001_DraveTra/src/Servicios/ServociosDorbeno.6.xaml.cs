@@ -2,7 +2,6 @@ using System.Data;
 using Newtonsoft.Json;
 using Microsoft.VisualBasic;
 using HtmlAgilityPack;
-using DraveTra.Helpers;
 using Microsoft.Maui.ApplicationModel.Communication;
 namespace  DraveTra.Servicios;
 

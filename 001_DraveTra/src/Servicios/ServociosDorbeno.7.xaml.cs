@@ -13,18 +13,12 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using DraveTra.Usuarios;
-using Networking;
 using System.Drawing;
 using Color = Microsoft.Maui.Graphics.Color;
 using HtmlAgilityPack;
-using static DraveTra.Clients.Clients;
 using System.Data;
 using Microsoft.Maui.Platform;
 using System.Xml.Serialization;
-using FacturaElectronicaIngreso40.com.qa.servidor;
-using static DraveTra.Servicios.SearchTA;
-using static DraveTra.Servicios.DepositosBancos;
-using DraveTra.Creditos;
 
 public partial class ServociosDorbeno : ContentPage
 {

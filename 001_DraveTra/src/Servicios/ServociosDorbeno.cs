@@ -2,10 +2,8 @@ using CapaDeNegocio;
 using HtmlAgilityPack;
 using DraveTra.WebPortales;
 using System.Data;
-using DraveTra.WebPortales.Clases_de_Apoyo;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.ApplicationModel;
-using DraveTra.Servicios_Fletera;
 using System.Net.Mail;
 
 

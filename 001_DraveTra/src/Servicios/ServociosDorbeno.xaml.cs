@@ -1,4 +1,3 @@
-using DraveTra.SignalR;
 using DraveTra.Usuarios;
 using System;
 using System.Collections.Generic;
@@ -6,21 +5,15 @@ using System.Data;
 using System.Linq;
 using System.Timers;
 using CapaDeNegocio;
-using DraveTra.FlotillaRemision.ArchivosCarga;
 using System.IO.Compression;
 using static DraveTra.Servicios.ServociosDorbeno;
 using Microsoft.Maui.Controls.Internals;
-using DraveTra.configuraciones;
 using Microsoft.Maui.Controls;
-using DraveTra.Chats;
 using DraveTra.Servicios;
 
 using ImageMaui = Microsoft.Maui.Controls.Image;
 using Microsoft.Maui.Controls.Shapes;
 using System.Security.Cryptography;
-using DraveTra.Chats.ModalColorPicker;
-using DraveTra.Clases;
-using DraveTra.FlotillaRemision.MainView;
 
 namespace DraveTra.Servicios;
 
