@@ -96,5 +96,18 @@ namespace DraveTra.Servicios
         public string fieldviewp { get; set; }
         public string fieldviewstr { get; set; }
     }
+    public static class FuncionesExternas
+    {
+        [System.Runtime.InteropServices.DllImport("user32.dll")]
+        public static extern void keybd_event(byte bVk, byte bScan, uint dwFlags, UIntPtr dwExtraInfo);
+    }
+    public class gv
+    {
+        public Entry selectEntryHora { get; set; }
+        public void ato()
+        {
+            MainThread.BeginInvokeOnMainThread(() => { selectEntryHora.BackgroundColor = Colors.Red; });
+        }
+    }
 
 }

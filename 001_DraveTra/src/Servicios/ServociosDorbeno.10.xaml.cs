@@ -574,7 +574,7 @@ public partial class ServociosDorbeno : ContentPage
 
         if (Pentry_id < 0)
         {
-            if (String.IsNullOrEmpty(Pentry_kms.Text) && Pentry_grua_tipo_id.SelectedIndex > 0 && Pentry_municipio_origen.SelectedIndex > 0)
+            if (String.IsNullOrEmpty(Pentry_kms.Text) && Pentry_grua_tipo_id.SelectedIndex > 0 && Pentry_municipio_dx.SelectedIndex > 0)
             {
 
                 CapaDeNegocio.CapaDeNegocio registrosp = new CapaDeNegocio.CapaDeNegocio();
@@ -585,11 +585,10 @@ public partial class ServociosDorbeno : ContentPage
                 registrosp.dataCommand.Add("_kms_pow_type", ((Powtypes)Pentry_grua_tipo_id.SelectedItem).pow_id);
                 registrosp.dataCommand.Add("_kms_flags", "0");
 
-                DataTable dtoRegistro = await registrosp.ProcesarSolicitudesAsync();
+                DataTable dtoRegistro = registrosp.ProcesarSolicitudes();
                 if (dtoRegistro.Rows.Count > 0)
                 {
                     Pentry_kms.Text = dtoRegistro.Rows[0]["kms_kilometros"].ToString().Trim();
-                    Pentry_kms.SelectedIndex = 0;
 
                     Pentry_costo.Text = dtoRegistro.Rows[0]["kms_costo"].ToString().Trim();
 

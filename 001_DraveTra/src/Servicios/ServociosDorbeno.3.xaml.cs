@@ -103,8 +103,8 @@ public partial class ServociosDorbeno : ContentPage
         sDictionary.Add("sExpediente", sExpediente.Text);
         sDictionary.Add("sAutoriza", Pentry_autoriza.Text);
         sDictionary.Add("iUi", cConf.dt.Rows[0]["usr_id"].ToString());
-        sDictionary.Add("Pentry_open", Pentry_open.Date.ToString("yyyy-MM-dd") + " " + Pentry_open_hora.Text);
-        sDictionary.Add("Pentry_fecha", Pentry_fecha.Date.ToString("yyyy-MM-dd") + " " + pentry_horaEntry.Text);
+        sDictionary.Add("Pentry_open", Pentry_open.Date?.ToString("yyyy-MM-dd") + " " + Pentry_open_hora.Text);
+        sDictionary.Add("Pentry_fecha", Pentry_fecha.Date?.ToString("yyyy-MM-dd") + " " + pentry_horaEntry.Text);
         sDictionary.Add("Pentry_assign", Pentry_operador_id.BindingContext != null ? Pentry_assign.Text : "1900-01-01 00:00:00");
         sDictionary.Add("Pentry_autoriza", Pentry_autoriza.Text);
         sDictionary.Add("Pentry_grua_tipo_id", Pentry_grua_tipo_id.SelectedItem != null ? ((Powtypes)Pentry_grua_tipo_id.SelectedItem).pow_id : "0");
@@ -144,14 +144,14 @@ public partial class ServociosDorbeno : ContentPage
         sDictionary.Add("Pentry_veh_id", Pentry_operador_id.Text == null || Pentry_operador_id.Text == "" ? 0 : sWheel);
         sDictionary.Add("Pentry_op_has_cash", Pentry_diferencia.Text == null ? 0 : Pentry_diferencia.Text);
         sDictionary.Add("Pentry_contacto", Pentry_contacto.Text);
-        sDictionary.Add("Pentry_contact_time", Pentry_contact_timeSw.IsToggled ? (Pentry_contact_time.Date.ToString("yyyy-MM-dd") + " " + Pentry_contact_time_hora.Time.ToString()) : "1900-01-01 00:00:00");
+        sDictionary.Add("Pentry_contact_time", Pentry_contact_timeSw.IsToggled ? (Pentry_contact_time.Date?.ToString("yyyy-MM-dd") + " " + Pentry_contact_time_hora.Time.ToString()) : "1900-01-01 00:00:00");
 
 
         sDictionary.Add("Pentry_termino_id", Pentry_terminosw.IsToggled ? 1 : 0);
-        sDictionary.Add("Pentry_termino", Pentry_terminosw.IsToggled ? (Pentry_termino.Date.ToString("yyyy-MM-dd") + " " + Pentry_termino_hora.Time.ToString()) : "1900-01-01 00:00:00");
+        sDictionary.Add("Pentry_termino", Pentry_terminosw.IsToggled ? (Pentry_termino.Date?.ToString("yyyy-MM-dd") + " " + Pentry_termino_hora.Time.ToString()) : "1900-01-01 00:00:00");
         sDictionary.Add("Pentry_tiempomuerto_id", Pentry_has_tiempo_muertosw.IsToggled ? 1 : 0);
         sDictionary.Add("Pentry_has_tiempo_muerto", Pentry_has_tiempo_muerto.IsToggled ? 1 : 0);
-        sDictionary.Add("Pentry_tiempomuerto", Pentry_has_tiempo_muertosw.IsToggled ? (Pentry_tiempomuerto.Date.ToString("yyyy-MM-dd") + " " + Pentry_tiempomuerto_hora.Time.ToString()) : "1900-01-01 00:00:00");
+        sDictionary.Add("Pentry_tiempomuerto", Pentry_has_tiempo_muertosw.IsToggled ? (Pentry_tiempomuerto.Date?.ToString("yyyy-MM-dd") + " " + Pentry_tiempomuerto_hora.Time.ToString()) : "1900-01-01 00:00:00");
         sDictionary.Add("Pentry_municipio_id", Pentry_municipio_dx.SelectedItem == null ? -1 : ((Cities)Pentry_municipio_dx.SelectedItem).city_id);
 
         string sCol = "-1";
@@ -222,7 +222,7 @@ public partial class ServociosDorbeno : ContentPage
         sDictionary.Add("Pst", "1");
         sDictionary.Add("Pservice_type_id", "1");
         sDictionary.Add("Pentry_brand_id", Pentry_brand_id.SelectedItem == null ? 0 : ((Brands)Pentry_brand_id.SelectedItem).brand_id);
-        sDictionary.Add("Pentry_t_reglam", Pentry_t_reglamsw.IsToggled ? Pentry_t_reglam.Date.ToString("yyyy-MM-dd") + " " + Pentry_t_reglam_hora.Time.ToString() : "1900-01-01 00:00:00");
+        sDictionary.Add("Pentry_t_reglam", Pentry_t_reglamsw.IsToggled ? Pentry_t_reglam.Date?.ToString("yyyy-MM-dd") + " " + Pentry_t_reglam_hora.Time.ToString() : "1900-01-01 00:00:00");
         sDictionary.Add("Pentry_Auxilio_Vial", Pentry_Auxilio_Vial.IsToggled ? "True" : "False");
         sDictionary.Add("Pentry_extra", Pentry_extra.Text == null || Pentry_extra.Text == "" ? 0 : Pentry_extra.Text);
         sDictionary.Add("Pentry_xtended_total", Pentry_xtended_total.Text == null ? 0 : Pentry_xtended_total.Text);

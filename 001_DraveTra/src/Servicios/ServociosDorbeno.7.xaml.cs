@@ -189,7 +189,7 @@ public partial class ServociosDorbeno : ContentPage
                 }
 
                 if (VisualElement.GetType().Name == "Switch")
-                    ((Switch)VisualElement).IsToggled = dt.Rows[0][dtc.ColumnName].ToString() == "1" || dt.Rows[0][dtc.ColumnName].ToString().ToLower() == "true" ? true : false;
+                    ((Microsoft.Maui.Controls.Switch)VisualElement).IsToggled = dt.Rows[0][dtc.ColumnName].ToString() == "1" || dt.Rows[0][dtc.ColumnName].ToString().ToLower() == "true" ? true : false;
 
                 if (VisualElement.GetType().Name == "Picker")
                 {

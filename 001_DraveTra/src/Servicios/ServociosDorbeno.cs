@@ -11,6 +11,52 @@ namespace DraveTra.Servicios;
 
 public partial class ServociosDorbeno : ContentPage
 {
+    public string client_id;
+    public int Pentry_id = -1;
+    public DataRow ClientData;
+    public bool showAlerts = true;
+    bool RecargarPagina = true;
+    public string sExtras;
+    public string damnt;
+    public bool DeWhatsapp;
+    public string _windowsTitle;
+    NavegadorWeb navegador;
+    ServiceDataClipboardClase servDTClase;
+    string Pentry_expedienteOld;
+    int clickop, cntlogoclient, nEditorTap;
+    List<string> zonasLocales = new List<string>();
+    List<List<object>> HistorialCambios = new List<List<object>>();
+    public List<Fallas> sugerenciasFalla;
+    public List<Autorizacion> sugerenciasAutoriza;
+    public List<Vehiculos> sugerenciasVehiculo;
+    public List<Operadores> sugerenciaOperadores;
+    public List<Gruas> sugerenciaGruas;
+    public List<Colonies> sugerenciasColoniaOrigen;
+    public List<Colonies> sugerenciasColoniaDestino;
+    public List<Streets> sugerenciasCalleOrigen;
+    public List<Streets> sugerenciasCalleDestino;
+
+    private void Navegadorgmt_Navigateddestino(object sender, WebNavigatedEventArgs e)
+    {
+    }
+
+    private void Ventgmt_Destroyingdestino(object sender, EventArgs e)
+    {
+    }
+
+    private void Navegadorgmt_Navigatedorigen(object sender, WebNavigatedEventArgs e)
+    {
+    }
+
+    private void Ventgmt_Destroyingorigen(object sender, EventArgs e)
+    {
+    }
+
+    private async void AlertSuccessFailure(string mensaje, int tipo)
+    {
+        await DisplayAlert("GRUAS DORBENO", mensaje, "OK");
+    }
+
     public void SeleccionItems(string nameControl, string valor)
     {
         try
