@@ -5,7 +5,6 @@ using DraveTra.Usuarios;
 using System.Collections;
 using System.Data;
 using System.Threading.Tasks;
-using static ValraNorSystema.ServicioSilky;
 
 
 namespace DraveTra.Servicios;
@@ -70,8 +69,8 @@ public partial class BusquedaServiciosDorbeno : ContentView
 			n.dataCommand = new Dictionary<string, object>(){
 				{"sSeed",(!string.IsNullOrEmpty(sSeed.Text))?sSeed.Text:""},
 				{"iClient",(iClient.SelectedItem != null)?((Clientes)iClient.SelectedItem).Id:0},
-				{"dtFrom",(fecha.IsToggled) ? dtFrom.Date.ToString("yyyy-MM-dd 00:00:00") :(string.IsNullOrEmpty(sSeed.Text))?DateTime.Now.ToString("yyyy-MM-dd 00:00:00"):"1900-01-01 00:00:00"},
-				{"dtTo",(fecha.IsToggled)? dtTo.Date.ToString("yyyy-MM-dd 23:59:59"):DateTime.Now.ToString("yyyy-MM-dd 23:59:59")},
+				{"dtFrom",(fecha.IsToggled) ? dtFrom.Date?.ToString("yyyy-MM-dd 00:00:00") :(string.IsNullOrEmpty(sSeed.Text))?DateTime.Now.ToString("yyyy-MM-dd 00:00:00"):"1900-01-01 00:00:00"},
+				{"dtTo",(fecha.IsToggled)? dtTo.Date?.ToString("yyyy-MM-dd 23:59:59"):DateTime.Now.ToString("yyyy-MM-dd 23:59:59")},
 				{"iTA",(iTA.SelectedItem != null)?((TAs)iTA.SelectedItem).ta_id:0},
 				{"iRunning",(iRunning.IsToggled == true)?1:0},
 				{"iDifs",(iDifs.IsToggled == true)?1:0},

@@ -59,8 +59,8 @@ public partial class HojaCalidad : ContentView
             o.commandText = "CumplimientoHojaCalidad";
             o.dataCommand = new();
             o.dataCommand.Add("criterio", string.IsNullOrEmpty(criterio.Text) ? "" : criterio.Text);
-            o.dataCommand.Add("fechaIni", fechaIni.Date.ToString("yyyy-MM-dd 00:00:00"));
-            o.dataCommand.Add("fechaFin", fechaFin.Date.ToString("yyyy-MM-dd 23:59:59"));
+            o.dataCommand.Add("fechaIni", fechaIni.Date?.ToString("yyyy-MM-dd 00:00:00"));
+            o.dataCommand.Add("fechaFin", fechaFin.Date?.ToString("yyyy-MM-dd 23:59:59"));
 
             DataTable dt = o.ProcesarSolicitudes();
             dt.Columns.Add(new DataColumn("CON DOCUMENTO"));

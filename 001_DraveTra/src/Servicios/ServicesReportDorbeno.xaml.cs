@@ -176,8 +176,8 @@ public partial class ServicesReportDorbeno : ContentView
             {
                 DataAplication win = DataAplication.GetInstance();
                 CapaDeNegocio.CapaDeNegocio sp = new CapaDeNegocio.CapaDeNegocio { dataCommand = new Dictionary<string, object>() };
-                sp.dataCommand.Add("dtStart", dtStart.Date.ToString("yyyy-MM-dd 00:00:00"));
-                sp.dataCommand.Add("dtEnd", dtEnd.Date.ToString("yyyy-MM-dd 23:59:59"));
+                sp.dataCommand.Add("dtStart", dtStart.Date?.ToString("yyyy-MM-dd 00:00:00"));
+                sp.dataCommand.Add("dtEnd", dtEnd.Date?.ToString("yyyy-MM-dd 23:59:59"));
                 if (iCnt.SelectedItem != null) sp.dataCommand.Add("iCnt", ((Clientes)iCnt.SelectedItem).Id); else sp.dataCommand.Add("iCnt", 0);
                 sp.commandText = "getServicesSummaryMonitor";
                 return sp.ProcesarSolicitudes();
