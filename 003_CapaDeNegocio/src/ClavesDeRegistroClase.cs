@@ -4,7 +4,7 @@ namespace CapaDeNegocio
 {
     public class ClavesDeRegistroClase
     {
-        public string GetRegKeys(string clave, string valClave, string ValueClave)
+        public string GetRegKeys(string clave, string valClave, string usuario = "")
         {
             string RegClave = "";
             try
@@ -38,9 +38,9 @@ namespace CapaDeNegocio
                                 {
                                     claveKey = sisAdminKey.CreateSubKey(clave, true);
                                 }
-                                if (ValueClave != "")
+                                if (usuario != "")
                                 {
-                                    claveKey.SetValue(valClave, ValueClave);
+                                    claveKey.SetValue(valClave, usuario);
                                 }
                                 RegClave = claveKey.GetValue(valClave) == null ? "" : claveKey.GetValue(valClave).ToString();
                                 claveKey.Close();
@@ -71,6 +71,7 @@ namespace CapaDeNegocio
             }
             catch
             {
+                if (OperatingSystem.IsWindows())
                 Microsoft.Win32.Registry.CurrentUser.CreateSubKey("SOFTWARE");
             }
             return RegClave;

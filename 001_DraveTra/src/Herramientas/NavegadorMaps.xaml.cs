@@ -1,5 +1,4 @@
 using DraveTra.Servicios;
-using DraveTra.Tablets;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,4 +1,3 @@
-using DraveTra.Catalogos;
 using DraveTra.Usuarios;
 using Microsoft.Maui.Media;
 using Microsoft.Maui.Storage;

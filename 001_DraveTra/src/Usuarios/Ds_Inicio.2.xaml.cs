@@ -1,11 +1,8 @@
 using CapaDeNegocio;
 using DraveTra.Administracion;
-using DraveTra.Choferes;
 using DraveTra.Herramientas;
 using DraveTra.Neuronas;
-using DraveTra.Reports;
 using DraveTra.Servicios;
-using DraveTra.Usuarios.Operaciones;
 using DraveTra.WebPortales;
 using Newtonsoft.Json;
 using System.Data;

@@ -1,5 +1,4 @@
 using Microsoft.Maui.Controls;
-using SIPSorcery.Net;
 using SIPSorceryMedia.Abstractions;
 using System;
 using System.IO.Compression;
@@ -7,14 +6,12 @@ using Newtonsoft.Json;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Net.Http.Json;
-using DraveTra.DataBaseManager;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Diagnostics;
 using System.ComponentModel;
 using Microsoft.Maui.Graphics;
 using System.Runtime.CompilerServices;
-using DraveTra.Clases;
 using Microsoft.Maui.Graphics.Text;
 using Microsoft.Maui.Layouts;
 using Microsoft.Maui.Controls.Xaml;
@@ -27,11 +24,6 @@ namespace DraveTra.Usuarios;
 
 public partial class Ds_Inicio : ContentPage
 {
-    private ObservableCollection<DS_OPENWINDOWS> ventanasOpc;
-
-    private string opcurl = getEnv.getenv("opcurl");
-    private ObservableCollection<WindowsOpened> windowsopeneds { get; set; }
-
     private Ds_Inicio InicioDorbeno;
     private AbsoluteLayout absolutecontent;
     private Grid iniciogrid;
@@ -62,12 +54,6 @@ public partial class Ds_Inicio : ContentPage
     private Border footervl;
     private Label footerLbl;
     private Microsoft.Maui.Controls.Switch ajustariconos;
-
-    public Ds_Inicio()
-	{
-        InitializeComponent();
-       
-    }
 
     private void InitializeComponent()
     {

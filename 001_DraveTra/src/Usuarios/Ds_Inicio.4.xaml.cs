@@ -51,7 +51,7 @@ public partial class Ds_Inicio
 			subItemsLayout.SetBinding(BindableLayout.ItemsSourceProperty, "SubItems");
 			subItemsLayout.Margin = new Thickness(50, 0, 0, 0);
 			subItemsLayout.BackgroundColor = new Color(0.28235295f, 0.28235295f, 0.28235295f, 1f);
-			BindableLayout.SetItemTemplate(subItemsLayout, CreateSubItemTemplate());
+			BindableLayout.SetItemTemplate(subItemsLayout, PlantillaOpcionMenu());
 
 			menuLayout.Children.Add(subItemsLayout);
 			return menuLayout;

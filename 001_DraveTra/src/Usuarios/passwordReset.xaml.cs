@@ -1,6 +1,5 @@
 using CapaDeNegocio;
 using Microsoft.Maui.Controls;
-using SIPSorcery.Net;
 using System.Collections;
 
 

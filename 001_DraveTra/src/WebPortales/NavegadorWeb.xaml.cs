@@ -18,7 +18,6 @@ using DraveTra.Usuarios;
 using Newtonsoft.Json;
 using DraveTra.Servicios;
 using System.Linq;
-using DraveTra.ServicioSqlDataBaseClient;
 using Newtonsoft.Json.Linq;
 using System.Text.RegularExpressions;
 

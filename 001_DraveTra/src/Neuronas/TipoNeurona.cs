@@ -1,0 +1,6 @@
+namespace DraveTra.Neuronas;
+
+public enum TipoNeurona
+{
+    remplaza_texto
+}
