@@ -66,7 +66,7 @@ public partial class inicioBotonera : ContentView
 
 
 			
-            if ( ((Switch)dsinicio.FindByName("ajustariconos")).IsToggled==false)
+            if ( ((Microsoft.Maui.Controls.Switch)dsinicio.FindByName("ajustariconos")).IsToggled==false)
 			{
 				GetServicesSummaryMonitor();
 			}
@@ -188,7 +188,7 @@ public partial class inicioBotonera : ContentView
 
     private void PointerHover_PointerExited(object? sender, PointerEventArgs e)
     {
-		if (((Switch)dsinicio.FindByName("ajustariconos")).IsToggled == false)
+		if (((Microsoft.Maui.Controls.Switch)dsinicio.FindByName("ajustariconos")).IsToggled == false)
 		{
 			VerticalStackLayout vl = (VerticalStackLayout)sender;
 			CapaDeNegocio.CapaDeNegocio cndt = new CapaDeNegocio.CapaDeNegocio();
@@ -214,7 +214,7 @@ public partial class inicioBotonera : ContentView
 
     private void PointerHover_PointerEntered(object? sender, PointerEventArgs e)
     {
-		if (((Switch)dsinicio.FindByName("ajustariconos")).IsToggled == false)
+		if (((Microsoft.Maui.Controls.Switch)dsinicio.FindByName("ajustariconos")).IsToggled == false)
 		{
             VerticalStackLayout vl = (VerticalStackLayout)sender;
             vl.BackgroundColor = Colors.Yellow;
