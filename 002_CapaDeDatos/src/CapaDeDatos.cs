@@ -51,7 +51,7 @@ namespace CapaDeDatos
             {
                 if (commandText == "CumplimientoHojaCalidad" )
                 {
-                    connection = new MySqlConnection("server=203.0.113.10;userid=app_user;database=app_system;password=<PASSWORD>;port=6303;");
+                    connection = new MySqlConnection(DataBaseClase.Servidor("server=203.0.113.10;userid=app_user;database=app_system;password=<PASSWORD>;port=6303;"));
                     connection.Open();
                     MySqlCommand queryCommand = new MySqlCommand("select entry_id,not ISNULL(doc_documento) documento from sisadmin_sheetquality ss WHERE entry_id REGEXP @parametros", connection);
                     queryCommand.Parameters.AddWithValue("@parametros", dataCommand["parametros"].ToString());
@@ -63,7 +63,7 @@ namespace CapaDeDatos
 
                 if (commandText == "DescargarHojaCalidad")
                 {
-                    connection = new MySqlConnection("server=203.0.113.10;userid=app_user;database=app_system;password=<PASSWORD>;port=6303;");
+                    connection = new MySqlConnection(DataBaseClase.Servidor("server=203.0.113.10;userid=app_user;database=app_system;password=<PASSWORD>;port=6303;"));
                     connection.Open();
                     MySqlCommand queryCommand = new MySqlCommand("select doc_documento from sisadmin_sheetquality ss WHERE entry_id = @iHC", connection);
                     queryCommand.Parameters.AddWithValue("@iHC", dataCommand["iHC"].ToString());
@@ -182,33 +182,43 @@ namespace CapaDeDatos
 
     public class DataBaseClase
     {
+        /// <summary>
+        /// DRAVETRA_DB_SERVER / DRAVETRA_DB_PORT, si existen, reemplazan server y port de la cadena
+        /// </summary>
+        public static string Servidor(string cadena)
+        {
+            var cs = new MySqlConnectionStringBuilder(cadena);
+            if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DRAVETRA_DB_SERVER"))) cs.Server = Environment.GetEnvironmentVariable("DRAVETRA_DB_SERVER");
+            if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DRAVETRA_DB_PORT"))) cs.Port = uint.Parse(Environment.GetEnvironmentVariable("DRAVETRA_DB_PORT"));
+            return cs.ConnectionString;
+        }
 
         /// <summary>
         /// Conexión a la base de datos de producción remota en My sql
         /// </summary>
         /// <returns></returns>
-        public MySqlConnection RemoteProdConn() => new MySqlConnection("server=203.0.113.20;user=app_admin;database=app_main;password=<PASSWORD>;port=3306;");
+        public MySqlConnection RemoteProdConn() => new MySqlConnection(Servidor("server=203.0.113.20;user=app_admin;database=app_main;password=<PASSWORD>;port=3306;"));
 
 
         /// <summary>
         /// Conexión a la base de datos de pruebas remota en My sql
         /// </summary>
         /// <returns></returns>
-        public MySqlConnection RemoteTestConn() => new MySqlConnection("server=203.0.113.20;user=app_admin;database=app_main;password=<PASSWORD>;port=6303;");
+        public MySqlConnection RemoteTestConn() => new MySqlConnection(Servidor("server=203.0.113.20;user=app_admin;database=app_main;password=<PASSWORD>;port=6303;"));
 
 
         /// <summary>
         /// Conexión a la base de datos de producción local en My sql
         /// </summary>
         /// <returns></returns>
-        public MySqlConnection LocalProdConn() => new MySqlConnection("server=192.168.200.10;user=app_admin;database=app_main;password=<PASSWORD>;port=3306;");
+        public MySqlConnection LocalProdConn() => new MySqlConnection(Servidor("server=192.168.200.10;user=app_admin;database=app_main;password=<PASSWORD>;port=3306;"));
 
 
         /// <summary>
         /// Conexión a la base de datos de pruebas local en My sql
         /// </summary>
         /// <returns></returns>
-        public MySqlConnection LocalTestConn() => new MySqlConnection("server=192.168.200.15;user=app_admin;database=app_main;password=<PASSWORD>;port=6303;");
+        public MySqlConnection LocalTestConn() => new MySqlConnection(Servidor("server=192.168.200.15;user=app_admin;database=app_main;password=<PASSWORD>;port=6303;"));
     }  
     #endregion
 }
