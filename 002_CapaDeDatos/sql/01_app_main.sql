@@ -198,16 +198,7 @@ BEGIN
   ORDER BY c.cnt_dx;
 END //
 
--- The entry as found (lock state before this call); takes the edit lock for iUi when it is free or already iUi's.
-CREATE OR REPLACE PROCEDURE entry_get_DataN(IN sExp VARCHAR(60), IN iClient VARCHAR(20), IN iUi VARCHAR(20), IN sIP VARCHAR(45), IN sVer VARCHAR(20))
-BEGIN
-  SELECT entry_id, entry_cnt_id, entry_expediente, entry_folio, entry_fecha, entry_close, entry_canceled,
-         entry_exp_enEdicion, entry_usr_editando
-  FROM entries WHERE entry_cnt_id = CAST(iClient AS INT) AND entry_expediente = sExp;
-  UPDATE entries SET entry_exp_enEdicion = 1, entry_usr_editando = CAST(iUi AS INT), entry_edit_ip = sIP
-  WHERE entry_cnt_id = CAST(iClient AS INT) AND entry_expediente = sExp
-    AND (entry_exp_enEdicion = 0 OR entry_usr_editando = CAST(iUi AS INT));
-END //
+-- entry_get_DataN: in 03_app_main_captura.sql, with the columns of the capture page.
 
 CREATE OR REPLACE PROCEDURE entry_get_OpenExps_ByEntryId(IN Pentry_id VARCHAR(20))
 BEGIN
