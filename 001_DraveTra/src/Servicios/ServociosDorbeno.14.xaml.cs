@@ -12,6 +12,12 @@ public partial class ServociosDorbeno : ContentPage
 	public ServociosDorbeno()
 	{
 		InitializeComponent();
+		autorizacoll.ItemTemplate = CrearPlantillaAutorizados();
+		Pentry_FallaColl.ItemTemplate = CreateFallaTemplate();
+		OperadorColl.ItemTemplate = CreateOperadorTemplate();
+		GruaColl.ItemTemplate = CreateGruaTemplate();
+		Pentry_calleColl.ItemTemplate = CreateStreetTemplate();
+		Pentry_d_calleColl.ItemTemplate = CrearPlantillaCalles();
 	}
 
 	private DataTemplate CreateFallaTemplate()

@@ -13,6 +13,7 @@ using DraveTra.Servicios;
 
 using ImageMaui = Microsoft.Maui.Controls.Image;
 using Microsoft.Maui.Controls.Shapes;
+using Microsoft.Maui.Layouts;
 using System.Security.Cryptography;
 
 namespace DraveTra.Servicios;
