@@ -422,6 +422,11 @@ public partial class Ds_Inicio : ContentPage
         footervl.Content = footerFlex;
         absolutecontent.Children.Add(footervl);
 
+        Microsoft.Maui.Controls.Internals.INameScope nombres = new Microsoft.Maui.Controls.Internals.NameScope();
+        Microsoft.Maui.Controls.Internals.NameScope.SetNameScope(this, nombres);
+        nombres.RegisterName("VerMenus", VerMenus);
+        nombres.RegisterName("ajustariconos", ajustariconos);
+
         Content = absolutecontent;
     }
 }
