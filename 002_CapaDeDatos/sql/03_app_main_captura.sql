@@ -335,7 +335,7 @@ BEGIN
          entry_veh_id, entry_op_has_cash, entry_contacto, entry_contact_time, entry_termino, entry_tiempomuerto,
          entry_has_tiempo_muerto, entry_canceled, entry_close, entry_municipio_dx, entry_colonia_dx, entry_calle_dx, entry_num,
          entry_ubicacion, entry_d_municipio_dx, entry_d_colonia_dx, entry_d_calle_dx, entry_d_num, entry_destino,
-         entry_titular, entry_kms, entry_diferencia, entry_horaespera_id, entry_siniestro, entry_Auxilio_Vial,
+         entry_titular, CAST(entry_kms AS DOUBLE) AS entry_kms, entry_diferencia, entry_horaespera_id, entry_siniestro, entry_Auxilio_Vial,
          IFNULL(entry_observaciones, '') AS entry_observaciones, entry_brand_id, entry_t_reglam, entry_extra,
          entry_xtended_total, entry_origen_url, entry_destino_url, entry_DREP, entry_folio_calidad, entry_QuienRecibe,
          chkReqFact, formaDePago, entry_bank

@@ -153,7 +153,7 @@ public partial class ServociosDorbeno : ContentPage
                         },
                          new ClipboardsPortal()
                         {
-                           fieldviewp = "sSubclient",
+                           fieldviewp = "sSubClient",
                             fieldviewstr = "SUBCUENTA",
 
                         },

@@ -142,7 +142,7 @@ public partial class ServociosDorbeno : ContentPage
         }
         sDictionary.Add("Pentry_operador_id", Pentry_operador_id.Text == null || Pentry_operador_id.Text == "" ? 0 : sWriter);
         sDictionary.Add("Pentry_veh_id", Pentry_operador_id.Text == null || Pentry_operador_id.Text == "" ? 0 : sWheel);
-        sDictionary.Add("Pentry_op_has_cash", Pentry_diferencia.Text == null ? 0 : Pentry_diferencia.Text);
+        sDictionary.Add("Pentry_op_has_cash", Pentry_op_has_cash.Text == null ? 0 : Pentry_op_has_cash.Text);
         sDictionary.Add("Pentry_contacto", Pentry_contacto.Text);
         sDictionary.Add("Pentry_contact_time", Pentry_contact_timeSw.IsToggled ? (Pentry_contact_time.Date?.ToString("yyyy-MM-dd") + " " + Pentry_contact_time_hora.Time.ToString()) : "1900-01-01 00:00:00");
 

@@ -185,6 +185,7 @@ public partial class ServociosDorbeno : ContentPage
                         // obtenerlo como string
                         Entry_termino_hora.Text = DateTime.Parse(dt.Rows[0][dtc.ColumnName].ToString()).ToString("HH:mm");
                     }
+                    ((DatePicker)VisualElement).Date = DateTime.Parse(dt.Rows[0][dtc.ColumnName].ToString());
 
                 }
 
@@ -199,7 +200,7 @@ public partial class ServociosDorbeno : ContentPage
                     {
                         foreach (var item in ((Picker)VisualElement).ItemsSource)
                         {
-                            string id = Newtonsoft.Json.JsonConvert.SerializeObject(item);
+                            string id = Newtonsoft.Json.JsonConvert.SerializeObject(item).Trim('"');
                             if (dtc.ColumnName == "entry_subclient")
                             {
                                 id = ((SubCuentas)item).Descripcion;
