@@ -223,7 +223,7 @@ public partial class ServociosDorbeno : ContentPage
 					{
 						if (!this.portalIA.IsToggled)
 						{
-							if (Pentry_municipio_dx.SelectedIndex == 0)
+							if (Pentry_municipio_dx.SelectedIndex <= 0)
 							{
 								await DisplayAlert("CAPTURA DE SERVICIOS", "EL MUNICIPIO DE ORIGEN ES REQUERIDO.", "CORREGIR");
 							}

@@ -1,0 +1,360 @@
+// The service capture window (ServociosDorbeno), opened from the client panel after the login, against MariaDB.
+using DraveTra.Servicios;
+using DraveTra.Usuarios;
+using Xunit;
+
+namespace DraveTra.Tests;
+
+public class CapturaTests
+{
+    // Catalogue rows of one run (shared tables, so each name carries the run's mark).
+    static readonly object candado = new();
+    static string u;
+    static string U
+    {
+        get
+        {
+            lock (candado)
+            {
+                if (u != null) return u;
+                string m = BaseDatos.Unico("");
+                BaseDatos.Consulta("INSERT INTO arrival_times (ta_dx) VALUES (@p0)", m + " MIN");
+                BaseDatos.Consulta("INSERT INTO brands (brand_dx) VALUES (@p0)", "MARCA" + m);
+                BaseDatos.Consulta("INSERT INTO cars (brand_id, car_dx) SELECT brand_id, @p1 FROM brands WHERE brand_dx = @p0", "MARCA" + m, "AUTO" + m);
+                BaseDatos.Consulta("INSERT INTO colors (color_dx) VALUES (@p0)", "COLOR" + m);
+                BaseDatos.Consulta("INSERT INTO pow_types (pow_type, pow_order) VALUES (@p0, 1)", "TIPO" + m);
+                BaseDatos.Consulta("INSERT INTO cities (city_dx) VALUES (@p0)", "CIUDAD" + m);
+                BaseDatos.Consulta("INSERT INTO colonies (city_id, colony_dx) SELECT city_id, @p1 FROM cities WHERE city_dx = @p0", "CIUDAD" + m, "COL" + m);
+                BaseDatos.Consulta("INSERT INTO streets (colony_id, street_dx) SELECT colony_id, @p1 FROM colonies WHERE colony_dx = @p0", "COL" + m, "CALLE" + m);
+                BaseDatos.Consulta("INSERT INTO fails (fail_dx) VALUES (@p0)", "FALLA" + m);
+                BaseDatos.Consulta("INSERT INTO employees (emp_showname, emp_is_operator) VALUES (@p0, 1)", "OPER" + m);
+                BaseDatos.Consulta("INSERT INTO pows (veh_economy, emp_id) SELECT @p1, emp_id FROM employees WHERE emp_showname = @p0", "OPER" + m, "G" + m);
+                return u = m;
+            }
+        }
+    }
+
+    /// <summary>A client of the panel (one word, so the panel label can be tapped), with its subaccount and authoriser.</summary>
+    static string Cliente(int id = 0, string color = "#FFE0C0")
+    {
+        string nombre = "CAP" + BaseDatos.Unico("");
+        if (id == 0) BaseDatos.Consulta("INSERT INTO clients (cnt_dx, cnt_color_code, cnt_folio, cnt_serie) VALUES (@p0, @p1, 500, 'CP')", nombre, color);
+        else
+        {
+            BaseDatos.Consulta("INSERT IGNORE INTO clients (cnt_id, cnt_dx) VALUES (@p0, @p1)", id, nombre);
+            BaseDatos.Consulta("UPDATE clients SET cnt_dx = IF(cnt_dx LIKE '% %', @p1, cnt_dx), cnt_panel_access = 1, cnt_active = 1 WHERE cnt_id = @p0", id, nombre);
+            nombre = (string)BaseDatos.Valor("SELECT cnt_dx FROM clients WHERE cnt_id = @p0", id);
+        }
+        BaseDatos.Consulta("INSERT INTO subaccounts (cnt_id, sub_dx) SELECT cnt_id, @p1 FROM clients WHERE cnt_dx = @p0", nombre, "SUB" + U);
+        BaseDatos.Consulta("INSERT INTO authorizers (cnt_id, auth_fullname) SELECT cnt_id, @p1 FROM clients WHERE cnt_dx = @p0", nombre, "AUT" + U + " PEREZ");
+        return nombre;
+    }
+
+    static int Id(string cliente) => Convert.ToInt32(BaseDatos.Valor("SELECT cnt_id FROM clients WHERE cnt_dx = @p0", cliente));
+
+    static string Usuario(int rol = 2)
+    {
+        string usuario = BaseDatos.NuevoUsuario("clave1");
+        BaseDatos.Consulta("UPDATE sis_users SET usr_role_id = @p1 WHERE usr_name = @p0", usuario, rol);
+        return usuario;
+    }
+
+    /// <summary>Login, then the client's button on the panel: the capture window opens.</summary>
+    static ServociosDorbeno Abrir(Programa p, string usuario, string cliente)
+    {
+        p.Ingresar(usuario, "clave1");
+        for (int i = 0; i < 20 && p.Pagina is not ServociosDorbeno; i++) p.Run("wait 250", "tap " + cliente);
+        return Assert.IsType<ServociosDorbeno>(p.Pagina);
+    }
+
+    static T C<T>(ServociosDorbeno s, string nombre) where T : Element => s.FindByName<T>(nombre);
+
+    /// <summary>A service of the client as expediente_SaveN leaves it (columns not given keep their defaults).</summary>
+    static int Servicio(string cliente, string exp, string extra = "")
+    {
+        BaseDatos.Consulta("INSERT INTO entries (entry_cnt_id, entry_expediente, entry_folio, entry_autoriza, entry_falla, entry_tiempo_arribo_id, entry_Auxilio_Vial, "
+            + "formaDePago, entry_bank, entry_observaciones, entry_municipio_dx) SELECT cnt_id, @p1, '77', @p2, @p3, (SELECT ta_id FROM arrival_times WHERE ta_dx = @p4), 1, 'TRANSFERENCIA', 'BBVA', 'OBS', @p5 "
+            + "FROM clients WHERE cnt_dx = @p0", cliente, exp, "AUT" + U + " PEREZ", "FALLA" + U, U + " MIN", "CIUDAD" + U);
+        int id = Convert.ToInt32(BaseDatos.Valor("SELECT entry_id FROM entries WHERE entry_expediente = @p0", exp));
+        if (extra != "") BaseDatos.Consulta("UPDATE entries SET " + extra + " WHERE entry_id = @p0", id);
+        return id;
+    }
+
+    [Fact]
+    public void AbreLaVentanaDelCliente()
+    {
+        string cliente = Cliente();
+        BaseDatos.Consulta("UPDATE clients SET cnt_Logo = @p1 WHERE cnt_dx = @p0", cliente, new byte[] { 1, 2, 3 });
+        using (var p = new Programa())
+        {
+        var s = Abrir(p, Usuario(rol: 2), cliente);
+
+        Assert.Equal(cliente, s.Window.Title);
+        Assert.Equal(Color.Parse("#FFE0C0"), C<VerticalStackLayout>(s, "servicios_dorbeno").BackgroundColor);
+        Assert.IsType<StreamImageSource>(C<Image>(s, "cntLogo").Source);
+        Assert.Equal("T - 500", C<Entry>(s, "Pentry_folio").Text);
+        Assert.Contains("SUB" + U, C<Picker>(s, "sSubClient").Items);
+        Assert.Contains(U + " MIN", C<Picker>(s, "Pentry_tiempo_arribo_id").Items);
+        Assert.Contains("MARCA" + U, C<Picker>(s, "Pentry_brand_id").Items);
+        Assert.Contains("COLOR" + U, C<Picker>(s, "Pentry_color").Items);
+        Assert.Contains("TIPO" + U, C<Picker>(s, "Pentry_grua_tipo_id").Items);
+        Assert.Contains("CIUDAD" + U, C<Picker>(s, "Pentry_municipio_dx").Items);
+        Assert.Contains("CIUDAD" + U, C<Picker>(s, "Pentry_d_municipio_dx").Items);
+        Assert.Contains(s.sugerenciasAutoriza, a => a.auth_fullname == "AUT" + U + " PEREZ");
+        Assert.Contains(s.sugerenciasFalla, f => f.fail_dx == "FALLA" + U);
+        Assert.Contains(s.sugerenciaOperadores, o => o.emp_showname == "OPER" + U);
+        Assert.Contains(s.sugerenciaGruas, g => g.veh_economy == "G" + U);
+        Assert.True(C<Entry>(s, "Pentry_operador_id").IsEnabled);
+        // The follow-up grid shows the procedure's headers for a new service.
+        var cabeceras = C<Grid>(s, "hisfollowandcomments").Children.OfType<Label>().Select(l => l.Text);
+        Assert.Equal(["Fecha", "Llamó", "Comentario", "Usuario"], cabeceras);
+        }
+
+        // Other roles do not assign operator and crane.
+        using var q = new Programa();
+        var t = Abrir(q, Usuario(rol: 0), cliente);
+        Assert.False(C<Entry>(t, "Pentry_operador_id").IsEnabled);
+        Assert.False(C<Entry>(t, "Pentry_veh_id").IsEnabled);
+    }
+
+    [Fact]
+    public void CapturaYGuardaUnServicioNuevo()
+    {
+        string cliente = Cliente();
+        using var p = new Programa();
+        var s = Abrir(p, Usuario(), cliente);
+        string exp = "E" + BaseDatos.Unico("");
+
+        // Each validation, in the order the save makes them.
+        p.Run("set sExpediente " + exp + "/A");
+        string salida = p.Run("click savebtn", "answer SI");
+        Assert.Contains("QUIEN AUTORIZA ES REQUERIDO", salida);
+        p.Run("set Pentry_autoriza AUT" + U, "tap autorizacoll 0");
+        Assert.Contains("TIEMPO DE ARRIBO ES REQUERIDO", p.Run("click savebtn", "answer SI"));
+        p.Run($"pick Pentry_tiempo_arribo_id {U} MIN");
+        Assert.Contains("LA FALLA ES REQUERIDA", p.Run("click savebtn", "answer SI"));
+        p.Run("set Pentry_falla FALLA" + U, "tap Pentry_FallaColl 0");
+        Assert.Contains("EL MUNICIPIO DE ORIGEN ES REQUERIDO.", p.Run("click savebtn", "answer SI"));
+        p.Run("pick Pentry_municipio_dx CIUDAD" + U, "set Pentry_op_has_cash 250",
+            "pick sSubClient SUB" + U, "pick PformaDePago TARJETA", "pick Pentry_bank BANORTE");
+
+        salida = p.Run("click savebtn", "answer SI");
+        Assert.Contains("EXPEDIENTE CREADO CON EXITO", salida);
+        var fila = BaseDatos.Consulta("SELECT * FROM entries WHERE entry_expediente = @p0", exp + "-A").Rows[0];
+        Assert.Equal("500", fila["entry_folio"]);
+        Assert.Equal(501, Convert.ToInt32(BaseDatos.Valor("SELECT cnt_folio FROM clients WHERE cnt_dx = @p0", cliente)));
+        Assert.Equal(250m, fila["entry_op_has_cash"]);
+        Assert.Equal("SUB" + U, fila["entry_subclient"]);
+        Assert.Equal("FALLA" + U, fila["entry_falla"]);
+        Assert.Equal("TARJETA", fila["formaDePago"]);
+        Assert.Equal(1, fila["entry_Auxilio_Vial"]);
+        // The form now shows the saved service.
+        Assert.Equal("ACTUALIZAR", C<Button>(s, "savebtn").Text);
+        Assert.Equal("500", C<Entry>(s, "Pentry_folio").Text);
+        Assert.Equal("FALLA" + U, C<Entry>(s, "Pentry_falla").Text);
+
+        // Saved again: updated.
+        Assert.Contains("EXPEDIENTE ACTUALIZADO CON EXITO", p.Run("click savebtn"));
+    }
+
+    [Fact]
+    public void BuscaUnServicioYLoLiberaAlCerrar()
+    {
+        string cliente = Cliente();
+        string exp = "B" + BaseDatos.Unico("");
+        int id = Servicio(cliente, exp, "entry_contact_time = '2025-03-04 10:20:00', entry_operador_id = (SELECT emp_id FROM employees WHERE emp_showname = 'OPER" + U
+            + "'), entry_veh_id = (SELECT veh_id FROM pows WHERE veh_economy = 'G" + U + "'), entry_kms = 0, entry_colonia_dx = 'COL" + U + "'");
+        string usuario = Usuario();
+        using var p = new Programa();
+        var s = Abrir(p, usuario, cliente);
+
+        Assert.Contains($"EL EXPEDIENTE {exp} YA EXISTE, DESEAS ACTUALIZARLO?", p.Run("set sExpediente " + exp, "complete sExpediente"));
+        p.Run("answer SI");
+        Assert.Equal("77", C<Entry>(s, "Pentry_folio").Text);
+        Assert.Equal("AUT" + U + " PEREZ", C<Entry>(s, "Pentry_autoriza").Text);
+        Assert.Equal(U + " MIN", ((TAs)C<Picker>(s, "Pentry_tiempo_arribo_id").SelectedItem).ta_dx);
+        Assert.Equal("OPER" + U, C<Entry>(s, "Pentry_operador_id").Text);
+        Assert.Equal("G" + U, C<Entry>(s, "Pentry_veh_id").Text);
+        Assert.Equal("CIUDAD" + U, ((Cities)C<Picker>(s, "Pentry_municipio_dx").SelectedItem).city_dx);
+        Assert.Equal("COL" + U, C<Entry>(s, "Pentry_colonia_dx").Text);
+        Assert.Equal("TRANSFERENCIA", C<Picker>(s, "PformaDePago").SelectedItem);
+        Assert.Equal("BBVA", C<Picker>(s, "Pentry_bank").SelectedItem);
+        Assert.False(C<Switch>(s, "foraneo").IsToggled);
+        // A loaded time keeps its own date (the switch sets "now" when it turns on).
+        Assert.True(C<Switch>(s, "Pentry_contact_timeSw").IsToggled);
+        Assert.Equal(new DateTime(2025, 3, 4), C<DatePicker>(s, "Pentry_contact_time").Date);
+        Assert.Equal("10:20", C<Entry>(s, "Entry_contact_time_hora").Text);
+        Assert.Equal("CONTACTO", C<Label>(s, "infoserv").Text);
+        Assert.Equal("OBS", C<Editor>(s, "Pentry_observaciones").Text);
+
+        // Held for this user until the window closes.
+        var uid = BaseDatos.Valor("SELECT usr_id FROM sis_users WHERE usr_name = @p0", usuario);
+        Assert.Equal(uid, BaseDatos.Valor("SELECT entry_usr_editando FROM entries WHERE entry_id = @p0", id));
+        p.Run("close");
+        Assert.Equal(0, BaseDatos.Valor("SELECT entry_exp_enEdicion FROM entries WHERE entry_id = @p0", id));
+    }
+
+    [Fact]
+    public void OcupadoPorOtroUsuario()
+    {
+        string cliente = Cliente();
+        string exp = "O" + BaseDatos.Unico("");
+        string otro = Usuario();
+        int id = Servicio(cliente, exp, "entry_exp_enEdicion = 1, entry_usr_editando = (SELECT usr_id FROM sis_users WHERE usr_name = '" + otro + "')");
+        using var p = new Programa();
+        var s = Abrir(p, Usuario(), cliente);
+        p.Run("set sExpediente " + exp, "complete sExpediente");
+        Assert.Contains("EL EXPEDIENTE ESTA SIENDO EDITADO POR " + otro, p.Run("answer SI"));
+        Assert.False(C<Button>(s, "savebtn").IsEnabled);
+        Assert.False(C<Entry>(s, "Pentry_falla").IsEnabled);
+        // Closing does not take the other user's lock away.
+        p.Run("close");
+        Assert.Equal(1, BaseDatos.Valor("SELECT entry_exp_enEdicion FROM entries WHERE entry_id = @p0", id));
+    }
+
+    [Fact]
+    public void PrefijosDeLosClientes4Y16()
+    {
+        using (var p = new Programa())
+        {
+            var s = Abrir(p, Usuario(), Cliente(4));
+            p.Run("set sExpediente 04123");
+            Assert.Equal("123", C<Entry>(s, "sExpediente").Text);
+        }
+        using var q = new Programa();
+        var t = Abrir(q, Usuario(), Cliente(16));
+        q.Run("set sExpediente 04250777");
+        Assert.Equal("250777", C<Entry>(t, "sExpediente").Text);
+        q.Run("set sExpediente 9/8 7");
+        q.Run("unfocus sExpediente", "focus Pentry_autoriza");
+        Assert.Equal("9-87", C<Entry>(t, "sExpediente").Text);
+    }
+
+    [Fact]
+    public void TerminaReactivaYNuevo()
+    {
+        string cliente = Cliente();
+        string exp = "T" + BaseDatos.Unico("");
+        int id = Servicio(cliente, exp);
+        BaseDatos.Consulta("INSERT INTO sis_users (usr_id, usr_name, usr_pwd, usr_show_name, usr_role_id) VALUES (216, 'REACTIVA216', @p0, 'REACTIVA216', 2) "
+            + "ON DUPLICATE KEY UPDATE usr_name = 'REACTIVA216', usr_pwd = @p0, usr_active = 1", Seguridad.Encrypt("clave1", BaseDatos.Llave));
+        using (var p = new Programa())
+        {
+        var s = Abrir(p, Usuario(), cliente);
+        p.Run("set sExpediente " + exp, "complete sExpediente", "answer SI");
+
+        // Regulatory time, then closed: the switches stamp now, the save says FINALIZADO.
+        p.Run("toggle Pentry_t_reglamsw", "toggle Pentry_terminosw");
+        Assert.Contains("EXPEDIENTE FINALIZADO CON EXITO", p.Run("click savebtn"));
+        var fila = BaseDatos.Consulta("SELECT entry_termino, entry_close, entry_t_reglam FROM entries WHERE entry_id = @p0", id).Rows[0];
+        Assert.Equal(DateTime.Today, ((DateTime)fila["entry_termino"]).Date);
+        Assert.Equal(DateTime.Today, ((DateTime)fila["entry_close"]).Date);
+        Assert.Equal(DateTime.Today, ((DateTime)fila["entry_t_reglam"]).Date);
+        Assert.Equal("REACTIVAR", C<Button>(s, "savebtn").Text);
+        Assert.Equal("ASIS. VIAL TERMINADO", C<Label>(s, "infoserv").Text);
+        Assert.False(C<Entry>(s, "Pentry_falla").IsEnabled);
+        // Only the listed users reactivate.
+        Assert.Contains("CONTACTA UN ADMINISTRADOR PARA REACTIVAR EL SERVICIO", p.Run("click savebtn"));
+        p.Run("close");
+        }
+
+        using var q = new Programa();
+        var t = Abrir(q, "REACTIVA216", cliente);
+        q.Run("set sExpediente " + exp, "complete sExpediente", "answer SI");
+        Assert.Contains("EL TEXTO INGRESADO NO ES CORRECTO", q.Run("click savebtn", "answer REACTIVO"));
+        Assert.Contains("EXPEDIENTE REABIERTO", q.Run("answer REACTIVAR"));
+        Assert.Equal("ACTUALIZAR", C<Button>(t, "savebtn").Text);
+        Assert.True(C<Entry>(t, "Pentry_falla").IsEnabled);
+        Assert.Equal(1900, Convert.ToDateTime(BaseDatos.Valor("SELECT entry_close FROM entries WHERE entry_id = @p0", id)).Year);
+
+        // New service keeping the data: same data, expediente + "-1", provisional folio; saved as a new one.
+        q.Run("click nuevobtn", "answer SI");
+        Assert.Equal(exp + "-1", C<Entry>(t, "sExpediente").Text);
+        Assert.Equal("T - 77", C<Entry>(t, "Pentry_folio").Text);
+        Assert.Equal("FALLA" + U, C<Entry>(t, "Pentry_falla").Text);
+        Assert.Contains("EXPEDIENTE CREADO CON EXITO", q.Run("click savebtn", "answer SI"));
+        Assert.Equal("500", BaseDatos.Valor("SELECT entry_folio FROM entries WHERE entry_expediente = @p0", exp + "-1"));
+        // New service clearing the data.
+        q.Run("click nuevobtn", "answer NO");
+        Assert.Equal("", C<Entry>(t, "sExpediente").Text);
+        Assert.Equal("", C<Entry>(t, "Pentry_autoriza").Text);
+        Assert.Equal("GUARDAR", C<Button>(t, "savebtn").Text);
+        Assert.Equal(-1, t.Pentry_id);
+    }
+
+    [Fact]
+    public void TiempoMuertoYCancelado()
+    {
+        string cliente = Cliente();
+        string exp = "M" + BaseDatos.Unico("");
+        int id = Servicio(cliente, exp);
+        using var p = new Programa();
+        var s = Abrir(p, Usuario(), cliente);
+        p.Run("set sExpediente " + exp, "complete sExpediente", "answer SI");
+        p.Run("toggle Pentry_has_tiempo_muertosw");
+        Assert.True(C<HorizontalStackLayout>(s, "muertocanceladohl").IsVisible);
+        p.Run("toggle Pentry_canceled");
+        Assert.Contains("EXPEDIENTE FINALIZADO CON EXITO", p.Run("click savebtn"));
+        Assert.Equal(1, BaseDatos.Valor("SELECT entry_canceled FROM entries WHERE entry_id = @p0", id));
+        Assert.Equal("CANCELADO", C<Label>(s, "infoserv").Text);
+        Assert.Equal("REACTIVAR", C<Button>(s, "savebtn").Text);
+    }
+
+    [Fact]
+    public void GuardaComoCotizado()
+    {
+        string cliente = Cliente(7);
+        string exp = "Q" + BaseDatos.Unico("");
+        using var p = new Programa();
+        var s = Abrir(p, Usuario(), cliente);
+        p.Run("toggle cotizado", "set sExpediente " + exp, "set Pentry_observaciones COSTO 1800 MAS IVA", "click savebtn");
+        Assert.Equal("COSTO 1800 MAS IVA", BaseDatos.Valor("SELECT costo FROM exp_cotizado WHERE exp = @p0", exp));
+        Assert.Null(BaseDatos.Valor("SELECT entry_id FROM entries WHERE entry_expediente = @p0", exp));
+    }
+
+    [Fact]
+    public void ListasDeSugerencias()
+    {
+        string cliente = Cliente();
+        using var p = new Programa();
+        var s = Abrir(p, Usuario(), cliente);
+        p.Run("pick Pentry_brand_id MARCA" + U, "set Pentry_vehiculo AUTO" + U, "tap Pentry_vehiculoColl 0");
+        Assert.Equal("AUTO" + U, C<Entry>(s, "Pentry_vehiculo").Text);
+        Assert.False(C<ListView>(s, "Pentry_vehiculoColl").IsVisible);
+        // Operator: its crane comes with it.
+        p.Run("set Pentry_operador_id OPER" + U, "tap OperadorColl 0");
+        Assert.Equal("OPER" + U, C<Entry>(s, "Pentry_operador_id").Text);
+        Assert.Equal("G" + U, C<Entry>(s, "Pentry_veh_id").Text);
+        // Colony, then its streets; origin and destination.
+        foreach (var (col, calle) in new[] { ("Pentry_colonia", "Pentry_calle"), ("Pentry_d_colonia", "Pentry_d_calle") })
+        {
+            p.Run($"pick {col.Replace("colonia", "municipio")}_dx CIUDAD{U}", $"set {col}_dx COL{U}", $"tap {col}Coll 0", $"set {calle}_dx CALLE{U}", $"tap {calle}Coll 0");
+            Assert.Equal("COL" + U, C<Entry>(s, col + "_dx").Text);
+            Assert.Equal("CALLE" + U, C<Entry>(s, calle + "_dx").Text);
+        }
+    }
+
+    [Fact]
+    public async Task WhatsappYSeguimiento()
+    {
+        string cliente = Cliente();
+        string exp = "W" + BaseDatos.Unico("");
+        int id = Servicio(cliente, exp, "entry_contacto = '8110001111'");
+        using var p = new Programa();
+        var s = Abrir(p, Usuario(), cliente);
+        p.Run("set sExpediente " + exp, "complete sExpediente", "answer SI");
+
+        Assert.Contains("ABRE WHATSAPP PARA ENVIARLO", p.Run("click whatsapbtn"));
+        string mensaje = await Clipboard.GetTextAsync();
+        Assert.Contains("EXPEDIENTE: " + exp, mensaje);
+        Assert.Contains("CONTACTO: 8110001111", mensaje);
+
+        p.Run("click seguimientobtn");
+        var editores = ((IVisualTreeElement)p.Pagina).GetVisualTreeDescendants().OfType<Editor>().ToList();
+        editores[0].Text = "EL ASEGURADO";
+        editores[1].Text = "PIDE TIEMPO DE LLEGADA";
+        Assert.Contains("SEGUIMIENTO CREADO CON EXITO", p.Run("click GUARDAR"));
+        Assert.Equal("PIDE TIEMPO DE LLEGADA", BaseDatos.Valor("SELECT fu_comments FROM entry_followups WHERE entry_id = @p0", id));
+        Assert.Contains("EL ASEGURADO: PIDE TIEMPO DE LLEGADA", await Clipboard.GetTextAsync());
+    }
+}
