@@ -1,7 +1,6 @@
-// Stand-in for the Windows platform that MAUI runs DraveTra on. There is no platform (and no
-// handlers) on plain net10.0, so this host starts the app's MauiProgram and App headlessly, runs a
-// UI queue, opens the windows, delivers DisplayAlert & co. and keeps track of focus.
-// What MAUI 10 needs headless is written up in shared/survey/mauihost.md.
+// Stand-in for the Windows platform that MAUI runs DraveTra on. Plain net10.0 has no platform and no
+// handlers, so this host starts the app's MauiProgram and App headlessly, runs the UI queue, opens the
+// windows, delivers DisplayAlert & co. and keeps track of focus. Findings: shared/survey/mauihost.md.
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Reflection;
@@ -12,59 +11,22 @@ using Microsoft.Maui.Handlers;
 
 namespace MauiHost;
 
-// The UI thread: a queue that Pump() runs on the thread that drives the host.
+// The UI thread: a queue run by Host.Pump on the thread that drives the host. Async void handlers
+// report here when they start and end, so a command waits for them.
 public sealed class UiDispatcher : SynchronizationContext, IDispatcher, IDispatcherProvider
 {
-    readonly BlockingCollection<Action> queue = new();
-    readonly List<DateTime> running = new();      // start times of async void handlers still running
+    internal readonly BlockingCollection<Action> Queue = new();
+    internal readonly List<DateTime> Running = new();
     public Thread Thread = Thread.CurrentThread;
     public bool IsDispatchRequired => Thread.CurrentThread != Thread;
-    public bool Dispatch(Action a) { queue.Add(a); return true; }
-    public bool DispatchDelayed(TimeSpan d, Action a) { Task.Delay(d).ContinueWith(_ => queue.Add(a)); return true; }
-    public IDispatcherTimer CreateTimer() => new UiTimer(this);
+    public bool Dispatch(Action a) { Queue.Add(a); return true; }
+    public bool DispatchDelayed(TimeSpan d, Action a) { Task.Delay(d).ContinueWith(_ => Queue.Add(a)); return true; }
+    public IDispatcherTimer CreateTimer() => throw new NotSupportedException("no dispatcher timers here");
     public IDispatcher GetForCurrentThread() => this;
-    public override void Post(SendOrPostCallback d, object s) => queue.Add(() => d(s));
+    public override void Post(SendOrPostCallback d, object s) => Queue.Add(() => d(s));
     public override SynchronizationContext CreateCopy() => this;
-    public override void OperationStarted() { lock (running) running.Add(DateTime.UtcNow); }
-    public override void OperationCompleted() { lock (running) if (running.Count > 0) running.RemoveAt(running.Count - 1); queue.Add(() => { }); }
-
-    // Runs queued work until `until`; stops earlier (unless `fixedTime`) once the queue is quiet and no
-    // async void handler younger than `patience` is running, or `blocked()` (a dialog waits for input).
-    public void Pump(DateTime until, bool fixedTime, TimeSpan patience, Func<bool> blocked, Action<Action> run)
-    {
-        var quiet = DateTime.UtcNow.AddMilliseconds(100);
-        while (true)
-        {
-            var now = DateTime.UtcNow;
-            bool busy;
-            lock (running) busy = running.Any(t => now - t < patience) && !blocked();
-            if (now >= until || !fixedTime && !busy && now >= quiet) return;
-            var wait = (fixedTime || busy ? until : quiet) - now;
-            if (queue.TryTake(out var a, wait > TimeSpan.FromMilliseconds(500) ? TimeSpan.FromMilliseconds(500) : wait))
-            {
-                run(a);
-                quiet = DateTime.UtcNow.AddMilliseconds(100);
-            }
-        }
-    }
-}
-
-sealed class UiTimer(UiDispatcher d) : IDispatcherTimer
-{
-    Timer timer;
-    public TimeSpan Interval { get; set; }
-    public bool IsRepeating { get; set; } = true;
-    public bool IsRunning => timer != null;
-    public event EventHandler Tick;
-    public void Start()
-    {
-        Stop();
-        var i = Interval > TimeSpan.Zero ? Interval : TimeSpan.FromMilliseconds(1);
-        Timer t = null;
-        t = timer = new Timer(_ => d.Dispatch(() => { if (timer != t) return; if (!IsRepeating) Stop(); Tick?.Invoke(this, EventArgs.Empty); }),
-            null, i, IsRepeating ? i : Timeout.InfiniteTimeSpan);
-    }
-    public void Stop() { timer?.Dispose(); timer = null; }
+    public override void OperationStarted() { lock (Running) Running.Add(DateTime.UtcNow); }
+    public override void OperationCompleted() { lock (Running) if (Running.Count > 0) Running.RemoveAt(Running.Count - 1); Queue.Add(() => { }); }
 }
 
 // The app's services, plus the host's Essentials where the app registers none.
@@ -75,21 +37,18 @@ sealed class HostServices(IServiceProvider inner, Dictionary<Type, object> extra
     public object GetRequiredKeyedService(Type t, object key) => ((IKeyedServiceProvider)inner).GetRequiredKeyedService(t, key);
 }
 
-// The Application's handler: only its commands (new windows, closing, quitting) are platform work.
-sealed class AppHandler(Host host) : ElementHandler<IApplication, object>(new PropertyMapper<IApplication, AppHandler>(),
-    new CommandMapper<IApplication, AppHandler>
-    {
-        ["OpenWindow"] = (h, app, arg) => h.host.OpenWindow(((OpenWindowRequest)arg).State),
-        ["CloseWindow"] = (h, app, arg) => h.host.CloseWindow((Window)arg),
-        ["Terminate"] = (h, app, arg) => h.host.Quit(),
-    })
+// The Application's handler: its commands (open or close a window, quit) are the platform's work.
+sealed class AppHandler() : ElementHandler<IApplication, object>(new PropertyMapper<IApplication, AppHandler>(), new CommandMapper<IApplication, AppHandler>
 {
-    readonly Host host = host;
+    ["OpenWindow"] = (h, app, arg) => Host.Current.OpenWindow(((OpenWindowRequest)arg).State),
+    ["CloseWindow"] = (h, app, arg) => Host.Current.CloseWindow((Window)arg),
+    ["Terminate"] = (h, app, arg) => Host.Current.Quit(),
+})
+{
     protected override object CreatePlatformElement() => new();
 }
 
-// XAML FontSize="Micro|Small|Medium|Large|..." asks the platform for sizes (WinUI's values).
-#pragma warning disable CS0612, CS0618
+// XAML FontSize="Micro|Small|Medium|Large|..." asks the platform for sizes (WinUI's).
 sealed class NamedSizes : IFontNamedSizeService
 {
     public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
@@ -99,12 +58,12 @@ sealed class NamedSizes : IFontNamedSizeService
     };
 }
 
-// Takes the place of the window's (internal) alert manager: every DisplayAlert/ActionSheet/Prompt comes here.
+// Put in place of each window's (internal) alert manager: DisplayAlert/ActionSheet/PromptAsync end here.
 public class AlertProxy : DispatchProxy
 {
     protected override object Invoke(MethodInfo m, object[] a)
     {
-        if (a?.Length == 2 && a[0] is Page p && a[1] is not bool) Host.Current.OnDialog(p, a[1]);
+        if (a?.Length == 2 && a[0] is Page && a[1] is not bool) Host.Current.OnDialog(a[1]);
         return null;
     }
 }
@@ -118,6 +77,7 @@ public partial class Host
     static readonly FieldInfo pendingActions = typeof(Page).GetField("_pendingActions", BindingFlags.NonPublic | BindingFlags.Instance);
 
     public string DataDir = Environment.GetEnvironmentVariable("MAUIHOST_DATA") ?? Path.GetFullPath(".mauihost");
+    // How long a command waits for the async handlers it started (DB calls, delays); older ones run on.
     public TimeSpan Patience = TimeSpan.FromSeconds(double.Parse(Environment.GetEnvironmentVariable("MAUIHOST_PATIENCE") ?? "10", CultureInfo.InvariantCulture));
     public Application App;
     public IMauiContext Context;
@@ -134,27 +94,74 @@ public partial class Host
         Current = this;
         CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture =
             CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("es-MX");
-        ui.Thread = Thread.CurrentThread;
         DispatcherProvider.SetCurrent(ui);
-        SynchronizationContext.SetSynchronizationContext(ui);
         DependencyService.RegisterSingleton<IFontNamedSizeService>(new NamedSizes());
-        var mauiApp = createMauiApp();
-        var services = new HostServices(mauiApp.Services, Essentials.Create(this));
-        foreach (var s in mauiApp.Services.GetServices<IMauiInitializeService>()) s.Initialize(services);
-        Context = new MauiContext(services);
-        App = (Application)mauiApp.Services.GetRequiredService<IApplication>();
-        var handler = new AppHandler(this);
-        handler.SetMauiContext(Context);
-        App.Handler = handler;
-        OpenWindow(null);
-        Pump(false, Patience);
+        OnUi(() =>
+        {
+            var mauiApp = createMauiApp();
+            var services = new HostServices(mauiApp.Services, Essentials.Create(this));
+            foreach (var s in mauiApp.Services.GetServices<IMauiInitializeService>()) s.Initialize(services);
+            Context = new MauiContext(services);
+            App = (Application)mauiApp.Services.GetRequiredService<IApplication>();
+            var handler = new AppHandler();
+            handler.SetMauiContext(Context);
+            App.Handler = handler;
+            Hook(App.MainPage);
+            OpenWindow(null);
+        });
+        Follow();
     }
+
+    // Runs `action` as UI work on this thread, then the queue it left (see Pump).
+    void OnUi(Action action, bool fixedTime = false, TimeSpan? time = null)
+    {
+        var outer = SynchronizationContext.Current;
+        SynchronizationContext.SetSynchronizationContext(ui);
+        ui.Thread = Thread.CurrentThread;
+        try { action(); }
+        catch (Exception ex) { Error("ERROR", ex); }
+        Pump(fixedTime, time ?? Patience);
+        SynchronizationContext.SetSynchronizationContext(outer);
+    }
+
+    // Runs queued work, for `time` if fixedTime, else until the queue is quiet and no async handler younger
+    // than `time` runs (3 × time at most), or a dialog waits. Alerts waiting on pages are delivered between items.
+    void Pump(bool fixedTime, TimeSpan time)
+    {
+        var until = DateTime.UtcNow + (fixedTime ? time : time * 3);
+        var quiet = DateTime.UtcNow.AddMilliseconds(100);
+        while (true)
+        {
+            Flush();
+            var now = DateTime.UtcNow;
+            bool busy;
+            lock (ui.Running) busy = ui.Running.Any(t => now - t < time) && Dialogs.Count == 0 && !Quitting;
+            if (now >= until || !fixedTime && !busy && now >= quiet) return;
+            var wait = (fixedTime || busy ? until : quiet) - now;
+            if (!ui.Queue.TryTake(out var a, wait < TimeSpan.FromMilliseconds(500) ? wait : TimeSpan.FromMilliseconds(500))) continue;
+            try { a(); }
+            catch (Exception ex) { Error("UNHANDLED", ex); }
+            quiet = DateTime.UtcNow.AddMilliseconds(100);
+        }
+    }
+
+    // A page with no platform keeps its alerts in _pendingActions; delivered, they reach the window's AlertProxy.
+    void Flush()
+    {
+        foreach (var p in App?.Windows.SelectMany(w => Pages(w.Page).Concat(w.Navigation.ModalStack.SelectMany(Pages))).ToList() ?? [])
+        {
+            var pending = (List<Action>)pendingActions.GetValue(p);
+            if (pending?.Count > 0) { var run = pending.ToList(); pending.Clear(); run.ForEach(r => r()); }
+        }
+    }
+
+    static IEnumerable<Page> Pages(Page p) => p == null ? [] : [p, .. ((IElementController)p).LogicalChildren.OfType<Page>().SelectMany(Pages)];
 
     internal Window OpenWindow(IPersistedState state)
     {
         var w = (Window)((IApplication)App).CreateWindow(new ActivationState(Context, state ?? new PersistedState()));
         alertManager.SetValue(w, DispatchProxy.Create(alertManagerType, typeof(AlertProxy)));
-        w.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Window.Page)) Hook(w.Page); };
+        w.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Window.Page)) Hook(w.Page); };   // before the page's Loaded
         w.ModalPushing += (s, e) => Hook(e.Modal);
         w.DescendantAdded += (s, e) => Hook(e.Element);
         Hook(w.Page);
@@ -174,19 +181,17 @@ public partial class Host
 
     internal void Quit() { if (!Quitting) Print("QUIT"); Quitting = true; }
 
-    // Focus and WebView need a listener on each element (Focus() does nothing otherwise).
+    // Focus() needs a listener on the element, and a WebView one for its scripts and addresses.
     void Hook(Element root)
     {
-        if (root == null) return;
-        foreach (var e in ((IVisualTreeElement)root).GetVisualTreeDescendants().OfType<Element>())
+        foreach (var e in root == null ? [] : ((IVisualTreeElement)root).GetVisualTreeDescendants().OfType<Element>())
         {
             if (e is VisualElement ve) { ve.FocusChangeRequested -= OnFocusRequest; ve.FocusChangeRequested += OnFocusRequest; }
-            if (e is WebView wv)
-            {
-                var c = (IWebViewController)wv;
-                c.EvaluateJavaScriptRequested -= OnScript; c.EvaluateJavaScriptRequested += OnScript;
-                wv.PropertyChanged -= OnWebSource; wv.PropertyChanged += OnWebSource;
-            }
+            if (e is not WebView wv) continue;
+            ((IWebViewController)wv).EvaluateJavaScriptRequested -= OnScript;
+            ((IWebViewController)wv).EvaluateJavaScriptRequested += OnScript;
+            wv.PropertyChanged -= OnWebSource;
+            wv.PropertyChanged += OnWebSource;
         }
     }
 
@@ -221,20 +226,21 @@ public partial class Host
         ((IWebViewController)wv).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, wv.Source, url, WebNavigationResult.Success));
     }
 
-    internal void OnDialog(Page p, object args)
+    internal void OnDialog(object args)
     {
-        switch (args)
+        Print(args switch
         {
-            case AlertArguments a: Print($"ALERT {a.Title}: {a.Message} [{(a.Accept == null ? "" : a.Accept + "/")}{a.Cancel}]"); break;
-            case ActionSheetArguments a: Print($"ACTIONS {a.Title}: [{string.Join("|", a.Buttons ?? [])}] {a.Destruction}/{a.Cancel}"); break;
-            case PromptArguments a: Print($"PROMPT {a.Title}: {a.Message} ({a.InitialValue})"); break;
-        }
+            AlertArguments a => $"ALERT {a.Title}: {a.Message} [{(a.Accept == null ? "" : a.Accept + "/")}{a.Cancel}]",
+            ActionSheetArguments a => $"ACTIONS {a.Title}: [{string.Join("|", a.Buttons ?? [])}] {a.Destruction}/{a.Cancel}",
+            PromptArguments a => $"PROMPT {a.Title}: {a.Message} ({a.InitialValue})",
+            _ => "DIALOG " + args,
+        });
         if (args is AlertArguments { Accept: null } plain) { ui.Dispatch(() => plain.SetResult(false)); return; }   // acknowledged
         Dialogs.Add(args);
         if (Answers.Count > 0) Answer(Answers.Dequeue());
     }
 
-    // answer TEXT / cancel (text null): yes = the Accept label, "ok" or "yes"; a button's label; a prompt's text.
+    // answer TEXT / cancel (null): an alert's Accept label, "ok" or "yes" is yes; an action sheet's button; a prompt's text.
     public void Answer(string text)
     {
         if (Dialogs.Count == 0) { Answers.Enqueue(text); return; }
@@ -247,31 +253,6 @@ public partial class Host
             if (d is PromptArguments p) p.SetResult(text);
         });
     }
-
-    // Runs the UI queue (see UiDispatcher.Pump); before and after each item, delivers alerts waiting on pages.
-    public void Pump(bool fixedTime, TimeSpan time)
-    {
-        ui.Thread = Thread.CurrentThread;
-        Flush();
-        ui.Pump(DateTime.UtcNow + (fixedTime ? time : TimeSpan.FromTicks(time.Ticks * 3)), fixedTime, time, () => Dialogs.Count > 0 || Quitting, a =>
-        {
-            try { a(); }
-            catch (Exception ex) { Error("UNHANDLED", ex); }
-            Flush();
-        });
-    }
-
-    void Flush()
-    {
-        foreach (var p in App.Windows.SelectMany(w => Pages(w.Page).Concat(w.Navigation.ModalStack.SelectMany(Pages))).ToList())
-        {
-            var pending = (List<Action>)pendingActions.GetValue(p);
-            if (pending?.Count > 0) { var run = pending.ToList(); pending.Clear(); run.ForEach(r => r()); }
-        }
-    }
-
-    static IEnumerable<Page> Pages(Page p) => p == null ? [] :
-        [p, .. ((IElementController)p).LogicalChildren.OfType<Page>().SelectMany(Pages)];
 
     void Error(string what, Exception ex)
     {
