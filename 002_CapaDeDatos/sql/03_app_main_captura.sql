@@ -397,7 +397,7 @@ BEGIN
   SELECT 'COSTO GUARDADO' AS mensaje;
 END //
 
--- Economicos / invoice folios of a service (also EconomicosDorbeno). iId -1 = new row.
+-- Economicos / invoice folios of a service (also EconomicosDorbeno). iId -1 = new row; entry_xtended_total keeps the sum.
 CREATE OR REPLACE PROCEDURE entry_save_Xtended(IN iCntId VARCHAR(20), IN sExp VARCHAR(60), IN s2ndKey VARCHAR(60), IN sSerie VARCHAR(10),
   IN sFolio VARCHAR(20), IN sExtras VARCHAR(40), IN damnt VARCHAR(30), IN iUI VARCHAR(20), IN sDifDX TEXT, IN iEntryId VARCHAR(20), IN iId VARCHAR(20))
 BEGIN
@@ -410,6 +410,8 @@ BEGIN
   ELSE
     UPDATE entry_xtended SET x_folio = sExtras, amount = REPLACE(damnt, ',', ''), obs = sDifDX, usr_id = iUI WHERE id = iId;
   END IF;
+  UPDATE entries SET entry_xtended_total = (SELECT IFNULL(SUM(amount), 0) FROM entry_xtended WHERE entry_id = v_entry AND deleted_at IS NULL)
+  WHERE entry_id = v_entry;
 END //
 
 -- Economicos of the service, shown as a table on the capture page.
