@@ -28,7 +28,7 @@ BEGIN
   SELECT e.entry_id AS Id, e.entry_expediente AS Expediente,
          IF(YEAR(e.entry_assign) > 1900, DATE_FORMAT(e.entry_assign, '%H:%i'), '') AS Asi,
          IFNULL(t.ta_dx, '') AS Arb,
-         IFNULL(DATE_FORMAT(e.entry_fecha + INTERVAL REGEXP_SUBSTR(t.ta_dx, '^[0-9]+') MINUTE, '%H:%i'), '') AS Res,
+         IFNULL(DATE_FORMAT(e.entry_fecha + INTERVAL NULLIF(REGEXP_SUBSTR(t.ta_dx, '^[0-9]+'), '') MINUTE, '%H:%i'), '') AS Res,
          IF(YEAR(e.entry_t_reglam) > 1900, TIME_FORMAT(TIMEDIFF(e.entry_t_reglam, NOW()), '%H:%i:%s'), '') AS TR,
          e.entry_user_id AS ui,
          IFNULL(o.emp_showname, 'S / O') AS Operador, IFNULL(p.veh_economy, '') AS Grua,

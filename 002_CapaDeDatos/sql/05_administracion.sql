@@ -24,7 +24,7 @@ CREATE TABLE IF NOT EXISTS attendance (
   PRIMARY KEY (emp_id, att_date)
 );
 
--- Facturacion: the receiver's fiscal data per client, the issuer's in sis_config (one row).
+-- Facturacion: the receiver's fiscal data per client; the issuer's (the company) in sis_emisor (one row).
 ALTER TABLE clients
   ADD COLUMN IF NOT EXISTS cnt_rfc VARCHAR(13) NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS cnt_razonsocial VARCHAR(254) NOT NULL DEFAULT '',
@@ -34,11 +34,12 @@ ALTER TABLE clients
   ADD COLUMN IF NOT EXISTS cnt_regimenfiscal VARCHAR(3) NOT NULL DEFAULT '',
   ADD COLUMN IF NOT EXISTS cnt_CtaOrdenante VARCHAR(50) NOT NULL DEFAULT '';
 
-ALTER TABLE sis_config
-  ADD COLUMN IF NOT EXISTS sis_rfc VARCHAR(13) NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS sis_razonsocial VARCHAR(254) NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS sis_regimenfiscal VARCHAR(3) NOT NULL DEFAULT '',
-  ADD COLUMN IF NOT EXISTS sis_cp VARCHAR(5) NOT NULL DEFAULT '';
+CREATE TABLE IF NOT EXISTS sis_emisor (
+  em_rfc VARCHAR(13) NOT NULL,
+  em_nombre VARCHAR(254) NOT NULL,
+  em_regimen VARCHAR(3) NOT NULL,
+  em_cp VARCHAR(5) NOT NULL
+);
 
 -- Invoices (fac_st 1) and payment complements (fac_st 2). 'prf' = reserved before stamping; the CFDI Folio is fac_id.
 CREATE TABLE IF NOT EXISTS facturas (
@@ -128,14 +129,14 @@ END //
 -- Always one row: the issuer and receiver as the page parses them (attribute text without "<" and "/>").
 CREATE OR REPLACE PROCEDURE GetDataClientFact(IN iClient VARCHAR(20))
 BEGIN
-  SELECT CONCAT('cfdi:Emisor Rfc="', IFNULL(s.sis_rfc, ''), '" Nombre="', IFNULL(s.sis_razonsocial, ''), '" RegimenFiscal="', IFNULL(s.sis_regimenfiscal, ''), '"') AS emisor,
-         IFNULL(s.sis_cp, '') AS domemisor,
+  SELECT CONCAT('cfdi:Emisor Rfc="', IFNULL(s.em_rfc, ''), '" Nombre="', IFNULL(s.em_nombre, ''), '" RegimenFiscal="', IFNULL(s.em_regimen, ''), '"') AS emisor,
+         IFNULL(s.em_cp, '') AS domemisor,
          CONCAT('cfdi:Receptor Rfc="', IFNULL(c.cnt_rfc, ''), '" Nombre="', IFNULL(c.cnt_razonsocial, ''), '" DomicilioFiscalReceptor="', IFNULL(c.cnt_cp, ''), '"') AS receptor,
          IFNULL(c.cnt_CtaOrdenante, '') AS CtaOrdenante, IFNULL(c.cnt_MetodoPago, '') AS cnt_MetodoPago,
          IFNULL(c.cnt_usocfdi, '') AS cnt_usocfdi, IFNULL(c.cnt_regimenfiscal, '') AS cnt_regimenfiscal
   FROM (SELECT 1 AS x) one
   LEFT JOIN clients c ON c.cnt_id = iClient
-  LEFT JOIN (SELECT * FROM sis_config LIMIT 1) s ON 1 = 1;
+  LEFT JOIN (SELECT * FROM sis_emisor LIMIT 1) s ON 1 = 1;
 END //
 
 -- AllExp: the expedientes of the file, "|"-separated, with "-" also turned into "|". A service matches when its
