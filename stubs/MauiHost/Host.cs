@@ -83,7 +83,7 @@ public partial class Host
     public IMauiContext Context;
     public bool Quitting;
     public readonly List<object> Dialogs = new();                 // open Alert/ActionSheet/PromptArguments
-    public readonly Queue<string> Answers = new(), Files = new(), Scripts = new();
+    public readonly Queue<string> Files = new(), Scripts = new();
     readonly System.Text.StringBuilder output = new();
     VisualElement focused;
 
@@ -235,16 +235,14 @@ public partial class Host
             PromptArguments a => $"PROMPT {a.Title}: {a.Message} ({a.InitialValue})",
             _ => "DIALOG " + args,
         });
-        if (args is AlertArguments { Accept: null } plain) { ui.Dispatch(() => plain.SetResult(false)); return; }   // acknowledged
         Dialogs.Add(args);
-        if (Answers.Count > 0) Answer(Answers.Dequeue());
     }
 
-    // answer TEXT / cancel (null): an alert's Accept label, "ok" or "yes" is yes; an action sheet's button; a prompt's text.
+    // answer TEXT / cancel (null): an alert's Accept label, "ok" or "yes" is yes (a plain alert takes any answer);
+    // an action sheet's button; a prompt's text.
     public void Answer(string text)
     {
-        if (Dialogs.Count == 0) { Answers.Enqueue(text); return; }
-        var d = Dialogs[0];
+        var d = Dialogs.Count > 0 ? Dialogs[0] : throw new InvalidOperationException("no dialog is open");
         Dialogs.RemoveAt(0);
         ui.Dispatch(() =>
         {
