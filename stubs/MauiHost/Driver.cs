@@ -8,7 +8,7 @@ namespace MauiHost;
 
 public partial class Host
 {
-    public const string Commands = "show | set NAME TEXT | click NAME | toggle NAME [on|off] | pick NAME INDEX|TEXT | tap NAME [INDEX|TEXT] | "
+    public const string Commands = "(NAME: a control's x:Name/field name, or \"its text\")  show | set NAME TEXT | click NAME | toggle NAME [on|off] | pick NAME INDEX|TEXT | tap NAME [INDEX|TEXT] | "
         + "select NAME INDEX|TEXT | focus NAME | unfocus NAME | complete NAME | pointer NAME entered|exited|pressed|released | "
         + "windows | window N | close | answer TEXT | cancel | file PATH | js RESULT | wait MS | quit";
     public Page CurrentPage;                           // the page the commands drive
@@ -25,8 +25,8 @@ public partial class Host
         if (line.TrimStart().StartsWith('#')) return "";
         var cmd = line.Trim().Split(' ', 2);
         var arg = cmd.Length > 1 ? cmd[1] : "";
-        var words = arg.Split(' ', 2);
-        string name = words[0], rest = words.Length > 1 ? words[1] : "";
+        var words = arg.StartsWith('"') ? arg[1..].Split('"', 2) : arg.Split(' ', 2);       // NAME, or "TEXT SHOWN"
+        string name = words[0], rest = words.Length > 1 ? words[1].Trim() : "";
         OnUi(() =>
         {
             switch (cmd[0])
@@ -166,6 +166,7 @@ public partial class Host
 
     void Click(Element e)
     {
+        if (e is MenuItem m) { ((IMenuItemController)m).Activate(); return; }
         if (e is Switch or CheckBox) { Toggle(e, ""); return; }
         if (e is not IButtonController b) { Tap(e, ""); return; }
         if (focused != e)
