@@ -52,18 +52,20 @@ public partial class Host
                 default: Print("commands: " + Commands); break;
             }
         });
-        Follow();
-        if (CurrentPage == null) Print("(no window)");
-        else
-        {
-            var lines = Names(CurrentPage).ToDictionary(n => n.Key, n => $"  {n.Key}: {n.Value.GetType().Name}{Value(n.Value)}{Flags(n.Value)}{Listing(n.Value)}");
-            var all = cmd[0] == "show" || CurrentPage != shownPage;
-            if (all) Print($"== [{views.IndexOf(CurrentPage)}] {Header(CurrentPage)}");
-            foreach (var l in lines) if (all || shownLines.GetValueOrDefault(l.Key) != l.Value) Print(l.Value);
-            (shownPage, shownLines) = (CurrentPage, lines);
-        }
-        if (cmd[0] == "windows") views.ForEach(p => Print($"  [{views.IndexOf(p)}]{(p == CurrentPage ? "*" : "")} {Header(p)}"));
+        OnUi(() => Report(cmd[0]), true, TimeSpan.Zero);     // as UI work: lists build their item views
         return output.ToString();
+    }
+
+    void Report(string cmd)
+    {
+        Follow();
+        if (CurrentPage == null) { Print("(no window)"); return; }
+        var lines = Names(CurrentPage).ToDictionary(n => n.Key, n => $"  {n.Key}: {n.Value.GetType().Name}{Value(n.Value)}{Flags(n.Value)}{Listing(n.Value)}");
+        var all = cmd == "show" || CurrentPage != shownPage;
+        if (all) Print($"== [{views.IndexOf(CurrentPage)}] {Header(CurrentPage)}");
+        foreach (var l in lines) if (all || shownLines.GetValueOrDefault(l.Key) != l.Value) Print(l.Value);
+        (shownPage, shownLines) = (CurrentPage, lines);
+        if (cmd == "windows") views.ForEach(p => Print($"  [{views.IndexOf(p)}]{(p == CurrentPage ? "*" : "")} {Header(p)}"));
     }
 
     // Every window's page and modal pages; a new one becomes the page driven.
@@ -130,7 +132,7 @@ public partial class Host
     }
 
     // A ListView's rows are its cells; a CollectionView's are views built here from its ItemTemplate.
-    string Listing(Element e) => e is ListView or ItemsView ? string.Concat(Rows(e).Select((r, i) => $"\n    [{i}]{(Selected(e, Items(e)[i]) ? "*" : "")} {r}")) : "";
+    string Listing(Element e) => e is ListView or ItemsView && !Flags(e).Contains("[hidden]") ? string.Concat(Rows(e).Select((r, i) => $"\n    [{i}]{(Selected(e, Items(e)[i]) ? "*" : "")} {r}")) : "";
     static List<object> Items(Element e) => ((e as ListView)?.ItemsSource ?? (e as ItemsView)?.ItemsSource)?.Cast<object>().ToList() ?? [];
     static List<Cell> Cells(ListView lv) => ((ITemplatedItemsView<Cell>)lv).TemplatedItems.Cast<Cell>().ToList();
     List<string> Rows(Element e) => e is ListView lv ? Cells(lv).Select(c => Text(c is ViewCell v ? v.View : c)).ToList() : ItemViews((ItemsView)e).Select(Text).ToList();
