@@ -157,7 +157,9 @@ public partial class Host
         return views;
     }
 
-    static int Index(List<string> texts, string arg) => int.TryParse(arg, out var i) ? i : texts.IndexOf(arg) is >= 0 and var j ? j : throw new ArgumentException("no item " + arg);
+    // A row by number, by its text, or by the first text that contains it.
+    static int Index(List<string> texts, string arg) => int.TryParse(arg, out var i) ? i : texts.IndexOf(arg) is >= 0 and var j ? j
+        : texts.FindIndex(t => t.Contains(arg, StringComparison.OrdinalIgnoreCase)) is >= 0 and var k ? k : throw new ArgumentException("no item " + arg);
 
     // The user's actions. A control that takes focus on Windows gets it first (the one left gets Unfocused).
     void Set(Element e, string text)

@@ -51,21 +51,14 @@ sealed class AppHandler() : ElementHandler<IApplication, object>(new PropertyMap
 // XAML FontSize="Micro|Small|Medium|Large|..." asks the platform for sizes (WinUI's).
 sealed class NamedSizes : IFontNamedSizeService
 {
-    public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
-    {
-        NamedSize.Micro => 15.667, NamedSize.Small or NamedSize.Caption => 12, NamedSize.Medium => 22.667,
-        NamedSize.Large => 32, NamedSize.Header => 46, NamedSize.Title => 24, NamedSize.Subtitle => 20, _ => 14,
-    };
+    public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch { NamedSize.Micro => 15.667,
+        NamedSize.Small or NamedSize.Caption => 12, NamedSize.Medium => 22.667, NamedSize.Large => 32, NamedSize.Header => 46, NamedSize.Title => 24, NamedSize.Subtitle => 20, _ => 14 };
 }
 
 // Put in place of each window's (internal) alert manager: DisplayAlert/ActionSheet/PromptAsync end here.
 public class AlertProxy : DispatchProxy
 {
-    protected override object Invoke(MethodInfo m, object[] a)
-    {
-        if (a?.Length == 2 && a[0] is Page && a[1] is not bool) Host.Current.OnDialog(a[1]);
-        return null;
-    }
+    protected override object Invoke(MethodInfo m, object[] a) { if (a?.Length == 2 && a[0] is Page && a[1] is not bool) Host.Current.OnDialog(a[1]); return null; }
 }
 
 public partial class Host
@@ -205,7 +198,7 @@ public partial class Host
     {
         if (v == focused) return;
         var old = focused;
-        focused = v;
+        focused = v;                                   // raises Unfocused on the one left, then Focused
         if (old != null) ((IView)old).IsFocused = false;
         if (v != null) ((IView)v).IsFocused = true;
     }
