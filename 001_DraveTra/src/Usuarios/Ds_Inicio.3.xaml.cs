@@ -209,7 +209,8 @@ public partial class Ds_Inicio : ContentPage
             HorizontalOptions = LayoutOptions.Start,
             IsVisible = false,
             BackgroundColor = Microsoft.Maui.Graphics.Color.FromArgb("#383838"),
-            ZIndex = 100
+            ZIndex = 100,
+            ItemTemplate = CreateMenuItemTemplate()
         };
         Grid.SetRow(MiCollectionView, 1);
         Grid.SetColumn(MiCollectionView, 0);
