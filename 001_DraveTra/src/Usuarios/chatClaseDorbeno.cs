@@ -47,6 +47,7 @@ namespace DraveTra.Usuarios
                         //remoto
                         urlserver = "203.0.113.9";
                     }
+                    urlserver = Environment.GetEnvironmentVariable("DRAVETRA_CHAT_SERVER") ?? urlserver;
 
                     await _cliente.ConnectAsync(new Uri("ws://" + urlserver + ":41459"), CancellationToken.None);
                     xRespuesta = "CLIENTE CONECTADO";
