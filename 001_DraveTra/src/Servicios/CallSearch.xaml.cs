@@ -226,7 +226,7 @@ public partial class CallSearch : ContentView
     {
         try
         {
-            FtpWebRequest request = (FtpWebRequest)WebRequest.Create(lineP);
+            FtpWebRequest request = (FtpWebRequest)WebRequest.Create(lineP.Replace("203.0.113.9", Environment.GetEnvironmentVariable("DRAVETRA_FTP_SERVER") ?? "203.0.113.9"));
             request.UseBinary = true;
             request.Method = "NLST";
             request.Credentials = new NetworkCredential("<FTP_USER>", "<FTP_PASSWORD>");
@@ -285,7 +285,7 @@ public partial class CallSearch : ContentView
     {
         try
         {
-            FtpWebRequest request = (FtpWebRequest)WebRequest.Create(lineP);
+            FtpWebRequest request = (FtpWebRequest)WebRequest.Create(lineP.Replace("203.0.113.9", Environment.GetEnvironmentVariable("DRAVETRA_FTP_SERVER") ?? "203.0.113.9"));
             request.UseBinary = true;
             request.Method = WebRequestMethods.Ftp.DownloadFile;
             request.Credentials = new NetworkCredential("<FTP_USER>", "<FTP_PASSWORD>");
@@ -297,7 +297,7 @@ public partial class CallSearch : ContentView
             {
                 responseStream.CopyTo(ms);
                 ms.Position = 0;
-                using (FileStream file = new FileStream(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads")+"\\"+lineP.Split('/')[lineP.Split('/').Length-1], FileMode.Create, FileAccess.ReadWrite))
+                using (FileStream file = new FileStream(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads")+"/"+lineP.Split('/')[lineP.Split('/').Length-1], FileMode.Create, FileAccess.ReadWrite))
                 {
                     file.Write(ms.ToArray(), 0, ms.ToArray().Length);
                     // Shown only after the write succeeds; it is not awaited.

@@ -259,7 +259,7 @@ public partial class HojaCalidad : ContentView
                 {
                  
                 }
-                if (items["CON DOCUMENTO"].ToLower() == "true")
+                if (items["CON DOCUMENTO"].ToLower() == "1")
                 {
                     DataTable dt = o.ProcesarSolicitudes();
                     if (dt.Rows.Count > 0)
@@ -268,7 +268,7 @@ public partial class HojaCalidad : ContentView
                         {
                             byte[] documento = (byte[])((DataRow)item)["doc_documento"];
                             string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads");
-                            using (var stream = new FileStream($"{path}\\{items["CLIENTE"].ToString()}_{items["EXPEDIENTE"].ToString().Replace("\n", "").Replace("\t", "").Replace("\r", "")}.PDF", FileMode.Create, FileAccess.ReadWrite))
+                            using (var stream = new FileStream($"{path}/{items["CLIENTE"].ToString()}_{items["EXPEDIENTE"].ToString().Replace("\n", "").Replace("\t", "").Replace("\r", "")}.PDF", FileMode.Create, FileAccess.ReadWrite))
                             {
                                 stream.Write(documento, 0, documento.Length);
                             }
