@@ -664,7 +664,7 @@ public partial class PermisosFaltas : ContentView
                     { "iEmpId", ((Label)((Grid)labelEMPSelected.Parent).Children[0]).Text },
                     { "iUi", DataAplication.GetInstance().dt.Rows[0]["usr_id"].ToString() }
                 },
-            commandText = "employee_get"
+            commandText = "employee_delete_attendance_time"
         };
         cnnCommand.ProcesarSolicitudes();
         employee_get_attendance_time();
