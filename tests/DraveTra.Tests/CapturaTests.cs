@@ -1,6 +1,7 @@
 // The service capture window (ServociosDorbeno), opened from the client panel after the login, against MariaDB.
 using DraveTra.Servicios;
 using DraveTra.Usuarios;
+using Microsoft.Maui.Controls.Internals;
 using Xunit;
 
 namespace DraveTra.Tests;
@@ -63,8 +64,20 @@ public class CapturaTests
     static ServociosDorbeno Abrir(Programa p, string usuario, string cliente)
     {
         p.Ingresar(usuario, "clave1");
-        for (int i = 0; i < 20 && p.Pagina is not ServociosDorbeno; i++) p.Run("wait 250", "tap " + cliente);
+        for (int i = 0; i < 20 && p.Pagina is not ServociosDorbeno; i++) Run(p, "wait 250", "tap " + cliente);
         return Assert.IsType<ServociosDorbeno>(p.Pagina);
+    }
+
+    /// <summary>Runs the commands; each plain message (one button) that opens is read and closed with its button.</summary>
+    static string Run(Programa p, params string[] comandos)
+    {
+        string salida = "";
+        foreach (var c in comandos)
+        {
+            salida += p.Run(c);
+            while (p.Host.Dialogs.FirstOrDefault() is AlertArguments { Accept: null }) salida += p.Run("answer ok");
+        }
+        return salida;
     }
 
     static T C<T>(ServociosDorbeno s, string nombre) where T : Element => s.FindByName<T>(nombre);
@@ -126,19 +139,19 @@ public class CapturaTests
         string exp = "E" + BaseDatos.Unico("");
 
         // Each validation, in the order the save makes them.
-        p.Run("set sExpediente " + exp + "/A");
-        string salida = p.Run("click savebtn", "answer SI");
+        Run(p, "set sExpediente " + exp + "/A");
+        string salida = Run(p, "click savebtn", "answer SI");
         Assert.Contains("QUIEN AUTORIZA ES REQUERIDO", salida);
-        p.Run("set Pentry_autoriza AUT" + U, "tap autorizacoll 0");
-        Assert.Contains("TIEMPO DE ARRIBO ES REQUERIDO", p.Run("click savebtn", "answer SI"));
-        p.Run($"pick Pentry_tiempo_arribo_id {U} MIN");
-        Assert.Contains("LA FALLA ES REQUERIDA", p.Run("click savebtn", "answer SI"));
-        p.Run("set Pentry_falla FALLA" + U, "tap Pentry_FallaColl 0");
-        Assert.Contains("EL MUNICIPIO DE ORIGEN ES REQUERIDO.", p.Run("click savebtn", "answer SI"));
-        p.Run("pick Pentry_municipio_dx CIUDAD" + U, "set Pentry_op_has_cash 250",
+        Run(p, "set Pentry_autoriza AUT" + U, "tap autorizacoll 0");
+        Assert.Contains("TIEMPO DE ARRIBO ES REQUERIDO", Run(p, "click savebtn", "answer SI"));
+        Run(p, $"pick Pentry_tiempo_arribo_id {U} MIN");
+        Assert.Contains("LA FALLA ES REQUERIDA", Run(p, "click savebtn", "answer SI"));
+        Run(p, "set Pentry_falla FALLA" + U, "tap Pentry_FallaColl 0");
+        Assert.Contains("EL MUNICIPIO DE ORIGEN ES REQUERIDO.", Run(p, "click savebtn", "answer SI"));
+        Run(p, "pick Pentry_municipio_dx CIUDAD" + U, "set Pentry_op_has_cash 250",
             "pick sSubClient SUB" + U, "pick PformaDePago TARJETA", "pick Pentry_bank BANORTE");
 
-        salida = p.Run("click savebtn", "answer SI");
+        salida = Run(p, "click savebtn", "answer SI");
         Assert.Contains("EXPEDIENTE CREADO CON EXITO", salida);
         var fila = BaseDatos.Consulta("SELECT * FROM entries WHERE entry_expediente = @p0", exp + "-A").Rows[0];
         Assert.Equal("500", fila["entry_folio"]);
@@ -154,7 +167,7 @@ public class CapturaTests
         Assert.Equal("FALLA" + U, C<Entry>(s, "Pentry_falla").Text);
 
         // Saved again: updated.
-        Assert.Contains("EXPEDIENTE ACTUALIZADO CON EXITO", p.Run("click savebtn"));
+        Assert.Contains("EXPEDIENTE ACTUALIZADO CON EXITO", Run(p, "click savebtn"));
     }
 
     [Fact]
@@ -168,8 +181,8 @@ public class CapturaTests
         using var p = new Programa();
         var s = Abrir(p, usuario, cliente);
 
-        Assert.Contains($"EL EXPEDIENTE {exp} YA EXISTE, DESEAS ACTUALIZARLO?", p.Run("set sExpediente " + exp, "complete sExpediente"));
-        p.Run("answer SI");
+        Assert.Contains($"EL EXPEDIENTE {exp} YA EXISTE, DESEAS ACTUALIZARLO?", Run(p, "set sExpediente " + exp, "complete sExpediente"));
+        Run(p, "answer SI");
         Assert.Equal("77", C<Entry>(s, "Pentry_folio").Text);
         Assert.Equal("AUT" + U + " PEREZ", C<Entry>(s, "Pentry_autoriza").Text);
         Assert.Equal(U + " MIN", ((TAs)C<Picker>(s, "Pentry_tiempo_arribo_id").SelectedItem).ta_dx);
@@ -190,7 +203,7 @@ public class CapturaTests
         // Held for this user until the window closes.
         var uid = BaseDatos.Valor("SELECT usr_id FROM sis_users WHERE usr_name = @p0", usuario);
         Assert.Equal(uid, BaseDatos.Valor("SELECT entry_usr_editando FROM entries WHERE entry_id = @p0", id));
-        p.Run("close");
+        Run(p, "close");
         Assert.Equal(0, BaseDatos.Valor("SELECT entry_exp_enEdicion FROM entries WHERE entry_id = @p0", id));
     }
 
@@ -203,12 +216,12 @@ public class CapturaTests
         int id = Servicio(cliente, exp, "entry_exp_enEdicion = 1, entry_usr_editando = (SELECT usr_id FROM sis_users WHERE usr_name = '" + otro + "')");
         using var p = new Programa();
         var s = Abrir(p, Usuario(), cliente);
-        p.Run("set sExpediente " + exp, "complete sExpediente");
-        Assert.Contains("EL EXPEDIENTE ESTA SIENDO EDITADO POR " + otro, p.Run("answer SI"));
+        Run(p, "set sExpediente " + exp, "complete sExpediente");
+        Assert.Contains("EL EXPEDIENTE ESTA SIENDO EDITADO POR " + otro, Run(p, "answer SI"));
         Assert.False(C<Button>(s, "savebtn").IsEnabled);
         Assert.False(C<Entry>(s, "Pentry_falla").IsEnabled);
         // Closing does not take the other user's lock away.
-        p.Run("close");
+        Run(p, "close");
         Assert.Equal(1, BaseDatos.Valor("SELECT entry_exp_enEdicion FROM entries WHERE entry_id = @p0", id));
     }
 
@@ -218,15 +231,15 @@ public class CapturaTests
         using (var p = new Programa())
         {
             var s = Abrir(p, Usuario(), Cliente(4));
-            p.Run("set sExpediente 04123");
+            Run(p, "set sExpediente 04123");
             Assert.Equal("123", C<Entry>(s, "sExpediente").Text);
         }
         using var q = new Programa();
         var t = Abrir(q, Usuario(), Cliente(16));
-        q.Run("set sExpediente 04250777");
+        Run(q, "set sExpediente 04250777");
         Assert.Equal("250777", C<Entry>(t, "sExpediente").Text);
-        q.Run("set sExpediente 9/8 7");
-        q.Run("unfocus sExpediente", "focus Pentry_autoriza");
+        Run(q, "set sExpediente 9/8 7");
+        Run(q, "unfocus sExpediente", "focus Pentry_autoriza");
         Assert.Equal("9-87", C<Entry>(t, "sExpediente").Text);
     }
 
@@ -241,11 +254,11 @@ public class CapturaTests
         using (var p = new Programa())
         {
         var s = Abrir(p, Usuario(), cliente);
-        p.Run("set sExpediente " + exp, "complete sExpediente", "answer SI");
+        Run(p, "set sExpediente " + exp, "complete sExpediente", "answer SI");
 
         // Regulatory time, then closed: the switches stamp now, the save says FINALIZADO.
-        p.Run("toggle Pentry_t_reglamsw", "toggle Pentry_terminosw");
-        Assert.Contains("EXPEDIENTE FINALIZADO CON EXITO", p.Run("click savebtn"));
+        Run(p, "toggle Pentry_t_reglamsw", "toggle Pentry_terminosw");
+        Assert.Contains("EXPEDIENTE FINALIZADO CON EXITO", Run(p, "click savebtn"));
         var fila = BaseDatos.Consulta("SELECT entry_termino, entry_close, entry_t_reglam FROM entries WHERE entry_id = @p0", id).Rows[0];
         Assert.Equal(DateTime.Today, ((DateTime)fila["entry_termino"]).Date);
         Assert.Equal(DateTime.Today, ((DateTime)fila["entry_close"]).Date);
@@ -254,28 +267,28 @@ public class CapturaTests
         Assert.Equal("ASIS. VIAL TERMINADO", C<Label>(s, "infoserv").Text);
         Assert.False(C<Entry>(s, "Pentry_falla").IsEnabled);
         // Only the listed users reactivate.
-        Assert.Contains("CONTACTA UN ADMINISTRADOR PARA REACTIVAR EL SERVICIO", p.Run("click savebtn"));
-        p.Run("close");
+        Assert.Contains("CONTACTA UN ADMINISTRADOR PARA REACTIVAR EL SERVICIO", Run(p, "click savebtn"));
+        Run(p, "close");
         }
 
         using var q = new Programa();
         var t = Abrir(q, "REACTIVA216", cliente);
-        q.Run("set sExpediente " + exp, "complete sExpediente", "answer SI");
-        Assert.Contains("EL TEXTO INGRESADO NO ES CORRECTO", q.Run("click savebtn", "answer REACTIVO"));
-        Assert.Contains("EXPEDIENTE REABIERTO", q.Run("answer REACTIVAR"));
+        Run(q, "set sExpediente " + exp, "complete sExpediente", "answer SI");
+        Assert.Contains("EL TEXTO INGRESADO NO ES CORRECTO", Run(q, "click savebtn", "answer REACTIVO"));
+        Assert.Contains("EXPEDIENTE REABIERTO", Run(q, "answer REACTIVAR"));
         Assert.Equal("ACTUALIZAR", C<Button>(t, "savebtn").Text);
         Assert.True(C<Entry>(t, "Pentry_falla").IsEnabled);
         Assert.Equal(1900, Convert.ToDateTime(BaseDatos.Valor("SELECT entry_close FROM entries WHERE entry_id = @p0", id)).Year);
 
         // New service keeping the data: same data, expediente + "-1", provisional folio; saved as a new one.
-        q.Run("click nuevobtn", "answer SI");
+        Run(q, "click nuevobtn", "answer SI");
         Assert.Equal(exp + "-1", C<Entry>(t, "sExpediente").Text);
         Assert.Equal("T - 77", C<Entry>(t, "Pentry_folio").Text);
         Assert.Equal("FALLA" + U, C<Entry>(t, "Pentry_falla").Text);
-        Assert.Contains("EXPEDIENTE CREADO CON EXITO", q.Run("click savebtn", "answer SI"));
+        Assert.Contains("EXPEDIENTE CREADO CON EXITO", Run(q, "click savebtn", "answer SI"));
         Assert.Equal("500", BaseDatos.Valor("SELECT entry_folio FROM entries WHERE entry_expediente = @p0", exp + "-1"));
         // New service clearing the data.
-        q.Run("click nuevobtn", "answer NO");
+        Run(q, "click nuevobtn", "answer NO");
         Assert.Equal("", C<Entry>(t, "sExpediente").Text);
         Assert.Equal("", C<Entry>(t, "Pentry_autoriza").Text);
         Assert.Equal("GUARDAR", C<Button>(t, "savebtn").Text);
@@ -290,11 +303,11 @@ public class CapturaTests
         int id = Servicio(cliente, exp);
         using var p = new Programa();
         var s = Abrir(p, Usuario(), cliente);
-        p.Run("set sExpediente " + exp, "complete sExpediente", "answer SI");
-        p.Run("toggle Pentry_has_tiempo_muertosw");
+        Run(p, "set sExpediente " + exp, "complete sExpediente", "answer SI");
+        Run(p, "toggle Pentry_has_tiempo_muertosw");
         Assert.True(C<HorizontalStackLayout>(s, "muertocanceladohl").IsVisible);
-        p.Run("toggle Pentry_canceled");
-        Assert.Contains("EXPEDIENTE FINALIZADO CON EXITO", p.Run("click savebtn"));
+        Run(p, "toggle Pentry_canceled");
+        Assert.Contains("EXPEDIENTE FINALIZADO CON EXITO", Run(p, "click savebtn"));
         Assert.Equal(1, BaseDatos.Valor("SELECT entry_canceled FROM entries WHERE entry_id = @p0", id));
         Assert.Equal("CANCELADO", C<Label>(s, "infoserv").Text);
         Assert.Equal("REACTIVAR", C<Button>(s, "savebtn").Text);
@@ -307,7 +320,7 @@ public class CapturaTests
         string exp = "Q" + BaseDatos.Unico("");
         using var p = new Programa();
         var s = Abrir(p, Usuario(), cliente);
-        p.Run("toggle cotizado", "set sExpediente " + exp, "set Pentry_observaciones COSTO 1800 MAS IVA", "click savebtn");
+        Run(p, "toggle cotizado", "set sExpediente " + exp, "set Pentry_observaciones COSTO 1800 MAS IVA", "click savebtn");
         Assert.Equal("COSTO 1800 MAS IVA", BaseDatos.Valor("SELECT costo FROM exp_cotizado WHERE exp = @p0", exp));
         Assert.Null(BaseDatos.Valor("SELECT entry_id FROM entries WHERE entry_expediente = @p0", exp));
     }
@@ -318,17 +331,17 @@ public class CapturaTests
         string cliente = Cliente();
         using var p = new Programa();
         var s = Abrir(p, Usuario(), cliente);
-        p.Run("pick Pentry_brand_id MARCA" + U, "set Pentry_vehiculo AUTO" + U, "tap Pentry_vehiculoColl 0");
+        Run(p, "pick Pentry_brand_id MARCA" + U, "set Pentry_vehiculo AUTO" + U, "tap Pentry_vehiculoColl 0");
         Assert.Equal("AUTO" + U, C<Entry>(s, "Pentry_vehiculo").Text);
         Assert.False(C<ListView>(s, "Pentry_vehiculoColl").IsVisible);
         // Operator: its crane comes with it.
-        p.Run("set Pentry_operador_id OPER" + U, "tap OperadorColl 0");
+        Run(p, "set Pentry_operador_id OPER" + U, "tap OperadorColl 0");
         Assert.Equal("OPER" + U, C<Entry>(s, "Pentry_operador_id").Text);
         Assert.Equal("G" + U, C<Entry>(s, "Pentry_veh_id").Text);
         // Colony, then its streets; origin and destination.
         foreach (var (col, calle) in new[] { ("Pentry_colonia", "Pentry_calle"), ("Pentry_d_colonia", "Pentry_d_calle") })
         {
-            p.Run($"pick {col.Replace("colonia", "municipio")}_dx CIUDAD{U}", $"set {col}_dx COL{U}", $"tap {col}Coll 0", $"set {calle}_dx CALLE{U}", $"tap {calle}Coll 0");
+            Run(p, $"pick {col.Replace("colonia", "municipio")}_dx CIUDAD{U}", $"set {col}_dx COL{U}", $"tap {col}Coll 0", $"set {calle}_dx CALLE{U}", $"tap {calle}Coll 0");
             Assert.Equal("COL" + U, C<Entry>(s, col + "_dx").Text);
             Assert.Equal("CALLE" + U, C<Entry>(s, calle + "_dx").Text);
         }
@@ -342,18 +355,18 @@ public class CapturaTests
         int id = Servicio(cliente, exp, "entry_contacto = '8110001111'");
         using var p = new Programa();
         var s = Abrir(p, Usuario(), cliente);
-        p.Run("set sExpediente " + exp, "complete sExpediente", "answer SI");
+        Run(p, "set sExpediente " + exp, "complete sExpediente", "answer SI");
 
-        Assert.Contains("ABRE WHATSAPP PARA ENVIARLO", p.Run("click whatsapbtn"));
+        Assert.Contains("ABRE WHATSAPP PARA ENVIARLO", Run(p, "click whatsapbtn"));
         string mensaje = await Clipboard.GetTextAsync();
         Assert.Contains("EXPEDIENTE: " + exp, mensaje);
         Assert.Contains("CONTACTO: 8110001111", mensaje);
 
-        p.Run("click seguimientobtn");
+        Run(p, "click seguimientobtn");
         var editores = ((IVisualTreeElement)p.Pagina).GetVisualTreeDescendants().OfType<Editor>().ToList();
         editores[0].Text = "EL ASEGURADO";
         editores[1].Text = "PIDE TIEMPO DE LLEGADA";
-        Assert.Contains("SEGUIMIENTO CREADO CON EXITO", p.Run("click GUARDAR"));
+        Assert.Contains("SEGUIMIENTO CREADO CON EXITO", Run(p, "click GUARDAR"));
         Assert.Equal("PIDE TIEMPO DE LLEGADA", BaseDatos.Valor("SELECT fu_comments FROM entry_followups WHERE entry_id = @p0", id));
         Assert.Contains("EL ASEGURADO: PIDE TIEMPO DE LLEGADA", await Clipboard.GetTextAsync());
     }
