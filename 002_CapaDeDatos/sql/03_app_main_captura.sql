@@ -337,7 +337,7 @@ BEGIN
          entry_ubicacion, entry_d_municipio_dx, entry_d_colonia_dx, entry_d_calle_dx, entry_d_num, entry_destino,
          entry_titular, CAST(entry_kms AS DOUBLE) AS entry_kms, entry_diferencia, entry_horaespera_id, entry_siniestro, entry_Auxilio_Vial,
          IFNULL(entry_observaciones, '') AS entry_observaciones, entry_brand_id, entry_t_reglam, entry_extra,
-         entry_xtended_total, entry_origen_url, entry_destino_url, entry_DREP, entry_folio_calidad, entry_QuienRecibe,
+         CAST(entry_xtended_total AS DOUBLE) AS entry_xtended_total, entry_origen_url, entry_destino_url, entry_DREP, entry_folio_calidad, entry_QuienRecibe,
          chkReqFact, formaDePago, entry_bank
   FROM entries WHERE entry_cnt_id = iClient AND entry_expediente = sExp;
   UPDATE entries SET entry_exp_enEdicion = 1, entry_usr_editando = iUi, entry_edit_ip = sIP
@@ -384,7 +384,7 @@ END //
 
 CREATE OR REPLACE PROCEDURE FindCostosClient(IN _kms_city VARCHAR(20), IN _kms_client_id VARCHAR(20), IN _kms_pow_type VARCHAR(20), IN _kms_flags VARCHAR(20))
 BEGIN
-  SELECT kms_kilometros, kms_costo, kms_type FROM client_costs
+  SELECT CAST(kms_kilometros AS DOUBLE) AS kms_kilometros, kms_costo, kms_type FROM client_costs
   WHERE kms_city = _kms_city AND kms_client_id = _kms_client_id AND kms_pow_type = _kms_pow_type AND kms_flags = _kms_flags;
 END //
 

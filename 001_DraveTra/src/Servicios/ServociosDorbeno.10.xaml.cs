@@ -574,7 +574,7 @@ public partial class ServociosDorbeno : ContentPage
 
         if (Pentry_id < 0)
         {
-            if (String.IsNullOrEmpty(Pentry_kms.Text) && Pentry_grua_tipo_id.SelectedIndex > 0 && Pentry_municipio_dx.SelectedIndex > 0)
+            if ((String.IsNullOrEmpty(Pentry_kms.Text) || Pentry_kms.Text == "0") && Pentry_grua_tipo_id.SelectedIndex > 0 && Pentry_municipio_dx.SelectedIndex > 0)
             {
 
                 CapaDeNegocio.CapaDeNegocio registrosp = new CapaDeNegocio.CapaDeNegocio();
