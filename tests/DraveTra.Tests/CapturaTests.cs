@@ -370,4 +370,51 @@ public class CapturaTests
         Assert.Equal("PIDE TIEMPO DE LLEGADA", BaseDatos.Valor("SELECT fu_comments FROM entry_followups WHERE entry_id = @p0", id));
         Assert.Contains("EL ASEGURADO: PIDE TIEMPO DE LLEGADA", await Clipboard.GetTextAsync());
     }
+
+    // Issue 7: tariffs, totals, extras.
+
+    [Fact]
+    public void TarifaDelCliente()
+    {
+        string cliente = Cliente();
+        BaseDatos.Consulta("INSERT INTO client_costs (kms_city, kms_client_id, kms_pow_type, kms_flags, kms_type, kms_costo, kms_kilometros) "
+            + "SELECT (SELECT city_id FROM cities WHERE city_dx = @p1), cnt_id, (SELECT pow_id FROM pow_types WHERE pow_type = @p2), 0, 1, 1234, 0 FROM clients WHERE cnt_dx = @p0",
+            cliente, "CIUDAD" + U, "TIPO" + U);
+        using var p = new Programa();
+        var s = Abrir(p, Usuario(), cliente);
+        Run(p, "pick Pentry_grua_tipo_id TIPO" + U, "pick Pentry_municipio_dx CIUDAD" + U);
+        Assert.Equal("1234.00", C<Entry>(s, "Pentry_costo").Text);
+        Assert.True(C<Switch>(s, "tcostoauxilio").IsToggled);
+        Assert.False(C<Switch>(s, "tcostoasistencia").IsToggled);
+        // A new cost is stored for the client, city and tow type.
+        Run(p, "pick Pentry_d_municipio_dx CIUDAD" + U, "set Pentry_costo 1500", "tap tcostosavelbl");
+        Assert.Equal(1500m, BaseDatos.Valor("SELECT kms_costo FROM client_costs WHERE kms_client_id = @p0", Id(cliente)));
+    }
+
+    [Fact]
+    public void ExtrasYTotales()
+    {
+        string cliente = Cliente();
+        string exp = "X" + BaseDatos.Unico("");
+        BaseDatos.Consulta("INSERT INTO difs_catalog (dif_dx) VALUES (@p0)", "MOTIVO" + U);
+        int id = Servicio(cliente, exp, "entry_costo = 1000");
+        decimal tasa = Convert.ToDecimal(BaseDatos.Valor("SELECT IFNULL((SELECT sisiva FROM sis_config LIMIT 1), 0)"));
+        using var p = new Programa();
+        var s = Abrir(p, Usuario(), cliente);
+        Run(p, "set sExpediente " + exp, "complete sExpediente", "answer SI");
+        Assert.Equal("1000.00", C<Entry>(s, "subtotal").Text);
+
+        // Focusing the extras saves the service and opens its extras.
+        Assert.Contains("EXPEDIENTE ACTUALIZADO CON EXITO", Run(p, "focus Pentry_extra"));
+        Assert.IsType<ExtrasDorbeno>(p.Pagina);
+        Run(p, "pick sExtras MOTIVO" + U, "set damnt 350", "click agregarbtn");
+        Assert.Contains(((IVisualTreeElement)p.Pagina).GetVisualTreeDescendants().OfType<Label>(), l => l.Text == "MOTIVO" + U);
+        Run(p, "click CERRAR");
+        Assert.Same(s, p.Pagina);
+        Assert.Equal("350.00", C<Entry>(s, "Pentry_extra").Text);
+        Assert.Equal("1350.00", C<Entry>(s, "subtotal").Text);
+        Assert.Equal((1350m * tasa).ToString("0.00"), C<Entry>(s, "iva").Text);
+        Assert.Equal((1350m + Math.Round(1350m * tasa, 2)).ToString("0.00"), C<Entry>(s, "total").Text);
+        Assert.Equal(350m, BaseDatos.Valor("SELECT entry_extra FROM entries WHERE entry_id = @p0", id));
+    }
 }
