@@ -417,4 +417,24 @@ public class CapturaTests
         Assert.Equal((1350m + Math.Round(1350m * tasa, 2)).ToString("0.00"), C<Entry>(s, "total").Text);
         Assert.Equal(350m, BaseDatos.Valor("SELECT entry_extra FROM entries WHERE entry_id = @p0", id));
     }
+
+    [Fact]
+    public void CorrigeElExpediente()
+    {
+        string cliente = Cliente();
+        string exp = "C" + BaseDatos.Unico("");
+        int id = Servicio(cliente, exp);
+        using var p = new Programa();
+        var s = Abrir(p, Usuario(), cliente);
+        Run(p, "set sExpediente " + exp, "complete sExpediente", "answer SI", "click corregirbtn");
+        var c = Assert.IsType<CorregirExp>(p.Pagina);
+        Assert.Equal(exp, c.FindByName<Entry>("sOldExp").Text);
+        Assert.Equal(cliente, ((Clientes)c.FindByName<Picker>("iOldClient").SelectedItem).Descripcion);
+        Run(p, "toggle iType on", "set sNewExp " + exp + "/N", "click validarbtn");
+        Assert.True(c.FindByName<Button>("corregirbetn").IsEnabled);
+        Assert.Contains("EXPEDIENTE CORREGIDO CON EXITO", Run(p, "click corregirbetn"));
+        Assert.Same(s, p.Pagina);
+        Assert.Equal(exp + "-N", C<Entry>(s, "sExpediente").Text);
+        Assert.Equal(exp + "-N", BaseDatos.Valor("SELECT entry_expediente FROM entries WHERE entry_id = @p0", id));
+    }
 }
