@@ -437,4 +437,38 @@ public class CapturaTests
         Assert.Equal(exp + "-N", C<Entry>(s, "sExpediente").Text);
         Assert.Equal(exp + "-N", BaseDatos.Valor("SELECT entry_expediente FROM entries WHERE entry_id = @p0", id));
     }
+
+    [Fact]
+    public void DiferenciasYEconomicos()
+    {
+        string cliente = Cliente();
+        string exp = "D" + BaseDatos.Unico("");
+        BaseDatos.Consulta("INSERT INTO difs_catalog (dif_dx) VALUES (@p0)", "MOTIVO" + U);
+        int id = Servicio(cliente, exp, "entry_costo = 1000");
+        using (var p = new Programa())
+        {
+            var s = Abrir(p, Usuario(), cliente);
+            Run(p, "set sExpediente " + exp, "complete sExpediente", "answer SI");
+            Assert.Contains("EXPEDIENTE ACTUALIZADO CON EXITO", Run(p, "focus Pentry_diferencia"));
+            Assert.IsType<DiferenciasDorbeno>(p.Pagina);
+            Run(p, "pick sExtras MOTIVO" + U, "set damnt 120", "click savebtn", "click CERRAR");
+            Assert.Same(s, p.Pagina);
+            Assert.Equal("120.00", C<Entry>(s, "Pentry_diferencia").Text);
+            Assert.Equal("1120.00", C<Entry>(s, "subtotal").Text);
+        }
+
+        // Economicos: the clients whose cost is not shown (5, 7) capture them instead.
+        string cinco = Cliente(5);
+        string exp5 = "E" + BaseDatos.Unico("");
+        int id5 = Servicio(cinco, exp5);
+        using var q = new Programa();
+        var t = Abrir(q, Usuario(), cinco);
+        Assert.False(C<HorizontalStackLayout>(t, "costohl").IsVisible);
+        Run(q, "set sExpediente " + exp5, "complete sExpediente", "answer SI");
+        Run(q, "focus Pentry_xtended_total");
+        Assert.IsType<EconomicosDorbeno>(q.Pagina);
+        Run(q, "pick difs MOTIVO" + U, "set sExtras F-77", "set damnt 640", "click AGREGAR", "click CERRAR");
+        Assert.Equal(640m, BaseDatos.Valor("SELECT entry_xtended_total FROM entries WHERE entry_id = @p0", id5));
+        Assert.Equal("640.00", C<Entry>(t, "subtotal").Text);
+    }
 }
