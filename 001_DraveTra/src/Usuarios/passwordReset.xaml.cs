@@ -17,7 +17,7 @@ public partial class passwordReset : ContentPage
         DataAplication data = DataAplication.GetInstance();
         string pwd = "";
         CapaDeNegocio.CapaDeNegocio cn = new CapaDeNegocio.CapaDeNegocio();
-        string key = "YOUR_ENCRYPTION_KEY";
+        string key = "ENCRYPTION_KEY_PLACEHOLDER";
 
         if (Seguridad.Encrypt(oldpsw.Text, key) == data.dt.Rows[0]["usr_pwd"].ToString())
 		{
