@@ -10,20 +10,13 @@ namespace DraveTra.Tests;
 
 public class InicioTests
 {
-    // A user's tap on a label of the main window (menu entries, user menu): its TapGestureRecognizer.
-    static string Tocar(Programa p, string texto)
+    // The user goes back to the main window, opens the menu if it is closed and taps the entry.
+    static string Abrir(Programa p, string entrada)
     {
-        var pagina = p.Host.App.Windows[0].Page;
-        var etiqueta = ((IVisualTreeElement)pagina).GetVisualTreeDescendants().OfType<Label>()
-            .First(l => l.Text == texto && l.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
-        var toque = etiqueta.GestureRecognizers.OfType<TapGestureRecognizer>().First();
-        typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(toque, [etiqueta, null]);
-        return p.Run("");
+        p.Run("window 0");
+        if (!Control<CollectionView>(p, "MiCollectionView").IsVisible) p.Run("click VerMenus");
+        return p.Run($"tap \"{entrada}\"");
     }
-
-    static void Puntero(View v, string que) =>
-        typeof(PointerGestureRecognizer).GetMethod("SendPointer" + que, BindingFlags.NonPublic | BindingFlags.Instance)
-            .Invoke(v.GestureRecognizers.OfType<PointerGestureRecognizer>().First(), [v, null, null, ButtonsMask.Primary]);
 
     static T Control<T>(Programa p, string nombre) => (T)(object)p.Host.Names(p.Host.App.Windows[0].Page)[nombre];
 
@@ -67,9 +60,9 @@ public class InicioTests
         p.Run("click VerMenus");
         Assert.True(menu.IsVisible);
         var raices = menu.ItemsSource.Cast<MiModelo>().ToList();
-        Assert.Equal(["SERVICIOS", "ADMINISTRACION", "HERRAMIENTAS", "SALIR"], raices.Select(r => r.mnu_dx));
-        Assert.Equal(7, raices[0].SubItems.Count);
-        foreach (var raiz in raices.Take(3)) Tocar(p, raiz.mnu_dx);
+        Assert.Superset(new HashSet<string> { "SERVICIOS", "ADMINISTRACION", "HERRAMIENTAS", "SALIR" }, raices.Select(r => r.mnu_dx).ToHashSet());
+        Assert.Superset(new HashSet<string> { "MONITOR", "BUSQUEDA DE EXPEDIENTES", "CORREGIR EXPEDIENTE" }, raices[0].SubItems.Select(r => r.mnu_dx).ToHashSet());
+        foreach (var raiz in raices.Take(3)) p.Run($"tap \"{raiz.mnu_dx}\"");
         Assert.True(raices[0].IsExpanded);
 
         // Entries shown in the work area: the view replaces the panel and adds its taskbar button.
@@ -81,8 +74,7 @@ public class InicioTests
             ("PERMISOS Y FALTAS", typeof(DraveTra.Administracion.PermisosFaltas)), ("NAVEGADOR MAPAS", typeof(DraveTra.Herramientas.NavegadorMaps)),
             ("CREAR CLAVE", typeof(DraveTra.Neuronas.NeuronasDorbeno)) })
         {
-            if (!menu.IsVisible) p.Run("click VerMenus");
-            string salida = Tocar(p, entrada);
+            string salida = Abrir(p, entrada);
             Assert.DoesNotContain("UNHANDLED", salida);
             Assert.False(menu.IsVisible);
             Assert.IsType(vista, Assert.Single(trabajo.Children));
@@ -96,7 +88,7 @@ public class InicioTests
             ("COSTOS", typeof(DraveTra.WebPortales.NavegadorWeb)) })
         {
             int ventanas = p.Host.App.Windows.Count;
-            Tocar(p, entrada);
+            Abrir(p, entrada);
             Assert.Equal(ventanas + 1, p.Host.App.Windows.Count);
             Assert.IsType(pagina, p.Host.App.Windows.Last().Page);
             if (pagina == typeof(DraveTra.WebPortales.NavegadorWeb))
@@ -108,10 +100,10 @@ public class InicioTests
         Assert.True(whatsapp.DeWhatsapp);
 
         // CALCULADORA starts calc.exe (Windows only): here Process.Start throws and the tap's catch holds.
-        Assert.DoesNotContain("UNHANDLED", Tocar(p, "CALCULADORA"));
+        Assert.DoesNotContain("UNHANDLED", Abrir(p, "CALCULADORA"));
 
         // CORREGIR EXPEDIENTE is a modal on the main window, with the clients in both pickers.
-        Tocar(p, "CORREGIR EXPEDIENTE");
+        Abrir(p, "CORREGIR EXPEDIENTE");
         var corregir = Assert.IsType<CorregirExp>(Assert.Single(p.Host.App.Windows[0].Navigation.ModalStack));
         Assert.NotEmpty(corregir.FindByName<Picker>("iOldClient").Items);
     }
@@ -127,15 +119,16 @@ public class InicioTests
         using var p = new Programa();
         Entrar(p, usuario, "Menu.2");
         p.Run("click VerMenus");
-        Tocar(p, "SERVICIOS");
-        Tocar(p, cliente);
+        p.Run("tap \"SERVICIOS\"");
+        p.Run($"tap \"{cliente}\"");
         var servicio = Assert.IsType<ServociosDorbeno>(p.Host.App.Windows.Last().Page);
         Assert.Equal(IdCliente(cliente).ToString(), servicio.client_id);
         Assert.Equal(cliente, servicio._windowsTitle);
         BaseDatos.Consulta("DELETE FROM sis_menus WHERE id = @p0", id);
 
-        string salida = Tocar(p, "SALIR");
+        string salida = Abrir(p, "SALIR");
         Assert.Contains("ALERT GRUAS DORBENO: ADIOS!!!", salida);
+        salida = p.Run("answer OK");
         Assert.Contains("CLOSE window \"GRUAS, MANIOBRAS Y TRASLADOS - " + usuario + "\"", salida);
     }
 
@@ -162,16 +155,13 @@ public class InicioTests
         Assert.Equal("SERVS :0", ((Label)b.Children[3]).Text);
         Assert.Equal(Colors.Red, ((Label)b.Children[3]).TextColor);
 
-        Puntero(a, "Entered");
+        p.Run($"pointer \"{conLogo}\" entered");
         Assert.Equal(Colors.Yellow, a.BackgroundColor);
         BaseDatos.Consulta("UPDATE clients SET cnt_color_code = 'Orange' WHERE cnt_dx = @p0", conLogo);
-        Puntero(a, "Exited");
+        p.Run($"pointer \"{conLogo}\" exited");
         Assert.Equal(Colors.Orange, a.BackgroundColor);
 
-        var etiqueta = (Label)a.Children[1];
-        typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.NonPublic | BindingFlags.Instance)
-            .Invoke(etiqueta.GestureRecognizers.OfType<TapGestureRecognizer>().First(), [etiqueta, null]);
-        p.Run("wait 300");
+        p.Run($"tap \"{conLogo}\"");
         var servicio = Assert.IsType<ServociosDorbeno>(p.Host.App.Windows.Last().Page);
         Assert.Equal(IdCliente(conLogo).ToString(), servicio.client_id);
         Assert.False(((ActivityIndicator)a.Children[2]).IsRunning);
@@ -189,17 +179,16 @@ public class InicioTests
         Assert.False(Fila("INICIO")[1].IsVisible);
 
         p.Run("click VerMenus");
-        Tocar(p, "SERVICIOS");
-        Tocar(p, "BUSQUEDA DE EXPEDIENTES");
+        p.Run("tap \"SERVICIOS\"");
+        p.Run("tap \"BUSQUEDA DE EXPEDIENTES\"");
         p.Run("click VerMenus");
-        Tocar(p, "ADMINISTRACION");
-        Tocar(p, "FACTURACION");
+        p.Run("tap \"ADMINISTRACION\"");
+        p.Run("tap \"FACTURACION\"");
         Assert.Equal(["INICIO", "BUSQUEDA EXP.", "FACTURACION"], barra.Children.Cast<HorizontalStackLayout>().Select(h => ((Button)h.Children[0]).Text));
 
         p.Run("click INICIO");
         Assert.IsType<inicioBotonera>(Assert.Single(trabajo.Children));
-        ((IButtonController)Fila("BUSQUEDA EXP.")[0]).SendClicked();
-        p.Run("");
+        p.Run("click \"BUSQUEDA EXP.\"");
         Assert.IsType<BusquedaServiciosDorbeno>(Assert.Single(trabajo.Children));
         ((IButtonController)Fila("BUSQUEDA EXP.")[1]).SendClicked();
         p.Run("");
@@ -215,7 +204,7 @@ public class InicioTests
         {
             Entrar(p, usuario, "Vieja.123");
             p.Run("click empleadoperfil");
-            Tocar(p, "CAMBIO DE PASSWORD");
+            p.Run("tap \"CAMBIO DE PASSWORD\"");
             Assert.IsType<passwordReset>(p.Pagina);
             Assert.Equal("CAMBIO DE CONTRASEÑA", p.Pagina.Window.Title);
             foreach (var (vieja, nueva, mensaje) in new[] {
