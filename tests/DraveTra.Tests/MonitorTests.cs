@@ -1,0 +1,195 @@
+// Issue 8: the monitor of services in progress (opened by the MONITOR switch at login, with the daily report),
+// its context menu (assign operator, WhatsApp message, follow-up sheet), run through the host against MariaDB.
+using System.Reflection;
+using DraveTra.Servicios;
+using DraveTra.Usuarios;
+using Xunit;
+
+namespace DraveTra.Tests;
+
+public class MonitorTests
+{
+    // A client, an operator on shift with his tow truck, and two open services: one captured by user 227.
+    internal sealed class Datos
+    {
+        public string Usuario = BaseDatos.NuevoUsuario("clave"), Cliente = BaseDatos.Unico("CLIMON"), Operador = BaseDatos.Unico("OPMON"),
+            Grua = BaseDatos.Unico("G"), Exp = BaseDatos.Unico("EXPM"), Exp227 = BaseDatos.Unico("EXPP");
+        public int ClienteId, OperadorId, GruaId, Id, Id227;
+
+        public Datos()
+        {
+            BaseDatos.Consulta("INSERT INTO clients (cnt_dx, cnt_serie, cnt_color_code) VALUES (@p0, 'CM', 'ffAABBCC')", Cliente);
+            ClienteId = Convert.ToInt32(BaseDatos.Valor("SELECT cnt_id FROM clients WHERE cnt_dx = @p0", Cliente));
+            BaseDatos.Consulta("INSERT INTO employees (emp_showname, emp_is_operator, emp_active) VALUES (@p0, 1, 1)", Operador);
+            OperadorId = Convert.ToInt32(BaseDatos.Valor("SELECT MAX(emp_id) FROM employees WHERE emp_showname = @p0", Operador));
+            BaseDatos.Consulta("INSERT INTO attendance (emp_id, att_date, att_start, att_end, att_veh_economy) VALUES (@p0, CURDATE(), TIME(NOW() - INTERVAL 2 HOUR), '23:59:59', @p1)", OperadorId, Grua);
+            BaseDatos.Consulta("INSERT INTO pows (veh_economy, veh_powtype, emp_id) VALUES (@p0, 'PLATAFORMA', @p1)", Grua, OperadorId);
+            GruaId = Convert.ToInt32(BaseDatos.Valor("SELECT MAX(veh_id) FROM pows WHERE veh_economy = @p0", Grua));
+            // A colour by name: the blink rules compare with Colors.White itself, which Color.Parse gives only for names.
+            int ta = Convert.ToInt32(BaseDatos.Valor("SELECT ta_id FROM arrival_times WHERE ta_dx = '60 MIN' AND ta_flag_color = 'White' LIMIT 1")
+                ?? BaseDatos.Valor("INSERT INTO arrival_times (ta_dx, ta_flag_color) VALUES ('60 MIN', 'White') RETURNING ta_id"));
+            Id = Nuevo(Exp, ta, 1);
+            Id227 = Nuevo(Exp227, ta, 227);
+        }
+
+        public int Nuevo(string exp, int ta, int ui)
+        {
+            BaseDatos.Consulta("INSERT INTO entries (entry_cnt_id, entry_expediente, entry_fecha, entry_tiempo_arribo_id, entry_user_id, entry_colonia_dx, entry_municipio_dx, entry_contacto, entry_t_reglam) " +
+                "VALUES (@p0, @p1, NOW() - INTERVAL 10 MINUTE, @p2, @p3, 'CENTRO', 'MONTERREY', 'ANA 5512345678', NOW() + INTERVAL 1 HOUR)", ClienteId, exp, ta, ui);
+            return Convert.ToInt32(BaseDatos.Valor("SELECT entry_id FROM entries WHERE entry_expediente = @p0", exp));
+        }
+    }
+
+    // Login with the MONITOR switch on: the monitor window opens (and the daily report in the main window).
+    internal static Programa AbrirMonitor(Datos d)
+    {
+        var p = new Programa();
+        p.Host.Patience = TimeSpan.FromSeconds(3);   // the daily report refreshes itself every second for ever
+        p.Run($"set ususariotxt {d.Usuario}", "set passwordtxt clave", "set extensiontxt 101", "toggle monitorsw on", "click ingresarbtn", "wait 2500");
+        Assert.IsType<MonitorDorbeno>(p.Pagina);
+        p.Run("show");
+        return p;
+    }
+
+    internal static Label Celda(Programa p, string texto) =>
+        ((IVisualTreeElement)p.Pagina).GetVisualTreeDescendants().OfType<Label>().First(l => l.Text == texto);
+
+    // Two taps in a row (the platform delivers both before the handler's own pause ends).
+    internal static void DobleToque(View v)
+    {
+        var g = v.GestureRecognizers.OfType<TapGestureRecognizer>().First();
+        var enviar = typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.NonPublic | BindingFlags.Instance);
+        enviar.Invoke(g, [v, null]);
+        enviar.Invoke(g, [v, null]);
+    }
+
+    static bool Parpadea(Programa p, string exp, Color color) => Enumerable.Range(0, 8).Any(_ => p.Run("wait 250", "show") != null
+        && ((Grid)Celda(p, exp).Parent).Children.Cast<Label>().All(l => l.BackgroundColor == color));
+
+    // The row under the mouse, then an item of the context menu.
+    static string Menu(Programa p, string fila, string item)
+    {
+        if (fila != null) p.Run($"pointer {fila} entered");
+        ((IMenuItemController)p.Pagina.FindByName<MenuFlyoutItem>(item)).Activate();
+        return p.Run("wait 300");
+    }
+
+    [Fact]
+    public void TableroMuestraServiciosOperadoresYColores()
+    {
+        var d = new Datos();
+        using var p = AbrirMonitor(d);
+        var pagina = (MonitorDorbeno)p.Pagina;
+        Assert.StartsWith("MONITOR GRUAS DORBENO - SEMANA ", pagina.Window.Title);
+
+        var fila = (Grid)Celda(p, d.Exp).Parent;
+        var textos = fila.Children.Cast<Label>().Select(l => l.Text).ToList();
+        Assert.Equal([d.Exp, "", "60 MIN"], textos[0..3]);
+        Assert.Equal(["S / O", "", "CENTRO, MONTERREY", "", d.Cliente, d.ClienteId.ToString()], textos[4..]);
+        var operador = (Grid)Celda(p, d.Operador).Parent;
+        Assert.Equal(DateTime.Now.AddHours(-2).ToString("HH:mm"), ((Label)operador.Children[2]).Text);
+
+        // Less than two hours left: the row blinks violet; captured by user 227: purple.
+        Assert.True(Parpadea(p, d.Exp, Colors.Violet));
+        Assert.True(Parpadea(p, d.Exp227, Colors.Purple));
+
+        // A new service shows after REFRESCAR.
+        string nuevo = BaseDatos.Unico("EXPN");
+        d.Nuevo(nuevo, 0, 1);
+        p.Run("click refrescarbtn", "wait 2500", "show");
+        Assert.Equal(nuevo, Celda(p, nuevo).Text);
+    }
+
+    [Fact]
+    public void DobleToqueEnEncabezadosYOperadoresYFila()
+    {
+        var d = new Datos();
+        using var p = AbrirMonitor(d);
+        var pagina = (MonitorDorbeno)p.Pagina;
+        var encabezado = (Grid)Celda(p, "Cliente").Parent;
+        int col = encabezado.Children.IndexOf(Celda(p, "Cliente"));
+
+        DobleToque(Celda(p, "Cliente"));
+        Assert.Contains("ALERT MONITOR DORBENO: ¿OCULTAR LA COLUMNA Cliente?", p.Run("wait 100"));
+        p.Run("answer SI", "wait 500");
+        Assert.Equal(0, ((Grid)Celda(p, d.Exp).Parent).ColumnDefinitions[col].Width.Value);
+
+        DobleToque(Celda(p, "Destino"));
+        Assert.Contains("PROMPT MONITOR DORBENO: TAMAÑO DE LA COLUMNA Destino", p.Run("wait 100", "answer NO"));
+        p.Run("answer 150", "wait 500");
+        Assert.Equal(150, ((Grid)Celda(p, d.Exp).Parent).ColumnDefinitions[col - 1].Width.Value);
+
+        DobleToque(Celda(p, d.Operador));
+        Assert.Contains("¿OCULTAR LOS OPERADORES?", p.Run("wait 100"));
+        p.Run("answer SI");
+        Assert.False(pagina.FindByName<CollectionView>("operadores1").IsVisible);
+
+        // A row opens its service in the capture window.
+        DobleToque(Celda(p, d.Exp));
+        p.Run("wait 1500");
+        var captura = Assert.IsType<ServociosDorbeno>(p.Pagina);
+        Assert.Equal(d.Exp, captura.FindByName<Entry>("sExpediente").Text);
+        Assert.Equal(d.ClienteId.ToString(), captura.client_id);
+    }
+
+    [Fact]
+    public void AsignarOperadorYGrua()
+    {
+        var d = new Datos();
+        using var p = AbrirMonitor(d);
+        Assert.Contains("SERVICIO NO SELECCIONADO", Menu(p, null, "asignarop"));
+
+        Menu(p, d.Exp, "asignarop");
+        var modal = Assert.IsType<AsignarOpServicio>(p.Pagina);
+        Assert.Equal("ASIGNAR OPERADOR: " + d.Exp, modal.FindByName<Label>("infoasign").Text);
+        p.Run($"pick operador {d.Operador}");
+        Assert.Equal(d.Grua, ((Gruas)modal.FindByName<Picker>("grua").SelectedItem).veh_economy);
+
+        string salida = p.Run("click asignar");
+        Assert.Contains($"ALERT NORVATIA: {d.Operador} HA SIDO ASIGNADO AL EXPEDIENTE: {d.Exp}", salida);
+        var fila = BaseDatos.Consulta("SELECT entry_operador_id, entry_veh_id FROM entries WHERE entry_id = @p0", d.Id).Rows[0];
+        Assert.Equal((d.OperadorId, d.GruaId), (Convert.ToInt32(fila[0]), Convert.ToInt32(fila[1])));
+        Assert.Contains($"OPERADOR: {d.Operador} GRUA: {d.Grua}", Clipboard.GetTextAsync().Result);
+        p.Run("click volver");
+        Assert.IsType<MonitorDorbeno>(p.Pagina);
+    }
+
+    [Fact]
+    public void MensajeDeWhatsappYSeguimiento()
+    {
+        var d = new Datos();
+        using var p = AbrirMonitor(d);
+        string salida = Menu(p, d.Exp, "mensajeop");
+        Assert.Contains($"MENSAJE DE WHATSAPP DEL EXPEDIENTE: {d.Exp} PARA EL OPERADOR: S / O SE AGREG AL PORTAPAPELES", salida);
+        Assert.StartsWith($"EXPEDIENTE: {d.Exp} ({d.Cliente})", Clipboard.GetTextAsync().Result);
+
+        Menu(p, d.Exp, "seguimiento");
+        var hoja = Assert.IsType<SeguimientoService>(p.Pagina);
+        Assert.Equal("SEGUIMIENTO EXPEDIENTE: " + d.Exp, hoja.Window.Title);
+        string html = ((HtmlWebViewSource)hoja.FindByName<WebView>("seguimientoedit").Source).Html;
+        Assert.Contains($"<b>Expediente:</b> {d.Exp}</div><div><b>Operador:</b> ", html);
+        Assert.Contains("<b>Contacto:</b> ANA 5512345678", html);
+    }
+
+    [Fact]
+    public void ReporteDiarioPorOperadorYCliente()
+    {
+        var d = new Datos();
+        BaseDatos.Consulta("UPDATE entries SET entry_operador_id = @p0 WHERE entry_id IN (@p1, @p2)", d.OperadorId, d.Id, d.Id227);
+        using var p = AbrirMonitor(d);
+        p.Run("window 0", "show");
+        var inicio = Assert.IsType<Ds_Inicio>(p.Pagina);
+        var reporte = ((IVisualTreeElement)inicio).GetVisualTreeDescendants().OfType<ServicesReportDorbeno>().Single();
+
+        var operador = (Grid)Celda(p, d.Operador).Parent;
+        Assert.Equal("2", ((Label)operador.Children[2]).Text);
+        var cliente = (Grid)Celda(p, d.Cliente).Parent;
+        Assert.Equal("2", ((Label)cliente.Children[2]).Text);
+        Assert.Equal(Color.FromArgb("#ffAABBCC"), ((Label)cliente.Children[0]).BackgroundColor);
+
+        // Another day, only that client: nothing of today.
+        p.Run("toggle automatico off", $"pick iCnt {d.Cliente}", $"set dtStart {DateTime.Today.AddDays(-3):yyyy-MM-dd}", $"set dtEnd {DateTime.Today.AddDays(-2):yyyy-MM-dd}",
+            "click buscar", "wait 500", "show");
+        Assert.DoesNotContain(((IVisualTreeElement)inicio).GetVisualTreeDescendants().OfType<Label>(), l => l.Text == d.Cliente && l.Parent is Grid);
+    }
+}
