@@ -335,7 +335,7 @@ BEGIN
          entry_veh_id, entry_op_has_cash, entry_contacto, entry_contact_time, entry_termino, entry_tiempomuerto,
          entry_has_tiempo_muerto, entry_canceled, entry_close, entry_municipio_dx, entry_colonia_dx, entry_calle_dx, entry_num,
          entry_ubicacion, entry_d_municipio_dx, entry_d_colonia_dx, entry_d_calle_dx, entry_d_num, entry_destino,
-         entry_titular, entry_kms, entry_diferencia, entry_horaespera_id, entry_siniestro, entry_Auxilio_Vial,
+         entry_titular, CAST(entry_kms AS DOUBLE) AS entry_kms, entry_diferencia, entry_horaespera_id, entry_siniestro, entry_Auxilio_Vial,
          IFNULL(entry_observaciones, '') AS entry_observaciones, entry_brand_id, entry_t_reglam, entry_extra,
          entry_xtended_total, entry_origen_url, entry_destino_url, entry_DREP, entry_folio_calidad, entry_QuienRecibe,
          chkReqFact, formaDePago, entry_bank
@@ -397,7 +397,7 @@ BEGIN
   SELECT 'COSTO GUARDADO' AS mensaje;
 END //
 
--- Economicos / invoice folios of a service (also EconomicosDorbeno). iId -1 = new row.
+-- Economicos / invoice folios of a service (also EconomicosDorbeno). iId -1 = new row; entry_xtended_total keeps the sum.
 CREATE OR REPLACE PROCEDURE entry_save_Xtended(IN iCntId VARCHAR(20), IN sExp VARCHAR(60), IN s2ndKey VARCHAR(60), IN sSerie VARCHAR(10),
   IN sFolio VARCHAR(20), IN sExtras VARCHAR(40), IN damnt VARCHAR(30), IN iUI VARCHAR(20), IN sDifDX TEXT, IN iEntryId VARCHAR(20), IN iId VARCHAR(20))
 BEGIN
@@ -410,6 +410,8 @@ BEGIN
   ELSE
     UPDATE entry_xtended SET x_folio = sExtras, amount = REPLACE(damnt, ',', ''), obs = sDifDX, usr_id = iUI WHERE id = iId;
   END IF;
+  UPDATE entries SET entry_xtended_total = (SELECT IFNULL(SUM(amount), 0) FROM entry_xtended WHERE entry_id = v_entry AND deleted_at IS NULL)
+  WHERE entry_id = v_entry;
 END //
 
 -- Economicos of the service, shown as a table on the capture page.
