@@ -69,9 +69,8 @@ public class MonitorTests
     // The row under the mouse, then an item of the context menu.
     static string Menu(Programa p, string fila, string item)
     {
-        if (fila != null) p.Run($"pointer {fila} entered");
-        ((IMenuItemController)p.Pagina.FindByName<MenuFlyoutItem>(item)).Activate();
-        return p.Run("wait 300");
+        if (fila != null) p.Run($"pointer \"{fila}\" entered");
+        return p.Run($"click {item}", "wait 300");
     }
 
     [Fact]
@@ -87,7 +86,7 @@ public class MonitorTests
         Assert.Equal([d.Exp, "", "60 MIN"], textos[0..3]);
         Assert.Equal(["S / O", "", "CENTRO, MONTERREY", "", d.Cliente, d.ClienteId.ToString()], textos[4..]);
         var operador = (Grid)Celda(p, d.Operador).Parent;
-        Assert.Equal(DateTime.Now.AddHours(-2).ToString("HH:mm"), ((Label)operador.Children[2]).Text);
+        Assert.Equal(BaseDatos.Valor("SELECT TIME_FORMAT(att_start, '%H:%i') FROM attendance WHERE emp_id = @p0", d.OperadorId), ((Label)operador.Children[2]).Text);
 
         // Less than two hours left: the row blinks violet; captured by user 227: purple.
         Assert.True(Parpadea(p, d.Exp, Colors.Violet));
@@ -138,6 +137,7 @@ public class MonitorTests
         var d = new Datos();
         using var p = AbrirMonitor(d);
         Assert.Contains("SERVICIO NO SELECCIONADO", Menu(p, null, "asignarop"));
+        p.Run("answer OK");
 
         Menu(p, d.Exp, "asignarop");
         var modal = Assert.IsType<AsignarOpServicio>(p.Pagina);
@@ -147,6 +147,7 @@ public class MonitorTests
 
         string salida = p.Run("click asignar");
         Assert.Contains($"ALERT NORVATIA: {d.Operador} HA SIDO ASIGNADO AL EXPEDIENTE: {d.Exp}", salida);
+        p.Run("answer ok");
         var fila = BaseDatos.Consulta("SELECT entry_operador_id, entry_veh_id FROM entries WHERE entry_id = @p0", d.Id).Rows[0];
         Assert.Equal((d.OperadorId, d.GruaId), (Convert.ToInt32(fila[0]), Convert.ToInt32(fila[1])));
         Assert.Contains($"OPERADOR: {d.Operador} GRUA: {d.Grua}", Clipboard.GetTextAsync().Result);
@@ -162,6 +163,7 @@ public class MonitorTests
         string salida = Menu(p, d.Exp, "mensajeop");
         Assert.Contains($"MENSAJE DE WHATSAPP DEL EXPEDIENTE: {d.Exp} PARA EL OPERADOR: S / O SE AGREG AL PORTAPAPELES", salida);
         Assert.StartsWith($"EXPEDIENTE: {d.Exp} ({d.Cliente})", Clipboard.GetTextAsync().Result);
+        p.Run("answer ok");
 
         Menu(p, d.Exp, "seguimiento");
         var hoja = Assert.IsType<SeguimientoService>(p.Pagina);
