@@ -1,10 +1,13 @@
 // Local work shared by the stand-ins of the PAC web-service proxies (see the other files here).
 // No PAC is called: the token comes from the credentials, the UUID is computed from the XML,
-// a TimbreFiscalDigital is added where Facturacion reads it, and a plain one-page PDF is made.
-// Sealing (Sello/Certificado/SelloSAT) and a full PDF come with the invoicing issue.
+// a TimbreFiscalDigital is added where Facturacion reads it, and a PDF of the CFDI is made (PDFsharp).
+using System.Globalization;
 using System.Security.Cryptography;
 using System.Text;
 using System.Xml;
+using PdfSharp.Drawing;
+using PdfSharp.Fonts;
+using PdfSharp.Pdf;
 
 namespace ServiciosPAC
 {
@@ -32,6 +35,13 @@ namespace ServiciosPAC
             XmlElement root = doc.DocumentElement;
             if (root.GetElementsByTagName("TimbreFiscalDigital", nsTfd).Count > 0)
                 return xml;
+            // validation: a CFDI 4.0 whose SubTotal is the sum of its concepts, and a token
+            decimal suma = 0;
+            foreach (XmlElement c in root.GetElementsByTagName("Concepto", nsCfdi))
+                suma += decimal.Parse(c.GetAttribute("Importe"), CultureInfo.InvariantCulture);
+            if (string.IsNullOrEmpty(token) || root.LocalName != "Comprobante" || root.NamespaceURI != nsCfdi || root.GetAttribute("Version") != "4.0"
+                || suma != decimal.Parse(root.GetAttribute("SubTotal"), CultureInfo.InvariantCulture))
+                throw new InvalidOperationException("CFDI no valido");
 
             XmlElement tfd = doc.CreateElement("tfd", "TimbreFiscalDigital", nsTfd);
             XmlAttribute schema = doc.CreateAttribute("xsi", "schemaLocation", nsXsi);
@@ -70,46 +80,80 @@ namespace ServiciosPAC
             doc.LoadXml(xml);
             XmlElement root = doc.DocumentElement;
             List<string> lineas = new List<string>();
-            lineas.Add("CFDI " + root.GetAttribute("Serie") + " " + root.GetAttribute("Folio") + "  " + root.GetAttribute("Fecha"));
+            lineas.Add("CFDI " + root.GetAttribute("Version") + "  " + root.GetAttribute("TipoDeComprobante") + "  Serie " + root.GetAttribute("Serie") + "  Folio " + root.GetAttribute("Folio"));
+            lineas.Add("Fecha: " + root.GetAttribute("Fecha") + "  Lugar de expedicion: " + root.GetAttribute("LugarExpedicion"));
+            lineas.Add("Forma de pago: " + root.GetAttribute("FormaPago") + "  Metodo de pago: " + root.GetAttribute("MetodoPago") + "  Moneda: " + root.GetAttribute("Moneda"));
             foreach (XmlNode n in root.ChildNodes)
             {
-                if (n.LocalName == "Emisor" || n.LocalName == "Receptor")
-                    lineas.Add(n.LocalName + ": " + n.Attributes["Rfc"]?.Value + " " + n.Attributes["Nombre"]?.Value);
+                if (n.LocalName == "Emisor")
+                    lineas.Add("Emisor: " + n.Attributes["Rfc"]?.Value + "  " + n.Attributes["Nombre"]?.Value + "  Regimen " + n.Attributes["RegimenFiscal"]?.Value);
+                if (n.LocalName == "Receptor")
+                    lineas.Add("Receptor: " + n.Attributes["Rfc"]?.Value + "  " + n.Attributes["Nombre"]?.Value + "  CP " + n.Attributes["DomicilioFiscalReceptor"]?.Value + "  Uso " + n.Attributes["UsoCFDI"]?.Value);
             }
+            lineas.Add("");
+            lineas.Add("Conceptos (clave, no. ident., cantidad, unidad, descripcion, valor unitario, importe, objeto imp.):");
             foreach (XmlElement c in root.GetElementsByTagName("Concepto", nsCfdi))
-                lineas.Add(c.GetAttribute("Cantidad") + " x " + c.GetAttribute("Descripcion") + "  " + c.GetAttribute("ValorUnitario") + "  " + c.GetAttribute("Importe"));
-            lineas.Add("SubTotal: " + root.GetAttribute("SubTotal") + "  Total: " + root.GetAttribute("Total"));
+                lineas.Add("  " + c.GetAttribute("ClaveProdServ") + "  " + c.GetAttribute("NoIdentificacion") + "  " + c.GetAttribute("Cantidad") + "  " + c.GetAttribute("ClaveUnidad") + " " + c.GetAttribute("Unidad")
+                    + "  " + c.GetAttribute("Descripcion") + "  " + c.GetAttribute("ValorUnitario") + "  " + c.GetAttribute("Importe") + "  " + c.GetAttribute("ObjetoImp"));
+            foreach (XmlNode n in root.ChildNodes)
+            {
+                if (n.LocalName == "Impuestos")
+                    lineas.Add("Impuestos trasladados: " + n.Attributes["TotalImpuestosTrasladados"]?.Value + "  retenidos: " + n.Attributes["TotalImpuestosRetenidos"]?.Value);
+            }
+            foreach (XmlElement d in root.GetElementsByTagName("DoctoRelacionado", "http://www.sat.gob.mx/Pagos20"))
+                lineas.Add("  Documento pagado: " + d.GetAttribute("IdDocumento") + "  " + d.GetAttribute("Serie") + " " + d.GetAttribute("Folio") + "  Pagado " + d.GetAttribute("ImpPagado"));
+            lineas.Add("SubTotal: " + root.GetAttribute("SubTotal") + "    Total: " + root.GetAttribute("Total"));
+            lineas.Add("");
             foreach (XmlElement t in root.GetElementsByTagName("TimbreFiscalDigital", nsTfd))
-                lineas.Add("UUID: " + t.GetAttribute("UUID") + "  " + t.GetAttribute("FechaTimbrado"));
+            {
+                lineas.Add("Folio fiscal (UUID): " + t.GetAttribute("UUID"));
+                lineas.Add("Fecha de timbrado: " + t.GetAttribute("FechaTimbrado") + "  RFC proveedor: " + t.GetAttribute("RfcProvCertif") + "  No. certificado SAT: " + t.GetAttribute("NoCertificadoSAT"));
+                lineas.Add("Sello CFDI: " + t.GetAttribute("SelloCFD"));
+                lineas.Add("Sello SAT: " + t.GetAttribute("SelloSAT"));
+                lineas.Add("Cadena original del timbre: ||" + t.GetAttribute("Version") + "|" + t.GetAttribute("UUID") + "|" + t.GetAttribute("FechaTimbrado") + "|" + t.GetAttribute("RfcProvCertif") + "|" + t.GetAttribute("SelloCFD") + "|" + t.GetAttribute("NoCertificadoSAT") + "||");
+            }
 
-            StringBuilder texto = new StringBuilder("BT /F1 10 Tf 40 800 Td 14 TL\n");
-            foreach (string l in lineas)
+            if (GlobalFontSettings.FontResolver == null)
+                GlobalFontSettings.FontResolver = new Fuentes();
+            PdfDocument pdf = new PdfDocument();
+            pdf.Info.Title = "CFDI " + root.GetAttribute("Serie") + " " + root.GetAttribute("Folio");
+            XFont fuente = new XFont("DejaVu Sans", 8);
+            PdfPage pagina = null;
+            XGraphics g = null;
+            double y = 0;
+            foreach (string linea in lineas)
             {
-                string s = new string(l.Select(ch => ch < 128 ? ch : '?').ToArray());
-                texto.Append("(" + s.Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)") + ") Tj T*\n");
+                // long lines (seals, cadena) are cut to the page width
+                for (int i = 0; i == 0 || i < linea.Length; i += 110)
+                {
+                    if (pagina == null || y > pagina.Height.Point - 40)
+                    {
+                        g?.Dispose();
+                        pagina = pdf.AddPage();
+                        g = XGraphics.FromPdfPage(pagina);
+                        y = 40;
+                    }
+                    g.DrawString(linea.Substring(i, Math.Min(110, linea.Length - i)), fuente, XBrushes.Black, new XPoint(40, y));
+                    y += 12;
+                }
             }
-            texto.Append("ET");
-            string[] objetos =
+            g?.Dispose();
+            using MemoryStream ms = new MemoryStream();
+            pdf.Save(ms);
+            return Convert.ToBase64String(ms.ToArray());
+        }
+
+        // PDFsharp has no fonts of its own off Windows: DejaVu Sans from the system's fonts.
+        class Fuentes : IFontResolver
+        {
+            public FontResolverInfo ResolveTypeface(string familyName, bool bold, bool italic) => new FontResolverInfo("DejaVuSans");
+
+            public byte[] GetFont(string faceName)
             {
-                "<< /Type /Catalog /Pages 2 0 R >>",
-                "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
-                "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 612 842] /Contents 4 0 R /Resources << /Font << /F1 5 0 R >> >> >>",
-                "<< /Length " + texto.Length + " >>\nstream\n" + texto + "\nendstream",
-                "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>",
-            };
-            StringBuilder pdf = new StringBuilder("%PDF-1.4\n");
-            List<int> offsets = new List<int>();
-            for (int i = 0; i < objetos.Length; i++)
-            {
-                offsets.Add(pdf.Length);
-                pdf.Append((i + 1) + " 0 obj\n" + objetos[i] + "\nendobj\n");
+                string ttf = Directory.EnumerateFiles("/usr/share/fonts", "DejaVuSans.ttf", SearchOption.AllDirectories).FirstOrDefault()
+                    ?? Directory.EnumerateFiles("/usr/share/fonts", "*.ttf", SearchOption.AllDirectories).First();
+                return File.ReadAllBytes(ttf);
             }
-            int xref = pdf.Length;
-            pdf.Append("xref\n0 " + (objetos.Length + 1) + "\n0000000000 65535 f \n");
-            foreach (int o in offsets)
-                pdf.Append(o.ToString("D10") + " 00000 n \n");
-            pdf.Append("trailer\n<< /Size " + (objetos.Length + 1) + " /Root 1 0 R >>\nstartxref\n" + xref + "\n%%EOF\n");
-            return Convert.ToBase64String(Encoding.ASCII.GetBytes(pdf.ToString()));
         }
     }
 }

@@ -359,16 +359,16 @@ public partial class Facturacion : ContentView
                             Label info = new Label() { Text = "ERROR", BackgroundColor = Colors.White, Padding = new Thickness(10, 5, 10, 5) };
                             if (i == 0)
                             {
-                                info.SetBinding(Label.TextProperty, "Id");
+                                info.SetBinding(Label.TextProperty, "Id", BindingMode.TwoWay);
                             }
                             if (i == 1)
                                 info.SetBinding(Label.TextProperty, "Expediente");
                             if (i == 2)
-                                info.SetBinding(Label.TextProperty, "Cantidad");
+                                info.SetBinding(Label.TextProperty, "Cantidad", BindingMode.TwoWay);
                             if (i == 3)
-                                info.SetBinding(Label.TextProperty, "Unidad");
+                                info.SetBinding(Label.TextProperty, "Unidad", BindingMode.TwoWay);
                             if (i == 4)
-                                info.SetBinding(Label.TextProperty, "nIdentificacion");
+                                info.SetBinding(Label.TextProperty, "nIdentificacion", BindingMode.TwoWay);
                             if (i == 5)
                                 info.SetBinding(Label.TextProperty, "Descripcion");
                             if (i == 6)
@@ -376,7 +376,7 @@ public partial class Facturacion : ContentView
                             if (i == 7)
                                 info.SetBinding(Label.TextProperty, "PrecioUnitario1");
                             if (i == 8)
-                                info.SetBinding(Label.TextProperty, "ObjetoImp");
+                                info.SetBinding(Label.TextProperty, "ObjetoImp", BindingMode.TwoWay);
                             if (i == 9)
                                 info.SetBinding(Label.TextProperty, "Importe");
                             info.SetBinding(Label.BackgroundColorProperty, "BgColor");

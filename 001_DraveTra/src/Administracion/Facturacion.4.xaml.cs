@@ -14,7 +14,7 @@ namespace DraveTra.Administracion;
 
 public partial class Facturacion : ContentView
 {
-      private async void TimbrarFacturasIndividual()
+      private async Task TimbrarFacturasIndividual()
       {
             timbrando.IsVisible = true;
             timbrando.IsRunning = true;
@@ -283,12 +283,12 @@ public partial class Facturacion : ContentView
                                           var uuid = xml.LastChild.LastChild.FirstChild.Attributes["UUID"].Value.ToString();
                                           string filename = $"{uuid}_{receptor.Attributes["Nombre"].Value.ToString().Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
 
-                                          using (FileStream fs = new FileStream(pathDownload + "\\" + filename + ".xml", FileMode.Create, FileAccess.ReadWrite))
+                                          using (FileStream fs = new FileStream(pathDownload + Path.DirectorySeparatorChar + filename + ".xml", FileMode.Create, FileAccess.ReadWrite))
                                           {
                                                 byte[] content = new UTF8Encoding(true).GetBytes(timbrado.xml);
                                                 fs.Write(content, 0, content.Length);
                                           }
-                                          using (FileStream fs = new FileStream(pathDownload + "\\" + filename + ".pdf", FileMode.Create, FileAccess.ReadWrite))
+                                          using (FileStream fs = new FileStream(pathDownload + Path.DirectorySeparatorChar + filename + ".pdf", FileMode.Create, FileAccess.ReadWrite))
                                           {
                                                 byte[] content = Convert.FromBase64String(timbrado.pdf);
                                                 fs.Write(content, 0, content.Length);
@@ -336,12 +336,12 @@ public partial class Facturacion : ContentView
                                           var uuid = xml.LastChild.LastChild.FirstChild.Attributes["UUID"].Value.ToString();
                                           string filename = $"{uuid}_{receptor.Attributes["Nombre"].Value.ToString().Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
 
-                                          using (FileStream fs = new FileStream(pathDownload + "\\" + filename + ".xml", FileMode.Create, FileAccess.ReadWrite))
+                                          using (FileStream fs = new FileStream(pathDownload + Path.DirectorySeparatorChar + filename + ".xml", FileMode.Create, FileAccess.ReadWrite))
                                           {
                                                 byte[] content = new UTF8Encoding(true).GetBytes(timbrado.xml);
                                                 fs.Write(content, 0, content.Length);
                                           }
-                                          using (FileStream fs = new FileStream(pathDownload + "\\" + filename + ".pdf", FileMode.Create, FileAccess.ReadWrite))
+                                          using (FileStream fs = new FileStream(pathDownload + Path.DirectorySeparatorChar + filename + ".pdf", FileMode.Create, FileAccess.ReadWrite))
                                           {
                                                 byte[] content = Convert.FromBase64String(timbrado.pdf);
                                                 fs.Write(content, 0, content.Length);

@@ -19,7 +19,7 @@ using System.Net.Mail;
 
 public partial class Facturacion : ContentView
 {
-private async void TimbrarComplementosIndividual()
+private async Task TimbrarComplementosIndividual()
 {
     timbrando.IsVisible = true;
     timbrando.IsRunning = true;
@@ -470,12 +470,12 @@ private async void TimbrarComplementosIndividual()
                         string FolioFiscalOriginal = doc2.LastChild.ChildNodes[4].FirstChild.Attributes["UUID"].Value.ToString();
                         string nombreFiscal = $"{FolioFiscalOriginal}_{Receptor.Attributes["Nombre"].Value.ToString().Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
 
-                        using (FileStream archivo = new FileStream(downloadsFolder + "\\" + nombreFiscal + ".xml", FileMode.Create, FileAccess.ReadWrite))
+                        using (FileStream archivo = new FileStream(downloadsFolder + System.IO.Path.DirectorySeparatorChar + nombreFiscal + ".xml", FileMode.Create, FileAccess.ReadWrite))
                         {
                             byte[] file = Encoding.UTF8.GetBytes(result.xml);
                             archivo.Write(file, 0, file.Length);
                         }
-                        using (FileStream archivo = new FileStream(downloadsFolder + "\\" + nombreFiscal + ".pdf", FileMode.Create, FileAccess.ReadWrite))
+                        using (FileStream archivo = new FileStream(downloadsFolder + System.IO.Path.DirectorySeparatorChar + nombreFiscal + ".pdf", FileMode.Create, FileAccess.ReadWrite))
                         {
                             byte[] file = Convert.FromBase64String(result.pdf);
                             archivo.Write(file, 0, file.Length);
@@ -518,12 +518,12 @@ private async void TimbrarComplementosIndividual()
                         doc2.LoadXml(result.xml);
                         string FolioFiscalOriginal = doc2.LastChild.ChildNodes[4].FirstChild.Attributes["UUID"].Value.ToString();
                         string nombreFiscal = $"{FolioFiscalOriginal}_{Receptor.Attributes["Nombre"].Value.ToString().Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
-                        using (FileStream archivo = new FileStream(downloadsFolder + "\\" + nombreFiscal + ".xml", FileMode.Create, FileAccess.ReadWrite))
+                        using (FileStream archivo = new FileStream(downloadsFolder + System.IO.Path.DirectorySeparatorChar + nombreFiscal + ".xml", FileMode.Create, FileAccess.ReadWrite))
                         {
                             byte[] file = Encoding.UTF8.GetBytes(result.xml);
                             archivo.Write(file, 0, file.Length);
                         }
-                        using (FileStream archivo = new FileStream(downloadsFolder + "\\" + nombreFiscal + ".pdf", FileMode.Create, FileAccess.ReadWrite))
+                        using (FileStream archivo = new FileStream(downloadsFolder + System.IO.Path.DirectorySeparatorChar + nombreFiscal + ".pdf", FileMode.Create, FileAccess.ReadWrite))
                         {
                             byte[] file = Convert.FromBase64String(result.pdf);
                             archivo.Write(file, 0, file.Length);

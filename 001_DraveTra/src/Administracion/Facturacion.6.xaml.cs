@@ -28,7 +28,7 @@ namespace DraveTra.Administracion;
 
 public partial class Facturacion : ContentView
 {
-    private async void TimbrarComplementos()
+    private async Task TimbrarComplementos()
     {
         timbrando.IsVisible = true;
         timbrando.IsRunning = true;
@@ -439,13 +439,13 @@ public partial class Facturacion : ContentView
                     string uuid = Documento.LastChild.ChildNodes[4].FirstChild.Attributes["UUID"].Value.ToString();
                     string filename = uuid + "_" + Receptor.Attributes["Nombre"].Value.ToString().Replace(" ", "_") + "_" + rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_");
 
-                    using (FileStream stream = new FileStream(directoryPath + "\\" + filename + ".xml", FileMode.Create, FileAccess.ReadWrite))
+                    using (FileStream stream = new FileStream(directoryPath + System.IO.Path.DirectorySeparatorChar + filename + ".xml", FileMode.Create, FileAccess.ReadWrite))
                     {
                         byte[] buffer = Encoding.UTF8.GetBytes(respuesta.xml);
                         stream.Write(buffer, 0, buffer.Length);
                     }
 
-                    using (FileStream stream2 = new FileStream(directoryPath + "\\" + filename + ".pdf", FileMode.Create, FileAccess.ReadWrite))
+                    using (FileStream stream2 = new FileStream(directoryPath + System.IO.Path.DirectorySeparatorChar + filename + ".pdf", FileMode.Create, FileAccess.ReadWrite))
                     {
                         byte[] buffer2 = Convert.FromBase64String(respuesta.pdf);
                         stream2.Write(buffer2, 0, buffer2.Length);
@@ -483,13 +483,13 @@ public partial class Facturacion : ContentView
                     string uuid = Documento.LastChild.ChildNodes[4].FirstChild.Attributes["UUID"].Value.ToString();
                     string filename = uuid + "_" + Receptor.Attributes["Nombre"].Value.ToString().Replace(" ", "_") + "_" + rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_");
 
-                    using (FileStream stream = new FileStream(directoryPath + "\\" + filename + ".xml", FileMode.Create, FileAccess.ReadWrite))
+                    using (FileStream stream = new FileStream(directoryPath + System.IO.Path.DirectorySeparatorChar + filename + ".xml", FileMode.Create, FileAccess.ReadWrite))
                     {
                         byte[] buffer = Encoding.UTF8.GetBytes(respuesta.xml);
                         stream.Write(buffer, 0, buffer.Length);
                     }
 
-                    using (FileStream stream2 = new FileStream(directoryPath + "\\" + filename + ".pdf", FileMode.Create, FileAccess.ReadWrite))
+                    using (FileStream stream2 = new FileStream(directoryPath + System.IO.Path.DirectorySeparatorChar + filename + ".pdf", FileMode.Create, FileAccess.ReadWrite))
                     {
                         byte[] buffer2 = Convert.FromBase64String(respuesta.pdf);
                         stream2.Write(buffer2, 0, buffer2.Length);
@@ -527,7 +527,7 @@ public partial class Facturacion : ContentView
         timbrando.IsVisible = false;
                     timbrando.IsRunning = false;
                 }
-    private void timbrar_Clicked(object sender, EventArgs e)
+    private async void timbrar_Clicked(object sender, EventArgs e)
     {
         bool initial = SettingsClase.GetInstance().Test;
         if (!SettingsClase.GetInstance().Test )
@@ -538,24 +538,24 @@ public partial class Facturacion : ContentView
         {
             if (tipofacturacion.IsToggled)
             {
-                TimbrarFacturas();
+                await TimbrarFacturas();
 
             }
             else
             {
-                TimbrarFacturasIndividual();
+                await TimbrarFacturasIndividual();
             }
         }
         else
             {
                 if (tipofacturacion.IsToggled)
                 {
-                TimbrarComplementos();
+                await TimbrarComplementos();
 
                 }
                 else
                 {
-                TimbrarComplementosIndividual();
+                await TimbrarComplementosIndividual();
                 }
             }
         SettingsClase.GetInstance().Test = initial;

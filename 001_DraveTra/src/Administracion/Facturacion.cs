@@ -9,7 +9,7 @@ using Microsoft.Maui.Controls;
 using SAT_Catalogos;
 
 public partial class Facturacion {
-    private async void TimbrarFacturas() {
+    private async Task TimbrarFacturas() {
         timbrando.IsVisible = true;
         timbrando.IsRunning = true;
 
@@ -254,12 +254,12 @@ public partial class Facturacion {
                     docUuid.LoadXml(result.xml);
                     string UUID = docUuid.LastChild.LastChild.FirstChild.Attributes["UUID"].Value.ToString();
                     string saveFile = $"{UUID}_{Receptor.Attributes["Nombre"].Value.ToString().Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
-                    using (FileStream file1 = new FileStream(dlPath + "\\" + saveFile + ".xml", FileMode.Create, System.IO.FileAccess.ReadWrite)) {
+                    using (FileStream file1 = new FileStream(dlPath + Path.DirectorySeparatorChar + saveFile + ".xml", FileMode.Create, System.IO.FileAccess.ReadWrite)) {
                         byte[] bytes = System.Text.Encoding.UTF8.GetBytes(result.xml);
                         file1.Write(bytes, 0, bytes.Length);
                     }
 
-                    using (FileStream file2 = new FileStream(dlPath + "\\" + saveFile + ".pdf", FileMode.Create, System.IO.FileAccess.ReadWrite)) {
+                    using (FileStream file2 = new FileStream(dlPath + Path.DirectorySeparatorChar + saveFile + ".pdf", FileMode.Create, System.IO.FileAccess.ReadWrite)) {
                         byte[] streamPdf = Convert.FromBase64String(result.pdf);
                         file2.Write(streamPdf, 0, streamPdf.Length);
                     }
@@ -293,12 +293,12 @@ public partial class Facturacion {
                     docUuid.LoadXml(result.xml);
                     string UUID = docUuid.LastChild.LastChild.FirstChild.Attributes["UUID"].Value.ToString();
                     string saveFile = $"{UUID}_{Receptor.Attributes["Nombre"].Value.ToString().Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
-                    using (FileStream file1 = new FileStream(dlPath + "\\" + saveFile + ".xml", FileMode.Create, System.IO.FileAccess.ReadWrite)) {
+                    using (FileStream file1 = new FileStream(dlPath + Path.DirectorySeparatorChar + saveFile + ".xml", FileMode.Create, System.IO.FileAccess.ReadWrite)) {
                         byte[] bytes = System.Text.Encoding.UTF8.GetBytes(result.xml);
                         file1.Write(bytes, 0, bytes.Length);
                     }
 
-                    using (FileStream file2 = new FileStream(dlPath + "\\" + saveFile + ".pdf", FileMode.Create, System.IO.FileAccess.ReadWrite)) {
+                    using (FileStream file2 = new FileStream(dlPath + Path.DirectorySeparatorChar + saveFile + ".pdf", FileMode.Create, System.IO.FileAccess.ReadWrite)) {
                         byte[] streamPdf = Convert.FromBase64String(result.pdf);
                         file2.Write(streamPdf, 0, streamPdf.Length);
                     }
