@@ -22,6 +22,10 @@ public partial class Adminfacts : ContentView
 		if (recargaPagina)
 		{
 			dsinicio.CreateTaskBarWindow(this, "ADMIN FACT");
+			var clientes = new CapaDeNegocio.CapaDeNegocio { commandText = "getAllClients" }.ProcesarSolicitudes().AsEnumerable()
+				.Select(row => new Servicios.Clientes { Id = row["Id"].ToString(), Descripcion = row["Descripcion"].ToString() }).ToList();
+			clientes.Insert(0, new Servicios.Clientes { Id = "0", Descripcion = "Cliente..." });
+			cliente.ItemsSource = clientes;
 
 			recargaPagina = false;
 		}
