@@ -10,7 +10,7 @@ public partial class Host
 {
     public const string Commands = "(NAME: a control's x:Name/field name, or \"its text\")  show | set NAME TEXT | click NAME | toggle NAME [on|off] | pick NAME INDEX|TEXT | tap NAME [INDEX|TEXT] | "
         + "select NAME INDEX|TEXT | focus NAME | unfocus NAME | complete NAME | pointer NAME entered|exited|pressed|released | "
-        + "windows | window N | close | answer TEXT | cancel | file PATH | js RESULT | wait MS | quit";
+        + "windows | window N | close | answer TEXT | cancel | file PATH | js RESULT | web SCRIPT | wait MS | quit";
     public Page CurrentPage;                           // the page the commands drive
     List<Page> views = new();
     Page shownPage;
@@ -47,6 +47,7 @@ public partial class Host
                 case "cancel": Answer(null); break;
                 case "file": Files.Enqueue(arg); break;
                 case "js": Scripts.Enqueue(arg); break;
+                case "web": Print(Navegador.EnPagina(CurrentPage, arg)); break;
                 case "wait": Pump(true, TimeSpan.FromMilliseconds(int.Parse(arg))); break;
                 case "quit": Quit(); break;
                 default: Print("commands: " + Commands); break;

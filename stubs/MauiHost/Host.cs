@@ -187,7 +187,7 @@ public partial class Host
         foreach (var e in root == null ? [] : ((IVisualTreeElement)root).GetVisualTreeDescendants().OfType<Element>())
         {
             if (e is VisualElement ve) { ve.FocusChangeRequested -= OnFocusRequest; ve.FocusChangeRequested += OnFocusRequest; }
-            if (e is not WebView wv) continue;
+            if (e is not WebView wv || Navegador.Enganchar(this, wv)) continue;
             ((IWebViewController)wv).EvaluateJavaScriptRequested -= OnScript;
             ((IWebViewController)wv).EvaluateJavaScriptRequested += OnScript;
             wv.PropertyChanged -= OnWebSource;
