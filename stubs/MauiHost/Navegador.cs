@@ -90,7 +90,7 @@ public static class Navegador
             var url = page.Url;
             wv.Dispatcher.Dispatch(() =>
             {
-                host.Print($"WEBVIEW navigated {url}");
+                host.Print($"WEBVIEW navigated {(url.StartsWith("data:") ? "(html)" : url)}");
                 ((IWebViewController)wv).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, wv.Source, url, WebNavigationResult.Success));
             });
         };
