@@ -471,4 +471,18 @@ public class CapturaTests
         Assert.Equal(640m, BaseDatos.Valor("SELECT entry_xtended_total FROM entries WHERE entry_id = @p0", id5));
         Assert.Equal("640.00", C<Entry>(t, "subtotal").Text);
     }
+
+    [Fact]
+    public async Task LlenaDesdeElTextoCopiado()
+    {
+        string cliente = Cliente();
+        BaseDatos.Consulta("INSERT INTO clipboard_portal (field, string_reference, string_next) VALUES ('Pentry_placa', @p0, ''), ('sSubClient', @p1, '')",
+            "PLACA" + U + ":", "SUBCTA" + U + ":");
+        using var p = new Programa();
+        var s = Abrir(p, Usuario(), cliente);
+        await Clipboard.SetTextAsync($"Reporte\nPlaca{U}: xyz987\nSubcta{U}: sub{U}\n");
+        Run(p, "click decopiadobtn");
+        Assert.Equal("XYZ987", C<Entry>(s, "Pentry_placa").Text);
+        Assert.Equal("SUB" + U, ((SubCuentas)C<Picker>(s, "sSubClient").SelectedItem).Descripcion);
+    }
 }
