@@ -485,4 +485,28 @@ public class CapturaTests
         Assert.Equal("XYZ987", C<Entry>(s, "Pentry_placa").Text);
         Assert.Equal("SUB" + U, ((SubCuentas)C<Picker>(s, "sSubClient").SelectedItem).Descripcion);
     }
+
+    [Fact]
+    public void ConfiguraLetraYReglasDelCopiado()
+    {
+        using var p = new Programa();
+        var s = Abrir(p, Usuario(), Cliente());
+        // Double tap on the logo: the font size.
+        MonitorTests.DobleToque(C<Image>(s, "cntLogo"));
+        Assert.Contains("TAMAÑO DE LETRA", p.Run("wait 100"));
+        Run(p, "answer 18", "wait 1000");
+        Assert.Equal(18, Preferences.Get("ServiciosFS", 0D));
+        Assert.Equal(18, C<Entry>(s, "Pentry_vehiculo").FontSize);
+
+        // No size: the copied text is kept for support, or the rules are edited.
+        MonitorTests.DobleToque(C<Image>(s, "cntLogo"));
+        Assert.Contains("¿GUARDAR, EL COPIADO PARA SER CONFIGURADO?", p.Run("wait 100", "answer "));
+        p.Run("answer RECHAZAR", "wait 500");
+        var vistas = ((IVisualTreeElement)p.Pagina).GetVisualTreeDescendants();
+        var campo = vistas.OfType<Picker>().First();
+        campo.SelectedItem = campo.ItemsSource.Cast<ClipboardsPortal>().First(c => c.fieldviewstr == "SUBCUENTA");
+        vistas.OfType<Entry>().First(e => e.Placeholder == "REFERENCIA INICIO").Text = "CUENTA" + U + ":";
+        ((IButtonController)vistas.OfType<Button>().First(b => b.Text == "GUARDAR DATOS CAMPOS")).SendClicked();
+        Assert.Equal("sSubClient", BaseDatos.Valor("SELECT field FROM clipboard_portal WHERE string_reference = @p0", "CUENTA" + U + ":"));
+    }
 }
