@@ -203,6 +203,8 @@ public class CapturaTests
         // Held for this user until the window closes.
         var uid = BaseDatos.Valor("SELECT usr_id FROM sis_users WHERE usr_name = @p0", usuario);
         Assert.Equal(uid, BaseDatos.Valor("SELECT entry_usr_editando FROM entries WHERE entry_id = @p0", id));
+        Assert.Contains("EXPEDIENTE ACTUALIZADO CON EXITO", Run(p, "click savebtn"));
+        Assert.Equal(uid, BaseDatos.Valor("SELECT entry_usr_editando FROM entries WHERE entry_id = @p0", id));
         Run(p, "close");
         Assert.Equal(0, BaseDatos.Valor("SELECT entry_exp_enEdicion FROM entries WHERE entry_id = @p0", id));
     }

@@ -32,7 +32,7 @@ public partial class ServociosDorbeno : ContentPage
 
         Pentry_expedienteOld = sExpediente.Text;
         showAlerts = false;
-        this.nuevobtn_Clicked(nuevobtn, new EventArgs());
+        Pentry_id = -1; this.nuevobtn_Clicked(nuevobtn, new EventArgs());
         showAlerts = true;
         Pentry_expedienteOld = "";
 
