@@ -39,7 +39,9 @@ public class CapturaTests
     static string Cliente(int id = 0, string color = "#FFE0C0")
     {
         string nombre = "CAP" + BaseDatos.Unico("");
-        if (id == 0) BaseDatos.Consulta("INSERT INTO clients (cnt_dx, cnt_color_code, cnt_folio, cnt_serie) VALUES (@p0, @p1, 500, 'CP')", nombre, color);
+        // Ids above 1000: the page has rules for some low ids (4, 5, 7, 16, 44...).
+        if (id == 0) BaseDatos.Consulta("INSERT INTO clients (cnt_id, cnt_dx, cnt_color_code, cnt_folio, cnt_serie) "
+            + "SELECT GREATEST(IFNULL(MAX(cnt_id), 0), 1000) + 1, @p0, @p1, 500, 'CP' FROM clients", nombre, color);
         else
         {
             BaseDatos.Consulta("INSERT IGNORE INTO clients (cnt_id, cnt_dx) VALUES (@p0, @p1)", id, nombre);
@@ -510,5 +512,24 @@ public class CapturaTests
         vistas.OfType<Entry>().First(e => e.Placeholder == "REFERENCIA INICIO").Text = "CUENTA" + U + ":";
         ((IButtonController)vistas.OfType<Button>().First(b => b.Text == "GUARDAR DATOS CAMPOS")).SendClicked();
         Assert.Equal("sSubClient", BaseDatos.Valor("SELECT field FROM clipboard_portal WHERE string_reference = @p0", "CUENTA" + U + ":"));
+    }
+
+    [Fact]
+    public void CorrigeDesdeElMenu()
+    {
+        string cliente = Cliente();
+        string exp = "K" + BaseDatos.Unico("");
+        int id = Servicio(cliente, exp);
+        using var p = new Programa();
+        p.Ingresar(Usuario(), "clave1");
+        Run(p, "click VerMenus");
+        var menu = ((IVisualTreeElement)p.Pagina).GetVisualTreeDescendants().OfType<Label>().First(l => l.Text == "CORREGIR EXPEDIENTE");
+        var toque = menu.GestureRecognizers.OfType<TapGestureRecognizer>().First();
+        typeof(TapGestureRecognizer).GetMethod("SendTapped", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(toque, [menu, null]);
+        Run(p, "wait 200");
+        Assert.IsType<CorregirExp>(p.Pagina);
+        Run(p, "pick iOldClient " + cliente, "set sOldExp " + exp, "toggle iType on", "set sNewExp " + exp + "M", "click validarbtn");
+        Assert.Contains("EXPEDIENTE CORREGIDO CON EXITO", Run(p, "click corregirbetn"));
+        Assert.Equal(exp + "M", BaseDatos.Valor("SELECT entry_expediente FROM entries WHERE entry_id = @p0", id));
     }
 }
