@@ -28,7 +28,7 @@ public sealed class Relay
     public void Start()
     {
         listener.Start();
-        _ = Aceptar();
+        _ = Task.Run(Aceptar);
     }
 
     public void Stop()
@@ -82,7 +82,7 @@ public sealed class Relay
 
     async Task EnviarUsuarios()
     {
-        var users = conectados.Values.Where(u => u != "").Distinct().ToList();
+        var users = conectados.Values.Where(u => u != "").Distinct().Order().ToList();
         foreach (var ws in conectados.Keys)
             await Enviar(ws, new JsonArray(new JsonObject { ["mensaje"] = "ESTAS CONECTADO AL SERVICIO DE CHAT DORBENO" },
                 new JsonObject { ["users"] = new JsonArray(users.Select(u => (JsonNode)u).ToArray()) }));

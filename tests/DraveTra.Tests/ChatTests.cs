@@ -1,0 +1,101 @@
+// The chat between users (Ds_Inicio chat panel, chatClaseDorbeno) through the stand-in relay
+// stubs/ChatServer, run in-process on 127.0.0.1:41459; the other user is a plain WebSocket client.
+using System.Net.WebSockets;
+using System.Text;
+using DraveTra.Usuarios;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace DraveTra.Tests;
+
+public class ChatTests
+{
+    // The other user's side runs synchronously: the test thread is the host's UI thread.
+    static ClientWebSocket Conectar(string usuario)
+    {
+        var ws = new ClientWebSocket();
+        ws.ConnectAsync(new Uri("ws://127.0.0.1:41459"), CancellationToken.None).Wait();
+        Enviar(ws, new JObject { ["mensaje"] = "conectar", ["user"] = usuario });
+        Assert.Contains(usuario, Recibir(ws)[1]["users"].ToString());
+        return ws;
+    }
+
+    static void Enviar(ClientWebSocket ws, JObject msj) =>
+        ws.SendAsync(Encoding.UTF8.GetBytes(msj.ToString()), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
+
+    static JArray Recibir(ClientWebSocket ws)
+    {
+        var buffer = new byte[8192];
+        var r = ws.ReceiveAsync(buffer, new CancellationTokenSource(TimeSpan.FromSeconds(20)).Token).Result;
+        string texto = Encoding.UTF8.GetString(buffer, 0, r.Count);
+        Assert.EndsWith("#fin", texto);
+        return JArray.Parse(texto.Replace("#fin", ""));
+    }
+
+    // The next frame that is not a user list.
+    static JArray Mensaje(ClientWebSocket ws)
+    {
+        JArray trama;
+        do trama = Recibir(ws); while (trama.Count > 1);
+        return trama;
+    }
+
+    static List<string> Burbujas(chatClaseDorbeno chat) => chat.usersgmtmensajes.Children.OfType<Border>().Select(b => ((Label)b.Content).Text).ToList();
+
+    [Fact]
+    public void EnviarYRecibirEntreDosUsuarios()
+    {
+        Environment.SetEnvironmentVariable("DRAVETRA_CHAT_SERVER", "127.0.0.1");
+        var relay = new ChatServer.Relay();
+        relay.Start();
+        try
+        {
+            string otro = BaseDatos.Unico("OTRO");
+            var ws = Conectar(otro);
+            string usuario = BaseDatos.NuevoUsuario("Chat.123");
+            using var p = new Programa();
+            p.Host.Patience = TimeSpan.FromSeconds(2);   // the receive loop never ends: the host waits for it only this long
+            p.Ingresar(usuario, "Chat.123");
+            var inicio = Assert.IsType<Ds_Inicio>(p.Pagina);
+            var chat = chatClaseDorbeno.GetInstance();
+            string yo = "NOMBRE " + usuario;
+            Assert.Contains(yo, Recibir(ws)[1]["users"].ToString());
+
+            // Open the panel, pick the other user and send: the other side gets the text and the sender.
+            p.Run("tap closechat", "tap openchat", "wait 300", $"tap {otro}", "set chatmessage hola", "tap eviarChatlbl");
+            Assert.Equal(otro, chat.userChatTo.Text);
+            var recibido = Mensaje(ws);
+            Assert.Equal("hola", (string)recibido[0]["mensaje"]);
+            Assert.Equal(yo, (string)recibido[0]["deuser"]);
+
+            // The answer shows in the open conversation, after the message sent.
+            Enviar(ws, new JObject { ["mensaje"] = "respuesta", ["user"] = otro, ["para"] = yo });
+            p.Run("wait 1500");
+            Assert.Equal(["hola", "respuesta"], Burbujas(chat));
+
+            // Back to the list: a message marks its sender, the icon blinks and returns to 24; the
+            // Windows-only Console.Beep throws here and the receive loop's own catch takes it (the loop ends).
+            p.Run("tap backChat");
+            Assert.False(chat.usersgmtmensajes.IsVisible);
+            Enviar(ws, new JObject { ["mensaje"] = "otra", ["user"] = otro, ["para"] = yo });
+            p.Run("wait 7000");
+            Assert.Contains(otro + " nuevo mensaje", p.Run("show"));
+            Assert.Equal(24, chat.openchat.FontSize);
+            Assert.Same(inicio, p.Pagina);
+
+            // The relay restarts. The loop ended at the Beep, so the old socket still reads Open: the first
+            // press of the reconnect button only finds it dead, the second connects again.
+            relay.Stop();
+            ws.Dispose();
+            relay = new ChatServer.Relay();
+            relay.Start();
+            ws = Conectar(otro);
+            p.Run("tap reloadChat", "wait 500", "tap reloadChat");
+            Assert.Contains(yo, Recibir(ws)[1]["users"].ToString());
+            Enviar(ws, new JObject { ["mensaje"] = "tras reinicio", ["user"] = otro, ["para"] = yo });
+            p.Run("wait 1000");
+            Assert.Contains(chat.listaDeMensajes, d => d.TryGetValue(otro, out var m) && m.ToString().Contains("tras reinicio"));
+        }
+        finally { relay.Stop(); }
+    }
+}
