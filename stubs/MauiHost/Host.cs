@@ -164,9 +164,11 @@ public partial class Host
         return w;
     }
 
+    readonly HashSet<Window> closing = new();
+
     internal void CloseWindow(Window w)
     {
-        if (!App.Windows.Contains(w)) return;
+        if (!App.Windows.Contains(w) || !closing.Add(w)) return;   // a window closing asks to close again
         Print($"CLOSE window \"{w.Title}\"");
         ((IWindow)w).Destroying();
         if (App.Windows.Count == 0) Quit();

@@ -130,6 +130,7 @@ public class InicioTests
         Assert.Contains("ALERT GRUAS DORBENO: ADIOS!!!", salida);
         salida = p.Run("answer OK");
         Assert.Contains("CLOSE window \"GRUAS, MANIOBRAS Y TRASLADOS - " + usuario + "\"", salida);
+        Assert.Contains("QUIT", salida);
     }
 
     [Fact]
