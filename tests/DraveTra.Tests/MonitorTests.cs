@@ -40,12 +40,14 @@ public class MonitorTests
         }
     }
 
-    // Login with the MONITOR switch on: the monitor window opens (and the daily report in the main window).
-    internal static Programa AbrirMonitor(Datos d)
+    // Login with the MONITOR switch on: the monitor window opens (and the daily report in the main window);
+    // or the menu entry MONITOR.
+    internal static Programa AbrirMonitor(Datos d, bool porMenu = false)
     {
         var p = new Programa();
         p.Host.Patience = TimeSpan.FromSeconds(3);   // the daily report refreshes itself every second for ever
-        p.Run($"set ususariotxt {d.Usuario}", "set passwordtxt clave", "set extensiontxt 101", "toggle monitorsw on", "click ingresarbtn", "wait 2500");
+        p.Run($"set ususariotxt {d.Usuario}", "set passwordtxt clave", "set extensiontxt 101", porMenu ? "" : "toggle monitorsw on", "click ingresarbtn", porMenu ? "" : "wait 2500");
+        if (porMenu) p.Run("click VerMenus", "tap \"SERVICIOS\"", "tap \"MONITOR\"", "wait 1500");
         Assert.IsType<MonitorDorbeno>(p.Pagina);
         p.Run("show");
         return p;
@@ -103,7 +105,7 @@ public class MonitorTests
     public void DobleToqueEnEncabezadosYOperadoresYFila()
     {
         var d = new Datos();
-        using var p = AbrirMonitor(d);
+        using var p = AbrirMonitor(d, porMenu: true);
         var pagina = (MonitorDorbeno)p.Pagina;
         var encabezado = (Grid)Celda(p, "Cliente").Parent;
         int col = encabezado.Children.IndexOf(Celda(p, "Cliente"));
@@ -135,7 +137,7 @@ public class MonitorTests
     public void AsignarOperadorYGrua()
     {
         var d = new Datos();
-        using var p = AbrirMonitor(d);
+        using var p = AbrirMonitor(d, porMenu: true);
         Assert.Contains("SERVICIO NO SELECCIONADO", Menu(p, null, "asignarop"));
         p.Run("answer OK");
 
@@ -159,7 +161,7 @@ public class MonitorTests
     public void MensajeDeWhatsappYSeguimiento()
     {
         var d = new Datos();
-        using var p = AbrirMonitor(d);
+        using var p = AbrirMonitor(d, porMenu: true);
         string salida = Menu(p, d.Exp, "mensajeop");
         Assert.Contains($"MENSAJE DE WHATSAPP DEL EXPEDIENTE: {d.Exp} PARA EL OPERADOR: S / O SE AGREG AL PORTAPAPELES", salida);
         Assert.StartsWith($"EXPEDIENTE: {d.Exp} ({d.Cliente})", Clipboard.GetTextAsync().Result);
