@@ -15,7 +15,7 @@ public partial class Host
     List<Page> views = new();
     Page shownPage;
     Dictionary<string, string> shownLines = new();
-    readonly ConditionalWeakTable<ItemsView, Tuple<List<object>, List<View>>> itemViews = new();
+    readonly ConditionalWeakTable<ItemsView, Tuple<List<object>, List<View>, DataTemplate>> itemViews = new();
 
     // Runs one command line; returns what it printed: events, dialogs, then the page (whole when it is
     // new or on `show`, else the controls that changed).
@@ -144,7 +144,7 @@ public partial class Host
     List<View> ItemViews(ItemsView iv)
     {
         var items = Items(iv);
-        if (itemViews.TryGetValue(iv, out var built) && built.Item1.SequenceEqual(items)) return built.Item2;
+        if (itemViews.TryGetValue(iv, out var built) && built.Item1.SequenceEqual(items) && built.Item3 == iv.ItemTemplate) return built.Item2;
         built?.Item2.ForEach(v => iv.RemoveLogicalChild(v));
         var views = items.Select(item =>
         {
@@ -154,7 +154,7 @@ public partial class Host
             iv.AddLogicalChild(v);
             return v;
         }).ToList();
-        itemViews.AddOrUpdate(iv, Tuple.Create(items, views));
+        itemViews.AddOrUpdate(iv, Tuple.Create(items, views, iv.ItemTemplate));
         return views;
     }
 
