@@ -2,22 +2,40 @@
 // invoice status list (Adminfacts), run from the program's start through the host against MariaDB.
 using System.Data;
 using System.Reflection;
+using System.Xml;
+using CapaDeNegocio;
 using DraveTra.Administracion;
+using PdfSharp.Pdf.IO;
+using SAT_Catalogos;
 using Xunit;
 
 namespace DraveTra.Tests;
 
 public class AdministracionTests
 {
-    // A user's tap on a menu label of the main window (its TapGestureRecognizer).
-    static string Tocar(Programa p, string texto)
+    // What the user does on controls the host's commands cannot name (menu labels with spaces, unnamed
+    // buttons and cells of the code-built pages), done on the host's UI context, then the host runs.
+    static string EnUi(Programa p, Action accion)
     {
-        var etiqueta = ((IVisualTreeElement)p.Host.App.Windows[0].Page).GetVisualTreeDescendants().OfType<Label>()
-            .First(l => l.Text == texto && l.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
-        var toque = etiqueta.GestureRecognizers.OfType<TapGestureRecognizer>().First();
-        typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(toque, [etiqueta, null]);
+        var antes = SynchronizationContext.Current;
+        SynchronizationContext.SetSynchronizationContext((SynchronizationContext)p.Host.App.Dispatcher);
+        try { accion(); } finally { SynchronizationContext.SetSynchronizationContext(antes); }
         return p.Run("");
     }
+
+    static IEnumerable<Element> Arbol(Programa p) => ((IVisualTreeElement)p.Pagina).GetVisualTreeDescendants().OfType<Element>();
+
+    static bool Visible(Element e) => e == null || e is Page || (e is not VisualElement { IsVisible: false } && Visible(e.Parent));
+
+    static string Tocar(Programa p, Label etiqueta) => EnUi(p, () =>
+        typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.NonPublic | BindingFlags.Instance)
+            .Invoke(etiqueta.GestureRecognizers.OfType<TapGestureRecognizer>().First(), [etiqueta, null]));
+
+    static string Tocar(Programa p, string texto) =>
+        Tocar(p, Arbol(p).OfType<Label>().First(l => l.Text == texto && l.GestureRecognizers.OfType<TapGestureRecognizer>().Any()));
+
+    static string Pulsar(Programa p, string imagen) => EnUi(p, () =>
+        ((IButtonController)Arbol(p).OfType<ImageButton>().First(b => (b.Source as FileImageSource)?.File == imagen && Visible(b))).SendClicked());
 
     static T Abrir<T>(Programa p, string entrada) where T : Element
     {
@@ -130,5 +148,189 @@ public class AdministracionTests
         p.Run("answer OK");
         Assert.Single(Filas(pf, "empatendance"), r => r[1].ToString() == d.op);
         Assert.Single(Filas(pf, "empatendance"), r => r[2].ToString() == d.grua1);
+    }
+
+    static T Campo<T>(Programa p, string nombre) => (T)(object)p.Host.Names(p.Pagina)[nombre];
+
+    static readonly string Descargas = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads");
+
+    // A client with its fiscal data and three services; a report (html, F-8) with the first two and an unknown one.
+    static (string cliente, int id, string[] exps, int[] entradas, string html) Facturable()
+    {
+        Directory.CreateDirectory(Descargas);
+        string s = BaseDatos.Unico("");
+        string cliente = "ASEG FACT " + s;
+        BaseDatos.Consulta("INSERT INTO sis_emisor (em_rfc, em_nombre, em_regimen, em_cp) SELECT 'EKU9003173C9', 'ESCUELA KEMPER URGATE', '601', '42501' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM sis_emisor)");
+        BaseDatos.Consulta("INSERT INTO clients (cnt_dx, cnt_rfc, cnt_razonsocial, cnt_cp, cnt_MetodoPago, cnt_usocfdi, cnt_regimenfiscal, cnt_CtaOrdenante) VALUES (@p0, 'XAXX010101000', @p1, '06600', 'PUE', 'G03', '601', '0123456789')",
+            cliente, "RAZON SOCIAL " + s);
+        int id = Convert.ToInt32(BaseDatos.Valor("SELECT cnt_id FROM clients WHERE cnt_dx = @p0", cliente));
+        string[] exps = { $"FA{s}-1", $"FA{s}-2", $"FA{s}-3" };
+        BaseDatos.Consulta("INSERT INTO entries (entry_cnt_id, entry_expediente, entry_costo) VALUES (@p0, @p1, 1500), (@p0, @p2, 2300.50), (@p0, @p3, 700)", id, exps[0], exps[1], exps[2]);
+        int[] entradas = exps.Select(e => Convert.ToInt32(BaseDatos.Valor("SELECT entry_id FROM entries WHERE entry_expediente = @p0", e))).ToArray();
+        string fila(string exp, string costo, string fecha) =>
+            $"<tr><td class=\"tddata\">{exp}</td><td class=\"tddata\">{cliente}</td><td class=\"tddata\">ARRASTRE</td><td class=\"tddata\">OPERADOR</td><td class=\"tddata\">{costo}</td><td class=\"tddata\">{fecha}</td></tr>";
+        string html = Path.Combine(Path.GetTempPath(), $"reporte{s}.html");
+        File.WriteAllText(html, "<html><body><table><tr><th>EXPEDIENTE</th></tr>" + fila(exps[0], "$1,500.00", "15/12/2026 10:30:00")
+            + fila(exps[1], "$2,300.50", "16/12/2026 11:00:00") + fila("SINEXP" + s, "$800.00", "17/12/2026 12:00:00") + "</table></body></html>");
+        return (cliente, id, exps, entradas, html);
+    }
+
+    // From the menu to the concepts panel, with the client's fiscal data loaded.
+    static Facturacion HastaConceptos(Programa p, string cliente, string tipo = null)
+    {
+        var f = Abrir<Facturacion>(p, "FACTURACION");
+        p.Run($"pick cntfacts {cliente}");
+        Pulsar(p, "lupa.png");
+        p.Run("click siguiente1");
+        if (tipo != null) p.Run($"pick tipocomprobante {tipo}");
+        Pulsar(p, "flecha_correcta.png");
+        return f;
+    }
+
+    static string Celda(Programa p, object concepto, int columna)
+    {
+        var fila = Arbol(p).OfType<HorizontalStackLayout>().First(h => h.BindingContext == concepto && h.Children.Count == 10);
+        return Tocar(p, (Label)((Border)fila.Children[columna]).Content);
+    }
+
+    static string ElegirEnModal(Programa p, int indice)
+    {
+        var lista = Arbol(p).OfType<Picker>().Single();
+        EnUi(p, () => lista.SelectedIndex = indice);
+        return p.Run("tap X");
+    }
+
+    static DataTable Facturas(int cliente) =>
+        BaseDatos.Consulta("SELECT fac_id, fac_factura, fac_foliofiscal, fac_costo, fac_st, LENGTH(fac_comp) comp FROM facturas WHERE cnt_id = @p0 ORDER BY fac_id", cliente);
+
+    static XmlDocument Cfdi(string uuid)
+    {
+        var doc = new XmlDocument();
+        doc.Load(Directory.GetFiles(Descargas, uuid + "_*.xml").Single());
+        var pdf = PdfReader.Open(Directory.GetFiles(Descargas, uuid + "_*.pdf").Single(), PdfDocumentOpenMode.Import);
+        Assert.Equal($"CFDI DORBENO {doc.DocumentElement.GetAttribute("Folio")}", pdf.Info.Title);
+        Assert.True(pdf.PageCount > 0);
+        return doc;
+    }
+
+    // The stamped files the program left in Downloads for this client.
+    static void Limpiar(int cliente)
+    {
+        foreach (DataRow f in Facturas(cliente).Rows)
+            foreach (var archivo in Directory.GetFiles(Descargas, f["fac_foliofiscal"] + "_*")) File.Delete(archivo);
+    }
+
+    static List<XmlElement> Nodos(XmlDocument doc, string nombre) => doc.GetElementsByTagName(nombre, "http://www.sat.gob.mx/cfd/4").Cast<XmlElement>().ToList();
+
+    [Fact]
+    public void FacturacionCargaEditaConceptosYTimbraPrueba()
+    {
+        var d = Facturable();
+        using var p = new Programa();
+        HastaConceptos(p, d.cliente);
+        Assert.Equal(["EKU9003173C9", "RAZON SOCIAL " + d.cliente[10..], "XAXX010101000", "06600", "0123456789"],
+            new[] { "emisorRfc", "receptor_nombre_comercial", "receptorRfc", "receptorDF", "cuentaordenante" }.Select(n => Campo<Entry>(p, n).Text));
+        Assert.Equal(["601", "I", "002", "G03", "PUE", "02", "99", "78101803,E48,1"],
+            new[] { "emisorRF", "tipocomprobante", "impuestotraslado", "receptorusocfdi", "metodopago", "objetoimpuesto", "formapago", "claveprodserv" }
+                .Select(n => ((Catalogos)Campo<Picker>(p, n).SelectedItem).clave));
+
+        p.Run($"file {d.html}", "click cargararchivo");
+        var conceptos = ((List<ConceptosFactura>)Campo<CollectionView>(p, "facConceptos").ItemsSource).Skip(1).ToList();
+        Assert.Equal([d.entradas[0].ToString(), d.entradas[1].ToString(), null], conceptos.Select(c => c.Id));
+        Assert.Equal([Colors.White, Colors.White, Colors.Red], conceptos.Select(c => c.BgColor));
+
+        Celda(p, conceptos[0], 2);
+        p.Run("answer 3");
+        Celda(p, conceptos[0], 8);
+        ElegirEnModal(p, 0);
+        Celda(p, conceptos[1], 3);
+        ElegirEnModal(p, 1);
+        Celda(p, conceptos[2], 0);
+        p.Run($"answer {d.entradas[2]}");
+        Pulsar(p, "flecha_correcta.png");
+        p.Run("click timbrar");
+
+        Assert.False(SettingsClase.GetInstance().Test);
+        var fac = Assert.Single(Facturas(d.id).AsEnumerable());
+        Assert.Equal("DORBENO" + fac["fac_id"], fac["fac_factura"]);
+        Assert.Equal(4600.50m, fac["fac_costo"]);
+        var doc = Cfdi(fac["fac_foliofiscal"].ToString());
+        Assert.Equal(fac["fac_id"].ToString(), doc.DocumentElement.GetAttribute("Folio"));
+        var xml = Nodos(doc, "Concepto");
+        Assert.Equal(["3", "1", "1"], xml.Select(c => c.GetAttribute("Cantidad")));
+        Assert.Equal(["01", "02", "02"], xml.Select(c => c.GetAttribute("ObjetoImp")));
+        Assert.Equal(["78101803,E48,1", "84111506,ACT,2", "78101803,E48,1"],
+            xml.Select(c => $"{c.GetAttribute("ClaveProdServ")},{c.GetAttribute("ClaveUnidad")},{c.GetAttribute("NoIdentificacion")}"));
+        Assert.Equal(fac["fac_foliofiscal"], doc.GetElementsByTagName("TimbreFiscalDigital", "http://www.sat.gob.mx/TimbreFiscalDigital")[0].Attributes["UUID"].Value);
+        Assert.Equal(d.entradas.OrderBy(e => e).Select(e => (object)e), BaseDatos.Consulta("SELECT entry_id FROM facturas_entries WHERE fac_id = @p0 ORDER BY entry_id", fac["fac_id"]).AsEnumerable().Select(r => r[0]));
+        Limpiar(d.id);
+    }
+
+    [Fact]
+    public void FacturacionPorConceptoYComplementosDePago()
+    {
+        var d = Facturable();
+        using (var p = new Programa())
+        {
+            HastaConceptos(p, d.cliente);
+            p.Run($"file {d.html}", "click cargararchivo", "toggle tipofacturacion off");
+            Pulsar(p, "flecha_correcta.png");
+            p.Run("click timbrarprod");
+        }
+        var facturas = Facturas(d.id).AsEnumerable().ToList();
+        Assert.Equal(["1500.00", "2300.50", "800.00"], facturas.Select(f => ((decimal)f["fac_costo"]).ToString("0.00")));
+        var pagadas = facturas.Select(f => Directory.GetFiles(Descargas, f["fac_foliofiscal"] + "_*.xml").Single()).ToList();
+
+        using (var p = new Programa())
+        {
+            HastaConceptos(p, d.cliente, "P - PAGO");
+            p.Run($"file {pagadas[0]}", $"file {pagadas[1]}", "click cargararchivo");
+            Assert.Contains("PARA TIMBRAR UN COMPLEMENTO ES NECESARIO AGREGAR UN COMPROBANTE", Pulsar(p, "flecha_correcta.png"));
+            p.Run("answer OK", $"file {d.html}", "click cargarcomplemento");
+            Pulsar(p, "flecha_correcta.png");
+            p.Run("click timbrar");
+        }
+        using (var p = new Programa())
+        {
+            HastaConceptos(p, d.cliente, "P - PAGO");
+            p.Run($"file {pagadas[2]}", "click cargararchivo", $"file {d.html}", "click cargarcomplemento", "toggle tipofacturacion off");
+            Pulsar(p, "flecha_correcta.png");
+            p.Run("click timbrarprod");
+        }
+        var complementos = Facturas(d.id).AsEnumerable().Skip(3).ToList();
+        Assert.Equal(2, complementos.Count);
+        Assert.All(complementos, c => Assert.Equal(new FileInfo(d.html).Length, Convert.ToInt64(c["comp"])));
+        var ligas = BaseDatos.Consulta("SELECT comp_fac_id, fac_id FROM facturas_complementos WHERE comp_fac_id IN (@p0, @p1) ORDER BY fac_id", complementos[0]["fac_id"], complementos[1]["fac_id"]);
+        Assert.Equal(facturas.Select(f => f["fac_id"]), ligas.AsEnumerable().Select(r => r["fac_id"]));
+        Assert.Equal([complementos[0]["fac_id"], complementos[0]["fac_id"], complementos[1]["fac_id"]], ligas.AsEnumerable().Select(r => r["comp_fac_id"]));
+        var pago = Cfdi(complementos[0]["fac_foliofiscal"].ToString());
+        Assert.Equal(facturas.Take(2).Select(f => f["fac_foliofiscal"]),
+            pago.GetElementsByTagName("DoctoRelacionado", "http://www.sat.gob.mx/Pagos20").Cast<XmlElement>().Select(e => e.GetAttribute("IdDocumento")));
+        Limpiar(d.id);
+    }
+
+    [Fact]
+    public void AdminfactsFiltraPorEstadoClienteYTexto()
+    {
+        var d = Facturable();
+        BaseDatos.Consulta("INSERT INTO facturas (cnt_id, fac_factura, fac_foliofiscal, fac_st) VALUES (@p0, 'F1', 'UUID-PAGADA', 1), (@p0, 'F2', 'UUID-DEBIDA', 1), (@p0, 'C1', 'UUID-PAGO', 2)", d.id);
+        var f = Facturas(d.id).AsEnumerable().Select(r => r["fac_id"]).ToList();
+        BaseDatos.Consulta("INSERT INTO facturas_entries (fac_id, entry_id) VALUES (@p0, @p1), (@p2, @p3)", f[0], d.entradas[0], f[1], d.entradas[1]);
+        BaseDatos.Consulta("INSERT INTO facturas_complementos (comp_fac_id, fac_id) VALUES (@p0, @p1)", f[2], f[0]);
+        using var p = new Programa();
+        Abrir<Adminfacts>(p, "ADMINISTRACION DE FACTURAS Y SERVICIOS COBRADOS");
+        p.Run($"pick cliente {d.cliente}", "wait 700");
+        List<string> Filas() => ((IEnumerable<DataRow>)Campo<CollectionView>(p, "bodytable").ItemsSource).Select(r => r["EXPEDIENTE"].ToString()).ToList();
+
+        p.Run("toggle facturados on", "wait 700");
+        Assert.Equal([d.exps[1]], Filas());
+        p.Run("toggle pendientes on", "wait 700");
+        Assert.Equal([d.exps[2]], Filas());
+        p.Run("toggle pagados on", "wait 700");
+        Assert.Equal([d.exps[0]], Filas());
+        Assert.Equal(["off", "off"], new[] { "facturados", "pendientes" }.Select(n => Campo<Switch>(p, n).IsToggled ? "on" : "off"));
+
+        p.Run("pick cliente 0", "set criterio UUID-DEBIDA", "toggle facturados on", "wait 700");
+        Assert.Equal([d.exps[1]], Filas());
     }
 }
