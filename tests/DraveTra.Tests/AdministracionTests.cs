@@ -13,8 +13,8 @@ namespace DraveTra.Tests;
 
 public class AdministracionTests
 {
-    // What the user does on controls the host's commands cannot name (menu labels with spaces, unnamed
-    // buttons and cells of the code-built pages), done on the host's UI context, then the host runs.
+    // What the user does on controls the host's commands cannot name (unnamed buttons, pickers and cells
+    // of the code-built pages), done on the host's UI context, then the host runs.
     static string EnUi(Programa p, Action accion)
     {
         var antes = SynchronizationContext.Current;
@@ -31,9 +31,6 @@ public class AdministracionTests
         typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.NonPublic | BindingFlags.Instance)
             .Invoke(etiqueta.GestureRecognizers.OfType<TapGestureRecognizer>().First(), [etiqueta, null]));
 
-    static string Tocar(Programa p, string texto) =>
-        Tocar(p, Arbol(p).OfType<Label>().First(l => l.Text == texto && l.GestureRecognizers.OfType<TapGestureRecognizer>().Any()));
-
     static string Pulsar(Programa p, string imagen) => EnUi(p, () =>
         ((IButtonController)Arbol(p).OfType<ImageButton>().First(b => (b.Source as FileImageSource)?.File == imagen && Visible(b))).SendClicked());
 
@@ -41,10 +38,7 @@ public class AdministracionTests
     {
         string usuario = BaseDatos.NuevoUsuario("Adm.1");
         p.Ingresar(usuario, "Adm.1");
-        p.Run("click VerMenus");
-        Tocar(p, "ADMINISTRACION");
-        Tocar(p, entrada);
-        p.Run("wait 300");
+        p.Run("click VerMenus", "tap ADMINISTRACION", $"tap \"{entrada}\"", "wait 300");
         return ((IVisualTreeElement)p.Host.App.Windows[0].Page).GetVisualTreeDescendants().OfType<T>().Single();
     }
 
@@ -313,7 +307,7 @@ public class AdministracionTests
     public void AdminfactsFiltraPorEstadoClienteYTexto()
     {
         var d = Facturable();
-        BaseDatos.Consulta("INSERT INTO facturas (cnt_id, fac_factura, fac_foliofiscal, fac_st) VALUES (@p0, 'F1', 'UUID-PAGADA', 1), (@p0, 'F2', 'UUID-DEBIDA', 1), (@p0, 'C1', 'UUID-PAGO', 2)", d.id);
+        BaseDatos.Consulta("INSERT INTO facturas (cnt_id, fac_factura, fac_foliofiscal, fac_st) VALUES (@p0, 'F1', 'UUID-PAGADA', 1), (@p0, 'F2', @p1, 1), (@p0, 'C1', 'UUID-PAGO', 2)", d.id, "UUID-DEBIDA-" + d.id);
         var f = Facturas(d.id).AsEnumerable().Select(r => r["fac_id"]).ToList();
         BaseDatos.Consulta("INSERT INTO facturas_entries (fac_id, entry_id) VALUES (@p0, @p1), (@p2, @p3)", f[0], d.entradas[0], f[1], d.entradas[1]);
         BaseDatos.Consulta("INSERT INTO facturas_complementos (comp_fac_id, fac_id) VALUES (@p0, @p1)", f[2], f[0]);
@@ -330,7 +324,7 @@ public class AdministracionTests
         Assert.Equal([d.exps[0]], Filas());
         Assert.Equal(["off", "off"], new[] { "facturados", "pendientes" }.Select(n => Campo<Switch>(p, n).IsToggled ? "on" : "off"));
 
-        p.Run("pick cliente 0", "set criterio UUID-DEBIDA", "toggle facturados on", "wait 700");
+        p.Run("pick cliente 0", $"set criterio UUID-DEBIDA-{d.id}", "toggle facturados on", "wait 700");
         Assert.Equal([d.exps[1]], Filas());
     }
 }
