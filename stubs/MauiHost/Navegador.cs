@@ -54,8 +54,8 @@ public static class Navegador
         try
         {
             p.Carga.Wait(TimeSpan.FromSeconds(20));
-            var r = p.Page.Result.EvaluateExpressionAsync<System.Text.Json.JsonElement>(script).Result;
-            return "WEB " + r.GetRawText();
+            return "WEB " + p.Page.Result.EvaluateExpressionAsync<string>(
+                "(() => { var r = eval(" + System.Text.Json.JsonSerializer.Serialize(script) + "); return r === undefined ? 'undefined' : JSON.stringify(r); })()").Result;
         }
         catch (Exception ex) { return "WEB error " + (ex.InnerException ?? ex).Message; }
     }
@@ -143,7 +143,7 @@ public static class Navegador
                 {
                     ExecutablePath = chromium, Headless = true, UserDataDir = datos,
                     Args = ["--no-sandbox", "--disable-gpu", "--disable-quic", "--no-first-run", "--disable-background-networking",
-                            "--disable-component-update", "--disable-sync"],
+                            "--disable-component-update", "--disable-sync", "--disable-features=HttpsUpgrades"],
                 });
                 AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { b.CloseAsync().Wait(5000); Directory.Delete(datos, true); } catch { } };
                 return b;
