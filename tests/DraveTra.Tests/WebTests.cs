@@ -61,4 +61,83 @@ public class WebTests
         p.Run("window 1", "click mapadestino", "wait 2000", "web moverMapa(0.01, -0.02)", "wait 4500");
         Assert.Equal("https://google.com/maps/search/20.6867,-103.3675", captura.FindByName<Entry>("Pentry_destino_url").Text);
     }
+
+    // The client with the id the portal code names (made when missing), its menu row, and a user with every
+    // menu; user 210 is one of the two the code shows the PORTAL IA switch to.
+    static (string usuario, string cliente) ClientePortal(int id, bool portalIA = false)
+    {
+        BaseDatos.Consulta("INSERT IGNORE INTO clients (cnt_id, cnt_dx) VALUES (@p0, @p1)", id, "PORTAL " + id);
+        string cliente = (string)BaseDatos.Valor("SELECT cnt_dx FROM clients WHERE cnt_id = @p0", id);
+        BaseDatos.Consulta("INSERT IGNORE INTO sis_menus (id, parent, mnu_dx, mnu_name, mnu_order) VALUES (@p0, 1, @p1, 'cliente', 90)", 100000 + id, cliente);
+        string usuario = BaseDatos.NuevoUsuario(Clave);
+        if (portalIA)
+        {
+            BaseDatos.Consulta("DELETE FROM sis_users WHERE usr_id = 210");
+            BaseDatos.Consulta("UPDATE sis_users SET usr_id = 210 WHERE usr_name = @p0", usuario);
+            BaseDatos.Consulta("UPDATE sis_user_menus SET usr_id = 210 WHERE usr_id = (SELECT usr_id FROM sis_users WHERE usr_name = @p0)", usuario);
+        }
+        return (usuario, cliente);
+    }
+
+    // From the start to the capture window of the client, its portal opened and logged into with `cuenta`.
+    static Page AbrirPortal(Programa p, string usuario, string cliente, string cuenta)
+    {
+        p.Ingresar(usuario, Clave);
+        p.Run("click VerMenus", "tap SERVICIOS", $"tap \"{cliente}\"", "wait 1000");
+        var captura = p.Pagina;
+        // The capture loop restarts itself every 12 s, so the host would never find the app idle.
+        p.Host.Patience = TimeSpan.FromSeconds(1);
+        string salida = p.Run("click portalwebbtn", "wait 2000");
+        Assert.Equal(cliente, p.Pagina.Window.Title);
+        Assert.Contains("WEBVIEW navigated http://pmq.qualitas.com.mx/GRUASQ-APP/firma.gq", salida);
+        p.Run($"web document.getElementById('j_idt13:username').value = '{cuenta}'; document.getElementById('j_idt13:entrar').click()", "wait 1000", "window 1");
+        return captura;
+    }
+
+    [Fact]
+    public void QualitasCapturaManualLlenaLaFormaDelReporte()
+    {
+        var (usuario, cliente) = ClientePortal(16);
+        using var p = new Programa();
+        var antes = BaseDatos.Valor("SELECT COUNT(*) FROM entries WHERE entry_expediente = 'QC1002'");
+        var captura = AbrirPortal(p, usuario, cliente, "colision");
+        p.Run("set sExpediente QC1002", "toggle portalvals on", "wait 13000");
+        Assert.Equal("MARIA GOMEZ RUIZ", captura.FindByName<Entry>("Pentry_titular").Text);
+        Assert.Equal("3398765432", captura.FindByName<Entry>("Pentry_contacto").Text);
+        Assert.Equal("20.6401, -103.4102", captura.FindByName<Entry>("Pentry_ubicacion").Text);
+        Assert.Equal("AV LOPEZ MATEOS 2200", captura.FindByName<Entry>("Pentry_calle_dx").Text);
+        Assert.Equal("PORTAL", captura.FindByName<Entry>("Pentry_autoriza").Text);
+        Assert.Equal(antes, BaseDatos.Valor("SELECT COUNT(*) FROM entries WHERE entry_expediente = 'QC1002'"));
+    }
+
+    [Fact]
+    public void QualitasVialCapturaManualLlenaOrigenYDestino()
+    {
+        var (usuario, cliente) = ClientePortal(4);
+        using var p = new Programa();
+        var captura = AbrirPortal(p, usuario, cliente, "vial");
+        p.Run("set sExpediente QV2001", "toggle portalvals on", "wait 13000");
+        Assert.Equal("ING. CARLOS RIOS", captura.FindByName<Entry>("Pentry_autoriza").Text);
+        Assert.Equal("LAURA MENDEZ", captura.FindByName<Entry>("Pentry_titular").Text);
+        Assert.Equal("33 36581234", captura.FindByName<Entry>("Pentry_contacto").Text);
+        Assert.Equal("AMERICANA", captura.FindByName<Entry>("Pentry_colonia_dx").Text);
+        Assert.Equal("CIUDAD GRANJA", captura.FindByName<Entry>("Pentry_d_colonia_dx").Text);
+        Assert.Equal("AV VALLARTA 5000", captura.FindByName<Entry>("Pentry_d_calle_dx").Text);
+    }
+
+    [Fact]
+    public void QualitasCapturaAutomaticaGuardaUnaVezLosNuevos()
+    {
+        BaseDatos.Consulta("DELETE FROM entries WHERE entry_expediente IN ('QC1001', 'QC1002', 'QC0999')");
+        var (usuario, cliente) = ClientePortal(16, portalIA: true);
+        BaseDatos.Consulta("INSERT INTO entries (entry_cnt_id, entry_expediente) VALUES (16, 'QC1001')");
+        using var p = new Programa();
+        var captura = AbrirPortal(p, usuario, cliente, "colision");
+        p.Run("toggle portalIA on", "wait 40000");
+        var guardado = BaseDatos.Consulta("SELECT entry_titular, entry_calle_dx FROM entries WHERE entry_expediente = 'QC1002'");
+        Assert.Equal(1, guardado.Rows.Count);
+        Assert.Equal("MARIA GOMEZ RUIZ", guardado.Rows[0]["entry_titular"]);
+        Assert.Equal(1L, BaseDatos.Valor("SELECT COUNT(*) FROM entries WHERE entry_expediente = 'QC1001'"));
+        Assert.Equal(0L, BaseDatos.Valor("SELECT COUNT(*) FROM entries WHERE entry_expediente = 'QC0999'"));
+    }
 }
