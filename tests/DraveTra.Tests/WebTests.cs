@@ -62,13 +62,29 @@ public class WebTests
         Assert.Equal("https://google.com/maps/search/20.6867,-103.3675", captura.FindByName<Entry>("Pentry_destino_url").Text);
     }
 
+    [Fact]
+    public void PesoDelVehiculoEligeElTipoDeGrua()
+    {
+        BaseDatos.Consulta("INSERT INTO brands (brand_dx) SELECT 'NISSAN' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM brands WHERE brand_dx = 'NISSAN')");
+        var (usuario, cliente, _) = ClienteConMenu();
+        using var p = new Programa();
+        p.Ingresar(usuario, Clave);
+        p.Run("click VerMenus", "tap SERVICIOS", $"tap \"{cliente}\"", "wait 1000");
+        var tipo = p.Pagina.FindByName<Picker>("Pentry_grua_tipo_id");
+        p.Run("pick Pentry_brand_id NISSAN", "set Pentry_vehiculo VERSA", "unfocus Pentry_vehiculo", "wait 1500");
+        Assert.Equal(1, tipo.SelectedIndex);                       // 1,100 kg
+        p.Run("set Pentry_vehiculo CASCADIA", "unfocus Pentry_vehiculo", "wait 1500");
+        Assert.Equal(3, tipo.SelectedIndex);                       // 12,500 kg
+        Assert.Contains("LAUNCH https://www.google.com/search?q=NISSAN CASCADIA&udm=2&dpr=1", p.Run("click imgvehbtn"));
+    }
+
     // The client with the id the portal code names (made when missing), its menu row, and a user with every
     // menu; user 210 is one of the two the code shows the PORTAL IA switch to.
     static (string usuario, string cliente) ClientePortal(int id, bool portalIA = false)
     {
         BaseDatos.Consulta("INSERT IGNORE INTO clients (cnt_id, cnt_dx) VALUES (@p0, @p1)", id, "PORTAL " + id);
         string cliente = (string)BaseDatos.Valor("SELECT cnt_dx FROM clients WHERE cnt_id = @p0", id);
-        BaseDatos.Consulta("INSERT IGNORE INTO sis_menus (id, parent, mnu_dx, mnu_name, mnu_order) VALUES (@p0, 1, @p1, 'cliente', 90)", 100000 + id, cliente);
+        BaseDatos.Consulta("INSERT INTO sis_menus (id, parent, mnu_dx, mnu_name, mnu_order) VALUES (@p0, 1, @p1, 'cliente', 90) ON DUPLICATE KEY UPDATE mnu_dx = @p1", 100000 + id, cliente);
         string usuario = BaseDatos.NuevoUsuario(Clave);
         if (portalIA)
         {
