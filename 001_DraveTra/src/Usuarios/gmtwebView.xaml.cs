@@ -100,7 +100,7 @@ internal class gps_gmtclase
                     }
                 }.ProcesarSolicitudes();
                 dtConsultaOperadores.Columns.Add(new DataColumn("coordenadas"));
-                dtConsultaOperadores.Columns.Add(new DataColumn("distancia"));
+                dtConsultaOperadores.Columns.Add(new DataColumn("distancia", typeof(decimal)));
                 foreach (DataRow dr in dtConsultaOperadores.Rows)
                 {
                     if (dr["Disponible"].ToString() == "1")
@@ -177,7 +177,7 @@ internal class gps_gmtclase
 
 
         HttpClient obtenerhttp = new HttpClient();
-        HttpRequestMessage obtenerreq = new HttpRequestMessage(HttpMethod.Post, "https://gateway.example/ws_gruas_DORBENO/ws_Gruas_DORBENO.svc");
+        HttpRequestMessage obtenerreq = new HttpRequestMessage(HttpMethod.Post, Environment.GetEnvironmentVariable("DRAVETRA_GPS_GATEWAY") ?? "https://gateway.example/ws_gruas_DORBENO/ws_Gruas_DORBENO.svc");
         obtenerreq.Headers.Add("SOAPAction", "http://tempuri.org/Iws_Gruas_DORBENO/ObtenerToken");
         var content = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"http://tempuri.org/\">" +
                       "\r\n<soapenv:Header/>\r\n    <soapenv:Body>\r\n        " +
@@ -207,7 +207,7 @@ internal class gps_gmtclase
             obtenerToken = await GetToken();
         }
         HttpClient obtenerhttp = new HttpClient();
-        HttpRequestMessage obtenerreq = new HttpRequestMessage(HttpMethod.Post, "https://gateway.example/ws_gruas_DORBENO/ws_Gruas_DORBENO.svc");
+        HttpRequestMessage obtenerreq = new HttpRequestMessage(HttpMethod.Post, Environment.GetEnvironmentVariable("DRAVETRA_GPS_GATEWAY") ?? "https://gateway.example/ws_gruas_DORBENO/ws_Gruas_DORBENO.svc");
         obtenerreq.Headers.Add("SOAPAction", "http://tempuri.org/Iws_Gruas_DORBENO/ObtenerPosicionActual");
         var content = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"http://tempuri.org/\">\r\n"+
                       "<soapenv:Header/>\r\n    <soapenv:Body>\r\n        " +

@@ -42,7 +42,7 @@ namespace DraveTra.WebPortales
 
            
             var client = new HttpClient();
-            var response = await client.GetAsync("https://api.languagetool.org/v2/check?language=es&text=" + palabra);
+            var response = await client.GetAsync((Environment.GetEnvironmentVariable("DRAVETRA_LANGUAGETOOL") ?? "https://api.languagetool.org") + "/v2/check?language=es&text=" + palabra);
             var content = await response.Content.ReadAsStringAsync();
             JObject rss = JObject.Parse(content);
             JArray Matches = rss["matches"] as JArray;
@@ -55,7 +55,7 @@ namespace DraveTra.WebPortales
                     foreach (JToken replacements in Replacements)
                     {
                         string strReemplazo = replacements["value"].ToString();
-                        if (strReemplazo.StartsWith(palabra.Substring(0, palabra.IndexOf('¡'))))
+                        if (strReemplazo.StartsWith(palabra.Substring(0, palabra.IndexOf('\uFFFD'))))
                         {
                             lstreemplazos.Add(strReemplazo);
                         }
