@@ -1,0 +1,79 @@
+// The service capture window, part 2 (issue 7): pasted text with the spelling stand-in, nearest operators with the
+// GPS gateway stand-in. Opened from the client panel after the login, against MariaDB.
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using DraveTra.Servicios;
+using Microsoft.Maui.ApplicationModel.DataTransfer;
+using Microsoft.Maui.Controls.Internals;
+using Xunit;
+
+namespace DraveTra.Tests;
+
+public class CapturaExtrasTests
+{
+    /// <summary>A stand-in of stubs/ (built with the solution) on a free port; the setting NAME points the program at it.</summary>
+    sealed class Suplente : IDisposable
+    {
+        readonly Process proceso;
+        public Suplente(string proyecto, string variable, string sufijo, params string[] args)
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int puerto = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            var psi = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+            psi.ArgumentList.Add(Path.Combine(BaseDatos.Raiz, "stubs", proyecto, "bin", "Debug", "net10.0", proyecto + ".dll"));
+            psi.ArgumentList.Add(puerto.ToString());
+            foreach (var a in args) psi.ArgumentList.Add(a);
+            proceso = Process.Start(psi);
+            proceso.StandardOutput.ReadLine();
+            Environment.SetEnvironmentVariable(variable, $"http://127.0.0.1:{puerto}{sufijo}");
+        }
+        public void Dispose() { proceso.Kill(); proceso.WaitForExit(); }
+    }
+
+    static string Cliente()
+    {
+        string nombre = "CEX" + BaseDatos.Unico("");
+        BaseDatos.Consulta("INSERT INTO clients (cnt_dx, cnt_color_code, cnt_folio, cnt_serie) VALUES (@p0, '#FFE0C0', 500, 'CP')", nombre);
+        return nombre;
+    }
+
+    static ServociosDorbeno Abrir(Programa p, string cliente)
+    {
+        string usuario = BaseDatos.NuevoUsuario("clave1");
+        BaseDatos.Consulta("UPDATE sis_users SET usr_role_id = 2 WHERE usr_name = @p0", usuario);
+        p.Ingresar(usuario, "clave1");
+        for (int i = 0; i < 20 && p.Pagina is not ServociosDorbeno; i++) Run(p, "wait 250", "tap " + cliente);
+        return Assert.IsType<ServociosDorbeno>(p.Pagina);
+    }
+
+    /// <summary>Runs the commands; each plain message (one button) that opens is read and closed with its button.</summary>
+    static string Run(Programa p, params string[] comandos)
+    {
+        string salida = "";
+        foreach (var c in comandos)
+        {
+            salida += p.Run(c);
+            while (p.Host.Dialogs.FirstOrDefault() is AlertArguments { Accept: null }) salida += p.Run("answer ok");
+        }
+        return salida;
+    }
+
+    [Fact]
+    public async Task PegaElTextoDelPortal()
+    {
+        using var lt = new Suplente("LanguageTool", "DRAVETRA_LANGUAGETOOL", "");
+        string m = BaseDatos.Unico("");
+        BaseDatos.Consulta("INSERT INTO clipboard_portal (field, string_reference, string_next) VALUES ('Pentry_titular', @p0, ''), ('Pentry_contacto', @p1, 'EXT')",
+            "TITULAR" + m + ":", "TEL" + m + ":");
+        using var p = new Programa();
+        var s = Abrir(p, Cliente());
+        // A broken letter (U+FFFD) is mended from the word list, then accents go and all is upper case.
+        await Clipboard.SetTextAsync($"Titular{m}: Pe\uFFFDa Juan\r\nTel{m}:\t8112345678 ext 12\r\n");
+        Run(p, "click decopiadobtn", "wait 1500");
+        Assert.Equal("PENA JUAN", s.FindByName<Entry>("Pentry_titular").Text);
+        Assert.Equal("8112345678", s.FindByName<Entry>("Pentry_contacto").Text);
+    }
+}
