@@ -76,4 +76,29 @@ public class CapturaExtrasTests
         Assert.Equal("PENA JUAN", s.FindByName<Entry>("Pentry_titular").Text);
         Assert.Equal("8112345678", s.FindByName<Entry>("Pentry_contacto").Text);
     }
+
+    [Fact]
+    public void OperadoresCercanos()
+    {
+        string m = BaseDatos.Unico("");
+        // Three operators on shift today with their trucks; the gateway keeps the trucks' positions.
+        foreach (var o in new[] { "A", "B", "C" })
+        {
+            BaseDatos.Consulta("INSERT INTO employees (emp_showname, emp_is_operator) VALUES (@p0, 1)", "OP" + o + m);
+            BaseDatos.Consulta("INSERT INTO attendance (emp_id, att_date, att_start, att_end, att_veh_economy) SELECT emp_id, CURDATE(), '00:00:00', '23:59:59', @p1 FROM employees WHERE emp_showname = @p0",
+                "OP" + o + m, "E" + o + m);
+        }
+        using var gps = new Suplente("GpsGateway", "DRAVETRA_GPS_GATEWAY", "/", $"EA{m}=35.68,-100.31", $"EB{m}=25.69,-100.31", $"EC{m}=25.68,-102.81");
+        string cliente = Cliente();
+        string exp = "G" + m;
+        BaseDatos.Consulta("INSERT INTO entries (entry_cnt_id, entry_expediente, entry_folio) SELECT cnt_id, @p1, '77' FROM clients WHERE cnt_dx = @p0", cliente, exp);
+        using var p = new Programa();
+        var s = Abrir(p, cliente);
+        Run(p, "set sExpediente " + exp, "complete sExpediente", "answer SI", "set Pentry_ubicacion 25.68, -100.31");
+        // Enter twice on the empty operator: the operators by the distance of their trucks (10, 0.01, 2.5).
+        Run(p, "complete Pentry_operador_id", "complete Pentry_operador_id", "wait 1500");
+        var lista = ((IVisualTreeElement)p.Pagina).GetVisualTreeDescendants().OfType<CollectionView>().Single();
+        var nombres = ((List<Operadores>)lista.ItemsSource).Select(o => o.emp_showname).Where(n => n.EndsWith(m)).ToList();
+        Assert.Equal(new[] { "OPB" + m, "OPC" + m, "OPA" + m }, nombres);
+    }
 }
