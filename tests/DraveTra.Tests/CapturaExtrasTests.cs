@@ -101,4 +101,59 @@ public class CapturaExtrasTests
         var nombres = ((List<Operadores>)lista.ItemsSource).Select(o => o.emp_showname).Where(n => n.EndsWith(m)).ToList();
         Assert.Equal(new[] { "OPB" + m, "OPC" + m, "OPA" + m }, nombres);
     }
+
+    [Fact]
+    public void BorraExtrasEconomicosYDiferencias()
+    {
+        string m = BaseDatos.Unico("");
+        string cliente = Cliente();
+        BaseDatos.Consulta("INSERT INTO arrival_times (ta_dx) VALUES (@p0)", m + " MIN");
+        BaseDatos.Consulta("INSERT INTO fails (fail_dx) VALUES (@p0)", "FALLA" + m);
+        BaseDatos.Consulta("INSERT INTO cities (city_dx) VALUES (@p0)", "CIUDAD" + m);
+        BaseDatos.Consulta("INSERT INTO difs_catalog (dif_dx) VALUES (@p0)", "MOTIVO" + m);
+        BaseDatos.Consulta("INSERT INTO authorizers (cnt_id, auth_fullname) SELECT cnt_id, @p1 FROM clients WHERE cnt_dx = @p0", cliente, "AUT" + m);
+        string exp = "B" + m;
+        BaseDatos.Consulta("INSERT INTO entries (entry_cnt_id, entry_expediente, entry_folio, entry_autoriza, entry_falla, entry_tiempo_arribo_id, entry_Auxilio_Vial, formaDePago, entry_bank, "
+            + "entry_observaciones, entry_municipio_dx, entry_costo, entry_extra, entry_xtended_total, entry_diferencia) SELECT cnt_id, @p1, '77', @p2, @p3, "
+            + "(SELECT ta_id FROM arrival_times WHERE ta_dx = @p4), 1, 'TRANSFERENCIA', 'BBVA', 'OBS', @p5, 1000, 450, 300, 70 FROM clients WHERE cnt_dx = @p0",
+            cliente, exp, "AUT" + m, "FALLA" + m, m + " MIN", "CIUDAD" + m);
+        int id = Convert.ToInt32(BaseDatos.Valor("SELECT entry_id FROM entries WHERE entry_expediente = @p0", exp));
+        Programa p = null;
+        ServociosDorbeno s = null;
+        BaseDatos.Consulta("INSERT INTO entry_extras (entry_id, concept, amount, neto, obs, usr_id) VALUES (@p0, 'A', 100, 0, '', 0), (@p0, 'B', 350, 0, '', 0)", id);
+        BaseDatos.Consulta("INSERT INTO entry_xtended (entry_id, x_folio, amount, obs, usr_id) VALUES (@p0, 'F-1', 100, '', 0), (@p0, 'F-2', 200, '', 0)", id);
+        BaseDatos.Consulta("INSERT INTO entry_difs (entry_id, dif_id, amount, tax, obs, usr_id) SELECT @p0, dif_id, 30, 0, '', 0 FROM difs_catalog WHERE dif_dx = @p1", id, "MOTIVO" + m);
+        BaseDatos.Consulta("INSERT INTO entry_difs (entry_id, dif_id, amount, tax, obs, usr_id) SELECT @p0, dif_id, 40, 0, '', 0 FROM difs_catalog WHERE dif_dx = @p1", id, "MOTIVO" + m);
+        // On each page the first row is ticked and deleted; closing shows the service's new sum. Economicos: client 5 only.
+        foreach (var (campo, columna, queda) in new[] { ("Pentry_extra", "entry_extra", 350m), ("Pentry_diferencia", "entry_diferencia", 40m), ("Pentry_xtended_total", "entry_xtended_total", 200m) })
+        {
+            if (campo == "Pentry_xtended_total")
+            {
+                BaseDatos.Consulta("INSERT IGNORE INTO clients (cnt_id, cnt_dx) VALUES (5, @p0)", "CINCO" + m);
+                BaseDatos.Consulta("UPDATE clients SET cnt_dx = IF(cnt_dx LIKE '% %', @p0, cnt_dx), cnt_panel_access = 1, cnt_active = 1 WHERE cnt_id = 5", "CINCO" + m);
+                BaseDatos.Consulta("UPDATE entries SET entry_cnt_id = 5 WHERE entry_id = @p0", id);
+                BaseDatos.Consulta("INSERT INTO authorizers (cnt_id, auth_fullname) VALUES (5, @p0)", "AUT" + m);
+                cliente = (string)BaseDatos.Valor("SELECT cnt_dx FROM clients WHERE cnt_id = 5");
+            }
+            if (p == null || campo == "Pentry_xtended_total")
+            {
+                p?.Dispose();
+                p = new Programa();
+                s = Abrir(p, cliente);
+                Run(p, "set sExpediente " + exp, "complete sExpediente", "answer SI");
+            }
+            Run(p, "focus " + campo);
+            var pagina = p.Pagina;
+            Assert.NotSame(s, pagina);
+            Assert.Equal(2, ((IVisualTreeElement)pagina).GetVisualTreeDescendants().OfType<CheckBox>().Count());
+            ((IVisualTreeElement)pagina).GetVisualTreeDescendants().OfType<CheckBox>().First().IsChecked = true;
+            Run(p, "click ELIMINAR");
+            Assert.Single(((IVisualTreeElement)pagina).GetVisualTreeDescendants().OfType<CheckBox>());
+            Run(p, "click CERRAR");
+            Assert.Same(s, p.Pagina);
+            Assert.Equal(queda, BaseDatos.Valor("SELECT " + columna + " FROM entries WHERE entry_id = @p0", id));
+            Assert.Equal(queda.ToString("0.00"), s.FindByName<Entry>(campo).Text);
+        }
+        p.Dispose();
+    }
 }
