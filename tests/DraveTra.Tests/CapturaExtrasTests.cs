@@ -1,0 +1,159 @@
+// The service capture window, part 2 (issue 7): pasted text with the spelling stand-in, nearest operators with the
+// GPS gateway stand-in. Opened from the client panel after the login, against MariaDB.
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using DraveTra.Servicios;
+using Microsoft.Maui.ApplicationModel.DataTransfer;
+using Microsoft.Maui.Controls.Internals;
+using Xunit;
+
+namespace DraveTra.Tests;
+
+public class CapturaExtrasTests
+{
+    /// <summary>A stand-in of stubs/ (built with the solution) on a free port; the setting NAME points the program at it.</summary>
+    sealed class Suplente : IDisposable
+    {
+        readonly Process proceso;
+        public Suplente(string proyecto, string variable, string sufijo, params string[] args)
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int puerto = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            var psi = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+            psi.ArgumentList.Add(Path.Combine(BaseDatos.Raiz, "stubs", proyecto, "bin", "Debug", "net10.0", proyecto + ".dll"));
+            psi.ArgumentList.Add(puerto.ToString());
+            foreach (var a in args) psi.ArgumentList.Add(a);
+            proceso = Process.Start(psi);
+            proceso.StandardOutput.ReadLine();
+            Environment.SetEnvironmentVariable(variable, $"http://127.0.0.1:{puerto}{sufijo}");
+        }
+        public void Dispose() { proceso.Kill(); proceso.WaitForExit(); }
+    }
+
+    static string Cliente()
+    {
+        string nombre = "CEX" + BaseDatos.Unico("");
+        BaseDatos.Consulta("INSERT INTO clients (cnt_dx, cnt_color_code, cnt_folio, cnt_serie) VALUES (@p0, '#FFE0C0', 500, 'CP')", nombre);
+        return nombre;
+    }
+
+    static ServociosDorbeno Abrir(Programa p, string cliente)
+    {
+        string usuario = BaseDatos.NuevoUsuario("clave1");
+        BaseDatos.Consulta("UPDATE sis_users SET usr_role_id = 2 WHERE usr_name = @p0", usuario);
+        p.Ingresar(usuario, "clave1");
+        for (int i = 0; i < 20 && p.Pagina is not ServociosDorbeno; i++) Run(p, "wait 250", "tap " + cliente);
+        return Assert.IsType<ServociosDorbeno>(p.Pagina);
+    }
+
+    /// <summary>Runs the commands; each plain message (one button) that opens is read and closed with its button.</summary>
+    static string Run(Programa p, params string[] comandos)
+    {
+        string salida = "";
+        foreach (var c in comandos)
+        {
+            salida += p.Run(c);
+            while (p.Host.Dialogs.FirstOrDefault() is AlertArguments { Accept: null }) salida += p.Run("answer ok");
+        }
+        return salida;
+    }
+
+    [Fact]
+    public async Task PegaElTextoDelPortal()
+    {
+        using var lt = new Suplente("LanguageTool", "DRAVETRA_LANGUAGETOOL", "");
+        string m = BaseDatos.Unico("");
+        BaseDatos.Consulta("INSERT INTO clipboard_portal (field, string_reference, string_next) VALUES ('Pentry_titular', @p0, ''), ('Pentry_contacto', @p1, 'EXT')",
+            "TITULAR" + m + ":", "TEL" + m + ":");
+        using var p = new Programa();
+        var s = Abrir(p, Cliente());
+        // A broken letter (U+FFFD) is mended from the word list, then accents go and all is upper case.
+        await Clipboard.SetTextAsync($"Titular{m}: Pe\uFFFDa Juan\r\nTel{m}:\t8112345678 ext 12\r\n");
+        Run(p, "click decopiadobtn", "wait 1500");
+        Assert.Equal("PENA JUAN", s.FindByName<Entry>("Pentry_titular").Text);
+        Assert.Equal("8112345678", s.FindByName<Entry>("Pentry_contacto").Text);
+    }
+
+    [Fact]
+    public void OperadoresCercanos()
+    {
+        string m = BaseDatos.Unico("");
+        // Three operators on shift today with their trucks; the gateway keeps the trucks' positions.
+        foreach (var o in new[] { "A", "B", "C" })
+        {
+            BaseDatos.Consulta("INSERT INTO employees (emp_showname, emp_is_operator) VALUES (@p0, 1)", "OP" + o + m);
+            BaseDatos.Consulta("INSERT INTO attendance (emp_id, att_date, att_start, att_end, att_veh_economy) SELECT emp_id, CURDATE(), '00:00:00', '23:59:59', @p1 FROM employees WHERE emp_showname = @p0",
+                "OP" + o + m, "E" + o + m);
+        }
+        using var gps = new Suplente("GpsGateway", "DRAVETRA_GPS_GATEWAY", "/", $"EA{m}=35.68,-100.31", $"EB{m}=25.69,-100.31", $"EC{m}=25.68,-102.81");
+        string cliente = Cliente();
+        string exp = "G" + m;
+        BaseDatos.Consulta("INSERT INTO entries (entry_cnt_id, entry_expediente, entry_folio) SELECT cnt_id, @p1, '77' FROM clients WHERE cnt_dx = @p0", cliente, exp);
+        using var p = new Programa();
+        var s = Abrir(p, cliente);
+        Run(p, "set sExpediente " + exp, "complete sExpediente", "answer SI", "set Pentry_ubicacion 25.68, -100.31");
+        // Enter twice on the empty operator: the operators by the distance of their trucks (10, 0.01, 2.5).
+        Run(p, "complete Pentry_operador_id", "complete Pentry_operador_id", "wait 1500");
+        var lista = ((IVisualTreeElement)p.Pagina).GetVisualTreeDescendants().OfType<CollectionView>().Single();
+        var nombres = ((List<Operadores>)lista.ItemsSource).Select(o => o.emp_showname).Where(n => n.EndsWith(m)).ToList();
+        Assert.Equal(new[] { "OPB" + m, "OPC" + m, "OPA" + m }, nombres);
+    }
+
+    [Fact]
+    public void BorraExtrasEconomicosYDiferencias()
+    {
+        string m = BaseDatos.Unico("");
+        string cliente = Cliente();
+        BaseDatos.Consulta("INSERT INTO arrival_times (ta_dx) VALUES (@p0)", m + " MIN");
+        BaseDatos.Consulta("INSERT INTO fails (fail_dx) VALUES (@p0)", "FALLA" + m);
+        BaseDatos.Consulta("INSERT INTO cities (city_dx) VALUES (@p0)", "CIUDAD" + m);
+        BaseDatos.Consulta("INSERT INTO difs_catalog (dif_dx) VALUES (@p0)", "MOTIVO" + m);
+        BaseDatos.Consulta("INSERT INTO authorizers (cnt_id, auth_fullname) SELECT cnt_id, @p1 FROM clients WHERE cnt_dx = @p0", cliente, "AUT" + m);
+        string exp = "B" + m;
+        BaseDatos.Consulta("INSERT INTO entries (entry_cnt_id, entry_expediente, entry_folio, entry_autoriza, entry_falla, entry_tiempo_arribo_id, entry_Auxilio_Vial, formaDePago, entry_bank, "
+            + "entry_observaciones, entry_municipio_dx, entry_costo, entry_extra, entry_xtended_total, entry_diferencia) SELECT cnt_id, @p1, '77', @p2, @p3, "
+            + "(SELECT ta_id FROM arrival_times WHERE ta_dx = @p4), 1, 'TRANSFERENCIA', 'BBVA', 'OBS', @p5, 1000, 450, 300, 70 FROM clients WHERE cnt_dx = @p0",
+            cliente, exp, "AUT" + m, "FALLA" + m, m + " MIN", "CIUDAD" + m);
+        int id = Convert.ToInt32(BaseDatos.Valor("SELECT entry_id FROM entries WHERE entry_expediente = @p0", exp));
+        Programa p = null;
+        ServociosDorbeno s = null;
+        BaseDatos.Consulta("INSERT INTO entry_extras (entry_id, concept, amount, neto, obs, usr_id) VALUES (@p0, 'A', 100, 0, '', 0), (@p0, 'B', 350, 0, '', 0)", id);
+        BaseDatos.Consulta("INSERT INTO entry_xtended (entry_id, x_folio, amount, obs, usr_id) VALUES (@p0, 'F-1', 100, '', 0), (@p0, 'F-2', 200, '', 0)", id);
+        BaseDatos.Consulta("INSERT INTO entry_difs (entry_id, dif_id, amount, tax, obs, usr_id) SELECT @p0, dif_id, 30, 0, '', 0 FROM difs_catalog WHERE dif_dx = @p1", id, "MOTIVO" + m);
+        BaseDatos.Consulta("INSERT INTO entry_difs (entry_id, dif_id, amount, tax, obs, usr_id) SELECT @p0, dif_id, 40, 0, '', 0 FROM difs_catalog WHERE dif_dx = @p1", id, "MOTIVO" + m);
+        // On each page the first row is ticked and deleted; closing shows the service's new sum. Economicos: client 5 only.
+        foreach (var (campo, columna, queda) in new[] { ("Pentry_extra", "entry_extra", 350m), ("Pentry_diferencia", "entry_diferencia", 40m), ("Pentry_xtended_total", "entry_xtended_total", 200m) })
+        {
+            if (campo == "Pentry_xtended_total")
+            {
+                BaseDatos.Consulta("INSERT IGNORE INTO clients (cnt_id, cnt_dx) VALUES (5, @p0)", "CINCO" + m);
+                BaseDatos.Consulta("UPDATE clients SET cnt_dx = IF(cnt_dx LIKE '% %', @p0, cnt_dx), cnt_panel_access = 1, cnt_active = 1 WHERE cnt_id = 5", "CINCO" + m);
+                BaseDatos.Consulta("UPDATE entries SET entry_cnt_id = 5 WHERE entry_id = @p0", id);
+                BaseDatos.Consulta("INSERT INTO authorizers (cnt_id, auth_fullname) VALUES (5, @p0)", "AUT" + m);
+                cliente = (string)BaseDatos.Valor("SELECT cnt_dx FROM clients WHERE cnt_id = 5");
+            }
+            if (p == null || campo == "Pentry_xtended_total")
+            {
+                p?.Dispose();
+                p = new Programa();
+                s = Abrir(p, cliente);
+                Run(p, "set sExpediente " + exp, "complete sExpediente", "answer SI");
+            }
+            Run(p, "focus " + campo);
+            var pagina = p.Pagina;
+            Assert.NotSame(s, pagina);
+            Assert.Equal(2, ((IVisualTreeElement)pagina).GetVisualTreeDescendants().OfType<CheckBox>().Count());
+            ((IVisualTreeElement)pagina).GetVisualTreeDescendants().OfType<CheckBox>().First().IsChecked = true;
+            Run(p, "click ELIMINAR");
+            Assert.Single(((IVisualTreeElement)pagina).GetVisualTreeDescendants().OfType<CheckBox>());
+            Run(p, "click CERRAR");
+            Assert.Same(s, p.Pagina);
+            Assert.Equal(queda, BaseDatos.Valor("SELECT " + columna + " FROM entries WHERE entry_id = @p0", id));
+            Assert.Equal(queda.ToString("0.00"), s.FindByName<Entry>(campo).Text);
+        }
+        p.Dispose();
+    }
+}
