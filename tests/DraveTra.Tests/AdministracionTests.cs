@@ -103,14 +103,15 @@ public class AdministracionTests
         {
             var pf = Abrir<PermisosFaltas>(p, "PERMISOS Y FALTAS");
             var horas = Asignar(p, pf, d.grua1, d.op);
-            p.Run($"set {horas[0].Text} 07:30:00", $"set {horas[1].Text} 19:00:00", "click X");
+            p.Run($"set {horas[0].Text} 7:30", $"set {horas[1].Text} 19:00:00", "click X");
             Assert.IsType<DraveTra.Usuarios.Ds_Inicio>(p.Pagina);
-            Assert.Equal([d.op, d.grua1, "07:30:00", "19:00:00"], Filas(pf, "empatendance")[1].ItemArray.Skip(1));
+            Assert.Equal([d.op, d.grua1, "7:30", "19:00:00"], Filas(pf, "empatendance")[1].ItemArray.Skip(1));
             Assert.Equal(0, Asistencias(d.op));
 
             p.Run("click guardarbtn");
             p.Run("click guardarbtn");
             Assert.Equal(1, Asistencias(d.op));
+            Assert.Equal("07:30:00", Filas(pf, "empatendance")[Fila(pf, "empatendance", 1, d.op)][3]);
         }
         using (var p = new Programa())
         {
@@ -131,7 +132,7 @@ public class AdministracionTests
         var pf = Abrir<PermisosFaltas>(p, "PERMISOS Y FALTAS");
         var horas = Asignar(p, pf, d.grua1, d.op);
         p.Run($"set {horas[0].Text} 25:99");
-        Assert.Equal(DateTime.Now.AddHours(10).ToString("HH:mm"), horas[0].Text[..5]);
+        Assert.InRange(((DateTime.Now.AddHours(10).TimeOfDay - TimeSpan.Parse(horas[0].Text)).TotalMinutes + 1440) % 1440, 0, 1);
         p.Run("click X");
 
         Asignar(p, pf, d.grua2, d.op);

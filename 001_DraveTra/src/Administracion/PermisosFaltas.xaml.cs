@@ -647,6 +647,7 @@ public partial class PermisosFaltas : ContentView
                 cnnCommand.ProcesarSolicitudes();
             }
         }
+        employee_get_attendance_time();
     }
 
     private void eliminarbtn_Clicked(object sender, EventArgs e)
