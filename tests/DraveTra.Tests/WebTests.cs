@@ -63,6 +63,24 @@ public class WebTests
     }
 
     [Fact]
+    public void MapaGpsMarcadorYMenuDelServicio()
+    {
+        var (usuario, _, id) = ClienteConMenu();
+        BaseDatos.Consulta("DELETE FROM entries WHERE entry_expediente = 'GPS1001'");
+        BaseDatos.Consulta("INSERT INTO entries (entry_cnt_id, entry_expediente) VALUES (@p0, 'GPS1001')", id);
+        using var p = new Programa();
+        p.Ingresar(usuario, Clave);
+        p.Host.Patience = TimeSpan.FromSeconds(1);                 // the map's script loop never ends
+        p.Run("click VerMenus", "tap HERRAMIENTAS", "tap \"NAVEGADOR MAPAS\"", "wait 2000");
+        Assert.Contains("SERVICIO NO SELECCIONADO", p.Run("click mensajeop"));
+        p.Run("answer OK");
+        Assert.Contains("WEB \"GPS1001\"", p.Run("web clicMarcador('GPS1001')"));
+        Assert.Contains("MENSAJE DE WHATSAPP DEL EXPEDIENTE: GPS1001", p.Run("click mensajeop"));
+        p.Run("answer OK", "web clicMarcador('GPS1001')", "click seguimiento", "wait 1000");
+        Assert.Equal("SEGUIMIENTO EXPEDIENTE: GPS1001", p.Pagina.Window.Title);
+    }
+
+    [Fact]
     public void PesoDelVehiculoEligeElTipoDeGrua()
     {
         BaseDatos.Consulta("INSERT INTO brands (brand_dx) SELECT 'NISSAN' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM brands WHERE brand_dx = 'NISSAN')");
