@@ -156,4 +156,23 @@ public class CapturaExtrasTests
         }
         p.Dispose();
     }
+
+    [Fact]
+    public void CorrigeDesdeElMenu()
+    {
+        string cliente = Cliente();
+        string exp = "M" + BaseDatos.Unico("");
+        BaseDatos.Consulta("INSERT INTO entries (entry_cnt_id, entry_expediente, entry_folio) SELECT cnt_id, @p1, '77' FROM clients WHERE cnt_dx = @p0", cliente, exp);
+        string usuario = BaseDatos.NuevoUsuario("clave1");
+        using var p = new Programa();
+        p.Ingresar(usuario, "clave1");
+        Run(p, "click VerMenus", "tap \"SERVICIOS\"", "tap \"CORREGIR EXPEDIENTE\"");
+        var c = Assert.IsType<CorregirExp>(p.Pagina);
+        // The expediente is looked up once the old client is chosen; the new one is cleaned of separators.
+        Run(p, "pick iOldClient " + cliente, "set sOldExp " + exp, "unfocus sOldExp", "toggle iType on", "set sNewExp " + exp + "/M.", "unfocus sNewExp", "click validarbtn");
+        Assert.Equal(exp + "-M", c.FindByName<Entry>("sNewExp").Text);
+        Assert.Contains("EXPEDIENTE CORREGIDO CON EXITO", Run(p, "click corregirbetn", "wait 800"));
+        Assert.Equal(exp + "-M", BaseDatos.Valor("SELECT entry_expediente FROM entries WHERE entry_expediente LIKE @p0", exp + "%"));
+        Assert.IsNotType<CorregirExp>(p.Pagina);
+    }
 }
