@@ -12,10 +12,11 @@ namespace DraveTra.Tests;
 
 public class CapturaExtrasTests
 {
-    /// <summary>A stand-in of stubs/ (built with the solution) on a free port; the setting NAME points the program at it.</summary>
+    /// <summary>A stand-in of stubs/ (built with the solution) on a free port, and the setting that points the program at it.</summary>
     sealed class Suplente : IDisposable
     {
         readonly Process proceso;
+        readonly string variable;
         public Suplente(string proyecto, string variable, string sufijo, params string[] args)
         {
             var l = new TcpListener(IPAddress.Loopback, 0);
@@ -28,9 +29,9 @@ public class CapturaExtrasTests
             foreach (var a in args) psi.ArgumentList.Add(a);
             proceso = Process.Start(psi);
             proceso.StandardOutput.ReadLine();
-            Environment.SetEnvironmentVariable(variable, $"http://127.0.0.1:{puerto}{sufijo}");
+            Environment.SetEnvironmentVariable(this.variable = variable, $"http://127.0.0.1:{puerto}{sufijo}");
         }
-        public void Dispose() { proceso.Kill(); proceso.WaitForExit(); }
+        public void Dispose() { Environment.SetEnvironmentVariable(variable, null); proceso.Kill(); proceso.WaitForExit(); }
     }
 
     static string Cliente()
