@@ -176,4 +176,40 @@ public class CapturaExtrasTests
         Assert.Equal(exp + "-M", BaseDatos.Valor("SELECT entry_expediente FROM entries WHERE entry_expediente LIKE @p0", exp + "%"));
         Assert.IsNotType<CorregirExp>(p.Pagina);
     }
+
+    /// <summary>Two taps within the 800 ms the logo waits for the second (the host waits less for the first).</summary>
+    static string DobleToque(Programa p, params string[] luego)
+    {
+        p.Host.Patience = TimeSpan.FromMilliseconds(200);
+        string salida = p.Run("tap cntLogo", "tap cntLogo");
+        p.Host.Patience = TimeSpan.FromSeconds(20);
+        return salida + Run(p, luego) + p.Run("wait 900");
+    }
+
+    [Fact]
+    public async Task ConfiguraElCopiado()
+    {
+        string m = BaseDatos.Unico("");
+        using var p = new Programa();
+        var s = Abrir(p, Cliente());
+        await Clipboard.SetTextAsync("PORTAL " + m);
+        // Double tap on the logo: the font size; else keep the copied text for support; else the parsing rules.
+        Assert.Contains("TAMAÑO DE LETRA", DobleToque(p, "answer 6"));
+        Assert.Equal(6d, Preferences.Get("ServiciosFS", 4d));
+        Assert.Contains("¿GUARDAR, EL COPIADO PARA SER CONFIGURADO?", DobleToque(p, "cancel", "answer ACEPTAR"));
+        Assert.Equal(1L, BaseDatos.Valor("SELECT COUNT(*) FROM clipboard_lost WHERE clipboard = @p0", "PORTAL " + m));
+        DobleToque(p, "cancel", "answer RECHAZAR");
+        var modal = (IVisualTreeElement)p.Pagina;
+        var editores = modal.GetVisualTreeDescendants().OfType<Editor>().ToList();
+        Assert.Equal("PORTAL " + m, editores[2].Text);
+        var campo = modal.GetVisualTreeDescendants().OfType<Picker>().Single();
+        campo.SelectedItem = campo.ItemsSource.Cast<ClipboardsPortal>().First(c => c.fieldviewp == "Pentry_titular");
+        modal.GetVisualTreeDescendants().OfType<Entry>().First().Text = "TITULAR" + m + ":";
+        Run(p, "click \"GUARDAR DATOS CAMPOS\"");
+        Assert.Equal("Pentry_titular", BaseDatos.Valor("SELECT field FROM clipboard_portal WHERE string_reference = @p0", "TITULAR" + m + ":"));
+        editores[0].Text = "VIEJO" + m;
+        editores[1].Text = "NUEVO" + m;
+        Run(p, "click \"GUARDAR REMPLAZO DE PALABRAS\"");
+        Assert.Equal("NUEVO" + m, BaseDatos.Valor("SELECT string_replace FROM clipboard_adjust WHERE string_reference = @p0", "VIEJO" + m));
+    }
 }
