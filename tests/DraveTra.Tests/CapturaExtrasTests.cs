@@ -175,6 +175,18 @@ public class CapturaExtrasTests
         Assert.Contains("EXPEDIENTE CORREGIDO CON EXITO", Run(p, "click corregirbetn", "wait 800"));
         Assert.Equal(exp + "-M", BaseDatos.Valor("SELECT entry_expediente FROM entries WHERE entry_expediente LIKE @p0", exp + "%"));
         Assert.IsNotType<CorregirExp>(p.Pagina);
+
+        // The client: refused while the new client has that expediente, then made.
+        string otro = Cliente();
+        BaseDatos.Consulta("INSERT INTO entries (entry_cnt_id, entry_expediente, entry_folio) SELECT cnt_id, @p1, '78' FROM clients WHERE cnt_dx = @p0", otro, exp + "-M");
+        Run(p, "click VerMenus", "tap \"CORREGIR EXPEDIENTE\"");
+        c = Assert.IsType<CorregirExp>(p.Pagina);
+        Run(p, "pick iOldClient " + cliente, "set sOldExp " + exp + "-M", "unfocus sOldExp", "toggle iType2 on", "pick iNewClient " + otro, "click validarbtn");
+        Assert.False(c.FindByName<Button>("corregirbetn").IsEnabled);
+        BaseDatos.Consulta("UPDATE entries SET entry_expediente = 'OTRO' WHERE entry_cnt_id = @p0", Convert.ToInt32(BaseDatos.Valor("SELECT cnt_id FROM clients WHERE cnt_dx = @p0", otro)));
+        Run(p, "click validarbtn");
+        Assert.Contains("EXPEDIENTE CORREGIDO CON EXITO", Run(p, "click corregirbetn", "wait 800"));
+        Assert.Equal(otro, BaseDatos.Valor("SELECT cnt_dx FROM entries JOIN clients ON cnt_id = entry_cnt_id WHERE entry_expediente = @p0", exp + "-M"));
     }
 
     /// <summary>Two taps within the 800 ms the logo waits for the second (the host waits less for the first).</summary>
