@@ -12,10 +12,11 @@ namespace DraveTra.Tests;
 
 public class CapturaExtrasTests
 {
-    /// <summary>A stand-in of stubs/ (built with the solution) on a free port; the setting NAME points the program at it.</summary>
+    /// <summary>A stand-in of stubs/ (built with the solution) on a free port, and the setting that points the program at it.</summary>
     sealed class Suplente : IDisposable
     {
         readonly Process proceso;
+        readonly string variable;
         public Suplente(string proyecto, string variable, string sufijo, params string[] args)
         {
             var l = new TcpListener(IPAddress.Loopback, 0);
@@ -28,9 +29,9 @@ public class CapturaExtrasTests
             foreach (var a in args) psi.ArgumentList.Add(a);
             proceso = Process.Start(psi);
             proceso.StandardOutput.ReadLine();
-            Environment.SetEnvironmentVariable(variable, $"http://127.0.0.1:{puerto}{sufijo}");
+            Environment.SetEnvironmentVariable(this.variable = variable, $"http://127.0.0.1:{puerto}{sufijo}");
         }
-        public void Dispose() { proceso.Kill(); proceso.WaitForExit(); }
+        public void Dispose() { Environment.SetEnvironmentVariable(variable, null); proceso.Kill(); proceso.WaitForExit(); }
     }
 
     static string Cliente()
@@ -155,5 +156,72 @@ public class CapturaExtrasTests
             Assert.Equal(queda.ToString("0.00"), s.FindByName<Entry>(campo).Text);
         }
         p.Dispose();
+    }
+
+    [Fact]
+    public void CorrigeDesdeElMenu()
+    {
+        string cliente = Cliente();
+        string exp = "M" + BaseDatos.Unico("");
+        BaseDatos.Consulta("INSERT INTO entries (entry_cnt_id, entry_expediente, entry_folio) SELECT cnt_id, @p1, '77' FROM clients WHERE cnt_dx = @p0", cliente, exp);
+        string usuario = BaseDatos.NuevoUsuario("clave1");
+        using var p = new Programa();
+        p.Ingresar(usuario, "clave1");
+        Run(p, "click VerMenus", "tap \"SERVICIOS\"", "tap \"CORREGIR EXPEDIENTE\"");
+        var c = Assert.IsType<CorregirExp>(p.Pagina);
+        // The expediente is looked up once the old client is chosen; the new one is cleaned of separators.
+        Run(p, "pick iOldClient " + cliente, "set sOldExp " + exp, "unfocus sOldExp", "toggle iType on", "set sNewExp " + exp + "/M.", "unfocus sNewExp", "click validarbtn");
+        Assert.Equal(exp + "-M", c.FindByName<Entry>("sNewExp").Text);
+        Assert.Contains("EXPEDIENTE CORREGIDO CON EXITO", Run(p, "click corregirbetn", "wait 800"));
+        Assert.Equal(exp + "-M", BaseDatos.Valor("SELECT entry_expediente FROM entries WHERE entry_expediente LIKE @p0", exp + "%"));
+        Assert.IsNotType<CorregirExp>(p.Pagina);
+
+        // The client: refused while the new client has that expediente, then made.
+        string otro = Cliente();
+        BaseDatos.Consulta("INSERT INTO entries (entry_cnt_id, entry_expediente, entry_folio) SELECT cnt_id, @p1, '78' FROM clients WHERE cnt_dx = @p0", otro, exp + "-M");
+        Run(p, "click VerMenus", "tap \"CORREGIR EXPEDIENTE\"");
+        c = Assert.IsType<CorregirExp>(p.Pagina);
+        Run(p, "pick iOldClient " + cliente, "set sOldExp " + exp + "-M", "unfocus sOldExp", "toggle iType2 on", "pick iNewClient " + otro, "click validarbtn");
+        Assert.False(c.FindByName<Button>("corregirbetn").IsEnabled);
+        BaseDatos.Consulta("UPDATE entries SET entry_expediente = 'OTRO' WHERE entry_cnt_id = @p0", Convert.ToInt32(BaseDatos.Valor("SELECT cnt_id FROM clients WHERE cnt_dx = @p0", otro)));
+        Run(p, "click validarbtn");
+        Assert.Contains("EXPEDIENTE CORREGIDO CON EXITO", Run(p, "click corregirbetn", "wait 800"));
+        Assert.Equal(otro, BaseDatos.Valor("SELECT cnt_dx FROM entries JOIN clients ON cnt_id = entry_cnt_id WHERE entry_expediente = @p0", exp + "-M"));
+    }
+
+    /// <summary>Two taps within the 800 ms the logo waits for the second (the host waits less for the first).</summary>
+    static string DobleToque(Programa p, params string[] luego)
+    {
+        p.Host.Patience = TimeSpan.FromMilliseconds(200);
+        string salida = p.Run("tap cntLogo", "tap cntLogo");
+        p.Host.Patience = TimeSpan.FromSeconds(20);
+        return salida + Run(p, luego) + p.Run("wait 900");
+    }
+
+    [Fact]
+    public async Task ConfiguraElCopiado()
+    {
+        string m = BaseDatos.Unico("");
+        using var p = new Programa();
+        var s = Abrir(p, Cliente());
+        await Clipboard.SetTextAsync("PORTAL " + m);
+        // Double tap on the logo: the font size; else keep the copied text for support; else the parsing rules.
+        Assert.Contains("TAMAÑO DE LETRA", DobleToque(p, "answer 6"));
+        Assert.Equal(6d, Preferences.Get("ServiciosFS", 4d));
+        Assert.Contains("¿GUARDAR, EL COPIADO PARA SER CONFIGURADO?", DobleToque(p, "cancel", "answer ACEPTAR"));
+        Assert.Equal(1L, BaseDatos.Valor("SELECT COUNT(*) FROM clipboard_lost WHERE clipboard = @p0", "PORTAL " + m));
+        DobleToque(p, "cancel", "answer RECHAZAR");
+        var modal = (IVisualTreeElement)p.Pagina;
+        var editores = modal.GetVisualTreeDescendants().OfType<Editor>().ToList();
+        Assert.Equal("PORTAL " + m, editores[2].Text);
+        var campo = modal.GetVisualTreeDescendants().OfType<Picker>().Single();
+        campo.SelectedItem = campo.ItemsSource.Cast<ClipboardsPortal>().First(c => c.fieldviewp == "Pentry_titular");
+        modal.GetVisualTreeDescendants().OfType<Entry>().First().Text = "TITULAR" + m + ":";
+        Run(p, "click \"GUARDAR DATOS CAMPOS\"");
+        Assert.Equal("Pentry_titular", BaseDatos.Valor("SELECT field FROM clipboard_portal WHERE string_reference = @p0", "TITULAR" + m + ":"));
+        editores[0].Text = "VIEJO" + m;
+        editores[1].Text = "NUEVO" + m;
+        Run(p, "click \"GUARDAR REMPLAZO DE PALABRAS\"");
+        Assert.Equal("NUEVO" + m, BaseDatos.Valor("SELECT string_replace FROM clipboard_adjust WHERE string_reference = @p0", "VIEJO" + m));
     }
 }
