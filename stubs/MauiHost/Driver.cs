@@ -103,7 +103,8 @@ public partial class Host
     {
         if (Dialogs.Count > 0) throw new InvalidOperationException("a dialog is open: answer or cancel it");
         var e = Names(CurrentPage).GetValueOrDefault(name) ?? NameScope.GetNameScope(CurrentPage)?.FindByName(name) as Element
-            ?? Tree(CurrentPage).FirstOrDefault(x => (x as IText)?.Text == name) ?? throw new ArgumentException("no control " + name);
+            ?? Tree(CurrentPage).OrderBy(x => Flags(x).Contains("[hidden]")).FirstOrDefault(x => (x as IText)?.Text == name || (x as Picker)?.Title == name
+                || (x as ImageButton)?.Source is FileImageSource f && f.File == name) ?? throw new ArgumentException("no control " + name);
         var flags = Flags(e);
         return flags.Contains("[hidden]") || flags.Contains("[disabled]") ? throw new InvalidOperationException(name + flags) : e;
     }

@@ -64,7 +64,7 @@ public class AlertProxy : DispatchProxy
 public partial class Host
 {
     public static Host Current;
-    readonly UiDispatcher ui = new();      // one UI queue per host: loops of an earlier host stay with it
+    static readonly UiDispatcher ui = new();
     static readonly Type alertManagerType = typeof(Window).Assembly.GetType("Microsoft.Maui.Controls.Platform.IAlertManager");
     static readonly PropertyInfo alertManager = typeof(Window).GetProperty("AlertManager", BindingFlags.NonPublic | BindingFlags.Instance);
     static readonly FieldInfo pendingActions = typeof(Page).GetField("_pendingActions", BindingFlags.NonPublic | BindingFlags.Instance);
