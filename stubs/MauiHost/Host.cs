@@ -64,7 +64,7 @@ public class AlertProxy : DispatchProxy
 public partial class Host
 {
     public static Host Current;
-    static readonly UiDispatcher ui = new();
+    readonly UiDispatcher ui = new();      // one UI queue per host: loops of an earlier host stay with it
     static readonly Type alertManagerType = typeof(Window).Assembly.GetType("Microsoft.Maui.Controls.Platform.IAlertManager");
     static readonly PropertyInfo alertManager = typeof(Window).GetProperty("AlertManager", BindingFlags.NonPublic | BindingFlags.Instance);
     static readonly FieldInfo pendingActions = typeof(Page).GetField("_pendingActions", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -93,6 +93,7 @@ public partial class Host
         {
             var mauiApp = createMauiApp();
             var services = new HostServices(mauiApp.Services, Essentials.Create(this));
+            typeof(MainThread).GetMethod("ClearCustomImplementation", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             foreach (var s in mauiApp.Services.GetServices<IMauiInitializeService>()) s.Initialize(services);
             Context = new MauiContext(services);
             App = (Application)mauiApp.Services.GetRequiredService<IApplication>();
