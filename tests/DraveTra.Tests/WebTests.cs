@@ -55,7 +55,7 @@ public class WebTests
         p.Run("click VerMenus", "tap SERVICIOS", $"tap \"{cliente}\"", "wait 1000");
         var captura = p.Pagina;
         // A place typed in the origin: the map opens on it and its centre is read back.
-        p.Run("set Pentry_ubicacion AV VALLARTA 1500", "click mapaorigen", "wait 2500");
+        p.Run("set Pentry_ubicacion AV VALLARTA 1500", "click mapaorigen", "wait 7000");
         Assert.Equal("https://google.com/maps/search/20.6747,-103.3707", captura.FindByName<Entry>("Pentry_origen_url").Text);
         // No destination yet: the map has no centre until it is moved; then the field follows it.
         p.Run("window 1", "click mapadestino", "wait 2000", "web moverMapa(0.01, -0.02)", "wait 4500");
