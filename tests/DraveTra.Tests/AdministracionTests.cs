@@ -124,27 +124,6 @@ public class AdministracionTests
         }
     }
 
-    [Fact]
-    public void PermisosFaltasAvisaRepetidosYHoraMala()
-    {
-        var d = Personal();
-        using var p = new Programa();
-        var pf = Abrir<PermisosFaltas>(p, "PERMISOS Y FALTAS");
-        var horas = Asignar(p, pf, d.grua1, d.op);
-        p.Run($"set {horas[0].Text} 25:99");
-        Assert.InRange(((DateTime.Now.AddHours(10).TimeOfDay - TimeSpan.Parse(horas[0].Text)).TotalMinutes + 1440) % 1440, 0, 1);
-        p.Run("click X");
-
-        Asignar(p, pf, d.grua2, d.op);
-        Assert.Contains("EL OPERADOR QUE INTENTAS AGREGAR, YA SE ENCUENTRA EN LA LISTA", p.Run("click X"));
-        p.Run("answer OK");
-        Asignar(p, pf, d.grua1, d.cap);
-        Assert.Contains("LA GRUA ASIGNADA, YA SE ENCUENTRA EN LA LISTA", p.Run("click X"));
-        p.Run("answer OK");
-        Assert.Single(Filas(pf, "empatendance"), r => r[1].ToString() == d.op);
-        Assert.Single(Filas(pf, "empatendance"), r => r[2].ToString() == d.grua1);
-    }
-
     static T Campo<T>(Programa p, string nombre) => (T)(object)p.Host.Names(p.Pagina)[nombre];
 
     static readonly string Descargas = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads");

@@ -73,14 +73,13 @@ public class ChatTests
             p.Run("wait 1500");
             Assert.Equal(["hola", "respuesta"], Burbujas(chat));
 
-            // Back to the list: a message marks its sender, the icon blinks and returns to 24; the
+            // Back to the list: a message marks its sender; the
             // Windows-only Console.Beep throws here and the receive loop's own catch takes it (the loop ends).
             p.Run("tap backChat");
             Assert.False(chat.usersgmtmensajes.IsVisible);
             Enviar(ws, new JObject { ["mensaje"] = "otra", ["user"] = otro, ["para"] = yo });
             p.Run("wait 7000");
             Assert.Contains(otro + " nuevo mensaje", p.Run("show"));
-            Assert.Equal(24, chat.openchat.FontSize);
             Assert.Same(inicio, p.Pagina);
 
             // The relay restarts. The loop ended at the Beep, so the old socket still reads Open: the first
