@@ -4,7 +4,7 @@ using Xunit;
 
 namespace DraveTra.Tests;
 
-public class WebTests
+public partial class WebTests
 {
     const string Clave = "web.1";
 
@@ -114,7 +114,12 @@ public class WebTests
     }
 
     // From the start to the capture window of the client, its portal opened and logged into with `cuenta`.
-    static Page AbrirPortal(Programa p, string usuario, string cliente, string cuenta)
+    static Page AbrirPortal(Programa p, string usuario, string cliente, string cuenta) =>
+        AbrirPortal(p, usuario, cliente, "http://pmq.qualitas.com.mx/GRUASQ-APP/firma.gq",
+            $"document.getElementById('j_idt13:username').value = '{cuenta}'; document.getElementById('j_idt13:entrar').click()");
+
+    // The same for any portal: its address, and the script that logs into its stand-in page.
+    static Page AbrirPortal(Programa p, string usuario, string cliente, string direccion, string entrar)
     {
         p.Ingresar(usuario, Clave);
         p.Run("click VerMenus", "tap SERVICIOS", $"tap \"{cliente}\"", "wait 1000");
@@ -123,8 +128,8 @@ public class WebTests
         p.Host.Patience = TimeSpan.FromSeconds(1);
         string salida = p.Run("click portalwebbtn", "wait 2000");
         Assert.Equal(cliente, p.Pagina.Window.Title);
-        Assert.Contains("WEBVIEW navigated http://pmq.qualitas.com.mx/GRUASQ-APP/firma.gq", salida);
-        p.Run($"web document.getElementById('j_idt13:username').value = '{cuenta}'; document.getElementById('j_idt13:entrar').click()", "wait 1000", "window 1");
+        Assert.Contains("WEBVIEW navigated " + direccion, salida);
+        p.Run("web " + entrar, "wait 1000", "window 1");
         return captura;
     }
 
