@@ -1012,7 +1012,7 @@ namespace DraveTra.WebPortales;
     /// Manual routine for client 9. It clicks the expediente link whose text equals the form's and,
     /// after 0.6 seconds, reads the element whose id is "grua" plus the expediente. The first tab
     /// pane gives vehicle, plate, holder, account and the dolly text, and the second gives origin,
-    /// destination, their location texts and the references. Words with Ñ are respelled, and the
+    /// destination, their location texts and the references. Words with U+FFFD (a broken letter) are respelled, and the
     /// comma-separated addresses are split into colony, street and number.
     /// </summary>
     private async void IkePortal()
@@ -1047,11 +1047,11 @@ namespace DraveTra.WebPortales;
                 // on them is for "CITA".
                 var referencias = await navegadorwebgmt.EvaluateJavaScriptAsync("document.getElementById(" + JsString("grua" + exped) + ").querySelectorAll(\".tab-pane\")[1].querySelectorAll(\".ng-binding\")[2].innerText");
 
-                // Selects every space-separated word containing Ñ in the origin and destination.
+                // Selects every space-separated word containing U+FFFD in the origin and destination.
                 // The word lists are built from the text as first read, so replacements made in
                 // the loop do not change which words are visited.
-                var ogg = origen.Split(' ').ToList().Where(item => item.Contains('Ñ')); ;
-                var palabrasdes = destino.Split(' ').ToList().Where(item => item.Contains('Ñ'));
+                var ogg = origen.Split(' ').ToList().Where(item => item.Contains('\uFFFD')); ;
+                var palabrasdes = destino.Split(' ').ToList().Where(item => item.Contains('\uFFFD'));
                 if (ogg.Count() > 0)
                 {
                     foreach (var item in ogg)
@@ -1835,8 +1835,8 @@ namespace DraveTra.WebPortales;
 
                                 var referencias = await navegadorwebgmt.EvaluateJavaScriptAsync("document.getElementById(" + JsString("grua" + expCheck) + ").querySelectorAll(\".tab-pane\")[1].querySelectorAll(\".ng-binding\")[2].innerText");
 
-                                var ogg = origen.Split(' ').ToList().Where(item => item.Contains('Ñ')); ;
-                                var palabrasdes = destino.Split(' ').ToList().Where(item => item.Contains('Ñ'));
+                                var ogg = origen.Split(' ').ToList().Where(item => item.Contains('\uFFFD')); ;
+                                var palabrasdes = destino.Split(' ').ToList().Where(item => item.Contains('\uFFFD'));
                                 if (ogg.Count() > 0)
                                 {
                                     foreach (var item1 in ogg)

@@ -1,0 +1,96 @@
+// IKE Asistencia (client 9): the stand-in portal stubs/Portales/ike lists servicios.json; words whose letter came
+// through broken (U+FFFD) are mended by the LanguageTool stand-in.
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using DraveTra.Servicios;
+using Xunit;
+
+namespace DraveTra.Tests;
+
+public partial class WebTests
+{
+    const string Ike = "https://yaab.ikeasistencia.com";
+    const string IkeEntrar = "document.getElementById('username').value = 'operador'; document.getElementById('entrar').click()";
+
+    // The catalogue rows the IKE records name, each inserted when missing.
+    static void CatalogosIke()
+    {
+        foreach (var (tabla, columnas, valores) in new[] {
+            ("brands", "brand_dx", new object[] { "NISSAN" }), ("colors", "color_dx", new object[] { "BLANCO" }),
+            ("colors", "color_dx", new object[] { "GRIS" }), ("cities", "city_dx", new object[] { "ZAPOPAN" }),
+            ("cities", "city_dx", new object[] { "GUADALAJARA" }), ("arrival_times", "ta_dx", new object[] { "60 MIN" }),
+            ("arrival_times", "ta_dx", new object[] { "CITA" }), ("fails", "fail_dx", new object[] { "MECANICA" }),
+            ("subaccounts", "cnt_id, sub_dx", new object[] { 9, "PRIEMROS SEGUROS" }) })
+        {
+            var c = columnas.Split(", ");
+            BaseDatos.Consulta($"INSERT INTO {tabla} ({columnas}) SELECT {string.Join(", ", c.Select((x, i) => "@p" + i))} FROM DUAL " +
+                $"WHERE NOT EXISTS (SELECT 1 FROM {tabla} WHERE {string.Join(" AND ", c.Select((x, i) => $"{x} = @p{i}"))})", valores);
+        }
+        BaseDatos.Consulta("INSERT INTO cars (brand_id, car_dx) SELECT brand_id, 'VERSA' FROM brands WHERE brand_dx = 'NISSAN' " +
+            "AND NOT EXISTS (SELECT 1 FROM cars WHERE car_dx = 'VERSA') LIMIT 1");
+    }
+
+    // The LanguageTool stand-in (built with the tests) on a free port, the program pointed at it while in use.
+    sealed class Ortografia : IDisposable
+    {
+        readonly Process proceso;
+        public Ortografia()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int puerto = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            proceso = Process.Start(new ProcessStartInfo("dotnet", [Path.Combine(BaseDatos.Raiz, "stubs", "LanguageTool", "bin", "Debug", "net10.0", "LanguageTool.dll"), puerto.ToString()]) { RedirectStandardOutput = true });
+            proceso.StandardOutput.ReadLine();
+            Environment.SetEnvironmentVariable("DRAVETRA_LANGUAGETOOL", $"http://127.0.0.1:{puerto}");
+        }
+        public void Dispose() { Environment.SetEnvironmentVariable("DRAVETRA_LANGUAGETOOL", null); proceso.Kill(); proceso.WaitForExit(); }
+    }
+
+    [Fact]
+    public void IkeCapturaManualLlenaLaFormaDelExpediente()
+    {
+        CatalogosIke();
+        var (usuario, cliente) = ClientePortal(9);
+        using var lt = new Ortografia();
+        using var p = new Programa();
+        var antes = BaseDatos.Valor("SELECT COUNT(*) FROM entries WHERE entry_expediente = 'IK5001'");
+        var captura = AbrirPortal(p, usuario, cliente, Ike, IkeEntrar);
+        p.Run("set sExpediente IK5001", "toggle portalvals on", "wait 13000");
+        Assert.Equal("ROSA MARTINEZ DIAZ", captura.FindByName<Entry>("Pentry_titular").Text);
+        Assert.Equal("VERSA", captura.FindByName<Entry>("Pentry_vehiculo").Text);
+        Assert.Equal("PRIEMROS SEGUROS", ((SubCuentas)captura.FindByName<Picker>("sSubClient").SelectedItem).Descripcion);
+        Assert.Equal("ZAPOPAN", ((Cities)captura.FindByName<Picker>("Pentry_municipio_dx").SelectedItem).city_dx);
+        Assert.Equal("CITA", ((TAs)captura.FindByName<Picker>("Pentry_tiempo_arribo_id").SelectedItem).ta_dx);
+        // "AV. PE\uFFFDA BLANCA 120, COL. LAS AGUILAS DEL. O MUN. ZAPOPAN, ...": the word mended, number split off, DOLLY.
+        Assert.Equal("AV. PEÑA BLANCA ", captura.FindByName<Entry>("Pentry_calle_dx").Text);
+        Assert.Equal("120", captura.FindByName<Entry>("Pentry_num").Text);
+        Assert.Equal("**DOLLY**  LAS AGUILAS ", captura.FindByName<Entry>("Pentry_colonia_dx").Text);
+        // "JALISCO, CALZ. INDEPENDENCIA SUR S/N, COL. LA CA\uFFFDADA DEL. O MUN. ...": street in part 1, no number.
+        Assert.Equal(" CALZ. INDEPENDENCIA SUR S/N", captura.FindByName<Entry>("Pentry_d_calle_dx").Text);
+        Assert.Equal("0", captura.FindByName<Entry>("Pentry_d_num").Text);
+        Assert.Equal(" LA CAÑADA ", captura.FindByName<Entry>("Pentry_d_colonia_dx").Text);
+        Assert.Equal("20.6597, -103.3496", captura.FindByName<Entry>("Pentry_destino").Text);
+        Assert.Equal(antes, BaseDatos.Valor("SELECT COUNT(*) FROM entries WHERE entry_expediente = 'IK5001'"));
+    }
+
+    [Fact]
+    public void IkeCapturaAutomaticaGuardaUnaVezYNoLosNull()
+    {
+        CatalogosIke();
+        BaseDatos.Consulta("DELETE FROM entries WHERE entry_expediente IN ('IK5001', 'IK5002', 'IK5003')");
+        var (usuario, cliente) = ClientePortal(9, portalIA: true);
+        BaseDatos.Consulta("INSERT INTO entries (entry_cnt_id, entry_expediente) VALUES (9, 'IK5001')");
+        using var p = new Programa();
+        AbrirPortal(p, usuario, cliente, Ike, IkeEntrar);
+        p.Run("toggle portalIA on", "wait 34000");
+        var guardado = BaseDatos.Consulta("SELECT entry_titular, entry_calle_dx, entry_num, entry_d_colonia_dx FROM entries WHERE entry_expediente = 'IK5002'");
+        Assert.Equal(1, guardado.Rows.Count);
+        Assert.Equal("LUIS ORTEGA RAMOS", guardado.Rows[0]["entry_titular"]);
+        Assert.Equal(" AV. VALLARTA ", guardado.Rows[0]["entry_calle_dx"]);
+        Assert.Equal("5000", guardado.Rows[0]["entry_num"]);
+        Assert.Equal(1L, BaseDatos.Valor("SELECT COUNT(*) FROM entries WHERE entry_expediente = 'IK5001'"));
+        Assert.Equal(0L, BaseDatos.Valor("SELECT COUNT(*) FROM entries WHERE entry_expediente = 'IK5003'"));   // vehicle NULL
+    }
+}
