@@ -3,6 +3,8 @@
 // every frame it sends ending in "#fin":
 //   {"mensaje":"conectar","user":U}  -> to all: [{"mensaje":"ESTAS CONECTADO AL SERVICIO DE CHAT DORBENO"},{"users":[...]}]
 //   {"mensaje":M,"user":U,"para":P}  -> to P: [{"mensaje":M,"deuser":U}]; to the sender: [{"mensaje":"se envio"}]
+//   {"mensaje":M,"user":U}           -> (no addressee, e.g. the portals' logged-out notice) to every other
+//                                       connection: [{"mensaje":M,"deuser":U}], and written on the console
 // When a user leaves, the others get the list again.
 using System.Collections.Concurrent;
 using System.Net;
@@ -73,6 +75,12 @@ public sealed class Relay
                 {
                     conectados[ws] = user;
                     await EnviarUsuarios();
+                }
+                else
+                {
+                    Console.WriteLine($"{user}: {mensaje}");
+                    foreach (var destino in conectados.Keys.Where(c => c != ws))
+                        await Enviar(destino, new JsonArray(new JsonObject { ["mensaje"] = mensaje, ["deuser"] = user }));
                 }
             }
         }

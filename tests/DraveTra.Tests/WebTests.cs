@@ -1,5 +1,7 @@
 // Web pages inside the app (the WebView stand-in drives chromium; outside hosts are stand-in pages
 // under stubs/Portales), run from the program's start through the host against MariaDB.
+using System.Net.WebSockets;
+using System.Text;
 using Xunit;
 
 namespace DraveTra.Tests;
@@ -118,7 +120,7 @@ public partial class WebTests
         AbrirPortal(p, usuario, cliente, "http://pmq.qualitas.com.mx/GRUASQ-APP/firma.gq",
             $"document.getElementById('j_idt13:username').value = '{cuenta}'; document.getElementById('j_idt13:entrar').click()");
 
-    // The same for any portal: its address, and the script that logs into its stand-in page.
+    // The same for any portal: its address, and the script that logs into its stand-in page (null: stays logged out).
     static Page AbrirPortal(Programa p, string usuario, string cliente, string direccion, string entrar)
     {
         p.Ingresar(usuario, Clave);
@@ -129,7 +131,8 @@ public partial class WebTests
         string salida = p.Run("click portalwebbtn", "wait 2000");
         Assert.Equal(cliente, p.Pagina.Window.Title);
         Assert.Contains("WEBVIEW navigated " + direccion, salida);
-        p.Run("web " + entrar, "wait 1000", "window 1");
+        if (entrar != null) p.Run("web " + entrar, "wait 1000");
+        p.Run("window 1");
         return captura;
     }
 
@@ -178,5 +181,39 @@ public partial class WebTests
         Assert.Equal("MARIA GOMEZ RUIZ", guardado.Rows[0]["entry_titular"]);
         Assert.Equal(1L, BaseDatos.Valor("SELECT COUNT(*) FROM entries WHERE entry_expediente = 'QC1001'"));
         Assert.Equal(0L, BaseDatos.Valor("SELECT COUNT(*) FROM entries WHERE entry_expediente = 'QC0999'"));
+    }
+
+    // Logged out, the auto capture sends one notice through the chat (the stand-in relay hands it to every
+    // other connection); after a pass logged in, the next logout sends it again.
+    [Fact]
+    public void PortalSinSesionAvisaUnaVezPorElChat()
+    {
+        Environment.SetEnvironmentVariable("DRAVETRA_CHAT_SERVER", "127.0.0.1");
+        var relay = new ChatServer.Relay();
+        relay.Start();
+        try
+        {
+            using var ws = new ClientWebSocket();
+            ws.ConnectAsync(new Uri("ws://127.0.0.1:41459"), CancellationToken.None).Wait();
+            var tramas = new List<string>();
+            _ = Task.Run(async () =>
+            {
+                var b = new byte[8192];
+                while (true) { var r = await ws.ReceiveAsync(b, CancellationToken.None); lock (tramas) tramas.Add(Encoding.UTF8.GetString(b, 0, r.Count)); }
+            });
+            foreach (var exp in new[] { "QC1001", "QC1002" })       // already saved: the passes only look
+                BaseDatos.Consulta("INSERT INTO entries (entry_cnt_id, entry_expediente) SELECT 16, @p0 FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM entries WHERE entry_expediente = @p0)", exp);
+            var (usuario, cliente) = ClientePortal(16, portalIA: true);
+            using var p = new Programa();
+            AbrirPortal(p, usuario, cliente, "http://pmq.qualitas.com.mx/GRUASQ-APP/firma.gq", null);
+            string aviso = $"EL PORTAL DEL CLIENTE {cliente} CERRO SESION";
+            int Avisos() { lock (tramas) return tramas.Count(t => t.Contains(aviso)); }
+            p.Run("toggle portalIA on", "wait 26000");
+            Assert.Equal(1, Avisos());
+            p.Run("window 2", "web document.getElementById('j_idt13:username').value = 'colision'; document.getElementById('j_idt13:entrar').click()",
+                "wait 14000", "web salir()", "wait 14000");
+            Assert.Equal(2, Avisos());
+        }
+        finally { relay.Stop(); }
     }
 }
