@@ -136,6 +136,21 @@ public partial class WebTests
         return captura;
     }
 
+    // The menu's WhatsApp capture is client 4's form: its portal button opens WhatsApp Web under that
+    // client's name, and the page is reloaded once 1.5 s after it loads.
+    [Fact]
+    public void WhatsappAbreSuPaginaConElNombreDelCliente()
+    {
+        var (usuario, cliente) = ClientePortal(4);
+        using var p = new Programa();
+        p.Ingresar(usuario, Clave);
+        p.Run("click VerMenus", "tap SERVICIOS", "tap \"CAPTURA DE WHATSAPP\"", "wait 1000");
+        p.Host.Patience = TimeSpan.FromSeconds(1);
+        string salida = p.Run("click portalwebbtn", "wait 3000");
+        Assert.Equal(cliente, p.Pagina.Window.Title);
+        Assert.Equal(2, salida.Split("WEBVIEW navigated https://web.whatsapp.com").Length - 1);
+    }
+
     [Fact]
     public void QualitasCapturaManualLlenaLaFormaDelReporte()
     {
