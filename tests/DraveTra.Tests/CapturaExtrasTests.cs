@@ -1,8 +1,5 @@
 // The service capture window, part 2 (issue 7): pasted text with the spelling stand-in, nearest operators with the
 // GPS gateway stand-in. Opened from the client panel after the login, against MariaDB.
-using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using DraveTra.Servicios;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 using Microsoft.Maui.Controls.Internals;
@@ -12,28 +9,6 @@ namespace DraveTra.Tests;
 
 public class CapturaExtrasTests
 {
-    /// <summary>A stand-in of stubs/ (built with the solution) on a free port, and the setting that points the program at it.</summary>
-    sealed class Suplente : IDisposable
-    {
-        readonly Process proceso;
-        readonly string variable;
-        public Suplente(string proyecto, string variable, string sufijo, params string[] args)
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int puerto = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            var psi = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
-            psi.ArgumentList.Add(Path.Combine(BaseDatos.Raiz, "stubs", proyecto, "bin", "Debug", "net10.0", proyecto + ".dll"));
-            psi.ArgumentList.Add(puerto.ToString());
-            foreach (var a in args) psi.ArgumentList.Add(a);
-            proceso = Process.Start(psi);
-            proceso.StandardOutput.ReadLine();
-            Environment.SetEnvironmentVariable(this.variable = variable, $"http://127.0.0.1:{puerto}{sufijo}");
-        }
-        public void Dispose() { Environment.SetEnvironmentVariable(variable, null); proceso.Kill(); proceso.WaitForExit(); }
-    }
-
     static string Cliente()
     {
         string nombre = "CEX" + BaseDatos.Unico("");

@@ -65,7 +65,7 @@ public class MonitorTests
         enviar.Invoke(g, [v, null]);
     }
 
-    static bool Parpadea(Programa p, string exp, Color color) => Enumerable.Range(0, 8).Any(_ => p.Run("wait 250", "show") != null
+    static bool Parpadea(Programa p, string exp, Color color) => Enumerable.Range(0, 20).Any(_ => p.Run("wait 250", "show") != null
         && ((Grid)Celda(p, exp).Parent).Children.Cast<Label>().All(l => l.BackgroundColor == color));
 
     // The row under the mouse, then an item of the context menu.

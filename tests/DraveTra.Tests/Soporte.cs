@@ -2,6 +2,8 @@
 // started through stubs/MauiHost as `dotnet run --project stubs/MauiHost` starts it.
 using System.Data;
 using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
 using DraveTra.Usuarios;
 using MySqlConnector;
 using Xunit;
@@ -110,4 +112,26 @@ public sealed class Programa : IDisposable
     {
         Host.Run("quit");
     }
+}
+
+/// <summary>A stand-in of stubs/ (built with the solution) on a free port, and the setting that points the program at it.</summary>
+public sealed class Suplente : IDisposable
+{
+    readonly Process proceso;
+    readonly string variable;
+    public Suplente(string proyecto, string variable, string sufijo, params string[] args)
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int puerto = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        var psi = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+        psi.ArgumentList.Add(Path.Combine(BaseDatos.Raiz, "stubs", proyecto, "bin", "Debug", "net10.0", proyecto + ".dll"));
+        psi.ArgumentList.Add(puerto.ToString());
+        foreach (var a in args) psi.ArgumentList.Add(a);
+        proceso = Process.Start(psi);
+        proceso.StandardOutput.ReadLine();
+        Environment.SetEnvironmentVariable(this.variable = variable, $"http://127.0.0.1:{puerto}{sufijo}");
+    }
+    public void Dispose() { Environment.SetEnvironmentVariable(variable, null); proceso.Kill(); proceso.WaitForExit(); }
 }

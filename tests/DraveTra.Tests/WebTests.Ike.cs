@@ -1,8 +1,5 @@
 // IKE Asistencia (client 9): the stand-in portal stubs/Portales/ike lists servicios.json; words whose letter came
 // through broken (U+FFFD) are mended by the LanguageTool stand-in.
-using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using DraveTra.Servicios;
 using Xunit;
 
@@ -31,29 +28,12 @@ public partial class WebTests
             "AND NOT EXISTS (SELECT 1 FROM cars WHERE car_dx = 'VERSA') LIMIT 1");
     }
 
-    // The LanguageTool stand-in (built with the tests) on a free port, the program pointed at it while in use.
-    sealed class Ortografia : IDisposable
-    {
-        readonly Process proceso;
-        public Ortografia()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int puerto = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            proceso = Process.Start(new ProcessStartInfo("dotnet", [Path.Combine(BaseDatos.Raiz, "stubs", "LanguageTool", "bin", "Debug", "net10.0", "LanguageTool.dll"), puerto.ToString()]) { RedirectStandardOutput = true });
-            proceso.StandardOutput.ReadLine();
-            Environment.SetEnvironmentVariable("DRAVETRA_LANGUAGETOOL", $"http://127.0.0.1:{puerto}");
-        }
-        public void Dispose() { Environment.SetEnvironmentVariable("DRAVETRA_LANGUAGETOOL", null); proceso.Kill(); proceso.WaitForExit(); }
-    }
-
     [Fact]
     public void IkeCapturaManualLlenaLaFormaDelExpediente()
     {
         CatalogosIke();
         var (usuario, cliente) = ClientePortal(9);
-        using var lt = new Ortografia();
+        using var lt = new Suplente("LanguageTool", "DRAVETRA_LANGUAGETOOL", "");
         using var p = new Programa();
         var antes = BaseDatos.Valor("SELECT COUNT(*) FROM entries WHERE entry_expediente = 'IK5001'");
         var captura = AbrirPortal(p, usuario, cliente, Ike, IkeEntrar);

@@ -103,6 +103,8 @@ public partial class WebTests
     static (string usuario, string cliente) ClientePortal(int id, bool portalIA = false)
     {
         BaseDatos.Consulta("INSERT IGNORE INTO clients (cnt_id, cnt_dx) VALUES (@p0, @p1)", id, "PORTAL " + id);
+        // The routines type "MECANICA" into the falla field, whose suggestions need the fails catalogue.
+        BaseDatos.Consulta("INSERT INTO fails (fail_dx) SELECT 'MECANICA' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM fails)");
         string cliente = (string)BaseDatos.Valor("SELECT cnt_dx FROM clients WHERE cnt_id = @p0", id);
         BaseDatos.Consulta("INSERT INTO sis_menus (id, parent, mnu_dx, mnu_name, mnu_order) VALUES (@p0, 1, @p1, 'cliente', 90) ON DUPLICATE KEY UPDATE mnu_dx = @p1", 100000 + id, cliente);
         string usuario = BaseDatos.NuevoUsuario(Clave);
@@ -113,6 +115,12 @@ public partial class WebTests
             BaseDatos.Consulta("UPDATE sis_user_menus SET usr_id = 210 WHERE usr_id = (SELECT usr_id FROM sis_users WHERE usr_name = @p0)", usuario);
         }
         return (usuario, cliente);
+    }
+
+    // Lets the program run until `listo` holds, for at most `segundos` (the capture passes come every 12 s).
+    static void Esperar(Programa p, Func<bool> listo, int segundos = 45)
+    {
+        for (var fin = DateTime.Now.AddSeconds(segundos); !listo() && DateTime.Now < fin;) p.Run("wait 500");
     }
 
     // From the start to the capture window of the client, its portal opened and logged into with `cuenta`.
@@ -158,7 +166,8 @@ public partial class WebTests
         using var p = new Programa();
         var antes = BaseDatos.Valor("SELECT COUNT(*) FROM entries WHERE entry_expediente = 'QC1002'");
         var captura = AbrirPortal(p, usuario, cliente, "colision");
-        p.Run("set sExpediente QC1002", "toggle portalvals on", "wait 13000");
+        p.Run("set sExpediente QC1002", "toggle portalvals on");
+        Esperar(p, () => captura.FindByName<Entry>("Pentry_contacto").Text != null);
         Assert.Equal("MARIA GOMEZ RUIZ", captura.FindByName<Entry>("Pentry_titular").Text);
         Assert.Equal("3398765432", captura.FindByName<Entry>("Pentry_contacto").Text);
         Assert.Equal("20.6401, -103.4102", captura.FindByName<Entry>("Pentry_ubicacion").Text);
@@ -173,7 +182,8 @@ public partial class WebTests
         var (usuario, cliente) = ClientePortal(4);
         using var p = new Programa();
         var captura = AbrirPortal(p, usuario, cliente, "vial");
-        p.Run("set sExpediente QV2001", "toggle portalvals on", "wait 13000");
+        p.Run("set sExpediente QV2001", "toggle portalvals on");
+        Esperar(p, () => captura.FindByName<Entry>("Pentry_contacto").Text != null);
         Assert.Equal("ING. CARLOS RIOS", captura.FindByName<Entry>("Pentry_autoriza").Text);
         Assert.Equal("LAURA MENDEZ", captura.FindByName<Entry>("Pentry_titular").Text);
         Assert.Equal("33 36581234", captura.FindByName<Entry>("Pentry_contacto").Text);
@@ -190,7 +200,9 @@ public partial class WebTests
         BaseDatos.Consulta("INSERT INTO entries (entry_cnt_id, entry_expediente) VALUES (16, 'QC1001')");
         using var p = new Programa();
         var captura = AbrirPortal(p, usuario, cliente, "colision");
-        p.Run("toggle portalIA on", "wait 40000");
+        p.Run("toggle portalIA on");
+        Esperar(p, () => BaseDatos.Valor("SELECT COUNT(*) FROM entries WHERE entry_expediente = 'QC1002'") is 1L, 60);
+        p.Run("wait 13000");                                        // a second pass finds it saved
         var guardado = BaseDatos.Consulta("SELECT entry_titular, entry_calle_dx FROM entries WHERE entry_expediente = 'QC1002'");
         Assert.Equal(1, guardado.Rows.Count);
         Assert.Equal("MARIA GOMEZ RUIZ", guardado.Rows[0]["entry_titular"]);
