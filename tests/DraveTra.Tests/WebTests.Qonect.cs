@@ -6,9 +6,13 @@ namespace DraveTra.Tests;
 
 public partial class WebTests
 {
-    static Page AbrirQonect(Programa p, string usuario, string cliente) =>
-        AbrirPortal(p, usuario, cliente, "https://management.qonect.com.mx/#/views/login",
+    // The failure the routines write must be in the catalog (the form's suggestion list reads it).
+    static Page AbrirQonect(Programa p, string usuario, string cliente)
+    {
+        BaseDatos.Consulta("INSERT INTO fails (fail_dx) SELECT 'MECANICA' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM fails WHERE fail_dx = 'MECANICA')");
+        return AbrirPortal(p, usuario, cliente, "https://management.qonect.com.mx/#/views/login",
             "document.getElementById('usuario').value = 'dorbeno'; document.getElementById('entrar').click()");
+    }
 
     [Fact]
     public void QonectCapturaManualLlenaLaFormaDelRegistro()
