@@ -10,20 +10,13 @@ public partial class WebTests
     const string Ike = "https://yaab.ikeasistencia.com";
     const string IkeEntrar = "document.getElementById('username').value = 'operador'; document.getElementById('entrar').click()";
 
-    // The catalogue rows the IKE records name, each inserted when missing.
+    // The catalogue rows the IKE records name.
     static void CatalogosIke()
     {
-        foreach (var (tabla, columnas, valores) in new[] {
-            ("brands", "brand_dx", new object[] { "NISSAN" }), ("colors", "color_dx", new object[] { "BLANCO" }),
-            ("colors", "color_dx", new object[] { "GRIS" }), ("cities", "city_dx", new object[] { "ZAPOPAN" }),
-            ("cities", "city_dx", new object[] { "GUADALAJARA" }), ("arrival_times", "ta_dx", new object[] { "60 MIN" }),
-            ("arrival_times", "ta_dx", new object[] { "CITA" }), ("fails", "fail_dx", new object[] { "MECANICA" }),
-            ("subaccounts", "cnt_id, sub_dx", new object[] { 9, "PRIEMROS SEGUROS" }) })
-        {
-            var c = columnas.Split(", ");
-            BaseDatos.Consulta($"INSERT INTO {tabla} ({columnas}) SELECT {string.Join(", ", c.Select((x, i) => "@p" + i))} FROM DUAL " +
-                $"WHERE NOT EXISTS (SELECT 1 FROM {tabla} WHERE {string.Join(" AND ", c.Select((x, i) => $"{x} = @p{i}"))})", valores);
-        }
+        foreach (var (tabla, valor) in new[] { ("brands", "NISSAN"), ("colors", "BLANCO"), ("colors", "GRIS"), ("cities", "ZAPOPAN"),
+            ("cities", "GUADALAJARA"), ("arrival_times", "60 MIN"), ("arrival_times", "CITA") })
+            Catalogo(tabla, tabla switch { "brands" => "brand_dx", "colors" => "color_dx", "cities" => "city_dx", _ => "ta_dx" }, valor);
+        Catalogo("subaccounts", "cnt_id, sub_dx", 9, "PRIEMROS SEGUROS");
         BaseDatos.Consulta("INSERT INTO cars (brand_id, car_dx) SELECT brand_id, 'VERSA' FROM brands WHERE brand_dx = 'NISSAN' " +
             "AND NOT EXISTS (SELECT 1 FROM cars WHERE car_dx = 'VERSA') LIMIT 1");
     }
@@ -37,7 +30,8 @@ public partial class WebTests
         using var p = new Programa();
         var antes = BaseDatos.Valor("SELECT COUNT(*) FROM entries WHERE entry_expediente = 'IK5001'");
         var captura = AbrirPortal(p, usuario, cliente, Ike, IkeEntrar);
-        p.Run("set sExpediente IK5001", "toggle portalvals on", "wait 13000");
+        p.Run("set sExpediente IK5001", "toggle portalvals on");
+        Esperar(p, () => !string.IsNullOrEmpty(captura.FindByName<Entry>("Pentry_d_num").Text));
         Assert.Equal("ROSA MARTINEZ DIAZ", captura.FindByName<Entry>("Pentry_titular").Text);
         Assert.Equal("VERSA", captura.FindByName<Entry>("Pentry_vehiculo").Text);
         Assert.Equal("PRIEMROS SEGUROS", ((SubCuentas)captura.FindByName<Picker>("sSubClient").SelectedItem).Descripcion);
@@ -64,7 +58,9 @@ public partial class WebTests
         BaseDatos.Consulta("INSERT INTO entries (entry_cnt_id, entry_expediente) VALUES (9, 'IK5001')");
         using var p = new Programa();
         AbrirPortal(p, usuario, cliente, Ike, IkeEntrar);
-        p.Run("toggle portalIA on", "wait 34000");
+        p.Run("toggle portalIA on");
+        Esperar(p, () => BaseDatos.Valor("SELECT COUNT(*) FROM entries WHERE entry_expediente = 'IK5002'") is 1L, 60);
+        p.Run("wait 13000");                                        // a second pass finds it saved
         var guardado = BaseDatos.Consulta("SELECT entry_titular, entry_calle_dx, entry_num, entry_d_colonia_dx FROM entries WHERE entry_expediente = 'IK5002'");
         Assert.Equal(1, guardado.Rows.Count);
         Assert.Equal("LUIS ORTEGA RAMOS", guardado.Rows[0]["entry_titular"]);

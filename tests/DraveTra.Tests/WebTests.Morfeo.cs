@@ -6,23 +6,17 @@ namespace DraveTra.Tests;
 
 public partial class WebTests
 {
-    // Catalogue rows the record's texts are matched against (the failure field needs its list to accept text).
+    // Catalogue rows the record's texts are matched against.
     static void CatalogosMorfeo()
     {
         foreach (var (tabla, campo, valor) in new[] { ("brands", "brand_dx", "NISSAN"), ("brands", "brand_dx", "CHEVROLET"), ("colors", "color_dx", "GRIS"),
-            ("cities", "city_dx", "GUADALAJARA"), ("cities", "city_dx", "ZAPOPAN"), ("fails", "fail_dx", "MECANICA"), ("arrival_times", "ta_dx", "90 MIN") })
-            BaseDatos.Consulta($"INSERT INTO {tabla} ({campo}) SELECT @p0 FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM {tabla} WHERE {campo} = @p0)", valor);
+            ("cities", "city_dx", "GUADALAJARA"), ("cities", "city_dx", "ZAPOPAN"), ("arrival_times", "ta_dx", "90 MIN") })
+            Catalogo(tabla, campo, valor);
     }
 
     static Page AbrirMorfeo(Programa p, string usuario, string cliente) =>
         AbrirPortal(p, usuario, cliente, "https://app.morfeoasistencias.com/",
             "document.getElementById('login-username').value = 'operador'; document.getElementById('entrar').click()");
-
-    // Waits (in the code's own time) until the condition holds, at most `ms`.
-    static void Hasta(Programa p, Func<bool> listo, int ms = 40000)
-    {
-        for (int t = 0; t < ms && !listo(); t += 500) p.Run("wait 500");
-    }
 
     [Fact]
     public void MorfeoCapturaManualLlenaLaFormaDelExpediente()
@@ -33,7 +27,7 @@ public partial class WebTests
         var captura = AbrirMorfeo(p, usuario, cliente);
         Entry Campo(string nombre) => captura.FindByName<Entry>(nombre);
         p.Run("set sExpediente MF25004", "toggle portalvals on");
-        Hasta(p, () => !string.IsNullOrEmpty(Campo("Pentry_destino").Text));
+        Esperar(p, () => !string.IsNullOrEmpty(Campo("Pentry_destino").Text));
         Assert.Equal("20.6736, -103.3667", Campo("Pentry_ubicacion").Text);     // from the token in 15..35
         Assert.Equal("20.6401,-103.4102", Campo("Pentry_destino").Text);        // "lat,lng,..." gives its first two parts
         Assert.StartsWith("ORIGEN AV CHAPULTEPEC 15, AMERICANA, GUADALAJARA", captura.FindByName<Editor>("Pentry_observaciones").Text);
@@ -57,14 +51,14 @@ public partial class WebTests
         var exp = captura.FindByName<Entry>("sExpediente");
         long Guardados(string e) => (long)BaseDatos.Valor("SELECT COUNT(*) FROM entries WHERE entry_expediente = @p0", e);
         p.Run("toggle portalIA on");
-        Hasta(p, () => exp.Text == "MF25002");          // the first pass is at the second "Aceptado" row
+        Esperar(p, () => exp.Text == "MF25002");          // the first pass is at the second "Aceptado" row
         var guardado = BaseDatos.Consulta("SELECT entry_titular, entry_ubicacion, entry_destino FROM entries WHERE entry_expediente = 'MF25001'");
         Assert.Equal(1, guardado.Rows.Count);
         Assert.Equal(("JUAN PEREZ LOPEZ", "20.6767, -103.3475", "20.7208,-103.3915"),
             ((string)guardado.Rows[0][0], (string)guardado.Rows[0][1], (string)guardado.Rows[0][2]));
-        Hasta(p, () => exp.Text == "");
+        Esperar(p, () => exp.Text == "");
         Assert.Equal(0L, Guardados("MF25002"));          // a "NULL" street is not saved
-        Hasta(p, () => exp.Text == "MF25002");          // the next pass found MF25001 saved and went on
+        Esperar(p, () => exp.Text == "MF25002");          // the next pass found MF25001 saved and went on
         Assert.Equal((1L, 1L, 0L, 0L), (Guardados("MF25001"), Guardados("MF25003"), Guardados("MF25004"), Guardados("MF25005")));
         Assert.Contains("\"EN CURSO\"", p.Run("window 2", "web document.querySelector('a.active').innerText"));   // reloaded, tab clicked
     }

@@ -6,23 +6,20 @@ namespace DraveTra.Tests;
 
 public partial class WebTests
 {
-    // The failure the routines write must be in the catalog (the form's suggestion list reads it).
-    static Page AbrirQonect(Programa p, string usuario, string cliente)
-    {
-        BaseDatos.Consulta("INSERT INTO fails (fail_dx) SELECT 'MECANICA' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM fails WHERE fail_dx = 'MECANICA')");
-        return AbrirPortal(p, usuario, cliente, "https://management.qonect.com.mx/#/views/login",
+    static Page AbrirQonect(Programa p, string usuario, string cliente) =>
+        AbrirPortal(p, usuario, cliente, "https://management.qonect.com.mx/#/views/login",
             "document.getElementById('usuario').value = 'dorbeno'; document.getElementById('entrar').click()");
-    }
 
     [Fact]
     public void QonectCapturaManualLlenaLaFormaDelRegistro()
     {
-        BaseDatos.Consulta("INSERT INTO colors (color_dx) SELECT 'ROJO' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM colors WHERE color_dx = 'ROJO')");
+        Catalogo("colors", "color_dx", "ROJO");
         BaseDatos.Consulta("DELETE FROM entries WHERE entry_expediente = 'BB7201'");
         var (usuario, cliente) = ClientePortal(7);
         using var p = new Programa();
         var captura = AbrirQonect(p, usuario, cliente);
-        p.Run("set sExpediente BB7201", "toggle portalvals on", "wait 13000");
+        p.Run("set sExpediente BB7201", "toggle portalvals on");
+        Esperar(p, () => !string.IsNullOrEmpty(captura.FindByName<Entry>("Pentry_contacto").Text));
         Assert.Equal("ING. PABLO REYES", captura.FindByName<Entry>("Pentry_autoriza").Text);
         Assert.Equal("COROLLA", captura.FindByName<Entry>("Pentry_vehiculo").Text);
         Assert.Equal("ROJO", ((Colores)captura.FindByName<Picker>("Pentry_color").SelectedItem).color_dx);
@@ -47,7 +44,9 @@ public partial class WebTests
         BaseDatos.Consulta("INSERT INTO entries (entry_cnt_id, entry_expediente) VALUES (29, 'BN5104')");
         using var p = new Programa();
         AbrirQonect(p, usuario, cliente);
-        p.Run("toggle portalIA on", "wait 36000");
+        p.Run("toggle portalIA on");
+        Esperar(p, () => BaseDatos.Valor("SELECT COUNT(*) FROM entries WHERE entry_expediente = 'BN5101'") is 1L, 60);
+        p.Run("wait 13000");                                        // a second pass finds it saved
         var guardado = BaseDatos.Consulta("SELECT entry_cnt_id, entry_costo, entry_titular, entry_colonia_dx FROM entries WHERE entry_expediente = 'BN5101'");
         Assert.Equal(1, guardado.Rows.Count);
         Assert.Equal(29, guardado.Rows[0]["entry_cnt_id"]);
@@ -68,7 +67,9 @@ public partial class WebTests
         var (usuario, cliente) = ClientePortal(7, portalIA: true);
         using var p = new Programa();
         AbrirQonect(p, usuario, cliente);
-        p.Run("toggle portalIA on", "wait 44000");
+        p.Run("toggle portalIA on");
+        Esperar(p, () => BaseDatos.Valor("SELECT COUNT(*) FROM entries e JOIN entry_xtended x ON x.entry_id = e.entry_id WHERE e.entry_expediente = 'BB7201'") is 1L, 70);
+        p.Run("wait 13000");
         Assert.Equal(0L, BaseDatos.Valor("SELECT COUNT(*) FROM entries WHERE entry_expediente = 'BB7202'"));
         var guardado = BaseDatos.Consulta("SELECT e.entry_costo, x.x_folio, x.amount, x.obs FROM entries e JOIN entry_xtended x ON x.entry_id = e.entry_id WHERE e.entry_expediente = 'BB7201'");
         Assert.Equal(1, guardado.Rows.Count);

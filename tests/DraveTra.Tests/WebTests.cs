@@ -117,6 +117,14 @@ public partial class WebTests
         return (usuario, cliente);
     }
 
+    // A catalogue row the portal records name (matched against the form's pickers), inserted when missing.
+    static void Catalogo(string tabla, string columnas, params object[] valores)
+    {
+        var c = columnas.Split(", ");
+        BaseDatos.Consulta($"INSERT INTO {tabla} ({columnas}) SELECT {string.Join(", ", c.Select((x, i) => "@p" + i))} FROM DUAL " +
+            $"WHERE NOT EXISTS (SELECT 1 FROM {tabla} WHERE {string.Join(" AND ", c.Select((x, i) => $"{x} = @p{i}"))})", valores);
+    }
+
     // Lets the program run until `listo` holds, for at most `segundos` (the capture passes come every 12 s).
     static void Esperar(Programa p, Func<bool> listo, int segundos = 45)
     {
@@ -124,12 +132,13 @@ public partial class WebTests
     }
 
     // From the start to the capture window of the client, its portal opened and logged into with `cuenta`.
+    // The browser keeps its sessions from one start to the next (as WebView2's profile does): it logs out first.
     static Page AbrirPortal(Programa p, string usuario, string cliente, string cuenta) =>
-        AbrirPortal(p, usuario, cliente, "http://pmq.qualitas.com.mx/GRUASQ-APP/firma.gq",
+        AbrirPortal(p, usuario, cliente, "http://pmq.qualitas.com.mx/GRUASQ-APP/firma.gq", "salir()",
             $"document.getElementById('j_idt13:username').value = '{cuenta}'; document.getElementById('j_idt13:entrar').click()");
 
-    // The same for any portal: its address, and the script that logs into its stand-in page (null: stays logged out).
-    static Page AbrirPortal(Programa p, string usuario, string cliente, string direccion, string entrar)
+    // The same for any portal: its address, and the scripts that log into its stand-in page.
+    static Page AbrirPortal(Programa p, string usuario, string cliente, string direccion, params string[] entrar)
     {
         p.Ingresar(usuario, Clave);
         p.Run("click VerMenus", "tap SERVICIOS", $"tap \"{cliente}\"", "wait 1000");
@@ -139,7 +148,7 @@ public partial class WebTests
         string salida = p.Run("click portalwebbtn", "wait 2000");
         Assert.Equal(cliente, p.Pagina.Window.Title);
         Assert.Contains("WEBVIEW navigated " + direccion, salida);
-        if (entrar != null) p.Run("web " + entrar, "wait 1000");
+        foreach (var script in entrar) p.Run("web " + script, "wait 1000");
         p.Run("window 1");
         return captura;
     }
@@ -167,7 +176,7 @@ public partial class WebTests
         var antes = BaseDatos.Valor("SELECT COUNT(*) FROM entries WHERE entry_expediente = 'QC1002'");
         var captura = AbrirPortal(p, usuario, cliente, "colision");
         p.Run("set sExpediente QC1002", "toggle portalvals on");
-        Esperar(p, () => captura.FindByName<Entry>("Pentry_contacto").Text != null);
+        Esperar(p, () => !string.IsNullOrEmpty(captura.FindByName<Entry>("Pentry_contacto").Text));
         Assert.Equal("MARIA GOMEZ RUIZ", captura.FindByName<Entry>("Pentry_titular").Text);
         Assert.Equal("3398765432", captura.FindByName<Entry>("Pentry_contacto").Text);
         Assert.Equal("20.6401, -103.4102", captura.FindByName<Entry>("Pentry_ubicacion").Text);
@@ -183,7 +192,7 @@ public partial class WebTests
         using var p = new Programa();
         var captura = AbrirPortal(p, usuario, cliente, "vial");
         p.Run("set sExpediente QV2001", "toggle portalvals on");
-        Esperar(p, () => captura.FindByName<Entry>("Pentry_contacto").Text != null);
+        Esperar(p, () => !string.IsNullOrEmpty(captura.FindByName<Entry>("Pentry_contacto").Text));
         Assert.Equal("ING. CARLOS RIOS", captura.FindByName<Entry>("Pentry_autoriza").Text);
         Assert.Equal("LAURA MENDEZ", captura.FindByName<Entry>("Pentry_titular").Text);
         Assert.Equal("33 36581234", captura.FindByName<Entry>("Pentry_contacto").Text);
@@ -232,7 +241,7 @@ public partial class WebTests
                 BaseDatos.Consulta("INSERT INTO entries (entry_cnt_id, entry_expediente) SELECT 16, @p0 FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM entries WHERE entry_expediente = @p0)", exp);
             var (usuario, cliente) = ClientePortal(16, portalIA: true);
             using var p = new Programa();
-            AbrirPortal(p, usuario, cliente, "http://pmq.qualitas.com.mx/GRUASQ-APP/firma.gq", null);
+            AbrirPortal(p, usuario, cliente, "http://pmq.qualitas.com.mx/GRUASQ-APP/firma.gq", "salir()");
             string aviso = $"EL PORTAL DEL CLIENTE {cliente} CERRO SESION";
             int Avisos() { lock (tramas) return tramas.Count(t => t.Contains(aviso)); }
             p.Run("toggle portalIA on", "wait 26000");
