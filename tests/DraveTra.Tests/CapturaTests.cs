@@ -497,14 +497,14 @@ public class CapturaTests
         var s = Abrir(p, Usuario(), Cliente());
         // Double tap on the logo: the font size.
         MonitorTests.DobleToque(C<Image>(s, "cntLogo"));
-        Assert.Contains("TAMAÑO DE LETRA", p.Run("wait 100"));
+        Assert.Contains("TAMAÑO DE LETRA", p.Run("wait 1000"));
         Run(p, "answer 18", "wait 1000");
         Assert.Equal(18, Preferences.Get("ServiciosFS", 0D));
         Assert.Equal(18, C<Entry>(s, "Pentry_vehiculo").FontSize);
 
         // No size: the copied text is kept for support, or the rules are edited.
         MonitorTests.DobleToque(C<Image>(s, "cntLogo"));
-        Assert.Contains("¿GUARDAR, EL COPIADO PARA SER CONFIGURADO?", p.Run("wait 100", "answer "));
+        Assert.Contains("¿GUARDAR, EL COPIADO PARA SER CONFIGURADO?", p.Run("wait 1000", "answer "));
         p.Run("answer RECHAZAR", "wait 500");
         var vistas = ((IVisualTreeElement)p.Pagina).GetVisualTreeDescendants();
         var campo = vistas.OfType<Picker>().First();

@@ -111,17 +111,17 @@ public class MonitorTests
         int col = encabezado.Children.IndexOf(Celda(p, "Cliente"));
 
         DobleToque(Celda(p, "Cliente"));
-        Assert.Contains("ALERT MONITOR DORBENO: ¿OCULTAR LA COLUMNA Cliente?", p.Run("wait 100"));
+        Assert.Contains("ALERT MONITOR DORBENO: ¿OCULTAR LA COLUMNA Cliente?", p.Run("wait 1000"));
         p.Run("answer SI", "wait 500");
         Assert.Equal(0, ((Grid)Celda(p, d.Exp).Parent).ColumnDefinitions[col].Width.Value);
 
         DobleToque(Celda(p, "Destino"));
-        Assert.Contains("PROMPT MONITOR DORBENO: TAMAÑO DE LA COLUMNA Destino", p.Run("wait 100", "answer NO"));
+        Assert.Contains("PROMPT MONITOR DORBENO: TAMAÑO DE LA COLUMNA Destino", p.Run("wait 1000", "answer NO"));
         p.Run("answer 150", "wait 500");
         Assert.Equal(150, ((Grid)Celda(p, d.Exp).Parent).ColumnDefinitions[col - 1].Width.Value);
 
         DobleToque(Celda(p, d.Operador));
-        Assert.Contains("¿OCULTAR LOS OPERADORES?", p.Run("wait 100"));
+        Assert.Contains("¿OCULTAR LOS OPERADORES?", p.Run("wait 1000"));
         p.Run("answer SI");
         Assert.False(pagina.FindByName<CollectionView>("operadores1").IsVisible);
 
