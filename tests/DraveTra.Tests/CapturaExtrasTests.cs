@@ -16,26 +16,10 @@ public class CapturaExtrasTests
         return nombre;
     }
 
-    static ServociosDorbeno Abrir(Programa p, string cliente)
-    {
-        string usuario = BaseDatos.NuevoUsuario("clave1");
-        BaseDatos.Consulta("UPDATE sis_users SET usr_role_id = 2 WHERE usr_name = @p0", usuario);
-        p.Ingresar(usuario, "clave1");
-        for (int i = 0; i < 20 && p.Pagina is not ServociosDorbeno; i++) Run(p, "wait 250", "tap " + cliente);
-        return Assert.IsType<ServociosDorbeno>(p.Pagina);
-    }
+    // Login as a role-2 user, then the client's button on the panel (as CapturaTests opens it).
+    static ServociosDorbeno Abrir(Programa p, string cliente) => CapturaTests.Abrir(p, CapturaTests.Usuario(), cliente);
 
-    /// <summary>Runs the commands; each plain message (one button) that opens is read and closed with its button.</summary>
-    static string Run(Programa p, params string[] comandos)
-    {
-        string salida = "";
-        foreach (var c in comandos)
-        {
-            salida += p.Run(c);
-            while (p.Host.Dialogs.FirstOrDefault() is AlertArguments { Accept: null }) salida += p.Run("answer ok");
-        }
-        return salida;
-    }
+    static string Run(Programa p, params string[] comandos) => CapturaTests.Run(p, comandos);
 
     [Fact]
     public async Task PegaElTextoDelPortal()

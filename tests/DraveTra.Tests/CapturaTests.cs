@@ -55,7 +55,7 @@ public class CapturaTests
 
     static int Id(string cliente) => Convert.ToInt32(BaseDatos.Valor("SELECT cnt_id FROM clients WHERE cnt_dx = @p0", cliente));
 
-    static string Usuario(int rol = 2)
+    internal static string Usuario(int rol = 2)
     {
         string usuario = BaseDatos.NuevoUsuario("clave1");
         BaseDatos.Consulta("UPDATE sis_users SET usr_role_id = @p1 WHERE usr_name = @p0", usuario, rol);
@@ -63,7 +63,7 @@ public class CapturaTests
     }
 
     /// <summary>Login, then the client's button on the panel: the capture window opens.</summary>
-    static ServociosDorbeno Abrir(Programa p, string usuario, string cliente)
+    internal static ServociosDorbeno Abrir(Programa p, string usuario, string cliente)
     {
         p.Ingresar(usuario, "clave1");
         for (int i = 0; i < 20 && p.Pagina is not ServociosDorbeno; i++) Run(p, "wait 250", "tap " + cliente);
@@ -71,7 +71,7 @@ public class CapturaTests
     }
 
     /// <summary>Runs the commands; each plain message (one button) that opens is read and closed with its button.</summary>
-    static string Run(Programa p, params string[] comandos)
+    internal static string Run(Programa p, params string[] comandos)
     {
         string salida = "";
         foreach (var c in comandos)
