@@ -42,6 +42,8 @@ public class ChatTests
 
     static List<string> Burbujas(chatClaseDorbeno chat) => chat.usersgmtmensajes.Children.OfType<Border>().Select(b => ((Label)b.Content).Text).ToList();
 
+    static bool Recibido(chatClaseDorbeno chat, string de, string texto) => chat.listaDeMensajes.Any(d => d.TryGetValue(de, out var m) && m.ToString().Contains(texto));
+
     [Fact]
     public void EnviarYRecibirEntreDosUsuarios()
     {
@@ -73,27 +75,29 @@ public class ChatTests
             p.Run("wait 1500");
             Assert.Equal(["hola", "respuesta"], Burbujas(chat));
 
-            // Back to the list: a message marks its sender; the
-            // Windows-only Console.Beep throws here and the receive loop's own catch takes it (the loop ends).
+            // Back to the list: two messages in a row mark their sender, and both are kept.
             p.Run("tap backChat");
             Assert.False(chat.usersgmtmensajes.IsVisible);
             Enviar(ws, new JObject { ["mensaje"] = "otra", ["user"] = otro, ["para"] = yo });
-            p.Run("wait 7000");
+            Enviar(ws, new JObject { ["mensaje"] = "y otra", ["user"] = otro, ["para"] = yo });
+            for (var fin = DateTime.Now.AddSeconds(30); !Recibido(chat, otro, "y otra") && DateTime.Now < fin;) p.Run("wait 500");
+            Assert.True(Recibido(chat, otro, "\"otra\"") && Recibido(chat, otro, "y otra"));
             Assert.Contains(otro + " nuevo mensaje", p.Run("show"));
             Assert.Same(inicio, p.Pagina);
 
-            // The relay restarts. The loop ended at the Beep, so the old socket still reads Open: the first
-            // press of the reconnect button only finds it dead, the second connects again.
+            // The relay restarts: the receive loop ends once it finds the relay gone, then the reconnect button connects again.
             relay.Stop();
+            var socket = (ClientWebSocket)typeof(chatClaseDorbeno).GetField("_cliente", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(chat);
+            for (var fin = DateTime.Now.AddSeconds(30); socket.State == WebSocketState.Open && DateTime.Now < fin;) p.Run("wait 500");
             ws.Dispose();
             relay = new ChatServer.Relay();
             relay.Start();
             ws = Conectar(otro);
-            p.Run("tap reloadChat", "wait 500", "tap reloadChat");
+            p.Run("tap reloadChat");
             Assert.Contains(yo, Recibir(ws)[1]["users"].ToString());
             Enviar(ws, new JObject { ["mensaje"] = "tras reinicio", ["user"] = otro, ["para"] = yo });
-            p.Run("wait 1000");
-            Assert.Contains(chat.listaDeMensajes, d => d.TryGetValue(otro, out var m) && m.ToString().Contains("tras reinicio"));
+            for (var fin = DateTime.Now.AddSeconds(30); !Recibido(chat, otro, "tras reinicio") && DateTime.Now < fin;) p.Run("wait 500");
+            Assert.True(Recibido(chat, otro, "tras reinicio"));
         }
         finally { relay.Stop(); }
     }

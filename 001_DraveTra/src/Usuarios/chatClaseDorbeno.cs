@@ -219,7 +219,7 @@ namespace DraveTra.Usuarios
                                     openchat.FontSize = 24;
                                     userChat.TextColor = Microsoft.Maui.Graphics.Colors.Black;
 
-                                    System.Console.Beep(300, 2000);
+                                    if (OperatingSystem.IsWindows()) System.Console.Beep(300, 2000);
                                 }
                                 Respuesta = "";
                             }
