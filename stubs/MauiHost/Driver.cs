@@ -8,14 +8,17 @@ namespace MauiHost;
 
 public partial class Host
 {
-    public const string Commands = "(NAME: a control's x:Name/field name, or \"its text\")  show | set NAME TEXT | click NAME | toggle NAME [on|off] | pick NAME INDEX|TEXT | tap NAME [INDEX|TEXT] | "
-        + "select NAME INDEX|TEXT | focus NAME | unfocus NAME | complete NAME | pointer NAME entered|exited|pressed|released | "
-        + "windows | window N | close | answer TEXT | cancel | file PATH | js RESULT | web SCRIPT | wait MS | quit";
+    public const string Commands = "(NAME: a control's x:Name/field name, #N as `show` lists an unnamed one, or \"its text\"; TEXT may be quoted)  show | set NAME TEXT | click NAME | toggle NAME [on|off] | pick NAME TEXT|INDEX | tap NAME [INDEX|TEXT] | "
+        + "doubletap NAME [INDEX|TEXT] | select NAME INDEX|TEXT | focus NAME | unfocus NAME | complete NAME | pointer NAME entered|exited|pressed|released | "
+        + "windows | window N | close | answer TEXT | cancel | clip TEXT | file PATH | js RESULT | web SCRIPT | wait MS | quit";
     public Page CurrentPage;                           // the page the commands drive
     List<Page> views = new();
     Page shownPage;
     Dictionary<string, string> shownLines = new();
     readonly ConditionalWeakTable<ItemsView, Tuple<List<object>, List<View>, DataTemplate>> itemViews = new();
+    // Element.Parent is a weak reference: a dropped item view's elements keep their parents alive, as the
+    // platform's views under them do on Windows (a Label kept by the code stays in its Grid).
+    readonly ConditionalWeakTable<Element, Element> parents = new();
 
     // Runs one command line; returns what it printed: events, dialogs, then the page (whole when it is
     // new or on `show`, else the controls that changed).
@@ -26,7 +29,7 @@ public partial class Host
         var cmd = line.Trim().Split(' ', 2);
         var arg = cmd.Length > 1 ? cmd[1] : "";
         var words = arg.StartsWith('"') ? arg[1..].Split('"', 2) : arg.Split(' ', 2);       // NAME, or "TEXT SHOWN"
-        string name = words[0], rest = words.Length > 1 ? words[1].Trim() : "";
+        string name = words[0], rest = Unquote(words.Length > 1 ? words[1].Trim() : "");
         OnUi(() =>
         {
             switch (cmd[0])
@@ -37,15 +40,17 @@ public partial class Host
                 case "toggle": Toggle(Find(name), rest); break;
                 case "pick" or "select": Select(Find(name), rest); break;
                 case "tap": Tap(Find(name), rest); break;
+                case "doubletap": Tap(Find(name), rest); Pump(true, TimeSpan.FromMilliseconds(100)); Tap(Find(name), rest); break;
                 case "pointer": Gesture<PointerGestureRecognizer>(Find(name), "SendPointer" + char.ToUpper(rest[0]) + rest[1..], null, ButtonsMask.Primary); break;
                 case "focus": SetFocus((VisualElement)Find(name)); break;
                 case "unfocus": if (focused == Find(name)) SetFocus(null); break;
                 case "complete": SetFocus((VisualElement)Find(name)); if (focused is IEntry en) en.Completed(); else ((IEditor)focused).Completed(); break;
                 case "window": CurrentPage = Views()[int.Parse(arg)]; break;
                 case "close": App.CloseWindow(CurrentPage.Window); break;
-                case "answer": Answer(arg); break;
+                case "answer": Answer(Unquote(arg)); break;
                 case "cancel": Answer(null); break;
-                case "file": Files.Enqueue(arg); break;
+                case "clip": Clipboard.SetTextAsync(Unquote(arg)); break;
+                case "file": Files.Enqueue(Unquote(arg)); break;
                 case "js": Scripts.Enqueue(arg); break;
                 case "web": Print(Navegador.EnPagina(CurrentPage, arg)); break;
                 case "wait": Pump(true, TimeSpan.FromMilliseconds(int.Parse(arg))); break;
@@ -57,11 +62,15 @@ public partial class Host
         return output.ToString();
     }
 
+    static string Unquote(string s) => s.Length >= 2 && s[0] == '"' && s[^1] == '"' ? s[1..^1] : s;
+
     void Report(string cmd)
     {
         Follow();
         if (CurrentPage == null) { Print("(no window)"); return; }
-        var lines = Names(CurrentPage).ToDictionary(n => n.Key, n => $"  {n.Key}: {n.Value.GetType().Name}{Value(n.Value)}{Flags(n.Value)}{Listing(n.Value)}");
+        var names = Names(CurrentPage);
+        var lines = names.Concat(Unnamed(names).Select((e, i) => KeyValuePair.Create("#" + i, e)))
+            .ToDictionary(n => n.Key, n => $"  {n.Key}: {n.Value.GetType().Name}{Value(n.Value)}{Flags(n.Value)}{Place(n)}{Listing(n.Value)}");
         var all = cmd == "show" || CurrentPage != shownPage;
         if (all) Print($"== [{views.IndexOf(CurrentPage)}] {Header(CurrentPage)}");
         foreach (var l in lines) if (all || shownLines.GetValueOrDefault(l.Key) != l.Value) Print(l.Value);
@@ -97,12 +106,34 @@ public partial class Host
         return names;
     }
 
+    // The unnamed controls a user sees and can act on (a list's rows are reached through the list), in page order.
+    List<Element> Unnamed(Dictionary<string, Element> names)
+    {
+        var named = names.Values.ToHashSet();
+        return Tree(CurrentPage).Where(e => !named.Contains(e) && e is not Page && Flags(e) is var f && !f.Contains("[hidden]") && !f.Contains("[detached]") && !InList(e.Parent)
+            && (e is InputView or Picker or DatePicker or TimePicker or CheckBox or Switch or RadioButton or IButtonController or ListView or ItemsView
+                || e is View v && v.GestureRecognizers.Any(g => g is TapGestureRecognizer or PointerGestureRecognizer))).ToList();
+    }
+
+    static bool InList(Element e) => e != null && (e is ListView or ItemsView || InList(e.Parent));
+
+    // Where an unnamed control stands: the texts of its row in a grid with rows, else of its container.
+    static string Place(KeyValuePair<string, Element> n) => n.Key[0] == '#' && Around(n.Value) is { Length: > 0 } t && t != Text(n.Value) ? $" in \"{(t.Length > 60 ? t[..60] + "..." : t)}\"" : "";
+
+    static string Around(Element e)
+    {
+        for (var x = e; x.Parent != null; x = x.Parent)
+            if (x.Parent is Grid g && g.RowDefinitions.Count > 1)
+                return string.Join(" | ", g.Children.Where(c => g.GetRow(c) == g.GetRow((IView)x)).Select(c => Text((Element)c)).Where(t => t != ""));
+        return e.Parent == null ? "" : Text(e.Parent);
+    }
+
     static IEnumerable<Element> Tree(Element e) => ((IVisualTreeElement)e).GetVisualTreeDescendants().OfType<Element>().Prepend(e).Distinct();
 
     public Element Find(string name)
     {
         if (Dialogs.Count > 0) throw new InvalidOperationException("a dialog is open: answer or cancel it");
-        var e = Names(CurrentPage).GetValueOrDefault(name) ?? NameScope.GetNameScope(CurrentPage)?.FindByName(name) as Element
+        var e = Names(CurrentPage).GetValueOrDefault(name) ?? (name.StartsWith('#') && int.TryParse(name[1..], out var n) ? Unnamed(Names(CurrentPage)).ElementAtOrDefault(n) : null) ?? NameScope.GetNameScope(CurrentPage)?.FindByName(name) as Element
             ?? Tree(CurrentPage).OrderBy(x => Flags(x).Contains("[hidden]")).FirstOrDefault(x => (x as IText)?.Text == name || (x as Picker)?.Title == name
                 || (x as ImageButton)?.Source is FileImageSource f && f.File == name) ?? throw new ArgumentException("no control " + name);
         var flags = Flags(e);
@@ -111,7 +142,7 @@ public partial class Host
 
     static string Value(Element e) => e switch
     {
-        Picker p => $" \"{p.SelectedItem}\" [{string.Join("|", p.Items)}]",
+        Picker p => $" \"{(p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? p.Items[p.SelectedIndex] : "")}\" [{string.Join("|", p.Items)}]",
         Switch s => s.IsToggled ? " on" : " off",
         CheckBox c => c.IsChecked ? " checked" : " unchecked",
         DatePicker d => $" {d.Date:d}",
@@ -119,6 +150,7 @@ public partial class Host
         Image i => " " + i.Source,
         ImageButton i => " " + i.Source,
         Label l => $" \"{l.FormattedText?.ToString() ?? l.Text}\"",
+        InputView { Text: null or "", Placeholder: { Length: > 0 } h } => $" \"\" ({h})",
         IText t => $" \"{t.Text}\"",
         _ => "",
     };
@@ -146,7 +178,7 @@ public partial class Host
     {
         var items = Items(iv);
         if (itemViews.TryGetValue(iv, out var built) && built.Item1.SequenceEqual(items) && built.Item3 == iv.ItemTemplate) return built.Item2;
-        built?.Item2.ForEach(v => iv.RemoveLogicalChild(v));
+        built?.Item2.ForEach(v => { iv.RemoveLogicalChild(v); foreach (var x in Tree(v)) if (x.Parent != null) parents.AddOrUpdate(x, x.Parent); });
         var views = items.Select(item =>
         {
             var t = iv.ItemTemplate is DataTemplateSelector s ? s.SelectTemplate(item, iv) : iv.ItemTemplate;
@@ -196,7 +228,7 @@ public partial class Host
     void Select(Element e, string arg)
     {
         SetFocus((VisualElement)e);
-        if (e is Picker p) { p.SelectedIndex = Index(p.Items.ToList(), arg); return; }
+        if (e is Picker p) { p.SelectedIndex = p.Items.IndexOf(arg) is >= 0 and var i ? i : Index(p.Items.ToList(), arg); return; }
         var item = Items(e)[Index(Rows(e), arg)];
         if (e is ListView lv) lv.SelectedItem = item;
         else if (e is SelectableItemsView { SelectionMode: SelectionMode.Multiple } m) m.SelectedItems.Add(item);

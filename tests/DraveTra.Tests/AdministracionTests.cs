@@ -64,6 +64,7 @@ public class AdministracionTests
     static List<Entry> Asignar(Programa p, PermisosFaltas pf, string grua, string empleado)
     {
         p.Run($"tap powsemp {Fila(pf, "powsemp", 1, grua)}", $"pick criterio {empleado}", "click buscar");
+        GC.Collect();                                  // as it may at any time: an earlier search's rows are gone
         var paciencia = p.Host.Patience;
         p.Host.Patience = TimeSpan.FromMilliseconds(200);
         p.Run("tap searchresult 1", "tap searchresult 1");
@@ -112,6 +113,13 @@ public class AdministracionTests
             p.Run("click guardarbtn");
             Assert.Equal(1, Asistencias(d.op));
             Assert.Equal("07:30:00", Filas(pf, "empatendance")[Fila(pf, "empatendance", 1, d.op)][3]);
+
+            // A second assignment in the same window: a new search, the company's other operator.
+            BaseDatos.Consulta("INSERT INTO employees (emp_showname, emp_is_operator, emp_active, emp_cmp_id, emp_puesto) SELECT @p0, 1, 1, emp_cmp_id, 'OPERADOR' FROM employees WHERE emp_showname = @p1", "OTRO " + d.op, d.op);
+            p.Run($"pick empresa {d.empresa}", "toggle solooperadores on");
+            Asignar(p, pf, d.grua2, "OTRO " + d.op);
+            p.Run("click X", "click guardarbtn");
+            Assert.Equal(1, Asistencias("OTRO " + d.op));
         }
         using (var p = new Programa())
         {
