@@ -86,14 +86,19 @@ public partial class WebTests
     public void PesoDelVehiculoEligeElTipoDeGrua()
     {
         BaseDatos.Consulta("INSERT INTO brands (brand_dx) SELECT 'NISSAN' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM brands WHERE brand_dx = 'NISSAN')");
+        // The code picks the crane type by its place in the list (after "TIPO..."): the catalogue needs four.
+        BaseDatos.Consulta("INSERT INTO pow_types (pow_type) SELECT t FROM (SELECT 'GRUA A' t UNION SELECT 'GRUA B' UNION SELECT 'GRUA C' UNION SELECT 'GRUA D') x WHERE (SELECT COUNT(*) FROM pow_types) < 4");
         var (usuario, cliente, _) = ClienteConMenu();
         using var p = new Programa();
         p.Ingresar(usuario, Clave);
-        p.Run("click VerMenus", "tap SERVICIOS", $"tap \"{cliente}\"", "wait 1000");
+        p.Run("click VerMenus", "tap SERVICIOS", $"tap \"{cliente}\"");
+        Esperar(p, () => p.Pagina is Servicios.ServociosDorbeno, 20);
         var tipo = p.Pagina.FindByName<Picker>("Pentry_grua_tipo_id");
-        p.Run("pick Pentry_brand_id NISSAN", "set Pentry_vehiculo VERSA", "unfocus Pentry_vehiculo", "wait 1500");
+        p.Run("pick Pentry_brand_id NISSAN", "set Pentry_vehiculo VERSA", "unfocus Pentry_vehiculo");
+        Esperar(p, () => tipo.SelectedIndex == 1);
         Assert.Equal(1, tipo.SelectedIndex);                       // 1,100 kg
-        p.Run("set Pentry_vehiculo CASCADIA", "unfocus Pentry_vehiculo", "wait 1500");
+        p.Run("set Pentry_vehiculo CASCADIA", "unfocus Pentry_vehiculo");
+        Esperar(p, () => tipo.SelectedIndex == 3);
         Assert.Equal(3, tipo.SelectedIndex);                       // 12,500 kg
         Assert.Contains("LAUNCH https://www.google.com/search?q=NISSAN CASCADIA&udm=2&dpr=1", p.Run("click imgvehbtn"));
     }
