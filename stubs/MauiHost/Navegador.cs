@@ -99,9 +99,9 @@ public static class Navegador
 
     static string Carpeta(string host)
     {
-        for (var h = host; h.Contains('.'); h = h[(h.IndexOf('.') + 1)..])
+        for (var h = host; h != null; h = h.Contains('.') ? h[(h.IndexOf('.') + 1)..] : null)
             if (hosts.TryGetValue(h == host ? h : "*." + h, out var dir)) return dir;
-        return hosts.GetValueOrDefault(host);
+        return null;
     }
 
     static void Cargar(Host host, WebView wv, Pagina p)

@@ -140,12 +140,15 @@ public class BusquedaTests
         Assert.Contains("DEBES AGREGAR LA FECHA Y HORA DE BUSQUEDA", p.Run("set calsearchentry 111", "click \"BUSCAR\""));
         p.Run("answer OK", "set calsearchentry ");
 
-        // The day picked in the calendar, with the time of the moment it was picked.
+        // The day picked in the calendar, with the time of the moment it was picked; then a time typed, which
+        // stays once hora's check has moved the calendar to it.
+        var cuando = DateTime.Today.AddDays(-3).AddHours(10.5);
+        p.Run("tap 📅", $"set dia {cuando:dd/MM/yyyy}");
+        Assert.Equal(cuando.Date, DateTime.ParseExact(vista.FindByName<Entry>("hora").Text, "dd/MM/yyyy HH:mm", null).Date);
         var calendario = (CalendarView.MAUI.CalendarView)vista.FindByName<VerticalStackLayout>("hora1").Children[1];
-        calendario.SelectedDate = DateTime.Today.AddDays(-3);
-        p.Run("wait 1100");
-        var cuando = DateTime.ParseExact(vista.FindByName<Entry>("hora").Text, "dd/MM/yyyy HH:mm", null);
-        Assert.Equal(DateTime.Today.AddDays(-3), cuando.Date);
+        p.Run($"set hora {cuando:dd/MM/yyyy HH:mm}");
+        for (var fin = DateTime.Now.AddSeconds(10); calendario.SelectedDate != cuando && DateTime.Now < fin;) p.Run("wait 100");
+        Assert.Equal($"{cuando:dd/MM/yyyy HH:mm}", vista.FindByName<Entry>("hora").Text);
 
         string carpeta = Path.Combine(Environment.GetEnvironmentVariable("DRAVETRA_FTP_DIR"), ext);
         Directory.CreateDirectory(carpeta);
