@@ -65,10 +65,7 @@ public class AdministracionTests
     {
         p.Run($"tap powsemp {Fila(pf, "powsemp", 1, grua)}", $"pick criterio {empleado}", "click buscar");
         GC.Collect();                                  // as it may at any time: an earlier search's rows are gone
-        var paciencia = p.Host.Patience;
-        p.Host.Patience = TimeSpan.FromMilliseconds(200);
-        p.Run("tap searchresult 1", "tap searchresult 1");
-        p.Host.Patience = paciencia;
+        p.Run("doubletap searchresult 1");
         var modal = Assert.IsType<Global_modal>(p.Pagina);
         return ((IVisualTreeElement)modal).GetVisualTreeDescendants().OfType<Entry>().ToList();
     }

@@ -101,6 +101,9 @@ public class CapturaExtrasTests
                 p = new Programa();
                 s = Abrir(p, cliente);
                 Run(p, "set sExpediente " + exp, "complete sExpediente", "answer SI");
+                // The update ends with its message (on a cold start after the command returns): read and closed.
+                for (var fin = DateTime.Now.AddSeconds(20); p.Host.Dialogs.Count == 0 && DateTime.Now < fin;) p.Run("wait 100");
+                Run(p, "");
             }
             Run(p, "focus " + campo);
             var pagina = p.Pagina;
@@ -148,14 +151,8 @@ public class CapturaExtrasTests
         Assert.Equal(otro, BaseDatos.Valor("SELECT cnt_dx FROM entries JOIN clients ON cnt_id = entry_cnt_id WHERE entry_expediente = @p0", exp + "-M"));
     }
 
-    /// <summary>Two taps within the 800 ms the logo waits for the second (the host waits less for the first).</summary>
-    static string DobleToque(Programa p, params string[] luego)
-    {
-        p.Host.Patience = TimeSpan.FromMilliseconds(200);
-        string salida = p.Run("tap cntLogo", "tap cntLogo");
-        p.Host.Patience = TimeSpan.FromSeconds(20);
-        return salida + Run(p, luego) + p.Run("wait 900");
-    }
+    /// <summary>Two taps within the 800 ms the logo waits for the second.</summary>
+    static string DobleToque(Programa p, params string[] luego) => p.Run("doubletap cntLogo") + Run(p, luego) + p.Run("wait 900");
 
     [Fact]
     public async Task ConfiguraElCopiado()

@@ -44,6 +44,8 @@ public static class BaseDatos
                     Environment.SetEnvironmentVariable(kv[0], kv[1]);
                 }
             iniciada = true;
+            // The capture window types into the falla field, whose suggestions need the fails catalogue (never empty in use).
+            Consulta("INSERT INTO fails (fail_dx) SELECT 'MECANICA' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM fails)");
         }
     }
 

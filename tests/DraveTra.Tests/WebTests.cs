@@ -108,8 +108,6 @@ public partial class WebTests
     static (string usuario, string cliente) ClientePortal(int id, bool portalIA = false)
     {
         BaseDatos.Consulta("INSERT IGNORE INTO clients (cnt_id, cnt_dx) VALUES (@p0, @p1)", id, "PORTAL " + id);
-        // The routines type "MECANICA" into the falla field, whose suggestions need the fails catalogue.
-        BaseDatos.Consulta("INSERT INTO fails (fail_dx) SELECT 'MECANICA' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM fails)");
         string cliente = (string)BaseDatos.Valor("SELECT cnt_dx FROM clients WHERE cnt_id = @p0", id);
         BaseDatos.Consulta("INSERT INTO sis_menus (id, parent, mnu_dx, mnu_name, mnu_order) VALUES (@p0, 1, @p1, 'cliente', 90) ON DUPLICATE KEY UPDATE mnu_dx = @p1", 100000 + id, cliente);
         string usuario = BaseDatos.NuevoUsuario(Clave);
