@@ -147,7 +147,7 @@ public class BusquedaTests
         Assert.Equal(cuando.Date, DateTime.ParseExact(vista.FindByName<Entry>("hora").Text, "dd/MM/yyyy HH:mm", null).Date);
         var calendario = (CalendarView.MAUI.CalendarView)vista.FindByName<VerticalStackLayout>("hora1").Children[1];
         p.Run($"set hora {cuando:dd/MM/yyyy HH:mm}");
-        for (var fin = DateTime.Now.AddSeconds(10); calendario.SelectedDate != cuando && DateTime.Now < fin;) p.Run("wait 100");
+        p.Esperar(() => calendario.SelectedDate == cuando, 10);
         Assert.Equal($"{cuando:dd/MM/yyyy HH:mm}", vista.FindByName<Entry>("hora").Text);
 
         string carpeta = Path.Combine(Environment.GetEnvironmentVariable("DRAVETRA_FTP_DIR"), ext);

@@ -102,7 +102,7 @@ public class CapturaExtrasTests
                 s = Abrir(p, cliente);
                 Run(p, "set sExpediente " + exp, "complete sExpediente", "answer SI");
                 // The update ends with its message (on a cold start after the command returns): read and closed.
-                for (var fin = DateTime.Now.AddSeconds(20); p.Host.Dialogs.Count == 0 && DateTime.Now < fin;) p.Run("wait 100");
+                p.Esperar(() => p.Host.Dialogs.Count > 0, 20);
                 Run(p, "");
             }
             Run(p, "focus " + campo);

@@ -80,7 +80,7 @@ public class ChatTests
             Assert.False(chat.usersgmtmensajes.IsVisible);
             Enviar(ws, new JObject { ["mensaje"] = "otra", ["user"] = otro, ["para"] = yo });
             Enviar(ws, new JObject { ["mensaje"] = "y otra", ["user"] = otro, ["para"] = yo });
-            for (var fin = DateTime.Now.AddSeconds(30); !Recibido(chat, otro, "y otra") && DateTime.Now < fin;) p.Run("wait 500");
+            p.Esperar(() => Recibido(chat, otro, "y otra"), 30);
             Assert.True(Recibido(chat, otro, "\"otra\"") && Recibido(chat, otro, "y otra"));
             Assert.Contains(otro + " nuevo mensaje", p.Run("show"));
             Assert.Same(inicio, p.Pagina);
@@ -88,7 +88,7 @@ public class ChatTests
             // The relay restarts: the receive loop ends once it finds the relay gone, then the reconnect button connects again.
             relay.Stop();
             var socket = (ClientWebSocket)typeof(chatClaseDorbeno).GetField("_cliente", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(chat);
-            for (var fin = DateTime.Now.AddSeconds(30); socket.State == WebSocketState.Open && DateTime.Now < fin;) p.Run("wait 500");
+            p.Esperar(() => socket.State != WebSocketState.Open, 30);
             ws.Dispose();
             relay = new ChatServer.Relay();
             relay.Start();
@@ -96,7 +96,7 @@ public class ChatTests
             p.Run("tap reloadChat");
             Assert.Contains(yo, Recibir(ws)[1]["users"].ToString());
             Enviar(ws, new JObject { ["mensaje"] = "tras reinicio", ["user"] = otro, ["para"] = yo });
-            for (var fin = DateTime.Now.AddSeconds(30); !Recibido(chat, otro, "tras reinicio") && DateTime.Now < fin;) p.Run("wait 500");
+            p.Esperar(() => Recibido(chat, otro, "tras reinicio"), 30);
             Assert.True(Recibido(chat, otro, "tras reinicio"));
         }
         finally { relay.Stop(); }

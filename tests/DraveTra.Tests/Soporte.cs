@@ -110,6 +110,12 @@ public sealed class Programa : IDisposable
 
     public Page Pagina => Host.CurrentPage;
 
+    /// <summary>Lets the program run until `listo` holds, for at most `segundos` (the portal capture passes come every 12 s).</summary>
+    public void Esperar(Func<bool> listo, int segundos = 45)
+    {
+        for (var fin = DateTime.Now.AddSeconds(segundos); !listo() && DateTime.Now < fin;) Run("wait 500");
+    }
+
     public void Dispose()
     {
         Host.Run("quit");

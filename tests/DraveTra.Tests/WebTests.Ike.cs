@@ -31,7 +31,7 @@ public partial class WebTests
         var antes = BaseDatos.Valor("SELECT COUNT(*) FROM entries WHERE entry_expediente = 'IK5001'");
         var captura = AbrirPortal(p, usuario, cliente, Ike, IkeEntrar);
         p.Run("set sExpediente IK5001", "toggle portalvals on");
-        Esperar(p, () => !string.IsNullOrEmpty(captura.FindByName<Entry>("Pentry_d_num").Text));
+        p.Esperar(() => !string.IsNullOrEmpty(captura.FindByName<Entry>("Pentry_d_num").Text));
         Assert.Equal("ROSA MARTINEZ DIAZ", captura.FindByName<Entry>("Pentry_titular").Text);
         Assert.Equal("VERSA", captura.FindByName<Entry>("Pentry_vehiculo").Text);
         Assert.Equal("PRIEMROS SEGUROS", ((SubCuentas)captura.FindByName<Picker>("sSubClient").SelectedItem).Descripcion);
@@ -59,7 +59,7 @@ public partial class WebTests
         using var p = new Programa();
         AbrirPortal(p, usuario, cliente, Ike, IkeEntrar);
         p.Run("toggle portalIA on");
-        Esperar(p, () => BaseDatos.Valor("SELECT COUNT(*) FROM entries WHERE entry_expediente = 'IK5002'") is 1L, 60);
+        p.Esperar(() => BaseDatos.Valor("SELECT COUNT(*) FROM entries WHERE entry_expediente = 'IK5002'") is 1L, 60);
         p.Run("wait 13000");                                        // a second pass finds it saved
         var guardado = BaseDatos.Consulta("SELECT entry_titular, entry_calle_dx, entry_num, entry_d_colonia_dx FROM entries WHERE entry_expediente = 'IK5002'");
         Assert.Equal(1, guardado.Rows.Count);

@@ -27,7 +27,7 @@ public partial class WebTests
         var captura = AbrirMorfeo(p, usuario, cliente);
         Entry Campo(string nombre) => captura.FindByName<Entry>(nombre);
         p.Run("set sExpediente MF25004", "toggle portalvals on");
-        Esperar(p, () => !string.IsNullOrEmpty(Campo("Pentry_destino").Text));
+        p.Esperar(() => !string.IsNullOrEmpty(Campo("Pentry_destino").Text));
         Assert.Equal("20.6736, -103.3667", Campo("Pentry_ubicacion").Text);     // from the token in 15..35
         Assert.Equal("20.6401,-103.4102", Campo("Pentry_destino").Text);        // "lat,lng,..." gives its first two parts
         Assert.StartsWith("ORIGEN AV CHAPULTEPEC 15, AMERICANA, GUADALAJARA", captura.FindByName<Editor>("Pentry_observaciones").Text);
@@ -51,14 +51,14 @@ public partial class WebTests
         var exp = captura.FindByName<Entry>("sExpediente");
         long Guardados(string e) => (long)BaseDatos.Valor("SELECT COUNT(*) FROM entries WHERE entry_expediente = @p0", e);
         p.Run("toggle portalIA on");
-        Esperar(p, () => exp.Text == "MF25002");          // the first pass is at the second "Aceptado" row
+        p.Esperar(() => exp.Text == "MF25002");          // the first pass is at the second "Aceptado" row
         var guardado = BaseDatos.Consulta("SELECT entry_titular, entry_ubicacion, entry_destino FROM entries WHERE entry_expediente = 'MF25001'");
         Assert.Equal(1, guardado.Rows.Count);
         Assert.Equal(("JUAN PEREZ LOPEZ", "20.6767, -103.3475", "20.7208,-103.3915"),
             ((string)guardado.Rows[0][0], (string)guardado.Rows[0][1], (string)guardado.Rows[0][2]));
-        Esperar(p, () => exp.Text == "");
+        p.Esperar(() => exp.Text == "");
         Assert.Equal(0L, Guardados("MF25002"));          // a "NULL" street is not saved
-        Esperar(p, () => exp.Text == "MF25002");          // the next pass found MF25001 saved and went on
+        p.Esperar(() => exp.Text == "MF25002");          // the next pass found MF25001 saved and went on
         Assert.Equal((1L, 1L, 0L, 0L), (Guardados("MF25001"), Guardados("MF25003"), Guardados("MF25004"), Guardados("MF25005")));
         Assert.Contains("\"EN CURSO\"", p.Run("window 2", "web document.querySelector('a.active').innerText"));   // reloaded, tab clicked
     }

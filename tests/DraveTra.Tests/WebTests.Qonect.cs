@@ -19,7 +19,7 @@ public partial class WebTests
         using var p = new Programa();
         var captura = AbrirQonect(p, usuario, cliente);
         p.Run("set sExpediente BB7201", "toggle portalvals on");
-        Esperar(p, () => !string.IsNullOrEmpty(captura.FindByName<Entry>("Pentry_contacto").Text));
+        p.Esperar(() => !string.IsNullOrEmpty(captura.FindByName<Entry>("Pentry_contacto").Text));
         Assert.Equal("ING. PABLO REYES", captura.FindByName<Entry>("Pentry_autoriza").Text);
         Assert.Equal("COROLLA", captura.FindByName<Entry>("Pentry_vehiculo").Text);
         Assert.Equal("ROJO", ((Colores)captura.FindByName<Picker>("Pentry_color").SelectedItem).color_dx);
@@ -45,7 +45,7 @@ public partial class WebTests
         using var p = new Programa();
         AbrirQonect(p, usuario, cliente);
         p.Run("toggle portalIA on");
-        Esperar(p, () => BaseDatos.Valor("SELECT COUNT(*) FROM entries WHERE entry_expediente = 'BN5101'") is 1L, 60);
+        p.Esperar(() => BaseDatos.Valor("SELECT COUNT(*) FROM entries WHERE entry_expediente = 'BN5101'") is 1L, 60);
         p.Run("wait 13000");                                        // a second pass finds it saved
         var guardado = BaseDatos.Consulta("SELECT entry_cnt_id, entry_costo, entry_titular, entry_colonia_dx FROM entries WHERE entry_expediente = 'BN5101'");
         Assert.Equal(1, guardado.Rows.Count);
@@ -68,7 +68,7 @@ public partial class WebTests
         using var p = new Programa();
         AbrirQonect(p, usuario, cliente);
         p.Run("toggle portalIA on");
-        Esperar(p, () => BaseDatos.Valor("SELECT COUNT(*) FROM entries e JOIN entry_xtended x ON x.entry_id = e.entry_id WHERE e.entry_expediente = 'BB7201'") is 1L, 70);
+        p.Esperar(() => BaseDatos.Valor("SELECT COUNT(*) FROM entries e JOIN entry_xtended x ON x.entry_id = e.entry_id WHERE e.entry_expediente = 'BB7201'") is 1L, 70);
         p.Run("wait 13000");
         Assert.Equal(0L, BaseDatos.Valor("SELECT COUNT(*) FROM entries WHERE entry_expediente = 'BB7202'"));
         var guardado = BaseDatos.Consulta("SELECT e.entry_costo, x.x_folio, x.amount, x.obs FROM entries e JOIN entry_xtended x ON x.entry_id = e.entry_id WHERE e.entry_expediente = 'BB7201'");

@@ -92,13 +92,13 @@ public partial class WebTests
         using var p = new Programa();
         p.Ingresar(usuario, Clave);
         p.Run("click VerMenus", "tap SERVICIOS", $"tap \"{cliente}\"");
-        Esperar(p, () => p.Pagina is Servicios.ServociosDorbeno, 20);
+        p.Esperar(() => p.Pagina is Servicios.ServociosDorbeno, 20);
         var tipo = p.Pagina.FindByName<Picker>("Pentry_grua_tipo_id");
         p.Run("pick Pentry_brand_id NISSAN", "set Pentry_vehiculo VERSA", "unfocus Pentry_vehiculo");
-        Esperar(p, () => tipo.SelectedIndex == 1);
+        p.Esperar(() => tipo.SelectedIndex == 1);
         Assert.Equal(1, tipo.SelectedIndex);                       // 1,100 kg
         p.Run("set Pentry_vehiculo CASCADIA", "unfocus Pentry_vehiculo");
-        Esperar(p, () => tipo.SelectedIndex == 3);
+        p.Esperar(() => tipo.SelectedIndex == 3);
         Assert.Equal(3, tipo.SelectedIndex);                       // 12,500 kg
         Assert.Contains("LAUNCH https://www.google.com/search?q=NISSAN CASCADIA&udm=2&dpr=1", p.Run("click imgvehbtn"));
     }
@@ -126,12 +126,6 @@ public partial class WebTests
         var c = columnas.Split(", ");
         BaseDatos.Consulta($"INSERT INTO {tabla} ({columnas}) SELECT {string.Join(", ", c.Select((x, i) => "@p" + i))} FROM DUAL " +
             $"WHERE NOT EXISTS (SELECT 1 FROM {tabla} WHERE {string.Join(" AND ", c.Select((x, i) => $"{x} = @p{i}"))})", valores);
-    }
-
-    // Lets the program run until `listo` holds, for at most `segundos` (the capture passes come every 12 s).
-    static void Esperar(Programa p, Func<bool> listo, int segundos = 45)
-    {
-        for (var fin = DateTime.Now.AddSeconds(segundos); !listo() && DateTime.Now < fin;) p.Run("wait 500");
     }
 
     // From the start to the capture window of the client, its portal opened and logged into with `cuenta`.
@@ -179,7 +173,7 @@ public partial class WebTests
         var antes = BaseDatos.Valor("SELECT COUNT(*) FROM entries WHERE entry_expediente = 'QC1002'");
         var captura = AbrirPortal(p, usuario, cliente, "colision");
         p.Run("set sExpediente QC1002", "toggle portalvals on");
-        Esperar(p, () => !string.IsNullOrEmpty(captura.FindByName<Entry>("Pentry_contacto").Text));
+        p.Esperar(() => !string.IsNullOrEmpty(captura.FindByName<Entry>("Pentry_contacto").Text));
         Assert.Equal("MARIA GOMEZ RUIZ", captura.FindByName<Entry>("Pentry_titular").Text);
         Assert.Equal("3398765432", captura.FindByName<Entry>("Pentry_contacto").Text);
         Assert.Equal("20.6401, -103.4102", captura.FindByName<Entry>("Pentry_ubicacion").Text);
@@ -195,7 +189,7 @@ public partial class WebTests
         using var p = new Programa();
         var captura = AbrirPortal(p, usuario, cliente, "vial");
         p.Run("set sExpediente QV2001", "toggle portalvals on");
-        Esperar(p, () => !string.IsNullOrEmpty(captura.FindByName<Entry>("Pentry_contacto").Text));
+        p.Esperar(() => !string.IsNullOrEmpty(captura.FindByName<Entry>("Pentry_contacto").Text));
         Assert.Equal("ING. CARLOS RIOS", captura.FindByName<Entry>("Pentry_autoriza").Text);
         Assert.Equal("LAURA MENDEZ", captura.FindByName<Entry>("Pentry_titular").Text);
         Assert.Equal("33 36581234", captura.FindByName<Entry>("Pentry_contacto").Text);
@@ -213,7 +207,7 @@ public partial class WebTests
         using var p = new Programa();
         var captura = AbrirPortal(p, usuario, cliente, "colision");
         p.Run("toggle portalIA on");
-        Esperar(p, () => BaseDatos.Valor("SELECT COUNT(*) FROM entries WHERE entry_expediente = 'QC1002'") is 1L, 60);
+        p.Esperar(() => BaseDatos.Valor("SELECT COUNT(*) FROM entries WHERE entry_expediente = 'QC1002'") is 1L, 60);
         p.Run("wait 13000");                                        // a second pass finds it saved
         var guardado = BaseDatos.Consulta("SELECT entry_titular, entry_calle_dx FROM entries WHERE entry_expediente = 'QC1002'");
         Assert.Equal(1, guardado.Rows.Count);
