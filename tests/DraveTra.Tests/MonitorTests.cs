@@ -68,6 +68,14 @@ public class MonitorTests
     static bool Parpadea(Programa p, string exp, Color color) => Enumerable.Range(0, 20).Any(_ => p.Run("wait 250", "show") != null
         && ((Grid)Celda(p, exp).Parent).Children.Cast<Label>().All(l => l.BackgroundColor == color));
 
+    // The board rebuilds itself every 16 s while its clock shows IndianRed: act on it, as a user does, once the clock turns black again.
+    static void Asentado(Programa p)
+    {
+        var reloj = ((MonitorDorbeno)p.Pagina).FindByName<Label>("relojlbl");
+        p.Esperar(() => reloj.TextColor == Colors.IndianRed);
+        p.Esperar(() => reloj.TextColor == Colors.Black);
+    }
+
     // The row under the mouse, then an item of the context menu.
     static string Menu(Programa p, string fila, string item)
     {
@@ -81,6 +89,7 @@ public class MonitorTests
         var d = new Datos();
         using var p = AbrirMonitor(d);
         var pagina = (MonitorDorbeno)p.Pagina;
+        Asentado(p);
         Assert.StartsWith("MONITOR GRUAS DORBENO - SEMANA ", pagina.Window.Title);
 
         var fila = (Grid)Celda(p, d.Exp).Parent;
@@ -97,7 +106,8 @@ public class MonitorTests
         // A new service shows after REFRESCAR.
         string nuevo = BaseDatos.Unico("EXPN");
         d.Nuevo(nuevo, 0, 1);
-        p.Run("click refrescarbtn", "wait 2500", "show");
+        p.Run("click refrescarbtn");
+        p.Esperar(() => ((IVisualTreeElement)pagina).GetVisualTreeDescendants().OfType<Label>().Any(l => l.Text == nuevo));
         Assert.Equal(nuevo, Celda(p, nuevo).Text);
     }
 
@@ -110,14 +120,18 @@ public class MonitorTests
         var encabezado = (Grid)Celda(p, "Cliente").Parent;
         int col = encabezado.Children.IndexOf(Celda(p, "Cliente"));
 
+        Asentado(p);
         DobleToque(Celda(p, "Cliente"));
         Assert.Contains("ALERT MONITOR DORBENO: ¿OCULTAR LA COLUMNA Cliente?", p.Run("wait 1000"));
-        p.Run("answer SI", "wait 500");
+        p.Run("answer SI");
+        p.Esperar(() => ((Grid)Celda(p, d.Exp).Parent).ColumnDefinitions[col].Width.Value == 0, 10);
         Assert.Equal(0, ((Grid)Celda(p, d.Exp).Parent).ColumnDefinitions[col].Width.Value);
 
+        Asentado(p);
         DobleToque(Celda(p, "Destino"));
         Assert.Contains("PROMPT MONITOR DORBENO: TAMAÑO DE LA COLUMNA Destino", p.Run("wait 1000", "answer NO"));
-        p.Run("answer 150", "wait 500");
+        p.Run("answer 150");
+        p.Esperar(() => ((Grid)Celda(p, d.Exp).Parent).ColumnDefinitions[col - 1].Width.Value == 150, 10);
         Assert.Equal(150, ((Grid)Celda(p, d.Exp).Parent).ColumnDefinitions[col - 1].Width.Value);
 
         DobleToque(Celda(p, d.Operador));
