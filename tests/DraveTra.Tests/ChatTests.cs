@@ -10,7 +10,7 @@ namespace DraveTra.Tests;
 
 public class ChatTests
 {
-    // The other user's side runs synchronously: the test thread is the host's UI thread.
+    // The other user's side runs synchronously: the test thread is the host's UI thread, so the program (p) runs while it waits.
     static ClientWebSocket Conectar(string usuario)
     {
         var ws = new ClientWebSocket();
@@ -23,20 +23,22 @@ public class ChatTests
     static void Enviar(ClientWebSocket ws, JObject msj) =>
         ws.SendAsync(Encoding.UTF8.GetBytes(msj.ToString()), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
 
-    static JArray Recibir(ClientWebSocket ws)
+    static JArray Recibir(ClientWebSocket ws, Programa p = null)
     {
         var buffer = new byte[8192];
-        var r = ws.ReceiveAsync(buffer, new CancellationTokenSource(TimeSpan.FromSeconds(20)).Token).Result;
+        var recibe = ws.ReceiveAsync(buffer, new CancellationTokenSource(TimeSpan.FromSeconds(20)).Token);
+        p?.Esperar(() => recibe.IsCompleted, 20);
+        var r = recibe.Result;
         string texto = Encoding.UTF8.GetString(buffer, 0, r.Count);
         Assert.EndsWith("#fin", texto);
         return JArray.Parse(texto.Replace("#fin", ""));
     }
 
     // The next frame that is not a user list.
-    static JArray Mensaje(ClientWebSocket ws)
+    static JArray Mensaje(ClientWebSocket ws, Programa p)
     {
         JArray trama;
-        do trama = Recibir(ws); while (trama.Count > 1);
+        do trama = Recibir(ws, p); while (trama.Count > 1);
         return trama;
     }
 
@@ -47,7 +49,6 @@ public class ChatTests
     [Fact]
     public void EnviarYRecibirEntreDosUsuarios()
     {
-        Environment.SetEnvironmentVariable("DRAVETRA_CHAT_SERVER", "127.0.0.1");
         var relay = new ChatServer.Relay();
         relay.Start();
         try
@@ -61,12 +62,12 @@ public class ChatTests
             var inicio = Assert.IsType<Ds_Inicio>(p.Pagina);
             var chat = chatClaseDorbeno.GetInstance();
             string yo = "NOMBRE " + usuario;
-            Assert.Contains(yo, Recibir(ws)[1]["users"].ToString());
+            Assert.Contains(yo, Recibir(ws, p)[1]["users"].ToString());
 
             // Open the panel, pick the other user and send: the other side gets the text and the sender.
             p.Run("tap closechat", "tap openchat", "wait 300", $"tap {otro}", "set chatmessage hola", "tap eviarChatlbl");
             Assert.Equal(otro, chat.userChatTo.Text);
-            var recibido = Mensaje(ws);
+            var recibido = Mensaje(ws, p);
             Assert.Equal("hola", (string)recibido[0]["mensaje"]);
             Assert.Equal(yo, (string)recibido[0]["deuser"]);
 
@@ -94,10 +95,12 @@ public class ChatTests
             relay.Start();
             ws = Conectar(otro);
             p.Run("tap reloadChat");
-            Assert.Contains(yo, Recibir(ws)[1]["users"].ToString());
+            Assert.Contains(yo, Recibir(ws, p)[1]["users"].ToString());
             Enviar(ws, new JObject { ["mensaje"] = "tras reinicio", ["user"] = otro, ["para"] = yo });
             p.Esperar(() => Recibido(chat, otro, "tras reinicio"), 30);
             Assert.True(Recibido(chat, otro, "tras reinicio"));
+            // The user ends the program (its own close disconnects the chat; the next test's program runs in this process).
+            p.Run("close");
         }
         finally { relay.Stop(); }
     }

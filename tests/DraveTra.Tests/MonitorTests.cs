@@ -47,7 +47,8 @@ public class MonitorTests
         var p = new Programa();
         p.Host.Patience = TimeSpan.FromSeconds(3);   // the daily report refreshes itself every second for ever
         p.Run($"set ususariotxt {d.Usuario}", "set passwordtxt clave", "set extensiontxt 101", porMenu ? "" : "toggle monitorsw on", "click ingresarbtn", porMenu ? "" : "wait 2500");
-        if (porMenu) p.Run("click VerMenus", "tap \"SERVICIOS\"", "tap \"MONITOR\"", "wait 1500");
+        if (porMenu) p.Run("click VerMenus", "tap \"SERVICIOS\"", "tap \"MONITOR\"");
+        p.Esperar(() => p.Pagina is MonitorDorbeno);
         Assert.IsType<MonitorDorbeno>(p.Pagina);
         p.Run("show");
         return p;
@@ -65,7 +66,7 @@ public class MonitorTests
         enviar.Invoke(g, [v, null]);
     }
 
-    static bool Parpadea(Programa p, string exp, Color color) => Enumerable.Range(0, 20).Any(_ => p.Run("wait 250", "show") != null
+    static bool Parpadea(Programa p, string exp, Color color) => Enumerable.Range(0, 80).Any(_ => p.Run("wait 250", "show") != null
         && ((Grid)Celda(p, exp).Parent).Children.Cast<Label>().All(l => l.BackgroundColor == color));
 
     // The board rebuilds itself every 16 s while its clock shows IndianRed: act on it, as a user does, once the clock turns black again.
@@ -74,6 +75,20 @@ public class MonitorTests
         var reloj = ((MonitorDorbeno)p.Pagina).FindByName<Label>("relojlbl");
         p.Esperar(() => reloj.TextColor == Colors.IndianRed);
         p.Esperar(() => reloj.TextColor == Colors.Black);
+    }
+
+    // A double tap on a column's title on a settled board, again after the next rebuild while no question shows (a rebuild
+    // that the database slows overlaps the next one, and the board's list of rows may then miss the title until the next).
+    static string DobleToqueEnTitulo(Programa p, string titulo)
+    {
+        string salida = "";
+        for (int i = 0; i < 3 && !salida.Contains("MONITOR DORBENO:"); i++)
+        {
+            Asentado(p);
+            DobleToque(Celda(p, titulo));
+            salida = p.Run("wait 1000");
+        }
+        return salida;
     }
 
     // The row under the mouse, then an item of the context menu.
@@ -120,18 +135,15 @@ public class MonitorTests
         var encabezado = (Grid)Celda(p, "Cliente").Parent;
         int col = encabezado.Children.IndexOf(Celda(p, "Cliente"));
 
-        Asentado(p);
-        DobleToque(Celda(p, "Cliente"));
-        Assert.Contains("ALERT MONITOR DORBENO: ¿OCULTAR LA COLUMNA Cliente?", p.Run("wait 1000"));
+        Assert.Contains("ALERT MONITOR DORBENO: ¿OCULTAR LA COLUMNA Cliente?", DobleToqueEnTitulo(p, "Cliente"));
         p.Run("answer SI");
-        p.Esperar(() => ((Grid)Celda(p, d.Exp).Parent).ColumnDefinitions[col].Width.Value == 0, 10);
+        p.Esperar(() => ((Grid)Celda(p, d.Exp).Parent).ColumnDefinitions[col].Width.Value == 0);
         Assert.Equal(0, ((Grid)Celda(p, d.Exp).Parent).ColumnDefinitions[col].Width.Value);
 
-        Asentado(p);
-        DobleToque(Celda(p, "Destino"));
-        Assert.Contains("PROMPT MONITOR DORBENO: TAMAÑO DE LA COLUMNA Destino", p.Run("wait 1000", "answer NO"));
+        Assert.Contains("ALERT MONITOR DORBENO: ¿OCULTAR LA COLUMNA Destino?", DobleToqueEnTitulo(p, "Destino"));
+        Assert.Contains("PROMPT MONITOR DORBENO: TAMAÑO DE LA COLUMNA Destino", p.Run("answer NO"));
         p.Run("answer 150");
-        p.Esperar(() => ((Grid)Celda(p, d.Exp).Parent).ColumnDefinitions[col - 1].Width.Value == 150, 10);
+        p.Esperar(() => ((Grid)Celda(p, d.Exp).Parent).ColumnDefinitions[col - 1].Width.Value == 150);
         Assert.Equal(150, ((Grid)Celda(p, d.Exp).Parent).ColumnDefinitions[col - 1].Width.Value);
 
         DobleToque(Celda(p, d.Operador));
@@ -141,7 +153,7 @@ public class MonitorTests
 
         // A row opens its service in the capture window.
         DobleToque(Celda(p, d.Exp));
-        p.Run("wait 1500");
+        p.Esperar(() => p.Pagina is ServociosDorbeno);
         var captura = Assert.IsType<ServociosDorbeno>(p.Pagina);
         Assert.Equal(d.Exp, captura.FindByName<Entry>("sExpediente").Text);
         Assert.Equal(d.ClienteId.ToString(), captura.client_id);

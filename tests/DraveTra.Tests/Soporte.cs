@@ -96,6 +96,7 @@ public sealed class Programa : IDisposable
     public Programa(string datos = null)
     {
         BaseDatos.Iniciar();
+        Environment.SetEnvironmentVariable("DRAVETRA_CHAT_SERVER", "127.0.0.1");   // every login looks for the chat relay on this machine
         if (datos != null) Datos = datos;
         Host = new MauiHost.Host { DataDir = Datos, Patience = TimeSpan.FromSeconds(20) };
         Host.Start();

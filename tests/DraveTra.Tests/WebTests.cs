@@ -221,7 +221,6 @@ public partial class WebTests
     [Fact]
     public void PortalSinSesionAvisaUnaVezPorElChat()
     {
-        Environment.SetEnvironmentVariable("DRAVETRA_CHAT_SERVER", "127.0.0.1");
         var relay = new ChatServer.Relay();
         relay.Start();
         try
