@@ -9,7 +9,7 @@ namespace DraveTra.Tests;
 
 public class MonitorTests
 {
-    // A client, an operator on shift with his tow truck, and two open services: one captured by user 227.
+    // A client, an operator on shift with his tow truck (a shift around now, past midnight too), and two open services of today: one captured by user 227.
     internal sealed class Datos
     {
         public string Usuario = BaseDatos.NuevoUsuario("clave"), Cliente = BaseDatos.Unico("CLIMON"), Operador = BaseDatos.Unico("OPMON"),
@@ -22,7 +22,7 @@ public class MonitorTests
             ClienteId = Convert.ToInt32(BaseDatos.Valor("SELECT cnt_id FROM clients WHERE cnt_dx = @p0", Cliente));
             BaseDatos.Consulta("INSERT INTO employees (emp_showname, emp_is_operator, emp_active) VALUES (@p0, 1, 1)", Operador);
             OperadorId = Convert.ToInt32(BaseDatos.Valor("SELECT MAX(emp_id) FROM employees WHERE emp_showname = @p0", Operador));
-            BaseDatos.Consulta("INSERT INTO attendance (emp_id, att_date, att_start, att_end, att_veh_economy) VALUES (@p0, CURDATE(), TIME(NOW() - INTERVAL 2 HOUR), '23:59:59', @p1)", OperadorId, Grua);
+            BaseDatos.Consulta("INSERT INTO attendance (emp_id, att_date, att_start, att_end, att_veh_economy) VALUES (@p0, DATE(NOW() - INTERVAL 2 HOUR), TIME(NOW() - INTERVAL 2 HOUR), TIME(NOW() + INTERVAL 2 HOUR), @p1)", OperadorId, Grua);
             BaseDatos.Consulta("INSERT INTO pows (veh_economy, veh_powtype, emp_id) VALUES (@p0, 'PLATAFORMA', @p1)", Grua, OperadorId);
             GruaId = Convert.ToInt32(BaseDatos.Valor("SELECT MAX(veh_id) FROM pows WHERE veh_economy = @p0", Grua));
             // A colour by name: the blink rules compare with Colors.White itself, which Color.Parse gives only for names.
@@ -35,7 +35,7 @@ public class MonitorTests
         public int Nuevo(string exp, int ta, int ui)
         {
             BaseDatos.Consulta("INSERT INTO entries (entry_cnt_id, entry_expediente, entry_fecha, entry_tiempo_arribo_id, entry_user_id, entry_colonia_dx, entry_municipio_dx, entry_contacto, entry_t_reglam) " +
-                "VALUES (@p0, @p1, NOW() - INTERVAL 10 MINUTE, @p2, @p3, 'CENTRO', 'MONTERREY', 'ANA 5512345678', NOW() + INTERVAL 1 HOUR)", ClienteId, exp, ta, ui);
+                "VALUES (@p0, @p1, GREATEST(NOW() - INTERVAL 10 MINUTE, CURDATE()), @p2, @p3, 'CENTRO', 'MONTERREY', 'ANA 5512345678', NOW() + INTERVAL 1 HOUR)", ClienteId, exp, ta, ui);
             return Convert.ToInt32(BaseDatos.Valor("SELECT entry_id FROM entries WHERE entry_expediente = @p0", exp));
         }
     }
