@@ -46,7 +46,7 @@ public static class Navegador
     }
 
     // The user's hand in the page (driver command `web SCRIPT`): runs SCRIPT in the first WebView of
-    // the page and answers its result (JSON), e.g. a click or moving the map.
+    // the page and answers its result (JSON), e.g. a click or moving the map; an error when the page gives no answer in 20 s.
     public static string EnPagina(Page page, string script)
     {
         var wv = ((IVisualTreeElement)page).GetVisualTreeDescendants().OfType<WebView>().FirstOrDefault();
@@ -54,8 +54,9 @@ public static class Navegador
         try
         {
             p.Carga.Wait(TimeSpan.FromSeconds(20));
-            return "WEB " + p.Page.Result.EvaluateExpressionAsync<string>(
-                "(() => { var r = eval(" + System.Text.Json.JsonSerializer.Serialize(script) + "); return r === undefined ? 'undefined' : JSON.stringify(r); })()").Result;
+            var r = p.Page.Wait(TimeSpan.FromSeconds(20)) ? p.Page.Result.EvaluateExpressionAsync<string>(
+                "(() => { var r = eval(" + System.Text.Json.JsonSerializer.Serialize(script) + "); return r === undefined ? 'undefined' : JSON.stringify(r); })()") : null;
+            return r != null && r.Wait(TimeSpan.FromSeconds(20)) ? "WEB " + r.Result : "WEB error: no answer from the page in 20 s";
         }
         catch (Exception ex) { return "WEB error " + (ex.InnerException ?? ex).Message; }
     }
@@ -65,7 +66,8 @@ public static class Navegador
     {
         if (!paginas.TryGetValue(wv, out var p)) return null;
         p.Carga.Wait(TimeSpan.FromSeconds(20));
-        return p.Page.Result.EvaluateExpressionAsync<string>("document.body ? document.body.innerText : ''").Result;
+        var r = p.Page.Wait(TimeSpan.FromSeconds(20)) ? p.Page.Result.EvaluateExpressionAsync<string>("document.body ? document.body.innerText : ''") : null;
+        return r != null && r.Wait(TimeSpan.FromSeconds(20)) ? r.Result : null;
     }
 
     static async Task<IPage> Abrir(Host host, WebView wv)
