@@ -53,10 +53,8 @@ public static class Navegador
         if (wv == null || !paginas.TryGetValue(wv, out var p)) return "WEB no page";
         try
         {
-            p.Carga.Wait(TimeSpan.FromSeconds(20));
-            var r = p.Page.Wait(TimeSpan.FromSeconds(20)) ? p.Page.Result.EvaluateExpressionAsync<string>(
-                "(() => { var r = eval(" + System.Text.Json.JsonSerializer.Serialize(script) + "); return r === undefined ? 'undefined' : JSON.stringify(r); })()") : null;
-            return r != null && r.Wait(TimeSpan.FromSeconds(20)) ? "WEB " + r.Result : "WEB error: no answer from the page in 20 s";
+            return Valor(p, "(() => { var r = eval(" + System.Text.Json.JsonSerializer.Serialize(script) + "); return r === undefined ? 'undefined' : JSON.stringify(r); })()")
+                is string r ? "WEB " + r : "WEB error: no answer from the page in 20 s";
         }
         catch (Exception ex) { return "WEB error " + (ex.InnerException ?? ex).Message; }
     }
@@ -65,8 +63,14 @@ public static class Navegador
     public static string Texto(WebView wv)
     {
         if (!paginas.TryGetValue(wv, out var p)) return null;
+        return Valor(p, "document.body ? document.body.innerText : ''");
+    }
+
+    // The expression's value once the page has loaded; null when the page gives no answer in 20 s.
+    static string Valor(Pagina p, string expresion)
+    {
         p.Carga.Wait(TimeSpan.FromSeconds(20));
-        var r = p.Page.Wait(TimeSpan.FromSeconds(20)) ? p.Page.Result.EvaluateExpressionAsync<string>("document.body ? document.body.innerText : ''") : null;
+        var r = p.Page.Wait(TimeSpan.FromSeconds(20)) ? p.Page.Result.EvaluateExpressionAsync<string>(expresion) : null;
         return r != null && r.Wait(TimeSpan.FromSeconds(20)) ? r.Result : null;
     }
 
