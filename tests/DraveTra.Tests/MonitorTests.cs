@@ -57,13 +57,17 @@ public class MonitorTests
     internal static Label Celda(Programa p, string texto) =>
         ((IVisualTreeElement)p.Pagina).GetVisualTreeDescendants().OfType<Label>().First(l => l.Text == texto);
 
-    // Two taps in a row (the platform delivers both before the handler's own pause ends).
+    // Two taps in a row (the platform delivers both before the handler's own pause ends), as the host's UI work: the
+    // handlers' awaits go on on the UI thread, not on a thread of the test runner beside it.
     internal static void DobleToque(View v)
     {
         var g = v.GestureRecognizers.OfType<TapGestureRecognizer>().First();
         var enviar = typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.NonPublic | BindingFlags.Instance);
+        var fuera = SynchronizationContext.Current;
+        SynchronizationContext.SetSynchronizationContext((SynchronizationContext)v.Dispatcher);
         enviar.Invoke(g, [v, null]);
         enviar.Invoke(g, [v, null]);
+        SynchronizationContext.SetSynchronizationContext(fuera);
     }
 
     static bool Parpadea(Programa p, string exp, Color color) => Enumerable.Range(0, 80).Any(_ => p.Run("wait 250", "show") != null
@@ -91,10 +95,10 @@ public class MonitorTests
         return salida;
     }
 
-    // The row under the mouse, then an item of the context menu.
+    // The row under the mouse (on a settled board: the row is there once the first rebuild ends), then an item of the context menu.
     static string Menu(Programa p, string fila, string item)
     {
-        if (fila != null) p.Run($"pointer \"{fila}\" entered");
+        if (fila != null) { Asentado(p); p.Run($"pointer \"{fila}\" entered"); }
         return p.Run($"click {item}", "wait 300");
     }
 
