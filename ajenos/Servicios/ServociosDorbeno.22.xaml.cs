@@ -76,7 +76,7 @@ public partial class ServociosDorbeno : ContentPage
     {
         try
         {
-            var pentry = (DateTimePicker.MAUI.Pentry)sender;
+            var pentry = pentry_d_colonia;
             CatalogoModelo colonia = (CatalogoModelo)pentry.SelectedItem;
 
             colony_da = colonia.da;
@@ -123,7 +123,7 @@ CustomCalendar.Events = FechasConEventosRecurrentes.ObtenerFechasConEventos(fech
     /// <summary>
     /// Validation gates the save, and SaveJobOrder gets no callback, unlike the rejection path of
     /// the edit button. The notice follows the save, so if the save throws, the catch skips the
-    /// success message and the user sees nothing.
+    /// success message and shows the error instead.
     /// </summary>
     private void BtnGenerarOrden_Clicked(object sender, EventArgs e)
     {
@@ -135,8 +135,9 @@ CustomCalendar.Events = FechasConEventosRecurrentes.ObtenerFechasConEventos(fech
                 LocalNotification.ReinicioCompleto(this, "Orden generada con exito.");
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            LocalNotification.SendAsync("Alerta", ex.Message).Wait();
         }
     }
 
@@ -182,8 +183,9 @@ CustomCalendar.Events = FechasConEventosRecurrentes.ObtenerFechasConEventos(fech
                 LocalNotification.ReinicioCompleto(this, "Orden generada con exito.");
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            LocalNotification.SendAsync("Alerta", ex.Message).Wait();
         }
     }
 

@@ -60,6 +60,7 @@ public partial class Ds_Inicio : ContentPage
                         )
                     }).ToList();
         Modulos = new ObservableCollection<ModuloViewModel>(view);
+        OnPropertyChanged(nameof(Modulos));
 	}
 
     private DataTemplate CrearPlantillaMenuItem(DataTemplate plantillaSubItems)
