@@ -49,9 +49,9 @@ public partial class calculadoraIvaRet : ContentPage
         if (retencion.IsFocused || cRet.IsFocused)
         {
             double ret = 0;
-            try { ret = double.Parse(retencion.Text); } catch { }
+            try { ret = double.Parse(retencion.Text.Replace("$", "")); } catch { }
 
-            subtotal.Text = (ret / sisret).ToString("C");
+            if (retencion.IsFocused) subtotal.Text = (ret / sisret).ToString("C");
             iva.Text = (double.Parse(subtotal.Text.Replace("$", "")) * sisiva).ToString("C");
             total.Text = (double.Parse(subtotal.Text.Replace("$", "")) + (double.Parse(iva.Text.Replace("$", "")) - ret)).ToString("C");
             calcPorcentaje();
@@ -95,7 +95,7 @@ public partial class calculadoraIvaRet : ContentPage
                 to = double.Parse(total.Text);
             }catch { }
 
-            subtotal.Text = (to / 1.12).ToString("C");
+            subtotal.Text = (to / (1 + sisiva - (cRet.IsToggled ? sisret : 0))).ToString("C");
             iva.Text = (double.Parse(subtotal.Text.Replace("$", "")) * sisiva).ToString("C");
             retencion.Text = !cRet.IsToggled ? "0" : (double.Parse(subtotal.Text.Replace("$", "")) * sisret).ToString("C");
             calcPorcentaje();
@@ -117,15 +117,18 @@ public partial class calculadoraIvaRet : ContentPage
         {
             subtotal1.Text = "0";
         }
+        double sub = 0, por = 0;
+        try { sub = double.Parse(subtotal.Text.Replace("$", "")); } catch { }
+        try { por = double.Parse(porcentaje.Text.Replace("$", "")); } catch { }
         if (cargo.IsToggled)
         {
-            subtotal1.Text = (double.Parse(subtotal.Text.Replace("$","")) * (1 + (double.Parse(porcentaje.Text.Replace("$", "")) / 100))).ToString("C");
+            subtotal1.Text = (sub * (1 + (por / 100))).ToString("C");
         }
         if(descuento.IsToggled)
         {
-            subtotal1.Text = (double.Parse(subtotal.Text.Replace("$", "")) - (double.Parse(subtotal.Text.Replace("$", "")) * (double.Parse(porcentaje.Text.Replace("$", "")) / 100))).ToString("C");
+            subtotal1.Text = (sub - (sub * (por / 100))).ToString("C");
         }
-        total1.Text = cRet.IsToggled? ((double.Parse(subtotal1.Text.Replace("$", ""))*1.16)-((double.Parse(subtotal1.Text.Replace("$", "")) * sisret))).ToString("C") : ((double.Parse(subtotal1.Text.Replace("$", "")) * 1.16)).ToString("C");
+        total1.Text = cRet.IsToggled? ((double.Parse(subtotal1.Text.Replace("$", ""))*(1 + sisiva))-((double.Parse(subtotal1.Text.Replace("$", "")) * sisret))).ToString("C") : ((double.Parse(subtotal1.Text.Replace("$", "")) * (1 + sisiva))).ToString("C");
     }
 
     private void porcentaje_TextChanged(object sender, TextChangedEventArgs e)
