@@ -132,7 +132,8 @@ public class Procesamiento_neuronas
                 using (var zfile = new ZipArchive(fs, ZipArchiveMode.Update))
                 {
 
-                    var cnmentry = zfile.Entries.FirstOrDefault(nuentry => nuentry.Name.StartsWith(oldValue!.Replace(" ", "_").Replace(".", "_")));
+                    // the entry's name is the key followed by DateTime.Now.Ticks (18 digits)
+                    var cnmentry = zfile.Entries.FirstOrDefault(nuentry => System.Text.RegularExpressions.Regex.IsMatch(nuentry.Name, "^" + System.Text.RegularExpressions.Regex.Escape(oldValue!.Replace(" ", "_").Replace(".", "_")) + @"\d{18}$"));
                     if (cnmentry == null)
                     {
 
@@ -158,7 +159,7 @@ public class Procesamiento_neuronas
                 using (var zfile = new ZipArchive(fs, ZipArchiveMode.Update))
                 {
 
-                    var cnmentry = zfile.Entries.FirstOrDefault(nuentry => nuentry.Name.StartsWith("ayuda"));
+                    var cnmentry = zfile.Entries.FirstOrDefault(nuentry => nuentry.Name == "ayuda");
                     if (cnmentry == null)
                     {
                         using (StreamWriter writer = new StreamWriter(zfile.CreateEntry("ayuda").Open()))
@@ -210,7 +211,7 @@ public class Procesamiento_neuronas
             using (ZipArchive zfile = new ZipArchive(fs, ZipArchiveMode.Update))
             {
 
-                var cnmentry = zfile.Entries.Where(item => item.Name.StartsWith(oldValue!.Replace(" ", "_").Replace(".", "_"))).ToList();
+                var cnmentry = zfile.Entries.Where(item => System.Text.RegularExpressions.Regex.IsMatch(item.Name, "^" + System.Text.RegularExpressions.Regex.Escape(oldValue!.Replace(" ", "_").Replace(".", "_")) + @"\d{18}$")).ToList();
                 if (cnmentry != null)
                 {
                     for(int i = 0 ; i < cnmentry.Count; i++)
@@ -287,7 +288,7 @@ public class Procesamiento_neuronas
                             using(var r = new StreamReader(cnmentry.Open()))
                             {
                                 result = JsonConvert.DeserializeObject<List<string>>(r.ReadToEnd());
-                                result[1] = oldValue!.Replace(result[0] + " ", result[1] + " ").Replace(result[0] + ", ", result[1] + " ");
+                                result[1] = (oldValue! + " ").Replace(result[0] + " ", result[1] + " ").Replace(result[0] + ", ", result[1] + " ")[..^1];
                             }
                            
                         }
