@@ -101,6 +101,8 @@ public class AdministracionTests
         {
             var pf = Abrir<PermisosFaltas>(p, "PERMISOS Y FALTAS");
             var horas = Asignar(p, pf, d.grua1, d.op);
+            p.Run($"set {horas[0].Text} 7:");              // typed a key at a time: a partial time stays while it is typed
+            Assert.Equal("7:", horas[0].Text);
             p.Run($"set {horas[0].Text} 7:30", $"set {horas[1].Text} 19:00:00", "click X");
             Assert.IsType<DraveTra.Usuarios.Ds_Inicio>(p.Pagina);
             Assert.Equal([d.op, d.grua1, "7:30", "19:00:00"], Filas(pf, "empatendance")[1].ItemArray.Skip(1));

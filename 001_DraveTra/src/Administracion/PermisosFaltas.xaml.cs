@@ -181,7 +181,7 @@ public partial class PermisosFaltas : ContentView
                 flContainerEntries.Children.Add(lblIni);
 
                 // Validando con evento
-                entryIni.TextChanged += async (s, biz) =>
+                entryIni.Unfocused += async (s, biz) =>
                 {
                     try
                     {
@@ -189,7 +189,7 @@ public partial class PermisosFaltas : ContentView
                     }
                     catch
                     {
-                        entryIni.Text = DateTime.Now.Add(TimeSpan.FromHours(10)).ToString("HH:mm:ss");
+                        entryIni.Text = DateTime.Now.ToString("HH:mm:ss");
                         for (int i = 0; i < 30; i++)
                         {
                             if (entryIni.BackgroundColor == Colors.Red)
@@ -215,7 +215,7 @@ public partial class PermisosFaltas : ContentView
                 flContainerEntries.Children.Add(lblFin);
 
                 // Validando con evento
-                entryFin.TextChanged += async (s, biz) =>
+                entryFin.Unfocused += async (s, biz) =>
                 {
                     try
                     {
@@ -628,18 +628,18 @@ public partial class PermisosFaltas : ContentView
 
         var pdt = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
-        foreach (Grid grid in empAtendances)
+        foreach (DataRow row in dtemployees.Rows)
         {
-            if (((Label)grid.Children[0]).Text != "Id")
+            if (row[0].ToString() != "Id")
             {
                 cnnCommand.dataCommand = new Dictionary<string, object>
                 {
                     { "iCmpId", empresa.SelectedItem != null ? ((DataRow)empresa.SelectedItem)["cmp_id"].ToString() : "0" },
                     { "dtDate", fecha.Date?.ToString("yyyy-MM-dd") },
-                    { "pStart", ((Label)grid.Children[3]).Text },
-                    { "pEnd", ((Label)grid.Children[4]).Text },
-                    { "iEmpId", ((Label)grid.Children[0]).Text },
-                    { "dEconomy", ((Label)grid.Children[2]).Text },
+                    { "pStart", row[3].ToString() },
+                    { "pEnd", row[4].ToString() },
+                    { "iEmpId", row[0].ToString() },
+                    { "dEconomy", row[2].ToString() },
                     { "iUsrId", DataAplication.GetInstance().dt.Rows[0]["usr_id"].ToString() },
                     { "Pdt", pdt }
                 };
