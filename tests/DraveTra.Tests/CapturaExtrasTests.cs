@@ -60,6 +60,10 @@ public class CapturaExtrasTests
         var lista = ((IVisualTreeElement)p.Pagina).GetVisualTreeDescendants().OfType<CollectionView>().Single();
         var nombres = ((List<Operadores>)lista.ItemsSource).Select(o => o.emp_showname).Where(n => n.EndsWith(m)).ToList();
         Assert.Equal(new[] { "OPB" + m, "OPC" + m, "OPA" + m }, nombres);
+        // An address instead of coordinates: the operators come back, with no distance to order them by.
+        Run(p, "click X", "set Pentry_ubicacion \"Av. Juarez 100, Monterrey\"", "complete Pentry_operador_id", "complete Pentry_operador_id", "wait 1500");
+        lista = ((IVisualTreeElement)p.Pagina).GetVisualTreeDescendants().OfType<CollectionView>().Single();
+        Assert.Equal(new[] { "OPA" + m, "OPB" + m, "OPC" + m }, ((List<Operadores>)lista.ItemsSource).Select(o => o.emp_showname).Where(n => n.EndsWith(m)).Order());
     }
 
     [Fact]

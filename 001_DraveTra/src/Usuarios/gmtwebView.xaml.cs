@@ -111,7 +111,7 @@ internal class gps_gmtclase
                             XmlNode xmlLatitudOperador = ((XmlNode)item).ChildNodes[4];
                             XmlNode xmlUnidadOperador = ((XmlNode)item).ChildNodes[5];
 
-                            if (xmlUnidadOperador.InnerText.ToString().Contains(" "))
+                            if (coordserv1[0].Success && xmlUnidadOperador.InnerText.ToString().Contains(" "))
                             {
                                 if (xmlUnidadOperador.InnerText.ToString()
                                         .Substring(0, xmlUnidadOperador.InnerText.ToString().IndexOf(" ")) == dr["veh_economy"].ToString())
