@@ -134,7 +134,7 @@ public partial class Adminfacts : ContentView
         // Esperar hasta que BindingContext se haya actualizado
         await Task.Delay(600); // Pequeña espera
 
-        if (sourceGrid.Count > dt.Rows.Count)
+        if (sourceGrid.Count > 1)
         {
 			foreach (Label item in ((Grid)sourceGrid[1]).Children)
 			{
