@@ -173,6 +173,24 @@ public class CapturaTests
     }
 
     [Fact]
+    public void NoGuardaSiRechazaElPago()
+    {
+        string cliente = Cliente();
+        using var p = new Programa();
+        var s = Abrir(p, Usuario(), cliente);
+        string exp = "N" + BaseDatos.Unico("");
+        // An hour entry left empty or with text: no crash.
+        Assert.DoesNotContain("UNHANDLED", Run(p, "set pentry_horaEntry \"\"", "complete pentry_horaEntry", "set pentry_horaEntry abc", "complete pentry_horaEntry"));
+        Run(p, "set sExpediente " + exp, "set Pentry_autoriza AUT" + U, "tap autorizacoll 0", $"pick Pentry_tiempo_arribo_id {U} MIN",
+            "set Pentry_falla FALLA" + U, "tap Pentry_FallaColl 0", "pick Pentry_municipio_dx CIUDAD" + U,
+            "set Pentry_ubicacion 25.68,-100.31", "set Pentry_destino 25.68,-100.31");
+        // NO to the payment, then SI to the equal coordinates: not saved.
+        Run(p, "click savebtn", "answer NO");
+        Assert.DoesNotContain("EXPEDIENTE CREADO CON EXITO", Run(p, "answer SI", "wait 300"));
+        Assert.Null(BaseDatos.Valor("SELECT entry_id FROM entries WHERE entry_expediente = @p0", exp));
+    }
+
+    [Fact]
     public void BuscaUnServicioYLoLiberaAlCerrar()
     {
         string cliente = Cliente();
@@ -212,6 +230,28 @@ public class CapturaTests
     }
 
     [Fact]
+    public void CargaConOperadorYGruaQueYaNoSeListan()
+    {
+        string cliente = Cliente();
+        string baja = "BAJA" + BaseDatos.Unico("");
+        BaseDatos.Consulta("INSERT INTO employees (emp_showname, emp_is_operator, emp_active) VALUES (@p0, 1, 0)", baja);
+        BaseDatos.Consulta("INSERT INTO pows (veh_economy, emp_id, veh_active) SELECT @p0, emp_id, 0 FROM employees WHERE emp_showname = @p0", baja);
+        // Both gone from the lists; then a listed operator with a crane gone from the list.
+        foreach (string operador in new[] { baja, "OPER" + U })
+        {
+            string exp = "L" + BaseDatos.Unico("");
+            Servicio(cliente, exp, "entry_operador_id = (SELECT emp_id FROM employees WHERE emp_showname = '" + operador
+                + "'), entry_veh_id = (SELECT veh_id FROM pows WHERE veh_economy = '" + baja + "')");
+            using var p = new Programa();
+            var s = Abrir(p, Usuario(), cliente);
+            Run(p, "set sExpediente " + exp, "complete sExpediente", "answer SI");
+            Assert.Equal("ACTUALIZAR", C<Button>(s, "savebtn").Text);
+            Assert.Equal("OBS", C<Editor>(s, "Pentry_observaciones").Text);
+            Assert.Equal(operador == baja ? "" : operador, C<Entry>(s, "Pentry_operador_id").Text);
+        }
+    }
+
+    [Fact]
     public void OcupadoPorOtroUsuario()
     {
         string cliente = Cliente();
@@ -227,6 +267,15 @@ public class CapturaTests
         // Closing does not take the other user's lock away.
         Run(p, "close");
         Assert.Equal(1, BaseDatos.Valor("SELECT entry_exp_enEdicion FROM entries WHERE entry_id = @p0", id));
+
+        // Cancelled and held by the other user: it cannot be reactivated meanwhile.
+        string cancelado = "O" + BaseDatos.Unico("");
+        Servicio(cliente, cancelado, "entry_canceled = 1, entry_exp_enEdicion = 1, entry_usr_editando = (SELECT usr_id FROM sis_users WHERE usr_name = '" + otro + "')");
+        using var q = new Programa();
+        var t = Abrir(q, Usuario(), cliente);
+        Run(q, "set sExpediente " + cancelado, "complete sExpediente", "answer SI");
+        Assert.Equal("REACTIVAR", C<Button>(t, "savebtn").Text);
+        Assert.False(C<Button>(t, "savebtn").IsEnabled);
     }
 
     [Fact]
@@ -393,6 +442,10 @@ public class CapturaTests
         // A new cost is stored for the client, city and tow type.
         Run(p, "pick Pentry_d_municipio_dx CIUDAD" + U, "set Pentry_costo 1500", "tap tcostosavelbl");
         Assert.Equal(1500m, BaseDatos.Valor("SELECT kms_costo FROM client_costs WHERE kms_client_id = @p0", Id(cliente)));
+        // An out-of-town tariff keeps its kilometres.
+        Run(p, "toggle foraneo on", "set Pentry_kms 50", "set Pentry_costo 2500", "tap tcostosavelbl");
+        Assert.Equal(2500m, BaseDatos.Valor("SELECT kms_costo FROM client_costs WHERE kms_client_id = @p0", Id(cliente)));
+        Assert.Equal(50m, BaseDatos.Valor("SELECT kms_kilometros FROM client_costs WHERE kms_client_id = @p0", Id(cliente)));
     }
 
     [Fact]

@@ -534,7 +534,7 @@ public partial class ServociosDorbeno : ContentPage
 
             var cityValue = tcostosave.IsToggled ? ((Cities)Pentry_municipio_dx.SelectedItem).city_id : ((Cities)Pentry_d_municipio_dx.SelectedItem).city_id;
 
-            if (Pentry_kms.Text == "0" && Pentry_grua_tipo_id.SelectedIndex > 0 && int.Parse(cityValue) > 0 && Pentry_costo.Text != "0")
+            if (Pentry_grua_tipo_id.SelectedIndex > 0 && int.Parse(cityValue) > 0 && Pentry_costo.Text != "0")
             {
                 CapaDeNegocio.CapaDeNegocio registrosp = new CapaDeNegocio.CapaDeNegocio();
                 registrosp.commandText = "SaveCostosClient";

@@ -54,6 +54,7 @@ public partial class ServociosDorbeno : ContentPage
 	}
 
 	private async void pentry_horaEntry_Completed(object sender, EventArgs e) {
+		if (!DateTime.TryParse(pentry_horaEntry.Text, out _)) return; // una hora no válida la repone el Unfocused
 		Pentry_fecha_hora.Time = TimeSpan.FromHours(DateTime.Parse(pentry_horaEntry.Text).Hour) + TimeSpan.FromMinutes(DateTime.Parse(pentry_horaEntry.Text).Minute);
 		Pentry_fecha_hora.IsVisible = true;
 		Pentry_fecha_hora.Focus();
@@ -181,7 +182,7 @@ public partial class ServociosDorbeno : ContentPage
 
 				if (Pentry_id <= 0 && Origen == destino && showAlerts)
 				{
-					guardar = await DisplayAlert("COORDENADAS DEL SERVICIOS!!!", "¿LAS COORDENADAS DE ORIGEN Y DESTINO SON IGUALES?", "SI", "NO");
+					guardar = guardar && await DisplayAlert("COORDENADAS DEL SERVICIOS!!!", "¿LAS COORDENADAS DE ORIGEN Y DESTINO SON IGUALES?", "SI", "NO");
 				}
 
 			}
@@ -191,7 +192,7 @@ public partial class ServociosDorbeno : ContentPage
 					&& Pentry_id <= 0 &&
 				Pentry_origen_url.Text.ToLower() == Pentry_destino_url.Text.ToLower() && showAlerts)
 			{
-				guardar = await DisplayAlert("UBICACIONES SERVICIO!!!", "¿LAS URLS DE ORIGEN Y DESTINO SON IGUALES?", "SI", "NO");
+				guardar = guardar && await DisplayAlert("UBICACIONES SERVICIO!!!", "¿LAS URLS DE ORIGEN Y DESTINO SON IGUALES?", "SI", "NO");
 			}
 
 			if (guardar)

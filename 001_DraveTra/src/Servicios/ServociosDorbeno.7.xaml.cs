@@ -79,9 +79,9 @@ public partial class ServociosDorbeno : ContentPage
                         string vpos = "";
                         if (dt.Rows[0][dtc.ColumnName].ToString() != "0")
                         {
-                            var op = sugerenciaOperadores.Where(item => item.emp_id == dt.Rows[0][dtc.ColumnName].ToString())
+                            var op = sugerenciaOperadores?.Where(item => item.emp_id == dt.Rows[0][dtc.ColumnName].ToString())
                                 .ToList();
-                            vpos = op[0].emp_showname;
+                            vpos = op?.Count > 0 ? op[0].emp_showname : vpos;
                         }
                         Pentry_operador_id.Text = vpos;
                         continue;
@@ -91,16 +91,16 @@ public partial class ServociosDorbeno : ContentPage
                         string vpos = "";
                         if (dt.Rows[0][dtc.ColumnName].ToString() != "0")
                         {
-                            var op = sugerenciaGruas.Where(item => item.veh_id == dt.Rows[0][dtc.ColumnName].ToString())
+                            var op = sugerenciaGruas?.Where(item => item.veh_id == dt.Rows[0][dtc.ColumnName].ToString())
                                 .ToList();
-                            vpos = op[0].veh_economy;
+                            vpos = op?.Count > 0 ? op[0].veh_economy : vpos;
                         }
                         Pentry_veh_id.Text = vpos;
 
                         continue;
                     }
                     ((Entry)VisualElement).Text = dt.Rows[0][dtc.ColumnName].ToString();
-                    if (dtc.ColumnName == "entry_assign")
+                    if (dtc.ColumnName == "entry_assign" && dt.Rows[0][dtc.ColumnName].ToString() != "")
                     {
                         Pentry_assign.Text = DateTime.Parse(dt.Rows[0][dtc.ColumnName].ToString()).ToString("yyyy-MM-dd HH:mm");
                     }
@@ -260,8 +260,8 @@ public partial class ServociosDorbeno : ContentPage
         string resultado = "";
         if (dt.Rows[0]["entry_veh_id"].ToString() != "0")
         {
-            var op = sugerenciaGruas.Where(item => item.veh_id == dt.Rows[0]["entry_veh_id"].ToString()).ToList();
-            resultado = op[0].veh_economy;
+            var op = sugerenciaGruas?.Where(item => item.veh_id == dt.Rows[0]["entry_veh_id"].ToString()).ToList();
+            resultado = op?.Count > 0 ? op[0].veh_economy : resultado;
         }
         Pentry_veh_id.Text = resultado;
         if (!string.IsNullOrEmpty(Pentry_kms.Text) && Pentry_kms.Text != "0")
@@ -393,7 +393,7 @@ public partial class ServociosDorbeno : ContentPage
 
 
 
-        if (savebtn.Text == "REACTIVAR")
+        if (savebtn.Text == "REACTIVAR" && sSubClient.IsEnabled) // no si otro usuario lo está editando (DisableControles arriba)
         {
             DisableControles();
             savebtn.IsEnabled = true;
