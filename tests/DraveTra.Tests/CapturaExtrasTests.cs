@@ -136,6 +136,8 @@ public class CapturaExtrasTests
         Assert.Equal(exp + "-M", c.FindByName<Entry>("sNewExp").Text);
         Assert.Contains("EXPEDIENTE CORREGIDO CON EXITO", Run(p, "click corregirbetn", "wait 800"));
         Assert.Equal(exp + "-M", BaseDatos.Valor("SELECT entry_expediente FROM entries WHERE entry_expediente LIKE @p0", exp + "%"));
+        // The expediente the lookup took for editing is let go once it is corrected.
+        Assert.Equal(0, Convert.ToInt32(BaseDatos.Valor("SELECT entry_exp_enEdicion FROM entries WHERE entry_expediente = @p0", exp + "-M")));
         Assert.IsNotType<CorregirExp>(p.Pagina);
 
         // The client: refused while the new client has that expediente, then made.
@@ -149,6 +151,70 @@ public class CapturaExtrasTests
         Run(p, "click validarbtn");
         Assert.Contains("EXPEDIENTE CORREGIDO CON EXITO", Run(p, "click corregirbetn", "wait 800"));
         Assert.Equal(otro, BaseDatos.Valor("SELECT cnt_dx FROM entries JOIN clients ON cnt_id = entry_cnt_id WHERE entry_expediente = @p0", exp + "-M"));
+    }
+
+    [Fact]
+    public void CorregirElFolioDejaElExpediente()
+    {
+        string cliente = Cliente();
+        string exp = "F" + BaseDatos.Unico("");
+        BaseDatos.Consulta("INSERT INTO entries (entry_cnt_id, entry_expediente, entry_folio) SELECT cnt_id, @p1, '77' FROM clients WHERE cnt_dx = @p0", cliente, exp);
+        using var p = new Programa();
+        var s = Abrir(p, cliente);
+        Run(p, "set sExpediente " + exp, "complete sExpediente", "answer SI", "click corregirbtn", "toggle iType1 on", "set sNewFolio 78", "click validarbtn");
+        Assert.Contains("EXPEDIENTE CORREGIDO CON EXITO", Run(p, "click corregirbetn", "wait 800"));
+        Assert.Equal("78", BaseDatos.Valor("SELECT entry_folio FROM entries WHERE entry_expediente = @p0", exp));
+        Assert.Equal(exp, s.FindByName<Entry>("sExpediente").Text);
+    }
+
+    [Fact]
+    public void CalleSugeridaLlevaSuId()
+    {
+        string m = BaseDatos.Unico("");
+        BaseDatos.Consulta("INSERT INTO cities (city_dx) VALUES (@p0)", "CD" + m);
+        BaseDatos.Consulta("INSERT INTO colonies (city_id, colony_dx) SELECT city_id, @p1 FROM cities WHERE city_dx = @p0", "CD" + m, "COL" + m);
+        BaseDatos.Consulta("INSERT INTO streets (colony_id, street_dx) SELECT colony_id, @p1 FROM colonies WHERE colony_dx = @p0", "COL" + m, "CALLE" + m);
+        string id = BaseDatos.Valor("SELECT street_id FROM streets WHERE street_dx = @p0", "CALLE" + m).ToString();
+        using var p = new Programa();
+        var s = Abrir(p, Cliente());
+        foreach (var (col, calle) in new[] { ("Pentry_colonia", "Pentry_calle"), ("Pentry_d_colonia", "Pentry_d_calle") })
+        {
+            Run(p, $"pick {col.Replace("colonia", "municipio")}_dx CD{m}", $"set {col}_dx COL{m}", $"tap {col}Coll 0", $"set {calle}_dx LLE{m}", $"tap {calle}Coll 0");
+            Assert.Equal(id, ((Streets)s.FindByName<Entry>(calle + "_dx").BindingContext).street_id);
+        }
+    }
+
+    [Fact]
+    public void VentanasDeMapaSeMuestran()
+    {
+        using var p = new Programa();
+        var s = Abrir(p, Cliente());
+        s.FindByName<Entry>("Pentry_destino_url").Text = "https://maps.app.goo.gl/antes";
+        foreach (var (manejador, campo) in new[] { ("Ventana_desplazamiento", "Pentry_destino_url"), ("Ventana_origen", "Pentry_origen_url") })
+        {
+            int ventanas = p.Host.App.Windows.Count;
+            typeof(ServociosDorbeno).GetMethod(manejador, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(s, [null, EventArgs.Empty]);
+            Run(p, "wait 200");
+            Assert.Equal(ventanas + 1, p.Host.App.Windows.Count);
+            var mapa = (IVisualTreeElement)p.Host.App.Windows[^1].Page;
+            Assert.Equal("https://www.google.com/maps", ((UrlWebViewSource)mapa.GetVisualTreeDescendants().OfType<WebView>().Single().Source).Url);
+            // The user copies the place's link and adds it.
+            Run(p, "clip https://maps.app.goo.gl/" + campo, "click \"Agregar Coordenadas\"", "wait 200");
+            Assert.Equal("https://maps.app.goo.gl/" + campo, s.FindByName<Entry>(campo).Text);
+        }
+    }
+
+    [Fact]
+    public void MapaDeDestinoEscribeEnElHiloDeLaPagina()
+    {
+        using var p = new Programa();
+        var s = Abrir(p, Cliente());
+        var url = s.FindByName<Entry>("Pentry_destino_url");
+        bool fuera = false;
+        url.PropertyChanged += (o, e) => fuera |= e.PropertyName == nameof(Entry.Text) && url.Dispatcher.IsDispatchRequired;
+        Run(p, "click mapadestino", "wait 2000", "web moverMapa(0.01, -0.02)", "wait 4500");
+        Assert.Equal("https://google.com/maps/search/20.6867,-103.3675", url.Text);
+        Assert.False(fuera);
     }
 
     /// <summary>Two taps within the 800 ms the logo waits for the second.</summary>

@@ -63,7 +63,7 @@ public partial class CorregirExp : ContentPage
             capaDeNegocio.commandText = "changeFixExpediente";
             var dt = capaDeNegocio.ProcesarSolicitudes();
             corregirbetn.IsEnabled = false;
-            if (servicios != null)
+            if (servicios != null && iType.IsToggled)
             {
                 Entry? sExpediente = (Entry)servicios.FindByName("sExpediente");
                 sExpediente.Text = sNewExp.Text;

@@ -97,6 +97,7 @@ public partial class ServociosDorbeno : ContentPage
             return;
         }
 
+        Application.Current.OpenWindow(new Microsoft.Maui.Controls.Window { Page = new ContentPage { Content = stack } });
         #region Buscar coordenadas de destino en segundo plano.
         _ = Task.Run(async () =>
         {
@@ -189,6 +190,7 @@ public partial class ServociosDorbeno : ContentPage
         };
         #endregion
 
+        Application.Current.OpenWindow(new Microsoft.Maui.Controls.Window { Page = new ContentPage { Content = stack } });
         #region Buscar coordenadas de destino en segundo plano.
         _ = Task.Run(async () =>
         {

@@ -543,6 +543,7 @@ public partial class ServociosDorbeno : ContentPage
                 {
                     Streets s = new Streets();
                     s.street_dx = sgVh[n].street_dx;
+                    s.street_id = sgVh[n].street_id;
 
                     sgfVh.Add(s);
                 }

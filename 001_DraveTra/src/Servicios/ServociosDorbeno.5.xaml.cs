@@ -142,6 +142,7 @@ public partial class ServociosDorbeno : ContentPage
                 {
                     Streets col = new Streets();
                     col.street_dx = filtrados[i].street_dx;
+                    col.street_id = filtrados[i].street_id;
                     cutList.Add(col);
                 }
                 catch { }

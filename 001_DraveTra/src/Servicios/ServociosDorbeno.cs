@@ -464,14 +464,14 @@ public partial class ServociosDorbeno : ContentPage
                 await Task.Delay(800);
                 try
                 {
-                    var task2 = navegadorgmt.EvaluateJavaScriptAsync("document.getElementById('rcnt').getElementsByClassName('ikdsTc')[0].getElementsByTagName('meta')[2].content");
+                    var task2 = MainThread.InvokeOnMainThreadAsync(() => navegadorgmt.EvaluateJavaScriptAsync("document.getElementById('rcnt').getElementsByClassName('ikdsTc')[0].getElementsByTagName('meta')[2].content"));
                     var cords = task2.Result;
-                    Pentry_destino_url.Text = "https://google.com/maps/search/" + cords;
+                    MainThread.BeginInvokeOnMainThread(() => Pentry_destino_url.Text = "https://google.com/maps/search/" + cords);
                     urlcords = cords;
                     await Task.Delay(3000);
                     if (urlcords != "")
                     {
-                        Pentry_destino_url.Text = "https://google.com/maps/search/" + Pentry_destino_url.Text.Replace("https://google.com/maps/search/", "").Replace("&", "&amp;");
+                        MainThread.BeginInvokeOnMainThread(() => Pentry_destino_url.Text = "https://google.com/maps/search/" + Pentry_destino_url.Text.Replace("https://google.com/maps/search/", "").Replace("&", "&amp;"));
                         HtmlDocument document = new HtmlDocument();
 
 
@@ -577,14 +577,14 @@ public partial class ServociosDorbeno : ContentPage
                 await Task.Delay(800);
                 try
                 {
-                    var task2 = navegadorgmt.EvaluateJavaScriptAsync("document.getElementById('rcnt').getElementsByClassName('ikdsTc')[0].getElementsByTagName('meta')[2].content");
+                    var task2 = MainThread.InvokeOnMainThreadAsync(() => navegadorgmt.EvaluateJavaScriptAsync("document.getElementById('rcnt').getElementsByClassName('ikdsTc')[0].getElementsByTagName('meta')[2].content"));
                     var cords = task2.Result;
-                    Pentry_origen_url.Text = "https://google.com/maps/search/" + cords;
+                    MainThread.BeginInvokeOnMainThread(() => Pentry_origen_url.Text = "https://google.com/maps/search/" + cords);
                     urlcords = cords;
                     await Task.Delay(3000);
                     if (urlcords != "")
                     {
-                        Pentry_origen_url.Text = "https://google.com/maps/search/" + Pentry_origen_url.Text.Replace("https://google.com/maps/search/", "").Replace("&", "&amp;");
+                        MainThread.BeginInvokeOnMainThread(() => Pentry_origen_url.Text = "https://google.com/maps/search/" + Pentry_origen_url.Text.Replace("https://google.com/maps/search/", "").Replace("&", "&amp;"));
                         HtmlDocument document = new HtmlDocument();
 
 

@@ -286,13 +286,13 @@ namespace DraveTra.Usuarios
             {
                 sOldExp.Text = "";
                 oldExp = "";
-                Pentry_id = "";
                 sNewExp.Text = "";
                 sOldFolio.Text = "";
                 sNewFolio.Text = "";
                 sOldExp.Focus();
 
                 sNewFolio.Focus();
+                Pentry_id = "";
 
             });
 
