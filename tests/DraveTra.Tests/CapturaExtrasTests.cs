@@ -131,6 +131,8 @@ public class CapturaExtrasTests
         p.Ingresar(usuario, "clave1");
         Run(p, "click VerMenus", "tap \"SERVICIOS\"", "tap \"CORREGIR EXPEDIENTE\"");
         var c = Assert.IsType<CorregirExp>(p.Pagina);
+        // An expediente the client does not have is not found: nothing to take.
+        Assert.DoesNotContain("UNHANDLED", Run(p, "pick iOldClient " + cliente, "set sOldExp X" + exp, "unfocus sOldExp"));
         // The expediente is looked up once the old client is chosen; the new one is cleaned of separators.
         Run(p, "pick iOldClient " + cliente, "set sOldExp " + exp, "unfocus sOldExp", "toggle iType on", "set sNewExp " + exp + "/M.", "unfocus sNewExp", "click validarbtn");
         Assert.Equal(exp + "-M", c.FindByName<Entry>("sNewExp").Text);

@@ -238,6 +238,7 @@ namespace DraveTra.Usuarios
 
                     create_exp.commandText = "entry_get_DataN";
                     var result = create_exp.ProcesarSolicitudes();
+                    if (result.Rows.Count == 0) return;
 
                     if (result.Rows[0]["entry_exp_enEdicion"].ToString() == "1" && result.Rows[0]["entry_usr_editando"].ToString() != userdt.dt.Rows[0]["usr_id"].ToString())
                     {
