@@ -212,9 +212,12 @@ public class CapturaExtrasTests
         using var p = new Programa();
         var s = Abrir(p, Cliente());
         var url = s.FindByName<Entry>("Pentry_destino_url");
+        // A link whose page gives no centre stays as it is.
+        Run(p, "set Pentry_destino_url https://maps.app.goo.gl/abc", "click mapadestino", "wait 3000", "close", "window 1");
+        Assert.Equal("https://maps.app.goo.gl/abc", url.Text);
         bool fuera = false;
         url.PropertyChanged += (o, e) => fuera |= e.PropertyName == nameof(Entry.Text) && url.Dispatcher.IsDispatchRequired;
-        Run(p, "click mapadestino", "wait 2000", "web moverMapa(0.01, -0.02)", "wait 4500");
+        Run(p, "set Pentry_destino_url \"\"", "click mapadestino", "wait 2000", "web moverMapa(0.01, -0.02)", "wait 4500");
         Assert.Equal("https://google.com/maps/search/20.6867,-103.3675", url.Text);
         Assert.False(fuera);
     }

@@ -466,10 +466,10 @@ public partial class ServociosDorbeno : ContentPage
                 {
                     var task2 = MainThread.InvokeOnMainThreadAsync(() => navegadorgmt.EvaluateJavaScriptAsync("document.getElementById('rcnt').getElementsByClassName('ikdsTc')[0].getElementsByTagName('meta')[2].content"));
                     var cords = task2.Result;
-                    MainThread.BeginInvokeOnMainThread(() => Pentry_destino_url.Text = "https://google.com/maps/search/" + cords);
+                    if (!string.IsNullOrEmpty(cords)) MainThread.BeginInvokeOnMainThread(() => Pentry_destino_url.Text = "https://google.com/maps/search/" + cords);
                     urlcords = cords;
                     await Task.Delay(3000);
-                    if (urlcords != "")
+                    if (!string.IsNullOrEmpty(urlcords))
                     {
                         MainThread.BeginInvokeOnMainThread(() => Pentry_destino_url.Text = "https://google.com/maps/search/" + Pentry_destino_url.Text.Replace("https://google.com/maps/search/", "").Replace("&", "&amp;"));
                         HtmlDocument document = new HtmlDocument();
@@ -579,10 +579,10 @@ public partial class ServociosDorbeno : ContentPage
                 {
                     var task2 = MainThread.InvokeOnMainThreadAsync(() => navegadorgmt.EvaluateJavaScriptAsync("document.getElementById('rcnt').getElementsByClassName('ikdsTc')[0].getElementsByTagName('meta')[2].content"));
                     var cords = task2.Result;
-                    MainThread.BeginInvokeOnMainThread(() => Pentry_origen_url.Text = "https://google.com/maps/search/" + cords);
+                    if (!string.IsNullOrEmpty(cords)) MainThread.BeginInvokeOnMainThread(() => Pentry_origen_url.Text = "https://google.com/maps/search/" + cords);
                     urlcords = cords;
                     await Task.Delay(3000);
-                    if (urlcords != "")
+                    if (!string.IsNullOrEmpty(urlcords))
                     {
                         MainThread.BeginInvokeOnMainThread(() => Pentry_origen_url.Text = "https://google.com/maps/search/" + Pentry_origen_url.Text.Replace("https://google.com/maps/search/", "").Replace("&", "&amp;"));
                         HtmlDocument document = new HtmlDocument();
