@@ -77,6 +77,10 @@ public class BusquedaTests
         Buscar("set sSeed ", "set iLimit ", $"pick iClient {raiz}B");   // no text: today's services only
         Assert.Equal(new[] { dos }, Filas(p));
 
+        // A double tap on the header before any row was selected: nothing opens, no error.
+        MonitorTests.DobleToque(MonitorTests.Celda(p, "Id"));
+        Assert.DoesNotContain("UNHANDLED", p.Run("wait 1500"));
+
         MonitorTests.DobleToque(MonitorTests.Celda(p, raiz + "-2"));
         p.Run("wait 1500");
         var captura = Assert.IsType<ServociosDorbeno>(p.Pagina);
@@ -150,6 +154,21 @@ public class BusquedaTests
         p.Esperar(() => calendario.SelectedDate == cuando, 10);
         Assert.Equal($"{cuando:dd/MM/yyyy HH:mm}", vista.FindByName<Entry>("hora").Text);
 
+        // Enter in hora with a time half typed asks for the date; then the date typed key by key, slower than
+        // hora's check, stays as typed.
+        var hora = vista.FindByName<Entry>("hora");
+        var paciencia = p.Host.Patience;
+        p.Host.Patience = TimeSpan.FromMilliseconds(100);
+        string salida = p.Run($"set extension {ext}", $"set hora \"{cuando:dd/MM/yyyy} 1\"", "complete hora");
+        Assert.DoesNotContain("UNHANDLED", salida);
+        Assert.Contains("DEBES AGREGAR LA FECHA Y HORA DE BUSQUEDA", salida);
+        p.Run("answer OK", "wait 2500");
+        string tecleada = $"{cuando:dd/MM/yyyy HH:mm}";
+        for (int i = 0; i < tecleada.Length; i++) p.Run($"set hora \"{(i == 0 ? "" : hora.Text)}{tecleada[i]}\"", "wait 150");
+        p.Run("wait 2500");
+        p.Host.Patience = paciencia;
+        Assert.Equal(tecleada, hora.Text);
+
         string carpeta = Path.Combine(Environment.GetEnvironmentVariable("DRAVETRA_FTP_DIR"), ext);
         Directory.CreateDirectory(carpeta);
         string buscada = $"in-{ext}-5512345678-{cuando:yyyyMMdd-HHmm}05-1.1.wav", deOtra = $"out-{otra}-5512345678-{cuando:yyyyMMdd-HHmm}10-2.1.wav";
@@ -161,6 +180,14 @@ public class BusquedaTests
         p.Run($"set extension {ext}", "click \"BUSCAR\"", "show");
         Assert.Equal($"{ext}-{cuando:yyyyMMdd-HHmm}", vista.FindByName<Entry>("calsearchentry").Text);
         Assert.Equal(new[] { ($"ftp://203.0.113.9/{ext}/{buscada}", ext) }, Grabaciones().Select(g => (g["GRABACION"], g["EXTENSION"])));
+
+        // Another time in hora: the code built before is built again from it.
+        string ayer = $"in-{ext}-5512345678-{cuando.AddDays(-1):yyyyMMdd-HHmm}00-3.1.wav";
+        p.Run($"set hora {cuando.AddDays(-1):dd/MM/yyyy HH:mm}");
+        p.Esperar(() => calendario.SelectedDate == cuando.AddDays(-1), 10);
+        p.Run("click \"BUSCAR\"");
+        Assert.Equal($"{ext}-{cuando.AddDays(-1):yyyyMMdd-HHmm}", vista.FindByName<Entry>("calsearchentry").Text);
+        Assert.Equal(new[] { $"ftp://203.0.113.9/{ext}/{ayer}" }, Grabaciones().Select(g => g["GRABACION"]));
 
         p.Run($"set calsearchentry 0-{cuando:yyyyMMdd}", "click \"BUSCAR\"", "show");   // any extension, the whole day
         Assert.Equal(new[] { buscada, deOtra }, Grabaciones().Select(g => g["GRABACION"]).Where(g => g.Contains($"/{ext}/")).Select(Path.GetFileName).Order());

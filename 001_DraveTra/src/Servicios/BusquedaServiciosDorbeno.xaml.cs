@@ -236,7 +236,7 @@ public partial class BusquedaServiciosDorbeno : ContentView
                         }
                     }
                 }
-            } else if (gridClick == 1)
+            } else if (gridClick == 1 && labelSelected != null)
             {
                 await Task.Delay(900);
                 Label lClient = new Label();

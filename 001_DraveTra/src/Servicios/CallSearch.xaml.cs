@@ -103,13 +103,19 @@ public partial class CallSearch : ContentView
     /// </summary>
     string valSearch = "";
     string extensionSearch = "";
+    /// <summary>
+    /// The last code built from the extension and hora, so that it is built again while the user
+    /// has typed no other.
+    /// </summary>
+    string codigoArmado = "";
     private async void calsearchentry_Completed(object sender, EventArgs e)
     {
-        // With no code typed, one is built from the extension and hora; extension 111 with time
-        // 07:30 gives "111-yyyyMMdd-0730".
-        if (string.IsNullOrEmpty(calsearchentry.Text) && !string.IsNullOrEmpty(extension.Text))
+        // With no code typed, or the one built last, one is built from the extension and hora;
+        // extension 111 with time 07:30 gives "111-yyyyMMdd-0730". With no valid date in hora it
+        // is the extension alone, so the prompt below asks for the date.
+        if ((string.IsNullOrEmpty(calsearchentry.Text) || calsearchentry.Text == codigoArmado) && !string.IsNullOrEmpty(extension.Text))
         {
-            calsearchentry.Text = extension.Text + "-" + DateTime.Parse(hora.Text).ToString("yyyyMMdd-HHmm");
+            calsearchentry.Text = codigoArmado = extension.Text + (DateTime.TryParse(hora.Text, out DateTime fechaHora) ? "-" + fechaHora.ToString("yyyyMMdd-HHmm") : "");
         }
         if(!string.IsNullOrEmpty(calsearchentry.Text))
         {
@@ -324,14 +330,18 @@ public partial class CallSearch : ContentView
     }
 
     /// <summary>
-    /// Each keystroke waits 900 ms, then parses hora. On success it moves the calendar selection.
-    /// On failure it restores the calendar's date with the current time and toggles red five times,
+    /// Each keystroke waits 900 ms, then, unless a later keystroke changed hora, parses it. On
+    /// success it moves the calendar selection. On failure it restores the calendar's date with the current time and toggles red five times,
     /// about 1.3 s, before ending white. Restoring the text raises this handler again on valid
     /// text.
     /// </summary>
     private async void hora_TextChanged(object sender, TextChangedEventArgs e)
     {
         await Task.Delay(900);
+        if (hora.Text != e.NewTextValue)
+        {
+            return;
+        }
         hora.Text.TrimStart(' ').TrimEnd(' ');
 
         CalendarView.MAUI.CalendarView cal = (CalendarView.MAUI.CalendarView)((VerticalStackLayout)hora.Parent).Children[1];
