@@ -10,6 +10,7 @@ public partial class ServicesReportDorbeno : ContentView
     private int qSecond;
     private bool isControl;
     private bool pageCreate = true;
+    private bool autoEnCurso;
     private List<Grid> operadoreslista = new List<Grid>();
     private List<Grid> servicioslista = new List<Grid>();
     public ServicesReportDorbeno()
@@ -29,12 +30,13 @@ public partial class ServicesReportDorbeno : ContentView
             pageCreate = false;
         }
 
+        Window.SizeChanged -= Window_SizeChanged;
         Window.SizeChanged += Window_SizeChanged;
     }
     private async void Window_SizeChanged(object sender, EventArgs e)
     {
         await Task.Delay(600);
-        HeightRequest = ((VisualElement)Parent).Height;
+        if (Parent is VisualElement padre) HeightRequest = padre.Height; else ((Window)sender).SizeChanged -= Window_SizeChanged;
     }
     private void UpdateReports()
     {
@@ -76,9 +78,9 @@ public partial class ServicesReportDorbeno : ContentView
                 return sp.ProcesarSolicitudes();
             });
 
-            operadoreslista = new List<Grid>();
             if (operadores.ItemTemplate == null)
             {
+                operadoreslista = new List<Grid>();
                 MainThread.BeginInvokeOnMainThread(() =>
                 {
                     operadores.ItemTemplate = new DataTemplate(() =>
@@ -260,6 +262,8 @@ public partial class ServicesReportDorbeno : ContentView
     }
     private async void UpdateAutoReport()
     {
+        if (autoEnCurso) return;
+        autoEnCurso = true;
         try
         {
             await Task.Run(() =>
@@ -288,6 +292,7 @@ public partial class ServicesReportDorbeno : ContentView
             });
 
             await Task.Delay(1000);
+            autoEnCurso = false;
             if (automatico.IsToggled)
             {
                 UpdateAutoReport();
