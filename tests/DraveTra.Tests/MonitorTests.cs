@@ -128,6 +128,23 @@ public class MonitorTests
         p.Run("click refrescarbtn");
         p.Esperar(() => ((IVisualTreeElement)pagina).GetVisualTreeDescendants().OfType<Label>().Any(l => l.Text == nuevo));
         Assert.Equal(nuevo, Celda(p, nuevo).Text);
+
+        // A row under the mouse, tapped, then left stays selected; another row selected gives it its colour back.
+        Asentado(p);
+        p.Host.Patience = TimeSpan.FromMilliseconds(300);
+        Label[] Fila(string exp) => ((Grid)Celda(p, exp).Parent).Children.Cast<Label>().ToArray();
+        p.Run($"pointer \"{d.Exp}\" entered", $"tap \"{d.Exp}\"", $"pointer \"{d.Exp}\" exited");
+        Assert.All(Fila(d.Exp), l => Assert.Equal(Colors.Blue, l.BackgroundColor));
+        p.Run($"pointer \"{d.Exp227}\" entered", $"tap \"{d.Exp227}\"", $"pointer \"{d.Exp227}\" exited");
+        Assert.All(Fila(d.Exp227), l => Assert.Equal(Colors.Blue, l.BackgroundColor));
+        Assert.All(Fila(d.Exp), l => Assert.Contains(l.BackgroundColor, new[] { Colors.White, Colors.Violet }));
+
+        // Closed, its rows blink no more.
+        Asentado(p);
+        var celda = Celda(p, d.Exp);
+        p.Run("close", "wait 1000");
+        var color = celda.BackgroundColor;
+        Assert.All(Enumerable.Range(0, 4), _ => Assert.Equal(color, p.Run("wait 800") != null ? celda.BackgroundColor : null));
     }
 
     [Fact]
@@ -220,6 +237,24 @@ public class MonitorTests
         var cliente = (Grid)Celda(p, d.Cliente).Parent;
         Assert.Equal("2", ((Label)cliente.Children[2]).Text);
         Assert.Equal(Color.FromArgb("#ffAABBCC"), ((Label)cliente.Children[0]).BackgroundColor);
+
+        // The automatic mode off and on again within a second: one loop, a second a step.
+        var segundos = typeof(ServicesReportDorbeno).GetField("qSecond", BindingFlags.NonPublic | BindingFlags.Instance);
+        p.Host.Patience = TimeSpan.FromMilliseconds(100);
+        p.Run("toggle automatico off", "toggle automatico on");
+        int antes = (int)segundos.GetValue(reporte);
+        p.Run("wait 3000");
+        Assert.InRange(((int)segundos.GetValue(reporte) - antes + 16) % 16, 2, 4);
+        p.Host.Patience = TimeSpan.FromSeconds(3);
+
+        // Another view in its place, then the window resized: no error.
+        Assert.DoesNotContain("UNHANDLED", p.Run("click VerMenus", "tap \"SERVICIOS\"", "tap \"BUSQUEDA DE EXPEDIENTES\"", "wait 500"));
+        var fuera = SynchronizationContext.Current;
+        SynchronizationContext.SetSynchronizationContext((SynchronizationContext)inicio.Dispatcher);
+        ((IWindow)inicio.Window).FrameChanged(new Rect(0, 0, 1000, 700));
+        SynchronizationContext.SetSynchronizationContext(fuera);
+        Assert.DoesNotContain("UNHANDLED", p.Run("wait 1500"));
+        p.Run("click VerMenus", "tap \"RESUMEN DE SERVICIOS DIARIOS\"", "wait 1000", "show");
 
         // Another day, only that client: nothing of today.
         p.Run("toggle automatico off", $"pick iCnt {d.Cliente}", $"set dtStart {DateTime.Today.AddDays(-3):yyyy-MM-dd}", $"set dtEnd {DateTime.Today.AddDays(-2):yyyy-MM-dd}",

@@ -14,9 +14,11 @@ public partial class MonitorDorbeno : ContentPage
     bool isControl = false;
     bool updateAlerts = true;
     bool runProcess = true;
+    bool refrescando = false;
     Label labelselected;
     Label labelpreselected;
     Color colorselected;
+    Color colorpreselected;
     int ntappet = 0;
     int hideOperadores = 0;
     PointerGestureRecognizer pointerRec = new PointerGestureRecognizer();
@@ -42,18 +44,23 @@ public partial class MonitorDorbeno : ContentPage
                     try
                     {
 
-                        if (Indicador == 16)
+                        if (Indicador == 16 && !refrescando)
                         {
+                            refrescando = true;
                             relojlbl.TextColor = Colors.IndianRed;
-                            listaServs.Clear();
-                            listaServs = new List<Grid>();
+                            if (servicios1.ItemTemplate == null)
+                            {
+                                listaServs.Clear();
+                                listaServs = new List<Grid>();
+                            }
                             Window.Page.IsEnabled = false;
                             await UpdateMonitor();
                             await Task.Delay(600);
                             Window.Page.IsEnabled = true;
                             Indicador = 0;
+                            refrescando = false;
                         }
-                        else if (Indicador == 15 || Indicador == 14 || Indicador == 13 || Indicador == 17 || Indicador == 18)
+                        else if (refrescando || Indicador == 15 || Indicador == 14 || Indicador == 13 || Indicador == 17 || Indicador == 18)
                         {
                             relojlbl.TextColor = Colors.IndianRed;
                         }
@@ -66,6 +73,9 @@ public partial class MonitorDorbeno : ContentPage
                     catch (Exception ex)
                     {
                         string msg = ex.Message;
+                        IsEnabled = true;
+                        if (runProcess) await DisplayAlert("MONITOR DORBENO", msg, "OK");
+                        refrescando = false;
                     }
                     relojlbl.Text = DateTime.Now.ToString("HH:mm:ss");
                 });
@@ -226,7 +236,10 @@ public partial class MonitorDorbeno : ContentPage
 
         }
         await Task.Delay(750);
-        GridAlertTick();
+        if (runProcess)
+        {
+            GridAlertTick();
+        }
     }
     async Task UpdateMonitor()
     {
@@ -515,12 +528,14 @@ public partial class MonitorDorbeno : ContentPage
                         }
                     }
                     labelselected = (Label)sender;
-                    colorselected = labelselected.BackgroundColor;
+                    colorselected = colorpreselected ?? labelselected.BackgroundColor;
                     foreach (View v in ((Grid)labelselected.Parent).Children)
                     {
                         ((Label)v).BackgroundColor = Colors.Blue;
                         ((Label)v).TextColor = Colors.White;
                     }
+                    // The row under the mouse gets the selection's blue back when the mouse leaves it.
+                    colorpreselected = colorpreselected != null ? Colors.Blue : null;
                 }
             }
 
@@ -550,7 +565,7 @@ public partial class MonitorDorbeno : ContentPage
                     {
                         try
                         {
-                            int indicecol = listaServs[0].Children.IndexOf((Label)sender);
+                            int indicecol = ((Grid)((Label)sender).Parent).Children.IndexOf((Label)sender);
                             if (listaServs.IndexOf((Grid)((Label)sender).Parent) == 1)
                             {
                                 indicecol = listaServs[1].Children.IndexOf((Label)sender);
@@ -649,10 +664,10 @@ public partial class MonitorDorbeno : ContentPage
         {
             foreach (View v in ((Grid)btn.Parent).Children)
             {
-                ((Label)v).BackgroundColor = colorselected;
+                ((Label)v).BackgroundColor = colorpreselected;
 
             }
-            colorselected = null;
+            colorpreselected = null;
         }
 
     }
@@ -664,7 +679,7 @@ public partial class MonitorDorbeno : ContentPage
 
         if (dicionaryService.ContainsKey("filacb"))
         {
-            colorselected = labelpreselected.BackgroundColor;
+            colorpreselected = labelpreselected.BackgroundColor;
             foreach (View v in ((Grid)labelpreselected.Parent).Children)
             {
                 ((Label)v).BackgroundColor = Color.FromRgba(0, 0, 0, 0.3);
@@ -688,7 +703,7 @@ public partial class MonitorDorbeno : ContentPage
             }
 
             labelselected = labelpreselected;
-            colorselected = labelselected.BackgroundColor;
+            colorselected = colorpreselected ?? labelselected.BackgroundColor;
 
             foreach (View v in ((Grid)labelselected.Parent).Children)
             {
@@ -697,6 +712,7 @@ public partial class MonitorDorbeno : ContentPage
                 ((Label)v).TextColor = Colors.White;
 
             }
+            colorpreselected = colorpreselected != null ? Colors.Blue : null;
 
 
         }
