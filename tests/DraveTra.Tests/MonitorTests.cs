@@ -3,6 +3,7 @@
 using System.Reflection;
 using DraveTra.Servicios;
 using DraveTra.Usuarios;
+using MySqlConnector;
 using Xunit;
 
 namespace DraveTra.Tests;
@@ -128,6 +129,22 @@ public class MonitorTests
         p.Run("click refrescarbtn");
         p.Esperar(() => ((IVisualTreeElement)pagina).GetVisualTreeDescendants().OfType<Label>().Any(l => l.Text == nuevo));
         Assert.Equal(nuevo, Celda(p, nuevo).Text);
+
+        // A rebuild that the database holds up past the next ticks of the clock: that rebuild alone, none beside it.
+        var indicador = typeof(MonitorDorbeno).GetField("Indicador", BindingFlags.NonPublic | BindingFlags.Instance);
+        int listas = 0;
+        pagina.FindByName<CollectionView>("servicios1").PropertyChanged += (_, e) => listas += e.PropertyName == "ItemsSource" ? 1 : 0;
+        p.Esperar(() => (int)indicador.GetValue(pagina) is 14 or 15);
+        using (var bloqueo = new MySqlConnection($"server={Environment.GetEnvironmentVariable("DRAVETRA_DB_SERVER")};port={Environment.GetEnvironmentVariable("DRAVETRA_DB_PORT")};user=app_admin;password=<PASSWORD>;database=app_main"))
+        {
+            bloqueo.Open();
+            new MySqlCommand("LOCK TABLES pows WRITE", bloqueo).ExecuteNonQuery();
+            p.Esperar(() => !pagina.IsEnabled, 5);
+            p.Run("wait 2500");
+        }
+        p.Esperar(() => pagina.IsEnabled && listas > 0, 10);
+        p.Run("wait 2000");
+        Assert.Equal(1, listas);
 
         // A row under the mouse, tapped, then left stays selected; another row selected gives it its colour back.
         Asentado(p);
