@@ -331,9 +331,9 @@ public partial class CallSearch : ContentView
 
     /// <summary>
     /// Each keystroke waits 900 ms, then, unless a later keystroke changed hora, parses it. On
-    /// success it moves the calendar selection. On failure it restores the calendar's date with the current time and toggles red five times,
-    /// about 1.3 s, before ending white. Restoring the text raises this handler again on valid
-    /// text.
+    /// success it moves the calendar selection. On failure it restores the calendar's date with the
+    /// current time and toggles red five times, about 1.3 s, before ending white. Restoring the text
+    /// raises this handler again on valid text.
     /// </summary>
     private async void hora_TextChanged(object sender, TextChangedEventArgs e)
     {
