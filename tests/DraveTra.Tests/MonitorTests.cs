@@ -3,6 +3,7 @@
 using System.Reflection;
 using DraveTra.Servicios;
 using DraveTra.Usuarios;
+using MySqlConnector;
 using Xunit;
 
 namespace DraveTra.Tests;
@@ -128,6 +129,39 @@ public class MonitorTests
         p.Run("click refrescarbtn");
         p.Esperar(() => ((IVisualTreeElement)pagina).GetVisualTreeDescendants().OfType<Label>().Any(l => l.Text == nuevo));
         Assert.Equal(nuevo, Celda(p, nuevo).Text);
+
+        // A rebuild that the database holds up past the next ticks of the clock: that rebuild alone, none beside it.
+        var indicador = typeof(MonitorDorbeno).GetField("Indicador", BindingFlags.NonPublic | BindingFlags.Instance);
+        int listas = 0;
+        pagina.FindByName<CollectionView>("servicios1").PropertyChanged += (_, e) => listas += e.PropertyName == "ItemsSource" ? 1 : 0;
+        p.Esperar(() => (int)indicador.GetValue(pagina) is 14 or 15);
+        using (var bloqueo = new MySqlConnection($"server={Environment.GetEnvironmentVariable("DRAVETRA_DB_SERVER")};port={Environment.GetEnvironmentVariable("DRAVETRA_DB_PORT")};user=app_admin;password=<PASSWORD>;database=app_main"))
+        {
+            bloqueo.Open();
+            new MySqlCommand("LOCK TABLES pows WRITE", bloqueo).ExecuteNonQuery();
+            p.Esperar(() => !pagina.IsEnabled, 5);
+            p.Run("wait 2500");
+        }
+        p.Esperar(() => pagina.IsEnabled && listas > 0, 10);
+        p.Run("wait 2000");
+        Assert.Equal(1, listas);
+
+        // A row under the mouse, tapped, then left stays selected; another row selected gives it its colour back.
+        Asentado(p);
+        p.Host.Patience = TimeSpan.FromMilliseconds(300);
+        Label[] Fila(string exp) => ((Grid)Celda(p, exp).Parent).Children.Cast<Label>().ToArray();
+        p.Run($"pointer \"{d.Exp}\" entered", $"tap \"{d.Exp}\"", $"pointer \"{d.Exp}\" exited");
+        Assert.All(Fila(d.Exp), l => Assert.Equal(Colors.Blue, l.BackgroundColor));
+        p.Run($"pointer \"{d.Exp227}\" entered", $"tap \"{d.Exp227}\"", $"pointer \"{d.Exp227}\" exited");
+        Assert.All(Fila(d.Exp227), l => Assert.Equal(Colors.Blue, l.BackgroundColor));
+        Assert.All(Fila(d.Exp), l => Assert.Contains(l.BackgroundColor, new[] { Colors.White, Colors.Violet }));
+
+        // Closed, its rows blink no more.
+        Asentado(p);
+        var celda = Celda(p, d.Exp);
+        p.Run("close", "wait 1000");
+        var color = celda.BackgroundColor;
+        Assert.All(Enumerable.Range(0, 4), _ => Assert.Equal(color, p.Run("wait 800") != null ? celda.BackgroundColor : null));
     }
 
     [Fact]
@@ -220,6 +254,24 @@ public class MonitorTests
         var cliente = (Grid)Celda(p, d.Cliente).Parent;
         Assert.Equal("2", ((Label)cliente.Children[2]).Text);
         Assert.Equal(Color.FromArgb("#ffAABBCC"), ((Label)cliente.Children[0]).BackgroundColor);
+
+        // The automatic mode off and on again within a second: one loop, a second a step.
+        var segundos = typeof(ServicesReportDorbeno).GetField("qSecond", BindingFlags.NonPublic | BindingFlags.Instance);
+        p.Host.Patience = TimeSpan.FromMilliseconds(100);
+        p.Run("toggle automatico off", "toggle automatico on");
+        int antes = (int)segundos.GetValue(reporte);
+        p.Run("wait 3000");
+        Assert.InRange(((int)segundos.GetValue(reporte) - antes + 16) % 16, 2, 4);
+        p.Host.Patience = TimeSpan.FromSeconds(3);
+
+        // Another view in its place, then the window resized: no error.
+        Assert.DoesNotContain("UNHANDLED", p.Run("click VerMenus", "tap \"SERVICIOS\"", "tap \"BUSQUEDA DE EXPEDIENTES\"", "wait 500"));
+        var fuera = SynchronizationContext.Current;
+        SynchronizationContext.SetSynchronizationContext((SynchronizationContext)inicio.Dispatcher);
+        ((IWindow)inicio.Window).FrameChanged(new Rect(0, 0, 1000, 700));
+        SynchronizationContext.SetSynchronizationContext(fuera);
+        Assert.DoesNotContain("UNHANDLED", p.Run("wait 1500"));
+        p.Run("click VerMenus", "tap \"RESUMEN DE SERVICIOS DIARIOS\"", "wait 1000", "show");
 
         // Another day, only that client: nothing of today.
         p.Run("toggle automatico off", $"pick iCnt {d.Cliente}", $"set dtStart {DateTime.Today.AddDays(-3):yyyy-MM-dd}", $"set dtEnd {DateTime.Today.AddDays(-2):yyyy-MM-dd}",
