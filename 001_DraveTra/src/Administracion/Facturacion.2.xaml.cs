@@ -96,8 +96,8 @@ public partial class Facturacion : ContentView
                         comp.MonedaDR = xd.LastChild.Attributes["Moneda"].Value.ToString();
                         comp.EquivalenciaDR = "1";
                         comp.NumParcialidad = "1";
-                        comp.ImpSaldoAnt = xd.LastChild.Attributes["SubTotal"].Value.ToString();
-                        comp.ImpPagado = xd.LastChild.Attributes["SubTotal"].Value.ToString();
+                        comp.ImpSaldoAnt = xd.LastChild.Attributes["Total"].Value.ToString();
+                        comp.ImpPagado = xd.LastChild.Attributes["Total"].Value.ToString();
                         comp.ImpSaldoInsoluto = "0.00";
                         comp.ObjetoImpDR = ((SAT_Catalogos.Catalogos)objetoimpuesto.SelectedItem).clave;
                         foreach (XmlNode item2 in xd.LastChild.ChildNodes)
@@ -264,14 +264,14 @@ public partial class Facturacion : ContentView
                     html.Load(path.FullPath);
                     HtmlNodeCollection celdasHtml = html.DocumentNode.SelectNodes("//td");
                     string filess = "";
-                    foreach (HtmlNode item in celdasHtml)
+                    foreach (HtmlNode item in celdasHtml ?? Enumerable.Empty<HtmlNode>())
                     {
                         if (item.OuterHtml.Contains("tddata"))
                         {
                             filess += item.InnerText.ToString() + "\n";
                         }
                     }
-                    for (int i = 0; i < filess.Split('\n').Length; i++)
+                    for (int i = 0; i + 4 < filess.Split('\n').Length; i++)
                     {
                         if (i == 0)
                         {

@@ -226,7 +226,8 @@ public partial class Facturacion : ContentView
                         XmlNode impuestosFC = xmldocraiz.CreateNode(XmlNodeType.Element, "cfdi", "Impuestos", "http://www.sat.gob.mx/cfd/4");
                         atributo = xmldocraiz.CreateAttribute("TotalImpuestosRetenidos");
                         atributo.Value = totalretenido.ToString("0.00");
-                        impuestosFC.Attributes.Append(atributo);
+                        if (totalretenido > decimal.Zero)
+                              impuestosFC.Attributes.Append(atributo);
                         atributo = xmldocraiz.CreateAttribute("TotalImpuestosTrasladados");
                         atributo.Value = totaltrsfrin.ToString("0.00");
                         impuestosFC.Attributes.Append(atributo);
@@ -261,7 +262,8 @@ public partial class Facturacion : ContentView
                         retencionFC.Attributes.Append(atributo);
                         retencionesFC.AppendChild(retencionFC);
 
-                        impuestosFC.AppendChild(retencionesFC);
+                        if (totalretenido > decimal.Zero)
+                              impuestosFC.AppendChild(retencionesFC);
 
                         rootNode.AppendChild(impuestosFC);
 
@@ -281,7 +283,7 @@ public partial class Facturacion : ContentView
                                           XmlDocument xml = new XmlDocument();
                                           xml.LoadXml(timbrado.xml);
                                           var uuid = xml.LastChild.LastChild.FirstChild.Attributes["UUID"].Value.ToString();
-                                          string filename = $"{uuid}_{receptor.Attributes["Nombre"].Value.ToString().Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
+                                          string filename = $"{uuid}_{string.Join("_", receptor.Attributes["Nombre"].Value.ToString().Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
 
                                           using (FileStream fs = new FileStream(pathDownload + Path.DirectorySeparatorChar + filename + ".xml", FileMode.Create, FileAccess.ReadWrite))
                                           {
@@ -334,7 +336,7 @@ public partial class Facturacion : ContentView
                                           XmlDocument xml = new XmlDocument();
                                           xml.LoadXml(timbrado.xml);
                                           var uuid = xml.LastChild.LastChild.FirstChild.Attributes["UUID"].Value.ToString();
-                                          string filename = $"{uuid}_{receptor.Attributes["Nombre"].Value.ToString().Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
+                                          string filename = $"{uuid}_{string.Join("_", receptor.Attributes["Nombre"].Value.ToString().Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
 
                                           using (FileStream fs = new FileStream(pathDownload + Path.DirectorySeparatorChar + filename + ".xml", FileMode.Create, FileAccess.ReadWrite))
                                           {
@@ -384,6 +386,7 @@ public partial class Facturacion : ContentView
                               {
 
                                     var dfg = exp.Message;
+                                    await App.Current.MainPage.DisplayAlert("FACTURAS DORBENO", dfg, "OK");
                               }
                         }
 

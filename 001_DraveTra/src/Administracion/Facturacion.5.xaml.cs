@@ -385,15 +385,15 @@ private async Task TimbrarComplementosIndividual()
             pago20_Totales.Attributes.Append(attribute);
 
             attribute = doc.CreateAttribute("TotalTrasladosBaseIVA16");
-            attribute.Value = subtotal.ToString("0.00");
+            attribute.Value = (subtotal - subtotaliva + subtotalret).ToString("0.00");
             pago20_Totales.Attributes.Append(attribute);
 
             attribute = doc.CreateAttribute("MontoTotalPagos");
-            attribute.Value = ((subtotal + subtotaliva) - subtotalret).ToString("0.00");
+            attribute.Value = subtotal.ToString("0.00");
             pago20_Totales.Attributes.Append(attribute);
 
             attribute = doc.CreateAttribute("Monto");
-            attribute.Value = ((subtotal + subtotaliva) - subtotalret).ToString("0.00");
+            attribute.Value = subtotal.ToString("0.00");
             pago20_Pago.Attributes.Append(attribute);
 
             attribute = doc.CreateAttribute("NumOperacion");
@@ -468,7 +468,7 @@ private async Task TimbrarComplementosIndividual()
                         XmlDocument doc2 = new XmlDocument();
                         doc2.LoadXml(result.xml);
                         string FolioFiscalOriginal = doc2.LastChild.ChildNodes[4].FirstChild.Attributes["UUID"].Value.ToString();
-                        string nombreFiscal = $"{FolioFiscalOriginal}_{Receptor.Attributes["Nombre"].Value.ToString().Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
+                        string nombreFiscal = $"{FolioFiscalOriginal}_{string.Join("_", Receptor.Attributes["Nombre"].Value.ToString().Split(System.IO.Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
 
                         using (FileStream archivo = new FileStream(downloadsFolder + System.IO.Path.DirectorySeparatorChar + nombreFiscal + ".xml", FileMode.Create, FileAccess.ReadWrite))
                         {
@@ -517,7 +517,7 @@ private async Task TimbrarComplementosIndividual()
                         XmlDocument doc2 = new XmlDocument();
                         doc2.LoadXml(result.xml);
                         string FolioFiscalOriginal = doc2.LastChild.ChildNodes[4].FirstChild.Attributes["UUID"].Value.ToString();
-                        string nombreFiscal = $"{FolioFiscalOriginal}_{Receptor.Attributes["Nombre"].Value.ToString().Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
+                        string nombreFiscal = $"{FolioFiscalOriginal}_{string.Join("_", Receptor.Attributes["Nombre"].Value.ToString().Split(System.IO.Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
                         using (FileStream archivo = new FileStream(downloadsFolder + System.IO.Path.DirectorySeparatorChar + nombreFiscal + ".xml", FileMode.Create, FileAccess.ReadWrite))
                         {
                             byte[] file = Encoding.UTF8.GetBytes(result.xml);
@@ -560,6 +560,7 @@ private async Task TimbrarComplementosIndividual()
                 catch (Exception ex)
                 {
                     string error = ex.Message;
+                    await App.Current.MainPage.DisplayAlert("FACTURAS DORBENO", error, "OK");
                 }
             }
         }

@@ -358,15 +358,15 @@ public partial class Facturacion : ContentView
         Totales.Attributes.Append(attribute);
 
         attribute = xmlDocument.CreateAttribute("TotalTrasladosBaseIVA16");
-        attribute.Value = subtotal.ToString("0.00");
+        attribute.Value = (subtotal - TTI + RET).ToString("0.00");
         Totales.Attributes.Append(attribute);
 
         attribute = xmlDocument.CreateAttribute("MontoTotalPagos");
-        attribute.Value = (subtotal + TTI - RET).ToString("0.00");
+        attribute.Value = subtotal.ToString("0.00");
         Totales.Attributes.Append(attribute);
 
         attribute = xmlDocument.CreateAttribute("Monto");
-        attribute.Value = (subtotal + TTI - RET).ToString("0.00");
+        attribute.Value = subtotal.ToString("0.00");
         Pago.Attributes.Append(attribute);
 
         attribute = xmlDocument.CreateAttribute("NumOperacion");
@@ -437,7 +437,7 @@ public partial class Facturacion : ContentView
                     XmlDocument Documento = new();
                     Documento.LoadXml(respuesta.xml);
                     string uuid = Documento.LastChild.ChildNodes[4].FirstChild.Attributes["UUID"].Value.ToString();
-                    string filename = uuid + "_" + Receptor.Attributes["Nombre"].Value.ToString().Replace(" ", "_") + "_" + rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_");
+                    string filename = uuid + "_" + string.Join("_", Receptor.Attributes["Nombre"].Value.ToString().Split(System.IO.Path.GetInvalidFileNameChars())).Replace(" ", "_") + "_" + rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_");
 
                     using (FileStream stream = new FileStream(directoryPath + System.IO.Path.DirectorySeparatorChar + filename + ".xml", FileMode.Create, FileAccess.ReadWrite))
                     {
@@ -481,7 +481,7 @@ public partial class Facturacion : ContentView
                     XmlDocument Documento = new();
                     Documento.LoadXml(respuesta.xml);
                     string uuid = Documento.LastChild.ChildNodes[4].FirstChild.Attributes["UUID"].Value.ToString();
-                    string filename = uuid + "_" + Receptor.Attributes["Nombre"].Value.ToString().Replace(" ", "_") + "_" + rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_");
+                    string filename = uuid + "_" + string.Join("_", Receptor.Attributes["Nombre"].Value.ToString().Split(System.IO.Path.GetInvalidFileNameChars())).Replace(" ", "_") + "_" + rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_");
 
                     using (FileStream stream = new FileStream(directoryPath + System.IO.Path.DirectorySeparatorChar + filename + ".xml", FileMode.Create, FileAccess.ReadWrite))
                     {
@@ -522,6 +522,7 @@ public partial class Facturacion : ContentView
             catch (Exception ex)
             {
                 string men = ex.Message;
+                await App.Current.MainPage.DisplayAlert("FACTURAS DORBENO", men, "OK");
             }
         }
         timbrando.IsVisible = false;

@@ -64,6 +64,8 @@ public partial class Facturacion : ContentView
 
 	private void tipocomprobante_SelectedIndexChanged(object sender, EventArgs e)
 	{
+		if (tipocomprobante.SelectedItem == null)
+			return;
 
 		if (((SAT_Catalogos.Catalogos)tipocomprobante.SelectedItem).fdescripcion.Contains("PAGO"))
 		{

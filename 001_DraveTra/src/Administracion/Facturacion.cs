@@ -207,7 +207,8 @@ public partial class Facturacion {
         XmlNode Impuestos0 = doc.CreateNode(XmlNodeType.Element, "cfdi", "Impuestos", "http://www.sat.gob.mx/cfd/4");
         attribute = doc.CreateAttribute("TotalImpuestosRetenidos");
         attribute.Value = retorno.ToString("0.00");
-        Impuestos0.Attributes.Append(attribute);
+        if (retorno > decimal.Zero)
+            Impuestos0.Attributes.Append(attribute);
         attribute = doc.CreateAttribute("TotalImpuestosTrasladados");
         attribute.Value = impusto.ToString("0.00");
         Impuestos0.Attributes.Append(attribute);
@@ -239,7 +240,8 @@ public partial class Facturacion {
         attribute.Value = retorno.ToString("0.00");
         Retencion0.Attributes.Append(attribute);
         Retenciones0.AppendChild(Retencion0);
-        Impuestos0.AppendChild(Retenciones0);
+        if (retorno > decimal.Zero)
+            Impuestos0.AppendChild(Retenciones0);
 
         rootNode.AppendChild(Impuestos0);
         doc.AppendChild(rootNode);
@@ -253,7 +255,7 @@ public partial class Facturacion {
                     XmlDocument docUuid = new XmlDocument();
                     docUuid.LoadXml(result.xml);
                     string UUID = docUuid.LastChild.LastChild.FirstChild.Attributes["UUID"].Value.ToString();
-                    string saveFile = $"{UUID}_{Receptor.Attributes["Nombre"].Value.ToString().Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
+                    string saveFile = $"{UUID}_{string.Join("_", Receptor.Attributes["Nombre"].Value.ToString().Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
                     using (FileStream file1 = new FileStream(dlPath + Path.DirectorySeparatorChar + saveFile + ".xml", FileMode.Create, System.IO.FileAccess.ReadWrite)) {
                         byte[] bytes = System.Text.Encoding.UTF8.GetBytes(result.xml);
                         file1.Write(bytes, 0, bytes.Length);
@@ -292,7 +294,7 @@ public partial class Facturacion {
                     XmlDocument docUuid = new XmlDocument();
                     docUuid.LoadXml(result.xml);
                     string UUID = docUuid.LastChild.LastChild.FirstChild.Attributes["UUID"].Value.ToString();
-                    string saveFile = $"{UUID}_{Receptor.Attributes["Nombre"].Value.ToString().Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
+                    string saveFile = $"{UUID}_{string.Join("_", Receptor.Attributes["Nombre"].Value.ToString().Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
                     using (FileStream file1 = new FileStream(dlPath + Path.DirectorySeparatorChar + saveFile + ".xml", FileMode.Create, System.IO.FileAccess.ReadWrite)) {
                         byte[] bytes = System.Text.Encoding.UTF8.GetBytes(result.xml);
                         file1.Write(bytes, 0, bytes.Length);
@@ -328,6 +330,7 @@ public partial class Facturacion {
                 }
             } catch (Exception ex) {
                 string error = ex.Message;
+                await App.Current.MainPage.DisplayAlert("FACTURAS DORBENO", error, "OK");
             }
         }
         timbrando.IsVisible = false;

@@ -251,13 +251,13 @@ public partial class Facturacion : ContentView
         motivocancelacion.ItemsSource = cites;
 
         impuestotraslado.SelectedItem = (impuestotraslado.ItemsSource as List<Catalogos>).FirstOrDefault(items => items.fdescripcion.Contains("IVA"));
-        metodopago.SelectedItem = (metodopago.ItemsSource as List<Catalogos>).FirstOrDefault(items => items.fdescripcion.Contains(dt.Rows[0]["cnt_MetodoPago"].ToString()));
+        metodopago.SelectedItem = (metodopago.ItemsSource as List<Catalogos>).FirstOrDefault(items => dt.Rows.Count > 0 && items.fdescripcion.Contains(dt.Rows[0]["cnt_MetodoPago"].ToString()));
         objetoimpuesto.SelectedItem = (objetoimpuesto.ItemsSource as List<Catalogos>).FirstOrDefault(items => items.clave.Contains("02"));
         formapago.SelectedItem = (formapago.ItemsSource as List<Catalogos>).FirstOrDefault(items => items.clave.Contains("99"));
         claveprodserv.SelectedItem = (claveprodserv.ItemsSource as List<Catalogos>).FirstOrDefault(items => items.fdescripcion.Contains("SERVICIO DE GRUA"));
-        receptorusocfdi.SelectedItem = (receptorusocfdi.ItemsSource as List<Catalogos>).FirstOrDefault(items => items.fdescripcion.Contains(dt.Rows[0]["cnt_usocfdi"].ToString()));
+        receptorusocfdi.SelectedItem = (receptorusocfdi.ItemsSource as List<Catalogos>).FirstOrDefault(items => dt.Rows.Count > 0 && items.fdescripcion.Contains(dt.Rows[0]["cnt_usocfdi"].ToString()));
         emisorRF.SelectedItem = (emisorRF.ItemsSource as List<Catalogos>).FirstOrDefault(items => items.fdescripcion.Contains("601 -"));
-        receptorRF.SelectedItem = (receptorRF.ItemsSource as List<Catalogos>).FirstOrDefault(items => items.fdescripcion.Contains(dt.Rows[0]["cnt_regimenfiscal"].ToString()));
+        receptorRF.SelectedItem = (receptorRF.ItemsSource as List<Catalogos>).FirstOrDefault(items => dt.Rows.Count > 0 && items.fdescripcion.Contains(dt.Rows[0]["cnt_regimenfiscal"].ToString()));
     }
 
     private void CalendarV_SelectionChanged(object sender, EventArgs e)
