@@ -245,6 +245,71 @@ public class AdministracionTests
         Limpiar(d.id);
     }
 
+    // A razón social with "/" (no file name holds it), report files with no or too few cells, and a concept with no
+    // tax object stamped alone (its CFDI has no retention total nor node).
+    [Fact]
+    public void FacturacionReceptorConDiagonalYReportesIncompletos()
+    {
+        var d = Facturable();
+        BaseDatos.Consulta("UPDATE clients SET cnt_razonsocial = CONCAT('GRUAS A/B ', cnt_razonsocial) WHERE cnt_id = @p0", d.id);
+        string vacio = Path.Combine(Path.GetTempPath(), $"vacio{d.id}.html"), corto = Path.Combine(Path.GetTempPath(), $"corto{d.id}.html");
+        File.WriteAllText(vacio, "<html><body><p>SIN SERVICIOS</p></body></html>");
+        File.WriteAllText(corto, $"<html><body><table><tr><td class=\"tddata\">{d.exps[0]}</td><td class=\"tddata\">{d.cliente}</td></tr></table></body></html>");
+        using (var p = new Programa())
+        {
+            HastaConceptos(p, d.cliente);
+            Assert.DoesNotContain("UNHANDLED", p.Run($"file {vacio}", "click cargararchivo", $"file {corto}", "click cargararchivo"));
+            Assert.False(Campo<ActivityIndicator>(p, "indicadorFile").IsRunning);
+            p.Run($"file {d.html}", "click cargararchivo");
+            Pulsar(p, "flecha_correcta.png");
+            p.Run("click timbrar");
+        }
+        using (var p = new Programa())
+        {
+            HastaConceptos(p, d.cliente);
+            p.Run($"file {d.html}", "click cargararchivo", "toggle tipofacturacion off");
+            Celda(p, ((List<ConceptosFactura>)Campo<CollectionView>(p, "facConceptos").ItemsSource)[1], 8);
+            ElegirEnModal(p, 0);
+            Pulsar(p, "flecha_correcta.png");
+            p.Run("click timbrar");
+        }
+        var facturas = Facturas(d.id).AsEnumerable().ToList();
+        Assert.Equal(facturas.Select(f => "DORBENO" + f["fac_id"]), facturas.Select(f => f["fac_factura"]));
+        Assert.Equal(["4600.50", "1500.00", "2300.50", "800.00"], facturas.Select(f => ((decimal)f["fac_costo"]).ToString("0.00")));
+        var impuestos = facturas.Select(f => Nodos(Cfdi(f["fac_foliofiscal"].ToString()), "Impuestos").Last()).ToList();
+        Assert.Equal([true, false, true, true], impuestos.Select(i => i.HasAttribute("TotalImpuestosRetenidos")));
+        Assert.Equal([1, 0, 1, 1], impuestos.Select(i => i.GetElementsByTagName("Retenciones", "http://www.sat.gob.mx/cfd/4").Count));
+        Limpiar(d.id);
+    }
+
+    // With no Downloads folder the stamped files can't be written: each way of stamping tells the user so.
+    [Fact]
+    public void FacturacionMuestraLosErroresDelTimbrado()
+    {
+        var d = Facturable();
+        string home = Environment.GetEnvironmentVariable("HOME"), sinDescargas = Path.Combine(Path.GetTempPath(), "sindescargas" + d.id);
+        Directory.CreateDirectory(sinDescargas);
+        string Timbrar(string tipo, string archivo, string modo)
+        {
+            using var p = new Programa();
+            HastaConceptos(p, d.cliente, tipo);
+            p.Run($"file {archivo}", "click cargararchivo", $"file {d.html}", "click cargarcomplemento", $"toggle tipofacturacion {modo}");
+            Pulsar(p, "flecha_correcta.png");
+            return p.Run("click timbrar");
+        }
+        Timbrar(null, d.html, "on");
+        string pagada = Directory.GetFiles(Descargas, Facturas(d.id).Rows[0]["fac_foliofiscal"] + "_*.xml").Single();
+        Environment.SetEnvironmentVariable("HOME", sinDescargas);
+        try
+        {
+            foreach (var modo in new[] { "on", "off" })
+                foreach (var salida in new[] { Timbrar(null, d.html, modo), Timbrar("P - PAGO", pagada, modo) })
+                    Assert.Contains($"ALERT FACTURAS DORBENO: Could not find a part of the path '{Path.Combine(sinDescargas, "Downloads")}", salida);
+        }
+        finally { Environment.SetEnvironmentVariable("HOME", home); }
+        Limpiar(d.id);
+    }
+
     [Fact]
     public void FacturacionPorConceptoYComplementosDePago()
     {
@@ -285,6 +350,12 @@ public class AdministracionTests
         var pago = Cfdi(complementos[0]["fac_foliofiscal"].ToString());
         Assert.Equal(facturas.Take(2).Select(f => f["fac_foliofiscal"]),
             pago.GetElementsByTagName("DoctoRelacionado", "http://www.sat.gob.mx/Pagos20").Cast<XmlElement>().Select(e => e.GetAttribute("IdDocumento")));
+        var pagos = pagadas.Take(2).Select(x => { var c = new XmlDocument(); c.Load(x); return c.DocumentElement; }).ToList();
+        Assert.Equal(pagos.Select(c => c.GetAttribute("Total")),
+            pago.GetElementsByTagName("DoctoRelacionado", "http://www.sat.gob.mx/Pagos20").Cast<XmlElement>().Select(e => e.GetAttribute("ImpPagado")));
+        Assert.Equal(pagos.Sum(c => decimal.Parse(c.GetAttribute("Total"))).ToString("0.00"), ((XmlElement)pago.GetElementsByTagName("Pago", "http://www.sat.gob.mx/Pagos20")[0]).GetAttribute("Monto"));
+        Assert.Equal(pagos.Sum(c => decimal.Parse(c.GetAttribute("SubTotal"))).ToString("0.00"),
+            ((XmlElement)pago.GetElementsByTagName("Totales", "http://www.sat.gob.mx/Pagos20")[0]).GetAttribute("TotalTrasladosBaseIVA16"));
         Limpiar(d.id);
     }
 
