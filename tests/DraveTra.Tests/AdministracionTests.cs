@@ -344,6 +344,7 @@ public class AdministracionTests
         var complementos = Facturas(d.id).AsEnumerable().Skip(3).ToList();
         Assert.Equal(2, complementos.Count);
         Assert.All(complementos, c => Assert.Equal(new FileInfo(d.html).Length, Convert.ToInt64(c["comp"])));
+        Assert.All(complementos, c => Assert.Equal(2, Convert.ToInt32(c["fac_st"])));
         var ligas = BaseDatos.Consulta("SELECT comp_fac_id, fac_id FROM facturas_complementos WHERE comp_fac_id IN (@p0, @p1) ORDER BY fac_id", complementos[0]["fac_id"], complementos[1]["fac_id"]);
         Assert.Equal(facturas.Select(f => f["fac_id"]), ligas.AsEnumerable().Select(r => r["fac_id"]));
         Assert.Equal([complementos[0]["fac_id"], complementos[0]["fac_id"], complementos[1]["fac_id"]], ligas.AsEnumerable().Select(r => r["comp_fac_id"]));

@@ -492,7 +492,7 @@ private async Task TimbrarComplementosIndividual()
                         negocios.dataCommand.Add("FactComp", factComplemento);
                         negocios.dataCommand.Add("Costo", subtotal.ToString("0.00"));
                         negocios.dataCommand.Add("Descripcion", comentario.Text);
-                        negocios.dataCommand.Add("stFact", "1");
+                        negocios.dataCommand.Add("stFact", "2");
                         negocios.dataCommand.Add("iUi", DraveTra.Usuarios.DataAplication.GetInstance().dt.Rows[0]["usr_id"].ToString());
                         negocios.ProcesarSolicitudes();
 
@@ -540,7 +540,7 @@ private async Task TimbrarComplementosIndividual()
                         negocios.dataCommand.Add("FactComp", factComplemento);
                         negocios.dataCommand.Add("Costo", subtotal.ToString("0.00"));
                         negocios.dataCommand.Add("Descripcion", comentario.Text);
-                        negocios.dataCommand.Add("stFact", "1");
+                        negocios.dataCommand.Add("stFact", "2");
                         negocios.dataCommand.Add("iUi", DraveTra.Usuarios.DataAplication.GetInstance().dt.Rows[0]["usr_id"].ToString());
                         negocios.ProcesarSolicitudes();
 
