@@ -76,6 +76,15 @@ public class ChatTests
             p.Run("wait 1500");
             Assert.Equal(["hola", "respuesta"], Burbujas(chat));
 
+            // With a third user's conversation open: their first message shows in it, the other user's does not.
+            string tercero = BaseDatos.Unico("TERCERO");
+            using var ws3 = Conectar(tercero);
+            p.Run("wait 1000", "tap backChat", $"tap {tercero}");
+            Enviar(ws3, new JObject { ["mensaje"] = "primero", ["user"] = tercero, ["para"] = yo });
+            Enviar(ws, new JObject { ["mensaje"] = "para otro", ["user"] = otro, ["para"] = yo });
+            p.Esperar(() => Recibido(chat, otro, "para otro"), 30);
+            Assert.Equal(["primero"], Burbujas(chat));
+
             // Back to the list: two messages in a row mark their sender, and both are kept.
             p.Run("tap backChat");
             Assert.False(chat.usersgmtmensajes.IsVisible);

@@ -143,36 +143,36 @@ namespace DraveTra.Usuarios
                                 var user = Newtonsoft.Json.JsonConvert.DeserializeObject<Newtonsoft.Json.Linq.JArray>(Respuesta)[0]["deuser"];
 
                                 var dicUserExiste = listaDeMensajes.FirstOrDefault(item => item.ContainsKey(user.ToString().Replace(" ", "_")));
+
+                                // Verifica si la conversación abierta es la de quien lo envía
+                                if (usersgmtmensajes.IsVisible && userChatTo.Text == user.ToString())
+                                {
+                                    //Agregamos la respuesta
+                                    var bordo = new Microsoft.Maui.Controls.Border
+                                    {
+                                        StrokeShape = new Microsoft.Maui.Controls.Shapes.RoundRectangle
+                                        {
+                                            CornerRadius = 10,
+                                        },
+                                        Margin = new Microsoft.Maui.Thickness(40, 2, 0, 2) // Margen: izquierda, arriba, derecha, abajo
+                                    };
+                                    // Crear un label para mostrar el texto
+
+                                    var lblDer = new Microsoft.Maui.Controls.Label
+                                    {
+                                        BackgroundColor = Microsoft.Maui.Graphics.Colors.LightYellow,
+                                        Padding = new Microsoft.Maui.Thickness(10, 0, 0, 0)
+                                    };
+                                    lblDer.Text = mensaje.ToString();
+                                    bordo.Content = lblDer;
+
+                                    MainThread.BeginInvokeOnMainThread(() =>
+                                    {
+                                        usersgmtmensajes.Children.Add(bordo);
+                                    });
+                                }
                                 if (dicUserExiste != null && dicUserExiste.Count > 0)
                                 {
-
-                                    // Verifica si la página de datos está visible
-                                    if (usersgmtmensajes.IsVisible)
-                                    {
-                                        //Agregamos la respuesta
-                                        var bordo = new Microsoft.Maui.Controls.Border
-                                        {
-                                            StrokeShape = new Microsoft.Maui.Controls.Shapes.RoundRectangle
-                                            {
-                                                CornerRadius = 10,
-                                            },
-                                            Margin = new Microsoft.Maui.Thickness(40, 2, 0, 2) // Margen: izquierda, arriba, derecha, abajo
-                                        };
-                                        // Crear un label para mostrar el texto
-
-                                        var lblDer = new Microsoft.Maui.Controls.Label
-                                        {
-                                            BackgroundColor = Microsoft.Maui.Graphics.Colors.LightYellow,
-                                            Padding = new Microsoft.Maui.Thickness(10, 0, 0, 0)
-                                        };
-                                        lblDer.Text = mensaje.ToString();
-                                        bordo.Content = lblDer;
-
-                                        MainThread.BeginInvokeOnMainThread(() =>
-                                        {
-                                            usersgmtmensajes.Children.Add(bordo);
-                                        });
-                                    }
                                     dicUserExiste[user.ToString().Replace(" ", "_")] = dicUserExiste[user.ToString().Replace(" ", "_")]?.ToString() + Respuesta + "¬";
                                 }
                                 else
@@ -227,7 +227,16 @@ namespace DraveTra.Usuarios
                     }
                 }
             }
-            catch { }
+            catch
+            {
+                // A message that could not be read or shown does not end the chat: while the connection
+                // is open, the next messages are still received (a failed receive leaves none pending).
+                if (Respuesta != "" && _cliente.State == System.Net.WebSockets.WebSocketState.Open)
+                {
+                    Respuesta = "";
+                    RecibirMnesaje();
+                }
+            }
         }
 
 
