@@ -490,6 +490,29 @@ public class CapturaTests
         Assert.Equal("SUB" + U, ((SubCuentas)C<Picker>(s, "sSubClient").SelectedItem).Descripcion);
     }
 
+    // Nothing copied: each reading of the clipboard fills nothing and fails nowhere. A line repeated
+    // further down (the holder who reports) is labelled where it stands.
+    [Fact]
+    public async Task CopiadoVacioYLineaRepetida()
+    {
+        using var p = new Programa();
+        var s = Abrir(p, Usuario(), Cliente());
+        var clip = new ServiceDataClipboardClase { serviciosDorbeno = s, client_id = "1" };
+        string Copiado(Action lee)
+        {
+            var fuera = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext((SynchronizationContext)s.Dispatcher);
+            lee();
+            SynchronizationContext.SetSynchronizationContext(fuera);
+            return p.Run("wait 3000");
+        }
+        await Clipboard.Default.SetTextAsync(null);   // nothing copied (the static form stores "")
+        Assert.DoesNotContain("UNHANDLED", Run(p, "click decopiadobtn", "wait 500") + Copiado(clip.DeCopiado2) + Copiado(clip.DeCopiado));
+        await Clipboard.SetTextAsync("ID FACTURACION: 5\nJUAN PEREZ\nNISSAN\nJUAN PEREZ");
+        Copiado(clip.DeCopiado);
+        Assert.Contains("REPORTA: JUAN PEREZ", await Clipboard.GetTextAsync());
+    }
+
     [Fact]
     public void ConfiguraLetraYReglasDelCopiado()
     {

@@ -36,7 +36,7 @@ namespace DraveTra.Servicios
                 negocio.commandText = "get_clipboard_adjust1";
                 System.Data.DataTable dt_adjusts1 = negocio.ProcesarSolicitudes();
 
-                string clipboardData = await Clipboard.Default.GetTextAsync();
+                string clipboardData = await Clipboard.Default.GetTextAsync() ?? "";
 
                 string estructurarTextoclipboar = clipboardData;
                 estructurarTextoclipboar = estructurarTextoclipboar.Replace("\t", "").Replace("\r", "");
@@ -73,22 +73,25 @@ namespace DraveTra.Servicios
                 var lines = estructurarTextoclipboar.Split('\n').ToList();
 
                 string estructurarTextoclipboar1 = "";
+                // The line's own position, so a line repeated further down is labelled where it stands.
+                int indiceLinea = -1;
                 foreach (string line in lines)
                 {
+                    indiceLinea++;
 
-                    if (lines.IndexOf(line) > 0)
+                    if (indiceLinea > 0)
                 {
 
 
-                        if (lines[lines.IndexOf(line) - 1].StartsWith("ID FACTURACION:"))
+                        if (lines[indiceLinea - 1].StartsWith("ID FACTURACION:"))
                         {
                             estructurarTextoclipboar1 += "\nTITULAR: " + Regex.Replace(line, @"^\s+", "");
                         }
-                        else if (lines.IndexOf(line) > 1 && lines[lines.IndexOf(line) - 2].StartsWith("ID FACTURACION:"))
+                        else if (indiceLinea > 1 && lines[indiceLinea - 2].StartsWith("ID FACTURACION:"))
                         {
                             estructurarTextoclipboar1 += "\nMARCA: " + Regex.Replace(line, @"^\s+", "");
                         }
-                        else if (lines.IndexOf(line) > 2 && lines[lines.IndexOf(line) - 3].StartsWith("ID FACTURACION:"))
+                        else if (indiceLinea > 2 && lines[indiceLinea - 3].StartsWith("ID FACTURACION:"))
                         {
                             estructurarTextoclipboar1 += "\nREPORTA: " + Regex.Replace(line, @"^\s+", "");
                         }
@@ -682,7 +685,7 @@ namespace DraveTra.Servicios
             CapaDeNegocio.CapaDeNegocio negocio = new CapaDeNegocio.CapaDeNegocio();
             negocio.commandText = "entry_get_clipboard_portal";
             System.Data.DataTable dt_correciones = negocio.ProcesarSolicitudes();
-            string clipboardData = await Clipboard.Default.GetTextAsync();
+            string clipboardData = await Clipboard.Default.GetTextAsync() ?? "";
 
             clipboardData = clipboardData.ToUpper().Replace("\r", "").Replace("\t", " ");
             if (clipboardData.Contains('\uFFFD'))
@@ -1106,7 +1109,7 @@ namespace DraveTra.Servicios
             CapaDeNegocio.CapaDeNegocio negocio = new CapaDeNegocio.CapaDeNegocio();
             negocio.commandText = "entry_get_clipboard_portal";
             System.Data.DataTable dt_correciones = negocio.ProcesarSolicitudes();
-            string clipboardData = await Clipboard.Default.GetTextAsync();
+            string clipboardData = await Clipboard.Default.GetTextAsync() ?? "";
             clipboardData = clipboardData.ToUpper().Replace("\r", "").Replace("\t", " ");
             if (clipboardData.Contains('\uFFFD'))
             {
