@@ -239,6 +239,11 @@ public partial class ExtrasDorbeno : ContentPage
             ServicioDorbeno.RemoveEconomicos();
             GetExtras();
         }
-        catch { }
+        catch (Exception ex)
+        {
+            // The extras deleted before the failure are gone: the grid and the totals are read again.
+            GetExtras();
+            DisplayAlert("GRUAS DORBENO", ex.Message, "OK");
+        }
     }
 }
