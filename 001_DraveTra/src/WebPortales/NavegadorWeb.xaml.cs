@@ -51,8 +51,8 @@ namespace DraveTra.WebPortales;
     bool multiban = true;
     /// <summary>
     /// False while an auto routine or the client 25 manual routine is running. AutoCaptura starts
-    /// auto routines only when it is true, and the reload method only reloads when it is true, so a
-    /// page reload is not issued in the middle of a capture.
+    /// auto and manual routines only when it is true, and the reload method only reloads when it is
+    /// true, so a page reload is not issued in the middle of a capture.
     /// </summary>
     public bool inAutoSave = true;
     /// <summary>
@@ -212,7 +212,9 @@ namespace DraveTra.WebPortales;
         {
             try
             {
-                if (((Switch)serviciosgmt.FindByName("portalvals")).IsToggled)
+                // While an auto routine fills and saves the expediente it wrote into the form
+                // (inAutoSave false), no manual routine starts on that form.
+                if (((Switch)serviciosgmt.FindByName("portalvals")).IsToggled && inAutoSave)
                 {
                     // Each client id has its own manual reader. Ids 7 and 29 share one, guarded by
                     // multiban.
