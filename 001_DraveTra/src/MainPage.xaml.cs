@@ -315,11 +315,11 @@ Newtonsoft.Json.JsonConvert.DeserializeObject<DraveTra.Usuarios.ColoresFondo>(Pr
             try
             {
                 HttpClient httpClient = new();
-                var response = httpClient.GetAsync("https://updates.example/dravetra-version");
-                if (response.Result.IsSuccessStatusCode)
+                var response = await httpClient.GetAsync("https://updates.example/dravetra-version");
+                if (response.IsSuccessStatusCode)
                 {
-                    var content = response.Result.Content.ReadAsStringAsync();
-                    var result = content.Result;
+                    var content = response.Content.ReadAsStringAsync();
+                    var result = await content;
                 }
 
                 // Obtén el directorio base de la aplicación
