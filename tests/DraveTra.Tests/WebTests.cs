@@ -216,6 +216,24 @@ public partial class WebTests
         Assert.Equal(0L, BaseDatos.Valor("SELECT COUNT(*) FROM entries WHERE entry_expediente = 'QC0999'"));
     }
 
+    // Both switches on: while the auto routine fills and saves the expediente it wrote into the form, the
+    // next pass starts no manual routine on it; the portal's report is opened once (counted in the page).
+    [Fact]
+    public void QualitasAutomaticaConManualAbreElReporteUnaVez()
+    {
+        BaseDatos.Consulta("DELETE FROM entries WHERE entry_expediente IN ('QC1001', 'QC1002', 'QC0999')");
+        var (usuario, cliente) = ClientePortal(16, portalIA: true);
+        BaseDatos.Consulta("INSERT INTO entries (entry_cnt_id, entry_expediente) VALUES (16, 'QC1001')");
+        using var p = new Programa();
+        AbrirPortal(p, usuario, cliente, "colision");
+        p.Run("window 2", "web localStorage.setItem('abiertos', 0); var abrir = window.abrir; "
+            + "window.abrir = i => { localStorage.setItem('abiertos', +localStorage.getItem('abiertos') + 1); abrir(i); }; 0",
+            "window 1", "toggle portalIA on", "toggle portalvals on");
+        p.Esperar(() => BaseDatos.Valor("SELECT COUNT(*) FROM entries WHERE entry_expediente = 'QC1002'") is 1L, 60);
+        p.Run("wait 13000");
+        Assert.Contains("WEB \"1\"", p.Run("window 2", "web localStorage.getItem('abiertos')"));
+    }
+
     // Logged out, the auto capture sends one notice through the chat (the stand-in relay hands it to every
     // other connection); after a pass logged in, the next logout sends it again.
     [Fact]
