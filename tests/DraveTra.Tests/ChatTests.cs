@@ -113,4 +113,33 @@ public class ChatTests
         }
         finally { relay.Stop(); }
     }
+
+    // A reply the program cannot read (no list) does not end its receiving: the next message still arrives.
+    [Fact]
+    public void UnaRespuestaIlegibleNoCortaElChat()
+    {
+        string de = BaseDatos.Unico("SERVIDOR");
+        var servidor = new System.Net.HttpListener();
+        servidor.Prefixes.Add("http://127.0.0.1:41459/");
+        servidor.Start();
+        async Task Atender(System.Net.HttpListenerContext ctx)
+        {
+            var ws = (await ctx.AcceptWebSocketAsync(null)).WebSocket;
+            await ws.ReceiveAsync(new byte[8192], CancellationToken.None);   // {"mensaje":"conectar",...}
+            foreach (var trama in new[] { "{\"mensaje\":\"sin lista\"}#fin", $"[{{\"mensaje\":\"sigue\",\"deuser\":\"{de}\"}}]#fin" })
+                await ws.SendAsync(Encoding.UTF8.GetBytes(trama), WebSocketMessageType.Text, true, CancellationToken.None);
+        }
+        _ = Task.Run(async () => { while (servidor.IsListening) _ = Atender(await servidor.GetContextAsync()); });
+        try
+        {
+            using var p = new Programa();
+            p.Host.Patience = TimeSpan.FromSeconds(2);
+            p.Ingresar(BaseDatos.NuevoUsuario("Chat.123"), "Chat.123");
+            var chat = chatClaseDorbeno.GetInstance();
+            p.Esperar(() => Recibido(chat, de, "sigue"), 20);
+            Assert.True(Recibido(chat, de, "sigue"));
+            p.Run("close");
+        }
+        finally { servidor.Stop(); }
+    }
 }
