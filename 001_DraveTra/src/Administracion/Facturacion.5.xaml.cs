@@ -490,7 +490,7 @@ private async Task TimbrarComplementosIndividual()
                         negocios.dataCommand.Add("DocFact", Encoding.UTF8.GetBytes(result.xml));
                         negocios.dataCommand.Add("DocFactPdf", Convert.FromBase64String(result.pdf));
                         negocios.dataCommand.Add("FactComp", factComplemento);
-                        negocios.dataCommand.Add("Costo", subtotal.ToString("0.00"));
+                        negocios.dataCommand.Add("Costo", (subtotal - subtotaliva + subtotalret).ToString("0.00"));
                         negocios.dataCommand.Add("Descripcion", comentario.Text);
                         negocios.dataCommand.Add("stFact", "2");
                         negocios.dataCommand.Add("iUi", DraveTra.Usuarios.DataAplication.GetInstance().dt.Rows[0]["usr_id"].ToString());
@@ -538,7 +538,7 @@ private async Task TimbrarComplementosIndividual()
                         negocios.dataCommand.Add("DocFact", Encoding.UTF8.GetBytes(result.xml));
                         negocios.dataCommand.Add("DocFactPdf", Convert.FromBase64String(result.pdf));
                         negocios.dataCommand.Add("FactComp", factComplemento);
-                        negocios.dataCommand.Add("Costo", subtotal.ToString("0.00"));
+                        negocios.dataCommand.Add("Costo", (subtotal - subtotaliva + subtotalret).ToString("0.00"));
                         negocios.dataCommand.Add("Descripcion", comentario.Text);
                         negocios.dataCommand.Add("stFact", "2");
                         negocios.dataCommand.Add("iUi", DraveTra.Usuarios.DataAplication.GetInstance().dt.Rows[0]["usr_id"].ToString());

@@ -459,7 +459,7 @@ public partial class Facturacion : ContentView
                     NuevaFactura.dataCommand.Add("DocFact", Encoding.UTF8.GetBytes(respuesta.xml));
                     NuevaFactura.dataCommand.Add("DocFactPdf", Convert.FromBase64String(respuesta.pdf));
                     NuevaFactura.dataCommand.Add("FactComp", factComplemento);
-                    NuevaFactura.dataCommand.Add("Costo", subtotal.ToString("0.00"));
+                    NuevaFactura.dataCommand.Add("Costo", (subtotal - TTI + RET).ToString("0.00"));
                     NuevaFactura.dataCommand.Add("Descripcion", comentario.Text);
                     NuevaFactura.dataCommand.Add("stFact", "2");
                     NuevaFactura.dataCommand.Add("iUi", DataAplication.GetInstance().dt.Rows[0]["usr_id"].ToString());
@@ -503,7 +503,7 @@ public partial class Facturacion : ContentView
                     NuevaFactura.dataCommand.Add("DocFact", Encoding.UTF8.GetBytes(respuesta.xml));
                     NuevaFactura.dataCommand.Add("DocFactPdf", Convert.FromBase64String(respuesta.pdf));
                     NuevaFactura.dataCommand.Add("FactComp", factComplemento);
-                    NuevaFactura.dataCommand.Add("Costo", subtotal.ToString("0.00"));
+                    NuevaFactura.dataCommand.Add("Costo", (subtotal - TTI + RET).ToString("0.00"));
                     NuevaFactura.dataCommand.Add("Descripcion", comentario.Text);
                     NuevaFactura.dataCommand.Add("stFact", "2");
                     NuevaFactura.dataCommand.Add("iUi", DataAplication.GetInstance().dt.Rows[0]["usr_id"].ToString());
