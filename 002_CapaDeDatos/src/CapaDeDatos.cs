@@ -55,8 +55,8 @@ namespace CapaDeDatos
                     connection.Open();
                     MySqlCommand queryCommand = new MySqlCommand("select entry_id,not ISNULL(doc_documento) documento from sisadmin_sheetquality ss WHERE entry_id REGEXP @parametros", connection);
                     queryCommand.Parameters.AddWithValue("@parametros", dataCommand["parametros"].ToString());
-                    MySqlDataAdapter test = new MySqlDataAdapter(queryCommand);
-                    test.Fill(dt);
+                    MySqlDataAdapter adapter = new MySqlDataAdapter(queryCommand);
+                    adapter.Fill(dt);
                     connection.Close();
                 }
 
@@ -67,8 +67,8 @@ namespace CapaDeDatos
                     connection.Open();
                     MySqlCommand queryCommand = new MySqlCommand("select doc_documento from sisadmin_sheetquality ss WHERE entry_id = @iHC", connection);
                     queryCommand.Parameters.AddWithValue("@iHC", dataCommand["iHC"].ToString());
-                    MySqlDataAdapter test = new MySqlDataAdapter(queryCommand);
-                    test.Fill(dt);
+                    MySqlDataAdapter adapter = new MySqlDataAdapter(queryCommand);
+                    adapter.Fill(dt);
                     connection.Close();
                 }
             }
