@@ -74,9 +74,8 @@ namespace CapaDeDatos
             }
             catch(MySqlException ex)
             {
-                string messageException = ex.Message;
                 dt.Columns.Add(new DataColumn("result"));
-                dt.Rows.Add(messageException.ToString());
+                dt.Rows.Add(ex.Message);
             }
             finally
             {
@@ -159,9 +158,8 @@ namespace CapaDeDatos
             }
             catch (MySqlException ex)
             {
-                string messageException = ex.Message;
                 dt.Columns.Add(new DataColumn("result"));
-                dt.Rows.Add(messageException);
+                dt.Rows.Add(ex.Message);
                 return dt;
             }
             finally
