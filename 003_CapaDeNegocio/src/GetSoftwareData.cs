@@ -21,19 +21,19 @@ namespace CapaDeNegocio
 
         public string GetRegistryKeys(string SubKey, string NameKey)
         {
-            string variable = "";
+            string valor = "";
 
             try
             {
                 var registryKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\JALVELIO\DORBENO\SisAdmin\" + SubKey + @"\");
-                variable = registryKey.GetValue(NameKey).ToString();
+                valor = registryKey.GetValue(NameKey).ToString();
                 registryKey.Close();
             }
             catch
             {
             }
 
-            return variable;
+            return valor;
         }
     }
 }
