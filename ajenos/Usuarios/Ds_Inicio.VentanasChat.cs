@@ -1,3 +1,9 @@
+using System.Collections.ObjectModel;
+using Newtonsoft.Json;
+namespace DraveTra.Usuarios;
+
+public partial class Ds_Inicio : ContentPage
+{
     private void ContentPage_Loaded(object sender, EventArgs e)
     {
         _colorN.Add(new DS_COLORES_DATA { id = 0, NAME = "predeterminado", COLOR_FONDO = "pano_11.jpg", IS_IMAGE = true });
