@@ -217,13 +217,13 @@ public partial class Ds_Inicio : ContentPage
         Indicador.IsVisible = Indicador.IsRunning = false;
     }
 
-    public async Task Fondocolor(string m)
+    public async Task Fondocolor(string fondo)
     {
-        var ultimoselect = (ToPage)Application.Current.MainPage;
+        var inicio = (ToPage)Application.Current.MainPage;
 
-        if (ultimoselect != null)
+        if (inicio != null)
         {
-            ultimoselect.Fondocolor(m);
+            inicio.Fondocolor(fondo);
         }
     }
 
@@ -312,7 +312,7 @@ public partial class Ds_Inicio : ContentPage
         usersgmtactivos.HeightRequest = 210;
 
 
-        var status = await DSSqlite.Search("Conversaciones", $"select M.* from Messages M where (M.enviador = '{SqlText(Global.Usuario)}' or M.receptor = '{SqlText(Global.Usuario)}') and GrupoId = '{SqlText(Global.grupo)}' and (M.enviador = '{SqlText(userChatTo.ClassId)}' or M.receptor = '{SqlText(userChatTo.ClassId)}') ORDER BY M.fecha DESC;", Global.empid);
+        var conversacion = await DSSqlite.Search("Conversaciones", $"select M.* from Messages M where (M.enviador = '{SqlText(Global.Usuario)}' or M.receptor = '{SqlText(Global.Usuario)}') and GrupoId = '{SqlText(Global.grupo)}' and (M.enviador = '{SqlText(userChatTo.ClassId)}' or M.receptor = '{SqlText(userChatTo.ClassId)}') ORDER BY M.fecha DESC;", Global.empid);
 
         ScrollView mensajesScroll = (ScrollView)usersgmtmensajes.Parent.Parent;
 
@@ -324,11 +324,11 @@ public partial class Ds_Inicio : ContentPage
 
             await Task.Delay(500);
 
-            if (mensajesScroll.ScrollY != status.Rows.Count)
+            if (mensajesScroll.ScrollY != conversacion.Rows.Count)
             {
                 await Task.Delay(50);
 
-                ScrollTo(mensajesScroll, status.Rows.Count);
+                ScrollTo(mensajesScroll, conversacion.Rows.Count);
 
                 await Task.Delay(50);
             }
