@@ -37,11 +37,11 @@ public partial class Ds_Inicio : ContentPage
         {
             // For example, modules 1 and 5 with module 5's id_superior equal to 1 put a copy of 5
             // under root 1.
-            foreach (var item2 in lstModulUsaurio.Where(x => x.id_superior == item.IdModulos).ToList())
+            foreach (var subModulo in lstModulUsaurio.Where(x => x.id_superior == item.IdModulos).ToList())
             {
                 // The roots come from the same list, so a match is found; with repeated ids only
                 // the first matching root receives the child.
-                rootItems.Where(x => x.mnu_id == item.IdModulos).FirstOrDefault().SubItems.Add(new MenuItem { mnu_id = item2.IdModulos, mnu_Texto = item2.DescModuloM, mnu_dx = item2.screen });
+                rootItems.Where(x => x.mnu_id == item.IdModulos).FirstOrDefault().SubItems.Add(new MenuItem { mnu_id = subModulo.IdModulos, mnu_Texto = subModulo.DescModuloM, mnu_dx = subModulo.screen });
             }
         }
         // The page is its own binding context, so bindings resolve against Modulos.
