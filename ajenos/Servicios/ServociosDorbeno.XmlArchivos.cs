@@ -123,7 +123,7 @@ public partial class ServociosDorbeno : ContentPage
                         editButtonImg.Clicked += async (s, ev) =>
                         {
 
-                            string idr = await DisplayPromptAsync("Eliminar", $"Ingresa el comentario de porque se elimina la imagen: {imgs.FileName}".toUpper());
+                            string idr = await DisplayPromptAsync("Eliminar", $"Ingresa el comentario de porque se elimina la imagen: {imgs.FileName}".ToUpper());
                             if (!string.IsNullOrEmpty(idr))
                             {
                                 if (DataImagenes.ContainsKey(imgs.FileName))
