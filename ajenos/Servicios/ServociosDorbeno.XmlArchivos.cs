@@ -104,10 +104,10 @@ public partial class ServociosDorbeno : ContentPage
 
                 fileToUpload = files;
 
-                foreach (FileResult imgs in fileToUpload)
+                foreach (FileResult imagen in fileToUpload)
                 {
 
-                    if (FotosExteriores.Children.OfType<Label>().FirstOrDefault(m => m.Text == imgs.FileName) == null)
+                    if (FotosExteriores.Children.OfType<Label>().FirstOrDefault(m => m.Text == imagen.FileName) == null)
                     {
                         #region EliminarArchivo
 
@@ -123,44 +123,44 @@ public partial class ServociosDorbeno : ContentPage
                         editButtonImg.Clicked += async (s, ev) =>
                         {
 
-                            string idr = await DisplayPromptAsync("Eliminar", $"Ingresa el comentario de porque se elimina la imagen: {imgs.FileName}".ToUpper());
-                            if (!string.IsNullOrEmpty(idr))
+                            string comentario = await DisplayPromptAsync("Eliminar", $"Ingresa el comentario de porque se elimina la imagen: {imagen.FileName}".ToUpper());
+                            if (!string.IsNullOrEmpty(comentario))
                             {
-                                if (DataImagenes.ContainsKey(imgs.FileName))
+                                if (DataImagenes.ContainsKey(imagen.FileName))
                                 {
-                                    DataImagenes.Remove(imgs.FileName);
+                                    DataImagenes.Remove(imagen.FileName);
                                 }
 
                                 FotosExteriores.Children.Remove(editButtonImg);
 
-                                var etq = FotosExteriores.Children.OfType<Label>().FirstOrDefault(m => m.Text == imgs.FileName);
+                                var etq = FotosExteriores.Children.OfType<Label>().FirstOrDefault(m => m.Text == imagen.FileName);
                                 if (etq != null)
                                 {
                                     FotosExteriores.Children.Remove(etq);
                                 }
 
-                                DeleteItemImg(imgs.FileName, idr);
+                                DeleteItemImg(imagen.FileName, comentario);
 
                             }
                         };
                         #endregion
-                        FotosExteriores.Add(new Label { Text = imgs.FileName, FontSize = 15, Padding = new Thickness(5), HorizontalTextAlignment = TextAlignment.Start, LineBreakMode = LineBreakMode.HeadTruncation });
+                        FotosExteriores.Add(new Label { Text = imagen.FileName, FontSize = 15, Padding = new Thickness(5), HorizontalTextAlignment = TextAlignment.Start, LineBreakMode = LineBreakMode.HeadTruncation });
                         FotosExteriores.Add(editButtonImg);
                     }
 
-                    using var stream2 = await imgs.OpenReadAsync();
+                    using var stream = await imagen.OpenReadAsync();
 
-                    if (!DataImagenes.ContainsKey(imgs.FileName))
+                    if (!DataImagenes.ContainsKey(imagen.FileName))
                     {
                         string base64Image;
                         using (var memoryStream = new MemoryStream())
                         {
-                            await stream2.CopyToAsync(memoryStream);
+                            await stream.CopyToAsync(memoryStream);
                             byte[] fileBytes = memoryStream.ToArray();
                             base64Image = Convert.ToBase64String(fileBytes);
                         }
 
-                        DataImagenes.Add(imgs.FileName, base64Image);
+                        DataImagenes.Add(imagen.FileName, base64Image);
                     }
                 }
             }
