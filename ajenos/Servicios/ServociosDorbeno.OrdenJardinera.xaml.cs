@@ -76,8 +76,7 @@ public partial class ServociosDorbeno : ContentPage
     {
         try
         {
-            var pentry = pentry_d_colonia;
-            CatalogoModelo colonia = (CatalogoModelo)pentry.SelectedItem;
+            CatalogoModelo colonia = (CatalogoModelo)pentry_d_colonia.SelectedItem;
 
             colony_da = colonia.da;
             colony_ds = colonia.ds;
