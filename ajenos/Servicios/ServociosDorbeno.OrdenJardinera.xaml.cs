@@ -4,8 +4,8 @@
  * the calendar's event dates; the same handler is also wired to each cell of the upcoming list.
  * Both save buttons call ValidarProceso first, which walks the required controls in a fixed order
  * and stops at the first empty one with an alert and focus. Only when that passes does
- * SaveJobOrder run, followed by a completion notice. Every handler swallows its exceptions, so a
- * failure ends it silently.
+ * SaveJobOrder run, followed by a completion notice. The save buttons show an error in an alert;
+ * the colony handlers swallow theirs, so a failure there ends them silently.
  */
 using System.Collections.Generic;
 using CapaDeNegocio;
