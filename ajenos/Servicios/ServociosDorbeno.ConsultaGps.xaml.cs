@@ -66,7 +66,7 @@ namespace DraveTra.Servicios
             }
             else if (_option == "1")
             {
-                DisplayAlert("Ubicación del vehículo", $"{_option}\nVehículo seleccionado:\nLatitude:{vehicle.car_lat.ToString()}\nLongitud:{vehicle.car_lon.ToString()}", "Volver");
+                DisplayAlert("Ubicación del vehículo", $"{_option}\nVehículo seleccionado:\nLatitude:{vehicle.car_lat}\nLongitud:{vehicle.car_lon}", "Volver");
             }
             else if (_option == "Telemetria_" + vehicle.car_no)
             {
