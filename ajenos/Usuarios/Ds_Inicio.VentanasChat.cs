@@ -44,7 +44,7 @@ public partial class Ds_Inicio : ContentPage
             {
                 this.ventanasOpc.Add(item);
 
-                var cus = new WindowsOpened()
+                var ventana = new WindowsOpened()
                 {
                     windowId = 0,
                     windowName = item.NOMBRE_VENTANA,
@@ -60,7 +60,7 @@ public partial class Ds_Inicio : ContentPage
                     isWebView = false,
                 };
 
-                botonera.Add(cus);
+                botonera.Add(ventana);
             }
         }
 
@@ -297,9 +297,9 @@ public partial class Ds_Inicio : ContentPage
 
             chatgmt.IsVisible = true;
 
-            var endenc = Global.contactos.Where(l => l.EMPNAME == this.userChatTo.ClassId).FirstOrDefault();
+            var contacto = Global.contactos.Where(l => l.EMPNAME == this.userChatTo.ClassId).FirstOrDefault();
 
-            if (endenc == null)
+            if (contacto == null)
                 return;
 
             CargarChatNoLeidos();
@@ -407,13 +407,13 @@ public partial class Ds_Inicio : ContentPage
         {
             Conexiones Sysconndata = Ds_Login.LoadContextConnections();
 
-            var endenc = Global.conndata.Where(l => l.EMPNAME == this.userChatTo.ClassId).FirstOrDefault();
+            var contacto = Global.conndata.Where(l => l.EMPNAME == this.userChatTo.ClassId).FirstOrDefault();
 
             await DSSqlite.SaveMytMessage(false, Global.Usuario, userChatTo.ClassId, chatmessage.Text, Global.Entorno,
                     Global.grupo, Global.empid,"SISTEMA");
 
 
-            var conndataconn = Global.conndata.Select(l => new
+            var conexiones = Global.conndata.Select(l => new
             {
                 idusuario = l.EMPID,
                 loginstatus = l.STATUS,
@@ -425,30 +425,30 @@ public partial class Ds_Inicio : ContentPage
                 recibir = (l.StatusCode == Global.grupo || Global.Usuario == "ADMIN") ? false : true,
             });
 
-            var contssys = Sysconndata.conns.Where(l => l.ENTORNO == Global.Entorno).Select(l => new
+            var conexionesSistema = Sysconndata.conns.Where(l => l.ENTORNO == Global.Entorno).Select(l => new
             {
                 grupo = l.ID,
                 emailAdress = l.UrlConection,
                 logins = l.CONEXIONID
             });
 
-            var jsoncur = JsonConvert.SerializeObject(new
+            var json = JsonConvert.SerializeObject(new
             {
-                connections = conndataconn,
-                user = endenc.EMPNAME,
+                connections = conexiones,
+                user = contacto.EMPNAME,
                 status = 101,//receptor
-                grupo = endenc.EMPENT,
+                grupo = contacto.EMPENT,
                 entorno = Global.Entorno,
                 data = "",
                 columns = "",
-                counts = await DSSqlite.NoreadChatCount(Global.Entorno, Global.Usuario, endenc.EMPNAME, "SISTEMA"),//Nuero de mensajes no leidos
+                counts = await DSSqlite.NoreadChatCount(Global.Entorno, Global.Usuario, contacto.EMPNAME, "SISTEMA"),//Nuero de mensajes no leidos
                 message = chatmessage.Text,
                 color = "",
-                sysconn = contssys,
+                sysconn = conexionesSistema,
                 msgscodes = Global.MsgCode.AddDays(1),
             });
 
-            var result = await Global.serverWebSocket.CurrentWindows[0].miWebSocket.SendMessage(jsoncur);
+            var result = await Global.serverWebSocket.CurrentWindows[0].miWebSocket.SendMessage(json);
 
             await DSSqlite.LoadMessage(Global.Usuario, this.userChatTo.ClassId, "SISTEMA");
 
