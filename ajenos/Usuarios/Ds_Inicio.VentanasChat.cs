@@ -1,3 +1,9 @@
+using System.Collections.ObjectModel;
+using Newtonsoft.Json;
+namespace DraveTra.Usuarios;
+
+public partial class Ds_Inicio : ContentPage
+{
     private void ContentPage_Loaded(object sender, EventArgs e)
     {
         _colorN.Add(new DS_COLORES_DATA { id = 0, NAME = "predeterminado", COLOR_FONDO = "pano_11.jpg", IS_IMAGE = true });
@@ -38,7 +44,7 @@
             {
                 this.ventanasOpc.Add(item);
 
-                var cus = new WindowsOpened()
+                var ventana = new WindowsOpened()
                 {
                     windowId = 0,
                     windowName = item.NOMBRE_VENTANA,
@@ -54,7 +60,7 @@
                     isWebView = false,
                 };
 
-                botonera.Add(cus);
+                botonera.Add(ventana);
             }
         }
 
@@ -211,13 +217,13 @@
         Indicador.IsVisible = Indicador.IsRunning = false;
     }
 
-    public async Task Fondocolor(string m)
+    public async Task Fondocolor(string fondo)
     {
-        var ultimoselect = (ToPage)Application.Current.MainPage;
+        var inicio = (ToPage)Application.Current.MainPage;
 
-        if (ultimoselect != null)
+        if (inicio != null)
         {
-            ultimoselect.Fondocolor(m);
+            inicio.Fondocolor(fondo);
         }
     }
 
@@ -291,9 +297,9 @@
 
             chatgmt.IsVisible = true;
 
-            var endenc = Global.contactos.Where(l => l.EMPNAME == this.userChatTo.ClassId).FirstOrDefault();
+            var contacto = Global.contactos.Where(l => l.EMPNAME == this.userChatTo.ClassId).FirstOrDefault();
 
-            if (endenc == null)
+            if (contacto == null)
                 return;
 
             CargarChatNoLeidos();
@@ -306,7 +312,7 @@
         usersgmtactivos.HeightRequest = 210;
 
 
-        var status = await DSSqlite.Search("Conversaciones", $"select M.* from Messages M where (M.enviador = '{SqlText(Global.Usuario)}' or M.receptor = '{SqlText(Global.Usuario)}') and GrupoId = '{SqlText(Global.grupo)}' and (M.enviador = '{SqlText(userChatTo.ClassId)}' or M.receptor = '{SqlText(userChatTo.ClassId)}') ORDER BY M.fecha DESC;", Global.empid);
+        var conversacion = await DSSqlite.Search("Conversaciones", $"select M.* from Messages M where (M.enviador = '{SqlText(Global.Usuario)}' or M.receptor = '{SqlText(Global.Usuario)}') and GrupoId = '{SqlText(Global.grupo)}' and (M.enviador = '{SqlText(userChatTo.ClassId)}' or M.receptor = '{SqlText(userChatTo.ClassId)}') ORDER BY M.fecha DESC;", Global.empid);
 
         ScrollView mensajesScroll = (ScrollView)usersgmtmensajes.Parent.Parent;
 
@@ -318,11 +324,11 @@
 
             await Task.Delay(500);
 
-            if (mensajesScroll.ScrollY != status.Rows.Count)
+            if (mensajesScroll.ScrollY != conversacion.Rows.Count)
             {
                 await Task.Delay(50);
 
-                ScrollTo(mensajesScroll, status.Rows.Count);
+                ScrollTo(mensajesScroll, conversacion.Rows.Count);
 
                 await Task.Delay(50);
             }
@@ -401,13 +407,13 @@
         {
             Conexiones Sysconndata = Ds_Login.LoadContextConnections();
 
-            var endenc = Global.conndata.Where(l => l.EMPNAME == this.userChatTo.ClassId).FirstOrDefault();
+            var contacto = Global.conndata.Where(l => l.EMPNAME == this.userChatTo.ClassId).FirstOrDefault();
 
             await DSSqlite.SaveMytMessage(false, Global.Usuario, userChatTo.ClassId, chatmessage.Text, Global.Entorno,
                     Global.grupo, Global.empid,"SISTEMA");
 
 
-            var conndataconn = Global.conndata.Select(l => new
+            var conexiones = Global.conndata.Select(l => new
             {
                 idusuario = l.EMPID,
                 loginstatus = l.STATUS,
@@ -419,30 +425,30 @@
                 recibir = (l.StatusCode == Global.grupo || Global.Usuario == "ADMIN") ? false : true,
             });
 
-            var contssys = Sysconndata.conns.Where(l => l.ENTORNO == Global.Entorno).Select(l => new
+            var conexionesSistema = Sysconndata.conns.Where(l => l.ENTORNO == Global.Entorno).Select(l => new
             {
                 grupo = l.ID,
                 emailAdress = l.UrlConection,
                 logins = l.CONEXIONID
             });
 
-            var jsoncur = JsonConvert.SerializeObject(new
+            var json = JsonConvert.SerializeObject(new
             {
-                connections = conndataconn,
-                user = endenc.EMPNAME,
+                connections = conexiones,
+                user = contacto.EMPNAME,
                 status = 101,//receptor
-                grupo = endenc.EMPENT,
+                grupo = contacto.EMPENT,
                 entorno = Global.Entorno,
                 data = "",
                 columns = "",
-                counts = await DSSqlite.NoreadChatCount(Global.Entorno, Global.Usuario, endenc.EMPNAME, "SISTEMA"),//Nuero de mensajes no leidos
+                counts = await DSSqlite.NoreadChatCount(Global.Entorno, Global.Usuario, contacto.EMPNAME, "SISTEMA"),//Nuero de mensajes no leidos
                 message = chatmessage.Text,
                 color = "",
-                sysconn = contssys,
+                sysconn = conexionesSistema,
                 msgscodes = Global.MsgCode.AddDays(1),
             });
 
-            var result = await Global.serverWebSocket.CurrentWindows[0].miWebSocket.SendMessage(jsoncur);
+            var result = await Global.serverWebSocket.CurrentWindows[0].miWebSocket.SendMessage(json);
 
             await DSSqlite.LoadMessage(Global.Usuario, this.userChatTo.ClassId, "SISTEMA");
 
