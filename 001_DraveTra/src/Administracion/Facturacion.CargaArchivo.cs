@@ -88,9 +88,8 @@ public partial class Facturacion : ContentView
 
                         XmlDocument xd = new XmlDocument();
                         xd.Load(x);
-                        String UUID = xd.LastChild.LastChild.FirstChild.Attributes["UUID"].Value.ToString();
                         ConceptosComplemento comp = new ConceptosComplemento();
-                        comp.UUID = UUID;
+                        comp.UUID = xd.LastChild.LastChild.FirstChild.Attributes["UUID"].Value.ToString();
                         comp.Serie = xd.LastChild.Attributes["Serie"].Value.ToString();
                         comp.Folio = xd.LastChild.Attributes["Folio"].Value.ToString();
                         comp.MonedaDR = xd.LastChild.Attributes["Moneda"].Value.ToString();
@@ -104,11 +103,10 @@ public partial class Facturacion : ContentView
                         {
                             if (item2.Name == "cfdi:Impuestos")
                             {
-                                decimal value;
                                 if (item2.Attributes.GetNamedItem("TotalImpuestosRetenidos") != null)
                                 {
                                     comp.ImporteDRRet = item2.Attributes.GetNamedItem("TotalImpuestosRetenidos").Value.ToString();
-                                    comp.TasaOCuotaDRRet = (value = decimal.Parse(DataAplication.GetInstance().dtConfig.Rows[0]["sisret"].ToString())).ToString("0.000000");
+                                    comp.TasaOCuotaDRRet = decimal.Parse(DataAplication.GetInstance().dtConfig.Rows[0]["sisret"].ToString()).ToString("0.000000");
                                     if (item2.ChildNodes[0].Name == "cfdi:Retenciones")
                                     {
                                         comp.ImpuestoDRRet = item2.ChildNodes[0].ChildNodes[0].Attributes["Impuesto"].Value.ToString();
@@ -121,7 +119,7 @@ public partial class Facturacion : ContentView
                                 if (item2.Attributes.GetNamedItem("TotalImpuestosTrasladados") != null)
                                 {
                                     comp.ImporteDRIva = item2.Attributes.GetNamedItem("TotalImpuestosTrasladados").Value.ToString();
-                                    comp.TasaOCuotaDRIva = (value = decimal.Parse(DataAplication.GetInstance().dtConfig.Rows[0]["sisiva"].ToString())).ToString("0.000000");
+                                    comp.TasaOCuotaDRIva = decimal.Parse(DataAplication.GetInstance().dtConfig.Rows[0]["sisiva"].ToString()).ToString("0.000000");
                                     if (item2.ChildNodes[0].Name == "cfdi:Retenciones")
                                     {
                                         comp.ImpuestoDRIva = item2.ChildNodes[1].ChildNodes[0].Attributes["Impuesto"].Value.ToString();

@@ -521,8 +521,7 @@ public partial class Facturacion : ContentView
             }
             catch (Exception ex)
             {
-                string men = ex.Message;
-                await App.Current.MainPage.DisplayAlert("FACTURAS DORBENO", men, "OK");
+                await App.Current.MainPage.DisplayAlert("FACTURAS DORBENO", ex.Message, "OK");
             }
         }
         timbrando.IsVisible = false;

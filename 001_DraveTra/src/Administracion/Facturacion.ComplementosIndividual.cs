@@ -559,8 +559,7 @@ private async Task TimbrarComplementosIndividual()
                 }
                 catch (Exception ex)
                 {
-                    string error = ex.Message;
-                    await App.Current.MainPage.DisplayAlert("FACTURAS DORBENO", error, "OK");
+                    await App.Current.MainPage.DisplayAlert("FACTURAS DORBENO", ex.Message, "OK");
                 }
             }
         }

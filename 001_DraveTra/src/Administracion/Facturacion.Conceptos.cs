@@ -312,8 +312,6 @@ public partial class Facturacion : ContentView
         int i = 0;
         foreach (Border row in fila1.Children)
         {
-            Border bRow = (Border)row;
-
             // Comprobar con todas las filas
             double maxWidthCell = 0;
             foreach (HorizontalStackLayout hsl in filasFact)

@@ -329,8 +329,7 @@ public partial class Facturacion {
                     }
                 }
             } catch (Exception ex) {
-                string error = ex.Message;
-                await App.Current.MainPage.DisplayAlert("FACTURAS DORBENO", error, "OK");
+                await App.Current.MainPage.DisplayAlert("FACTURAS DORBENO", ex.Message, "OK");
             }
         }
         timbrando.IsVisible = false;

@@ -385,8 +385,7 @@ public partial class Facturacion : ContentView
                               catch (Exception exp)
                               {
 
-                                    var dfg = exp.Message;
-                                    await App.Current.MainPage.DisplayAlert("FACTURAS DORBENO", dfg, "OK");
+                                    await App.Current.MainPage.DisplayAlert("FACTURAS DORBENO", exp.Message, "OK");
                               }
                         }
 

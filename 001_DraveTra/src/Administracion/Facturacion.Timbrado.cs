@@ -32,10 +32,7 @@ public partial class Facturacion : ContentView
 
 		var respuesta = client2.TimbrarXmlV2Async(_cfdiXml, respuestaAut.Result.Body.AutenticarBasicoResult);
 
-		var resss = wsTimbrado.TimbrarXMLYObtenerPdfAsync(respuesta.Result, respuestaAut.Result.Body.AutenticarBasicoResult, true);
-
-
-		return resss;
+		return wsTimbrado.TimbrarXMLYObtenerPdfAsync(respuesta.Result, respuestaAut.Result.Body.AutenticarBasicoResult, true);
 
 	}
 
@@ -55,10 +52,7 @@ public partial class Facturacion : ContentView
 
 		var respuesta = client2.TimbrarXmlV2Async(_cfdiXml, respuestaAut.Result.Body.AutenticarBasicoResult);
 
-		var resss = wsTimbrado.TimbrarXMLYObtenerPdfAsync(respuesta.Result, respuestaAut.Result.Body.AutenticarBasicoResult, true);
-
-
-		return resss;
+		return wsTimbrado.TimbrarXMLYObtenerPdfAsync(respuesta.Result, respuestaAut.Result.Body.AutenticarBasicoResult, true);
 
 	}
 
