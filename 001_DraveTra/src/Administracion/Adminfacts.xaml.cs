@@ -136,16 +136,16 @@ public partial class Adminfacts : ContentView
 
         if (sourceGrid.Count > 1)
         {
-			foreach (Label item in ((Grid)sourceGrid[1]).Children)
+			foreach (Label item in sourceGrid[1].Children)
 			{
 				double maxWidth = 0;
 
 				foreach (Grid grid in sourceGrid)
 				{
-					if (((Label)grid.Children[((Grid)sourceGrid[1]).Children.IndexOf(item)]).Width > 0 &&
-						((Label)grid.Children[((Grid)sourceGrid[1]).Children.IndexOf(item)]).Width > maxWidth)
+					if (((Label)grid.Children[sourceGrid[1].Children.IndexOf(item)]).Width > 0 &&
+						((Label)grid.Children[sourceGrid[1].Children.IndexOf(item)]).Width > maxWidth)
 					{
-						maxWidth = ((Label)grid.Children[((Grid)sourceGrid[1]).Children.IndexOf(item)]).Width;
+						maxWidth = ((Label)grid.Children[sourceGrid[1].Children.IndexOf(item)]).Width;
 					}
 				}
 
@@ -153,7 +153,7 @@ public partial class Adminfacts : ContentView
 				{
 					if (maxWidth > 0)
 					{
-						((Label)grid.Children[((Grid)sourceGrid[1]).Children.IndexOf(item)]).WidthRequest = maxWidth;
+						((Label)grid.Children[sourceGrid[1].Children.IndexOf(item)]).WidthRequest = maxWidth;
 					}
 				}
 			}

@@ -59,7 +59,7 @@ public partial class Facturacion : ContentView
         dataemirec.IsVisible = false;
         tipofact.IsVisible = true;
         await Task.Delay(800);
-        ((ScrollView)((Layout)tipofact).Children[1]).HeightRequest = tipofact.Height - (tipofact.Height - ((Border)tipofact.Parent.Parent).Height) - 120;
+        ((ScrollView)tipofact.Children[1]).HeightRequest = tipofact.Height - (tipofact.Height - ((Border)tipofact.Parent.Parent).Height) - 120;
     }
 
     private async void ImageButton_Clicked_2(object sender, EventArgs e)
@@ -67,7 +67,7 @@ public partial class Facturacion : ContentView
         conceptosgrd.IsVisible = true;
         tipofact.IsVisible = false;
         await Task.Delay(800);
-        ((ScrollView)(((VerticalStackLayout)((Layout)conceptosgrd).Children[0]).Children[1])).HeightRequest = conceptosgrd.Height - (conceptosgrd.Height - ((Border)conceptosgrd.Parent.Parent).Height) - 180;
+        ((ScrollView)((VerticalStackLayout)conceptosgrd.Children[0]).Children[1]).HeightRequest = conceptosgrd.Height - (conceptosgrd.Height - ((Border)conceptosgrd.Parent.Parent).Height) - 180;
     }
 
     private async void cargararchivo_Clicked(object sender, EventArgs e)

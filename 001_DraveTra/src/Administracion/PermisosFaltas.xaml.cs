@@ -142,8 +142,8 @@ public partial class PermisosFaltas : ContentView
                 {
                     var idemp = ((Label)((Grid)labelOPSelected.Parent).Children[0]).Text;
                     var gruaop = ((Label)((Grid)labelSelected.Parent).Children[1]).Text;
-                    var dupOp = empAtendances.FirstOrDefault(items => ((Label)((Grid)items).Children[0]).Text == idemp);
-                    var dupGrua = empAtendances.FirstOrDefault(items => ((Label)((Grid)items).Children[2]).Text == gruaop);
+                    var dupOp = empAtendances.FirstOrDefault(items => ((Label)items.Children[0]).Text == idemp);
+                    var dupGrua = empAtendances.FirstOrDefault(items => ((Label)items.Children[2]).Text == gruaop);
 
                     if (dupOp == null && dupGrua == null)
                     {
@@ -567,7 +567,7 @@ public partial class PermisosFaltas : ContentView
             }
         }
 
-        foreach (Label label in (Grid)searchemps[0])
+        foreach (Label label in searchemps[0])
         {
             label.BackgroundColor = Colors.Black;
             label.TextColor = Colors.White;
@@ -590,7 +590,7 @@ public partial class PermisosFaltas : ContentView
             }
         }
 
-        foreach (Label label in (Grid)empAtendances[0])
+        foreach (Label label in empAtendances[0])
         {
             label.BackgroundColor = Colors.Black;
             label.TextColor = Colors.White;
@@ -614,7 +614,7 @@ public partial class PermisosFaltas : ContentView
             }
         }
 
-        foreach (Label label in (Grid)powsemps[0])
+        foreach (Label label in powsemps[0])
         {
             label.BackgroundColor = Colors.Black;
             label.TextColor = Colors.White;
