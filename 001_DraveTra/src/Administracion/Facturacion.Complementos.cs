@@ -154,38 +154,38 @@ public partial class Facturacion : ContentView
         Receptor.Attributes.Append(attribute);
         rootNode.AppendChild(Receptor);
 
-        XmlNode Conceptoss = xmlDocument.CreateNode(XmlNodeType.Element, "cfdi", "Conceptos", "http://www.sat.gob.mx/cfd/4");
-        rootNode.AppendChild(Conceptoss);
+        XmlNode Conceptos = xmlDocument.CreateNode(XmlNodeType.Element, "cfdi", "Conceptos", "http://www.sat.gob.mx/cfd/4");
+        rootNode.AppendChild(Conceptos);
 
-        XmlNode Conceptos = xmlDocument.CreateNode(XmlNodeType.Element, "cfdi", "Concepto", "http://www.sat.gob.mx/cfd/4");
+        XmlNode Concepto = xmlDocument.CreateNode(XmlNodeType.Element, "cfdi", "Concepto", "http://www.sat.gob.mx/cfd/4");
         attribute = xmlDocument.CreateAttribute("ClaveProdServ");
         attribute.Value = ((Catalogos)claveprodserv.SelectedItem).clave.Split(',')[0];
-        Conceptos.Attributes.Append(attribute);
+        Concepto.Attributes.Append(attribute);
 
         attribute = xmlDocument.CreateAttribute("Cantidad");
         attribute.Value = "1";
-        Conceptos.Attributes.Append(attribute);
+        Concepto.Attributes.Append(attribute);
 
         attribute = xmlDocument.CreateAttribute("ClaveUnidad");
         attribute.Value = ((Catalogos)claveprodserv.SelectedItem).clave.Split(',')[1];
-        Conceptos.Attributes.Append(attribute);
+        Concepto.Attributes.Append(attribute);
 
         attribute = xmlDocument.CreateAttribute("Descripcion");
         attribute.Value = "Pago";
-        Conceptos.Attributes.Append(attribute);
+        Concepto.Attributes.Append(attribute);
 
         attribute = xmlDocument.CreateAttribute("ValorUnitario");
         attribute.Value = "0";
-        Conceptos.Attributes.Append(attribute);
+        Concepto.Attributes.Append(attribute);
 
         attribute = xmlDocument.CreateAttribute("Importe");
         attribute.Value = "0";
-        Conceptos.Attributes.Append(attribute);
+        Concepto.Attributes.Append(attribute);
 
         attribute = xmlDocument.CreateAttribute("ObjetoImp");
         attribute.Value = ((Catalogos)objetoimpuesto.SelectedItem).clave;
-        Conceptos.Attributes.Append(attribute);
-        Conceptoss.AppendChild(Conceptos);
+        Concepto.Attributes.Append(attribute);
+        Conceptos.AppendChild(Concepto);
 
         XmlNode Complemento = xmlDocument.CreateNode(XmlNodeType.Element, "cfdi", "Complemento", "http://www.sat.gob.mx/cfd/4");
         rootNode.AppendChild(Complemento);

@@ -342,31 +342,31 @@ private async Task TimbrarComplementosIndividual()
                         if (!string.IsNullOrEmpty(conc.ImporteDRIva))
                         {
                             XmlNode Ivas = doc.CreateNode(XmlNodeType.Element, "pago20", "TrasladosDR", "http://www.sat.gob.mx/Pagos20");
-                            XmlNode Trasladosive = doc.CreateNode(XmlNodeType.Element, "pago20", "TrasladoDR", "http://www.sat.gob.mx/Pagos20");
+                            XmlNode Trasladoiva = doc.CreateNode(XmlNodeType.Element, "pago20", "TrasladoDR", "http://www.sat.gob.mx/Pagos20");
 
                             attribute = doc.CreateAttribute("ImpuestoDR");
                             attribute.Value = conc.ImpuestoDRIva;
-                            Trasladosive.Attributes.Append(attribute);
+                            Trasladoiva.Attributes.Append(attribute);
 
                             attribute = doc.CreateAttribute("TasaOCuotaDR");
                             attribute.Value = conc.TasaOCuotaDRIva;
-                            Trasladosive.Attributes.Append(attribute);
+                            Trasladoiva.Attributes.Append(attribute);
 
                             attribute = doc.CreateAttribute("ImporteDR");
                             attribute.Value = conc.ImporteDRIva;
-                            Trasladosive.Attributes.Append(attribute);
+                            Trasladoiva.Attributes.Append(attribute);
 
                             attribute = doc.CreateAttribute("TipoFactorDR");
                             attribute.Value = "Tasa";
-                            Trasladosive.Attributes.Append(attribute);
+                            Trasladoiva.Attributes.Append(attribute);
 
                             attribute = doc.CreateAttribute("BaseDR");
                             attribute.Value = ((decimal.Parse(conc.ImporteDRIva) * 100) / (100 * decimal.Parse(conc.TasaOCuotaDRIva))).ToString("0.00");
-                            Trasladosive.Attributes.Append(attribute);
+                            Trasladoiva.Attributes.Append(attribute);
 
-                            Ivas.AppendChild(Trasladosive);
+                            Ivas.AppendChild(Trasladoiva);
                             Impuestos.AppendChild(Ivas);
-                            subtotaliva += decimal.Parse(Trasladosive.Attributes["ImporteDR"].Value.ToString());
+                            subtotaliva += decimal.Parse(Trasladoiva.Attributes["ImporteDR"].Value.ToString());
                         }
 
                         pago20_DoctoRelacionado.AppendChild(Impuestos);

@@ -110,8 +110,8 @@ public partial class Facturacion {
 
         XmlNode Conceptos = doc.CreateNode(XmlNodeType.Element, "cfdi", "Conceptos", "http://www.sat.gob.mx/cfd/4");
         decimal subtotal = decimal.Parse("0.0");
-        decimal impusto = decimal.Parse("0.0");
-        decimal retorno = decimal.Parse("0.0");
+        decimal totaltrasladado = decimal.Parse("0.0");
+        decimal totalretenido = decimal.Parse("0.0");
         foreach (ConceptosFactura concepto in list) {
             if (list.IndexOf(concepto) == 0)
                 continue;
@@ -166,7 +166,7 @@ public partial class Facturacion {
             Traslados.AppendChild(Traslado);
             Impuestos.AppendChild(Traslados);
             subtotal += decimal.Parse(Traslado.Attributes["Base"].Value.ToString());
-            impusto += decimal.Parse(Traslado.Attributes["Importe"].Value.ToString());
+            totaltrasladado += decimal.Parse(Traslado.Attributes["Importe"].Value.ToString());
 
             if (cConcepto.Attributes["ObjetoImp"].Value.ToString() == "02") {
                 XmlNode Retenciones = doc.CreateNode(XmlNodeType.Element, "cfdi", "Retenciones", "http://www.sat.gob.mx/cfd/4");
@@ -189,7 +189,7 @@ public partial class Facturacion {
                 Retenciones.AppendChild(Retencion);
                 Impuestos.AppendChild(Retenciones);
 
-                retorno += decimal.Parse(Retencion.Attributes["Importe"].Value.ToString());
+                totalretenido += decimal.Parse(Retencion.Attributes["Importe"].Value.ToString());
             }
 
             cConcepto.AppendChild(Impuestos);
@@ -200,17 +200,17 @@ public partial class Facturacion {
         attribute.Value = subtotal.ToString("0.00");
         rootNode.Attributes.Append(attribute);
         attribute = doc.CreateAttribute("Total");
-        attribute.Value = (subtotal + impusto - retorno).ToString("0.00");
+        attribute.Value = (subtotal + totaltrasladado - totalretenido).ToString("0.00");
         rootNode.Attributes.Append(attribute);
         rootNode.AppendChild(Conceptos);
 
         XmlNode Impuestos0 = doc.CreateNode(XmlNodeType.Element, "cfdi", "Impuestos", "http://www.sat.gob.mx/cfd/4");
         attribute = doc.CreateAttribute("TotalImpuestosRetenidos");
-        attribute.Value = retorno.ToString("0.00");
-        if (retorno > decimal.Zero)
+        attribute.Value = totalretenido.ToString("0.00");
+        if (totalretenido > decimal.Zero)
             Impuestos0.Attributes.Append(attribute);
         attribute = doc.CreateAttribute("TotalImpuestosTrasladados");
-        attribute.Value = impusto.ToString("0.00");
+        attribute.Value = totaltrasladado.ToString("0.00");
         Impuestos0.Attributes.Append(attribute);
         XmlNode Traslados0 = doc.CreateNode(XmlNodeType.Element, "cfdi", "Traslados", "http://www.sat.gob.mx/cfd/4");
         XmlNode Traslado0 = doc.CreateNode(XmlNodeType.Element, "cfdi", "Traslado", "http://www.sat.gob.mx/cfd/4");
@@ -227,7 +227,7 @@ public partial class Facturacion {
         attribute.Value = decimal.Parse(DataAplication.GetInstance().dtConfig.Rows[0]["sisiva"].ToString()).ToString("0.000000");
         Traslado0.Attributes.Append(attribute);
         attribute = doc.CreateAttribute("Importe");
-        attribute.Value = impusto.ToString("0.00");
+        attribute.Value = totaltrasladado.ToString("0.00");
         Traslado0.Attributes.Append(attribute);
         Traslados0.AppendChild(Traslado0);
         Impuestos0.AppendChild(Traslados0);
@@ -237,10 +237,10 @@ public partial class Facturacion {
         attribute.Value = ((Catalogos)impuestotraslado.SelectedItem).clave;
         Retencion0.Attributes.Append(attribute);
         attribute = doc.CreateAttribute("Importe");
-        attribute.Value = retorno.ToString("0.00");
+        attribute.Value = totalretenido.ToString("0.00");
         Retencion0.Attributes.Append(attribute);
         Retenciones0.AppendChild(Retencion0);
-        if (retorno > decimal.Zero)
+        if (totalretenido > decimal.Zero)
             Impuestos0.AppendChild(Retenciones0);
 
         rootNode.AppendChild(Impuestos0);

@@ -126,7 +126,7 @@ public partial class Facturacion : ContentView
 
 
                         decimal subtotal = decimal.Parse("0.0");
-                        decimal totaltrsfrin = decimal.Parse("0.0");
+                        decimal totaltrasladado = decimal.Parse("0.0");
                         decimal totalretenido = decimal.Parse("0.0");
 
                         XmlNode Concepto = xmldocraiz.CreateNode(XmlNodeType.Element, "cfdi", "Concepto", "http://www.sat.gob.mx/cfd/4");
@@ -183,7 +183,7 @@ public partial class Facturacion : ContentView
                         impuestos.AppendChild(traslados);
 
                         subtotal += decimal.Parse(traslado.Attributes["Base"].Value.ToString());
-                        totaltrsfrin += decimal.Parse(traslado.Attributes["Importe"].Value.ToString());
+                        totaltrasladado += decimal.Parse(traslado.Attributes["Importe"].Value.ToString());
 
                         if (Concepto.Attributes["ObjetoImp"].Value.ToString() == "02")
                         {
@@ -219,7 +219,7 @@ public partial class Facturacion : ContentView
                         rootNode.Attributes.Append(atributo);
 
                         atributo = xmldocraiz.CreateAttribute("Total");
-                        atributo.Value = (subtotal + totaltrsfrin - totalretenido).ToString("0.00");
+                        atributo.Value = (subtotal + totaltrasladado - totalretenido).ToString("0.00");
                         rootNode.Attributes.Append(atributo);
 
                         rootNode.AppendChild(conceptos);
@@ -229,7 +229,7 @@ public partial class Facturacion : ContentView
                         if (totalretenido > decimal.Zero)
                               impuestosFC.Attributes.Append(atributo);
                         atributo = xmldocraiz.CreateAttribute("TotalImpuestosTrasladados");
-                        atributo.Value = totaltrsfrin.ToString("0.00");
+                        atributo.Value = totaltrasladado.ToString("0.00");
                         impuestosFC.Attributes.Append(atributo);
                         XmlNode trasladosFC = xmldocraiz.CreateNode(XmlNodeType.Element, "cfdi", "Traslados", "http://www.sat.gob.mx/cfd/4");
                         XmlNode trasladoFC = xmldocraiz.CreateNode(XmlNodeType.Element, "cfdi", "Traslado", "http://www.sat.gob.mx/cfd/4");
@@ -246,7 +246,7 @@ public partial class Facturacion : ContentView
                         atributo.Value = decimal.Parse(DataAplication.GetInstance().dtConfig.Rows[0]["sisiva"].ToString()).ToString("0.000000");
                         trasladoFC.Attributes.Append(atributo);
                         atributo = xmldocraiz.CreateAttribute("Importe");
-                        atributo.Value = totaltrsfrin.ToString("0.00");
+                        atributo.Value = totaltrasladado.ToString("0.00");
                         trasladoFC.Attributes.Append(atributo);
                         trasladosFC.AppendChild(trasladoFC);
 
