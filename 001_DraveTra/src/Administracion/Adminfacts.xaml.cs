@@ -35,7 +35,7 @@ public partial class Adminfacts : ContentView
 	{
 		sourceGrid = new();
 
-		var controlDaConexion = new CapaDeNegocio.CapaDeNegocio
+		var negocios = new CapaDeNegocio.CapaDeNegocio
 		{
 			dataCommand = new Dictionary<string, object>
 			{
@@ -48,7 +48,7 @@ public partial class Adminfacts : ContentView
 			commandText = "FacturasDorbeno",
 		};
 
-		dt = controlDaConexion.ProcesarSolicitudes();
+		dt = negocios.ProcesarSolicitudes();
 
 		headerTabla.ItemsSource = new List<string> { "" };
 		bodytable.ItemsSource = dt.AsEnumerable().ToList();

@@ -99,34 +99,34 @@ public partial class Facturacion : ContentView
                         comp.ImpPagado = xd.LastChild.Attributes["Total"].Value.ToString();
                         comp.ImpSaldoInsoluto = "0.00";
                         comp.ObjetoImpDR = ((SAT_Catalogos.Catalogos)objetoimpuesto.SelectedItem).clave;
-                        foreach (XmlNode item2 in xd.LastChild.ChildNodes)
+                        foreach (XmlNode nodo in xd.LastChild.ChildNodes)
                         {
-                            if (item2.Name == "cfdi:Impuestos")
+                            if (nodo.Name == "cfdi:Impuestos")
                             {
-                                if (item2.Attributes.GetNamedItem("TotalImpuestosRetenidos") != null)
+                                if (nodo.Attributes.GetNamedItem("TotalImpuestosRetenidos") != null)
                                 {
-                                    comp.ImporteDRRet = item2.Attributes.GetNamedItem("TotalImpuestosRetenidos").Value.ToString();
+                                    comp.ImporteDRRet = nodo.Attributes.GetNamedItem("TotalImpuestosRetenidos").Value.ToString();
                                     comp.TasaOCuotaDRRet = decimal.Parse(DataAplication.GetInstance().dtConfig.Rows[0]["sisret"].ToString()).ToString("0.000000");
-                                    if (item2.ChildNodes[0].Name == "cfdi:Retenciones")
+                                    if (nodo.ChildNodes[0].Name == "cfdi:Retenciones")
                                     {
-                                        comp.ImpuestoDRRet = item2.ChildNodes[0].ChildNodes[0].Attributes["Impuesto"].Value.ToString();
+                                        comp.ImpuestoDRRet = nodo.ChildNodes[0].ChildNodes[0].Attributes["Impuesto"].Value.ToString();
                                     }
                                     else
                                     {
-                                        comp.ImpuestoDRRet = item2.ChildNodes[1].ChildNodes[0].Attributes["Impuesto"].Value.ToString();
+                                        comp.ImpuestoDRRet = nodo.ChildNodes[1].ChildNodes[0].Attributes["Impuesto"].Value.ToString();
                                     }
                                 }
-                                if (item2.Attributes.GetNamedItem("TotalImpuestosTrasladados") != null)
+                                if (nodo.Attributes.GetNamedItem("TotalImpuestosTrasladados") != null)
                                 {
-                                    comp.ImporteDRIva = item2.Attributes.GetNamedItem("TotalImpuestosTrasladados").Value.ToString();
+                                    comp.ImporteDRIva = nodo.Attributes.GetNamedItem("TotalImpuestosTrasladados").Value.ToString();
                                     comp.TasaOCuotaDRIva = decimal.Parse(DataAplication.GetInstance().dtConfig.Rows[0]["sisiva"].ToString()).ToString("0.000000");
-                                    if (item2.ChildNodes[0].Name == "cfdi:Retenciones")
+                                    if (nodo.ChildNodes[0].Name == "cfdi:Retenciones")
                                     {
-                                        comp.ImpuestoDRIva = item2.ChildNodes[1].ChildNodes[0].Attributes["Impuesto"].Value.ToString();
+                                        comp.ImpuestoDRIva = nodo.ChildNodes[1].ChildNodes[0].Attributes["Impuesto"].Value.ToString();
                                     }
                                     else
                                     {
-                                        comp.ImpuestoDRIva = item2.ChildNodes[0].ChildNodes[0].Attributes["Impuesto"].Value.ToString();
+                                        comp.ImpuestoDRIva = nodo.ChildNodes[0].ChildNodes[0].Attributes["Impuesto"].Value.ToString();
                                     }
                                 }
                             }
@@ -201,8 +201,8 @@ public partial class Facturacion : ContentView
             var path = await FilePicker.PickAsync();
             if (path != null)
             {
-                FileInfo fileex = new FileInfo(path.FullPath);
-                if (fileex.Extension == ".xlsx")
+                FileInfo archivo = new FileInfo(path.FullPath);
+                if (archivo.Extension == ".xlsx")
                 {
                     object? Excel = Interaction.CreateObject("excel.application");
                     list = new List<ConceptosFactura>();
@@ -255,27 +255,27 @@ public partial class Facturacion : ContentView
                     }
                     Excel.GetType()?.InvokeMember("QUIT", BindingFlags.InvokeMethod, null, Excel, null);
                 }
-                else if (fileex.Extension == ".html")
+                else if (archivo.Extension == ".html")
                 {
                     list = new List<ConceptosFactura>();
                     HtmlDocument html = new HtmlDocument();
                     html.Load(path.FullPath);
                     HtmlNodeCollection celdasHtml = html.DocumentNode.SelectNodes("//td");
-                    string filess = "";
+                    string lineas = "";
                     foreach (HtmlNode item in celdasHtml ?? Enumerable.Empty<HtmlNode>())
                     {
                         if (item.OuterHtml.Contains("tddata"))
                         {
-                            filess += item.InnerText.ToString() + "\n";
+                            lineas += item.InnerText.ToString() + "\n";
                         }
                     }
-                    for (int i = 0; i + 4 < filess.Split('\n').Length; i++)
+                    for (int i = 0; i + 4 < lineas.Split('\n').Length; i++)
                     {
                         if (i == 0)
                         {
                             ConceptosFactura cp = new ConceptosFactura();
-                            cp.Expediente = filess.Split('\n')[i];
-                            cp.PrecioUnitario = filess.Split('\n')[i + 4].Replace("$", "").Replace(",", "");
+                            cp.Expediente = lineas.Split('\n')[i];
+                            cp.PrecioUnitario = lineas.Split('\n')[i + 4].Replace("$", "").Replace(",", "");
                             cp.Importe = (double.Parse(cp.Cantidad) * double.Parse(cp.PrecioUnitario)).ToString("#.00");
                             list.Add(cp);
                         }
@@ -284,10 +284,10 @@ public partial class Facturacion : ContentView
                             try
                             {
                                 ConceptosFactura cp = new ConceptosFactura();
-                                cp.Expediente = filess.Split('\n')[i].Replace("\n", "").Replace(" ", "");
-                                cp.PrecioUnitario = filess.Split('\n')[i + 4].Replace("$", "").Replace(",", "");
+                                cp.Expediente = lineas.Split('\n')[i].Replace("\n", "").Replace(" ", "");
+                                cp.PrecioUnitario = lineas.Split('\n')[i + 4].Replace("$", "").Replace(",", "");
                                 cp.Importe = (double.Parse(cp.Cantidad) * double.Parse(cp.PrecioUnitario)).ToString("#.00");
-                                DateTime.Parse(filess.Split('\n')[i - 1]);
+                                DateTime.Parse(lineas.Split('\n')[i - 1]);
                                 list.Add(cp);
                             }
                             catch { }
@@ -310,28 +310,28 @@ public partial class Facturacion : ContentView
                         Unidad = "UNIDAD",
                     };
                     list.Insert(0, titulos);
-                    string filess2 = JsonConvert.SerializeObject(list.Select(items => items.Expediente));
-                    filess2 = filess2.Replace("\",\"", "|").Replace("[", "").Replace("]", "").Replace("-", "|").Replace("\"", "");
+                    string expedientes = JsonConvert.SerializeObject(list.Select(items => items.Expediente));
+                    expedientes = expedientes.Replace("\",\"", "|").Replace("[", "").Replace("]", "").Replace("-", "|").Replace("\"", "");
                     CapaDeNegocio.CapaDeNegocio cpn = new CapaDeNegocio.CapaDeNegocio();
                     cpn.commandText = "ExpedientesFacturar";
                     cpn.dataCommand = new Dictionary<string, object>();
-                    cpn.dataCommand.Add("AllExp", filess2);
+                    cpn.dataCommand.Add("AllExp", expedientes);
                     DataTable dt = cpn.ProcesarSolicitudes();
                     foreach (var item in list)
                     {
                         if (list.IndexOf(item) > 0)
                         {
-                            bool Incolor = false;
+                            bool encontrado = false;
                             foreach (DataRow dtr in dt.Rows)
                             {
                                 if (item.Expediente == dtr["entry_expediente"].ToString().Replace("\n", "").Replace(" ", "").Replace("\r", "").Replace("\t", "").Replace("\\", "-"))
                                 {
                                     item.Id = dtr["entry_id"].ToString();
                                     item.PrecioUnitario1 = dtr["entry_costo"].ToString();
-                                    Incolor = true;
+                                    encontrado = true;
                                 }
                             }
-                            if(!Incolor)
+                            if(!encontrado)
                                 item.BgColor = Colors.Red;
                         }
                         else

@@ -21,17 +21,17 @@ public partial class Facturacion : ContentView
         switch (position)
         {
             case 0:
-                int text = 0;
+                int idActual = 0;
                 try
                 {
-                    text = int.Parse(((Label)sender).Text);
+                    idActual = int.Parse(((Label)sender).Text);
                 }
                 catch
                 {
 
                 }
 
-                if (text == 0)
+                if (idActual == 0)
                 {
                     string select = await App.Current.MainPage.DisplayPromptAsync("ID DEL EXPEDIENTE A FACTURAR",
                     "INGRESA EL ID DEL EXPEDIENTE",
@@ -131,7 +131,7 @@ public partial class Facturacion : ContentView
                     Text = "CLAVE DE PRODUCTO:"
                 };
 
-                Picker pickOIcu = new Picker()
+                Picker pickCU = new Picker()
                 {
                     Margin = new Thickness(10, 0, 0, 0),
                 };
@@ -146,7 +146,7 @@ public partial class Facturacion : ContentView
                     Text = ""
                 };
 
-                List<Dictionary<string, string>> listOIcu = new List<Dictionary<string, string>>();
+                List<Dictionary<string, string>> listCU = new List<Dictionary<string, string>>();
                 foreach (string item in SAT_Catalogos.ClavePtoducto.clavesProducto)
                 {
                     Dictionary<string, string> data = new Dictionary<string, string>();
@@ -155,24 +155,24 @@ public partial class Facturacion : ContentView
                     data.Add("unidad", item.Split(',')[1]);
                     data.Add("noIdent", int.Parse(item.Split(',')[item.Split(',').Length - 1].Split('-')[0].Trim(' ')).ToString());
 
-                    listOIcu.Add(data);
+                    listCU.Add(data);
                 }
 
                 // Mostrar simples
-                pickOIcu.ItemDisplayBinding = new Binding("[claveProd]");
-                pickOIcu.ItemsSource = listOIcu;
+                pickCU.ItemDisplayBinding = new Binding("[claveProd]");
+                pickCU.ItemsSource = listCU;
 
-                pickOIcu.SelectedIndexChanged += (s, e) =>
+                pickCU.SelectedIndexChanged += (s, e) =>
                 {
-                    if (pickOIcu.SelectedItem != null)
+                    if (pickCU.SelectedItem != null)
                     {
-                        unidadcu.Text = "UNIDAD: " + ((Dictionary<string, string>)pickOIcu.SelectedItem)["unidad"];
-                        noidentcu.Text = "NO. IDENTIFICACION: " + ((Dictionary<string, string>)pickOIcu.SelectedItem)["noIdent"];
+                        unidadcu.Text = "UNIDAD: " + ((Dictionary<string, string>)pickCU.SelectedItem)["unidad"];
+                        noidentcu.Text = "NO. IDENTIFICACION: " + ((Dictionary<string, string>)pickCU.SelectedItem)["noIdent"];
                     }
                 };
 
                 claveProductoCU.Children.Add(tituloCU);
-                claveProductoCU.Children.Add(pickOIcu);
+                claveProductoCU.Children.Add(pickCU);
 
                 Grid cancelar2 = new Grid();
 
@@ -190,12 +190,12 @@ public partial class Facturacion : ContentView
                 {
                     modalCU.CloseModal();
 
-                    if (pickOIcu.SelectedItem != null)
+                    if (pickCU.SelectedItem != null)
                     {
-                        ((Label)sender).Text = ((Dictionary<string, string>)pickOIcu.SelectedItem)["claveProd1"];
+                        ((Label)sender).Text = ((Dictionary<string, string>)pickCU.SelectedItem)["claveProd1"];
 
                         // Establecer el no. DE IDENTIFICACION
-                        ((Label)((Border)hParent.Children[4]).Content).Text = ((Dictionary<string, string>)pickOIcu.SelectedItem)["noIdent"];
+                        ((Label)((Border)hParent.Children[4]).Content).Text = ((Dictionary<string, string>)pickCU.SelectedItem)["noIdent"];
                     }
                 };
 

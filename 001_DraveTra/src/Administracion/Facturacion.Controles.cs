@@ -73,12 +73,12 @@ public partial class Facturacion : ContentView
         content.Spacing = 10;
 
         #region encabezado
-        Grid ventas = dataemirec = new Grid();
-        ventas.ColumnDefinitions = new ColumnDefinitionCollection(
+        dataemirec = new Grid();
+        dataemirec.ColumnDefinitions = new ColumnDefinitionCollection(
         new ColumnDefinition { Width = GridLength.Star },
         new ColumnDefinition { Width = GridLength.Star });
 
-        ventas.RowDefinitions = new RowDefinitionCollection(
+        dataemirec.RowDefinitions = new RowDefinitionCollection(
             new RowDefinition { Height = GridLength.Auto },
             new RowDefinition { Height = GridLength.Auto },
             new RowDefinition { Height = GridLength.Auto });
@@ -115,7 +115,7 @@ public partial class Facturacion : ContentView
 
         layout_encabezado.Children.Add(hor_cliente);
 
-        ventas.Children.Add(layout_encabezado);
+        dataemirec.Children.Add(layout_encabezado);
         //DATOS DE EMISOR
         VerticalStackLayout dataemi = this.dataemi = new VerticalStackLayout();
         Grid.SetRow(dataemi, 1); Grid.SetColumn(dataemi, 0);
@@ -179,7 +179,7 @@ public partial class Facturacion : ContentView
         hor_emisor_DF.Children.Add(emisorDF);
         dataemi.Children.Add(hor_emisor_DF);
 
-        ventas.Children.Add(dataemi);
+        dataemirec.Children.Add(dataemi);
 
         //DATOS DE RECEPTOR
         VerticalStackLayout datarec = this.datarec = new VerticalStackLayout();
@@ -256,7 +256,7 @@ public partial class Facturacion : ContentView
         hor_cuentaordenante.Children.Add(cuentaordenante);
         datarec.Children.Add(hor_cuentaordenante);
 
-        ventas.Children.Add(datarec);
+        dataemirec.Children.Add(datarec);
 
         siguiente1 = new ImageButton();
         siguiente1.IsVisible = false;
@@ -266,9 +266,9 @@ public partial class Facturacion : ContentView
         siguiente1.Aspect = Aspect.AspectFit;
         siguiente1.HeightRequest = 25;
 
-        ventas.Children.Add(siguiente1);
+        dataemirec.Children.Add(siguiente1);
 
-        content.Children.Add(ventas);
+        content.Children.Add(dataemirec);
         #endregion
 
         #region tipofacturacion
@@ -310,9 +310,9 @@ public partial class Facturacion : ContentView
         //FIN DATA2
 
 
-        VerticalStackLayout ventas_that = datarec1 = new VerticalStackLayout();
-        ventas_that.Spacing = 10;
-        ventas_that.Padding = new Thickness(20);
+        datarec1 = new VerticalStackLayout();
+        datarec1.Spacing = 10;
+        datarec1.Padding = new Thickness(20);
 
         Label fechatimbrado_txt = new Label
         {
@@ -341,7 +341,7 @@ public partial class Facturacion : ContentView
 
         hor_fechatimbrado_txt.Children.Add(calendarioicono);
 
-        ventas_that.Children.Add(hor_fechatimbrado_txt);
+        datarec1.Children.Add(hor_fechatimbrado_txt);
 
         Label fechapago_txt = new Label
         {
@@ -370,7 +370,7 @@ public partial class Facturacion : ContentView
 
         hor_fechapago_txt.Children.Add(calendariofpicono);
 
-        ventas_that.Children.Add(hor_fechapago_txt);
+        datarec1.Children.Add(hor_fechapago_txt);
 
         Label tipocomprobante_txt = new Label
         {
@@ -385,7 +385,7 @@ public partial class Facturacion : ContentView
         tipocomprobante.ItemDisplayBinding = new Microsoft.Maui.Controls.Binding("fdescripcion");
         hor_tipocomprobante.Children.Add(tipocomprobante);
 
-        ventas_that.Children.Add(hor_tipocomprobante);
+        datarec1.Children.Add(hor_tipocomprobante);
 
         Label impuestotraslado_txt = new Label
         {
@@ -399,7 +399,7 @@ public partial class Facturacion : ContentView
         impuestotraslado.ItemDisplayBinding = new Microsoft.Maui.Controls.Binding("fdescripcion");
         hor_impuestotraslado.Children.Add(impuestotraslado);
 
-        ventas_that.Children.Add(hor_impuestotraslado);
+        datarec1.Children.Add(hor_impuestotraslado);
 
         Label receptorusocfdi_txt = new Label
         {
@@ -413,7 +413,7 @@ public partial class Facturacion : ContentView
         receptorusocfdi.ItemDisplayBinding = new Microsoft.Maui.Controls.Binding("fdescripcion");
         hor_receptorusocfdi.Children.Add(receptorusocfdi);
 
-        ventas_that.Children.Add(hor_receptorusocfdi);
+        datarec1.Children.Add(hor_receptorusocfdi);
 
         Label defaultConcept_txt = new Label
         {
@@ -426,7 +426,7 @@ public partial class Facturacion : ContentView
         defaultConcept = new Switch();
         hor_defaultConcept.Children.Add(defaultConcept);
 
-        ventas_that.Children.Add(hor_defaultConcept);
+        datarec1.Children.Add(hor_defaultConcept);
 
         Label tiporelacion_txt = new Label
         {
@@ -440,7 +440,7 @@ public partial class Facturacion : ContentView
         tiporelacion.ItemDisplayBinding = new Microsoft.Maui.Controls.Binding("fdescripcion");
         hor_tiporelacion.Children.Add(tiporelacion);
 
-        ventas_that.Children.Add(hor_tiporelacion);
+        datarec1.Children.Add(hor_tiporelacion);
 
         //metodopago
 
@@ -456,7 +456,7 @@ public partial class Facturacion : ContentView
         metodopago.ItemDisplayBinding = new Microsoft.Maui.Controls.Binding("fdescripcion");
         hor_metodopago_txt.Children.Add(metodopago);
 
-        ventas_that.Children.Add(hor_metodopago_txt);
+        datarec1.Children.Add(hor_metodopago_txt);
 
         Label objetoimpuesto_txt = new Label
         {
@@ -470,7 +470,7 @@ public partial class Facturacion : ContentView
         objetoimpuesto.ItemDisplayBinding = new Microsoft.Maui.Controls.Binding("fdescripcion");
         hor_objetoimpuesto_txt.Children.Add(objetoimpuesto);
 
-        ventas_that.Children.Add(hor_objetoimpuesto_txt);
+        datarec1.Children.Add(hor_objetoimpuesto_txt);
 
         Label formapago_txt = new Label
         {
@@ -484,7 +484,7 @@ public partial class Facturacion : ContentView
         formapago.ItemDisplayBinding = new Microsoft.Maui.Controls.Binding("fdescripcion");
         hor_formapago_txt.Children.Add(formapago);
 
-        ventas_that.Children.Add(hor_formapago_txt);
+        datarec1.Children.Add(hor_formapago_txt);
 
         Label claveprodserv_txt = new Label
         {
@@ -498,7 +498,7 @@ public partial class Facturacion : ContentView
         claveprodserv.ItemDisplayBinding = new Microsoft.Maui.Controls.Binding("fdescripcion");
         hor_claveprodserv_txt.Children.Add(claveprodserv);
 
-        ventas_that.Children.Add(hor_claveprodserv_txt);
+        datarec1.Children.Add(hor_claveprodserv_txt);
 
         Label uuidrelacionfact_txt = new Label
         {
@@ -511,7 +511,7 @@ public partial class Facturacion : ContentView
         uuidrelacionfact = new Entry();
         hor_uuidrelacionfact_txt.Children.Add(uuidrelacionfact);
 
-        ventas_that.Children.Add(hor_uuidrelacionfact_txt);
+        datarec1.Children.Add(hor_uuidrelacionfact_txt);
 
         Label motivocancelacion_txt = new Label
         {
@@ -525,13 +525,13 @@ public partial class Facturacion : ContentView
         motivocancelacion.ItemDisplayBinding = new Microsoft.Maui.Controls.Binding("fdescripcion");
         hor_motivocancelacion_txt.Children.Add(motivocancelacion);
 
-        ventas_that.Children.Add(hor_motivocancelacion_txt);
+        datarec1.Children.Add(hor_motivocancelacion_txt);
 
 
 
         ScrollView scroll = new ScrollView();
         Grid.SetColumn(scroll, 0); Grid.SetRow(scroll, 1);
-        scroll.Content = ventas_that;
+        scroll.Content = datarec1;
 
         tipofact.Children.Add(scroll);
 
@@ -549,10 +549,10 @@ public partial class Facturacion : ContentView
             new RowDefinition { Height = GridLength.Auto });
         conceptosgrd.IsVisible = false;
 
-        VerticalStackLayout conceptos_that = new VerticalStackLayout();
+        VerticalStackLayout conceptos = new VerticalStackLayout();
 
-        Grid.SetColumn(conceptos_that, 0); Grid.SetRow(conceptos_that, 0); Grid.SetColumnSpan(conceptos_that, 2);
-        conceptos_that.Padding = new Thickness(20);
+        Grid.SetColumn(conceptos, 0); Grid.SetRow(conceptos, 0); Grid.SetColumnSpan(conceptos, 2);
+        conceptos.Padding = new Thickness(20);
 
         FlexLayout layout = new FlexLayout();
         layout.Direction = FlexDirection.Row;
@@ -608,7 +608,7 @@ public partial class Facturacion : ContentView
 
 
 
-        conceptos_that.Children.Add(layout);
+        conceptos.Children.Add(layout);
 
         ScrollView scroll2 = new ScrollView();
         scroll2.Orientation = ScrollOrientation.Both;
@@ -616,21 +616,21 @@ public partial class Facturacion : ContentView
         scroll2.Content = facConceptos;
 
 
-        conceptos_that.Children.Add(scroll2);
+        conceptos.Children.Add(scroll2);
 
-        conceptosgrd.Children.Add(conceptos_that);
+        conceptosgrd.Children.Add(conceptos);
 
         content.Children.Add(conceptosgrd);
 
-        Grid Bottons_that = facturargrd = new Grid();
-        Bottons_that.ColumnDefinitions = new ColumnDefinitionCollection(
+        facturargrd = new Grid();
+        facturargrd.ColumnDefinitions = new ColumnDefinitionCollection(
         new ColumnDefinition { Width = GridLength.Star },
         new ColumnDefinition { Width = GridLength.Star });
 
-        Bottons_that.RowDefinitions = new RowDefinitionCollection(
+        facturargrd.RowDefinitions = new RowDefinitionCollection(
             new RowDefinition { Height = GridLength.Auto },
             new RowDefinition { Height = GridLength.Auto });
-        Bottons_that.IsVisible = false;
+        facturargrd.IsVisible = false;
 
         FlexLayout hor_factConceptos = new FlexLayout();
         hor_factConceptos.Direction = FlexDirection.Row;
@@ -682,9 +682,9 @@ public partial class Facturacion : ContentView
         cancelaruuidsbtn.Clicked += cancelaruuidsbtn_Clicked;
         hor_factConceptos.Children.Add(cancelaruuidsbtn);
 
-        Bottons_that.Children.Add(hor_factConceptos);
+        facturargrd.Children.Add(hor_factConceptos);
 
-        content.Children.Add(Bottons_that);
+        content.Children.Add(facturargrd);
 
         container.Content = content;
         Content = container;

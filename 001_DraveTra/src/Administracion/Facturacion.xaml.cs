@@ -179,76 +179,76 @@ public partial class Facturacion : ContentView
         tipocomprobante.ItemsSource = tipoComprobante;
         tipocomprobante.SelectedItem = tipoComprobante.FirstOrDefault(items => items.clave == "I");
 
-        List<Catalogos> cites = new List<Catalogos>();
+        List<Catalogos> catalogo = new List<Catalogos>();
         foreach (var item in TiposRelacion.tipoRelacion)
         {
             Catalogos tc = new Catalogos();
             tc.clave = item.Replace(" - ", "¬").Split('¬')[0];
             tc.descripcion = item.Replace(" - ", "¬").Split('¬')[1];
             tc.fdescripcion = item;
-            cites.Add(tc);
+            catalogo.Add(tc);
         }
-        tiporelacion.ItemsSource = cites;
-        cites = new List<Catalogos>();
+        tiporelacion.ItemsSource = catalogo;
+        catalogo = new List<Catalogos>();
         foreach (var item in ImpuestoTraslado.impuestoTraslado)
         {
             Catalogos tc = new Catalogos();
             tc.clave = item.Replace(" - ", "¬").Split('¬')[0];
             tc.descripcion = item.Replace(" - ", "¬").Split('¬')[1];
             tc.fdescripcion = item;
-            cites.Add(tc);
+            catalogo.Add(tc);
         }
-        impuestotraslado.ItemsSource = cites;
-        cites = new List<Catalogos>();
+        impuestotraslado.ItemsSource = catalogo;
+        catalogo = new List<Catalogos>();
         foreach (var item in MetodosPago.metodoPago)
         {
             Catalogos tc = new Catalogos();
             tc.clave = item.Replace(" - ", "¬").Split('¬')[0];
             tc.descripcion = item.Replace(" - ", "¬").Split('¬')[1];
             tc.fdescripcion = item;
-            cites.Add(tc);
+            catalogo.Add(tc);
         }
-        metodopago.ItemsSource = cites;
-        cites = new List<Catalogos>();
+        metodopago.ItemsSource = catalogo;
+        catalogo = new List<Catalogos>();
         foreach (var item in ObjetoImpuesto.objetoImpuesto)
         {
             Catalogos tc = new Catalogos();
             tc.clave = item.Replace(" - ", "¬").Split('¬')[0];
             tc.descripcion = item.Replace(" - ", "¬").Split('¬')[1];
             tc.fdescripcion = item;
-            cites.Add(tc);
+            catalogo.Add(tc);
         }
-        objetoimpuesto.ItemsSource = cites;
-        cites = new List<Catalogos>();
+        objetoimpuesto.ItemsSource = catalogo;
+        catalogo = new List<Catalogos>();
         foreach (var item in FormasPago.formaPago)
         {
             Catalogos tc = new Catalogos();
             tc.clave = item.Replace(" - ", "¬").Split('¬')[0];
             tc.descripcion = item.Replace(" - ", "¬").Split('¬')[1];
             tc.fdescripcion = item;
-            cites.Add(tc);
+            catalogo.Add(tc);
         }
-        formapago.ItemsSource = cites;
-        cites = new List<Catalogos>();
+        formapago.ItemsSource = catalogo;
+        catalogo = new List<Catalogos>();
         foreach (var item in ClavePtoducto.clavesProducto)
         {
             Catalogos tc = new Catalogos();
             tc.clave = item.Replace(" - ", "¬").Split('¬')[0];
             tc.descripcion = item.Replace(" - ", "¬").Split('¬')[1];
             tc.fdescripcion = tc.clave.Split(',')[2] + " - " + item.Replace(" - ", "¬").Split('¬')[1];
-            cites.Add(tc);
+            catalogo.Add(tc);
         }
-        claveprodserv.ItemsSource = cites;
-        cites = new List<Catalogos>();
+        claveprodserv.ItemsSource = catalogo;
+        catalogo = new List<Catalogos>();
         foreach (var item in Motivosancelacion.motivoCancelacion)
         {
             Catalogos tc = new Catalogos();
             tc.clave = item.Replace(" - ", "¬").Split('¬')[0];
             tc.descripcion = item.Replace(" - ", "¬").Split('¬')[1];
             tc.fdescripcion = item;
-            cites.Add(tc);
+            catalogo.Add(tc);
         }
-        motivocancelacion.ItemsSource = cites;
+        motivocancelacion.ItemsSource = catalogo;
 
         impuestotraslado.SelectedItem = (impuestotraslado.ItemsSource as List<Catalogos>).FirstOrDefault(items => items.fdescripcion.Contains("IVA"));
         metodopago.SelectedItem = (metodopago.ItemsSource as List<Catalogos>).FirstOrDefault(items => dt.Rows.Count > 0 && items.fdescripcion.Contains(dt.Rows[0]["cnt_MetodoPago"].ToString()));
@@ -279,7 +279,7 @@ public partial class Facturacion : ContentView
     }
     private void calendariofp_Tapped(object sender, TappedEventArgs e)
     {
-        VisualElement fdf = (CalendarView.MAUI.CalendarView)fechapagovl.Children[1];
-        fdf.IsVisible = !fdf.IsVisible;
+        VisualElement calt = (CalendarView.MAUI.CalendarView)fechapagovl.Children[1];
+        calt.IsVisible = !calt.IsVisible;
     }
 }
