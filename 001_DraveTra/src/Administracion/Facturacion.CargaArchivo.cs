@@ -89,14 +89,14 @@ public partial class Facturacion : ContentView
                         XmlDocument xd = new XmlDocument();
                         xd.Load(x);
                         ConceptosComplemento comp = new ConceptosComplemento();
-                        comp.UUID = xd.LastChild.LastChild.FirstChild.Attributes["UUID"].Value.ToString();
-                        comp.Serie = xd.LastChild.Attributes["Serie"].Value.ToString();
-                        comp.Folio = xd.LastChild.Attributes["Folio"].Value.ToString();
-                        comp.MonedaDR = xd.LastChild.Attributes["Moneda"].Value.ToString();
+                        comp.UUID = xd.LastChild.LastChild.FirstChild.Attributes["UUID"].Value;
+                        comp.Serie = xd.LastChild.Attributes["Serie"].Value;
+                        comp.Folio = xd.LastChild.Attributes["Folio"].Value;
+                        comp.MonedaDR = xd.LastChild.Attributes["Moneda"].Value;
                         comp.EquivalenciaDR = "1";
                         comp.NumParcialidad = "1";
-                        comp.ImpSaldoAnt = xd.LastChild.Attributes["Total"].Value.ToString();
-                        comp.ImpPagado = xd.LastChild.Attributes["Total"].Value.ToString();
+                        comp.ImpSaldoAnt = xd.LastChild.Attributes["Total"].Value;
+                        comp.ImpPagado = xd.LastChild.Attributes["Total"].Value;
                         comp.ImpSaldoInsoluto = "0.00";
                         comp.ObjetoImpDR = ((SAT_Catalogos.Catalogos)objetoimpuesto.SelectedItem).clave;
                         foreach (XmlNode nodo in xd.LastChild.ChildNodes)
@@ -105,28 +105,28 @@ public partial class Facturacion : ContentView
                             {
                                 if (nodo.Attributes.GetNamedItem("TotalImpuestosRetenidos") != null)
                                 {
-                                    comp.ImporteDRRet = nodo.Attributes.GetNamedItem("TotalImpuestosRetenidos").Value.ToString();
+                                    comp.ImporteDRRet = nodo.Attributes.GetNamedItem("TotalImpuestosRetenidos").Value;
                                     comp.TasaOCuotaDRRet = decimal.Parse(DataAplication.GetInstance().dtConfig.Rows[0]["sisret"].ToString()).ToString("0.000000");
                                     if (nodo.ChildNodes[0].Name == "cfdi:Retenciones")
                                     {
-                                        comp.ImpuestoDRRet = nodo.ChildNodes[0].ChildNodes[0].Attributes["Impuesto"].Value.ToString();
+                                        comp.ImpuestoDRRet = nodo.ChildNodes[0].ChildNodes[0].Attributes["Impuesto"].Value;
                                     }
                                     else
                                     {
-                                        comp.ImpuestoDRRet = nodo.ChildNodes[1].ChildNodes[0].Attributes["Impuesto"].Value.ToString();
+                                        comp.ImpuestoDRRet = nodo.ChildNodes[1].ChildNodes[0].Attributes["Impuesto"].Value;
                                     }
                                 }
                                 if (nodo.Attributes.GetNamedItem("TotalImpuestosTrasladados") != null)
                                 {
-                                    comp.ImporteDRIva = nodo.Attributes.GetNamedItem("TotalImpuestosTrasladados").Value.ToString();
+                                    comp.ImporteDRIva = nodo.Attributes.GetNamedItem("TotalImpuestosTrasladados").Value;
                                     comp.TasaOCuotaDRIva = decimal.Parse(DataAplication.GetInstance().dtConfig.Rows[0]["sisiva"].ToString()).ToString("0.000000");
                                     if (nodo.ChildNodes[0].Name == "cfdi:Retenciones")
                                     {
-                                        comp.ImpuestoDRIva = nodo.ChildNodes[1].ChildNodes[0].Attributes["Impuesto"].Value.ToString();
+                                        comp.ImpuestoDRIva = nodo.ChildNodes[1].ChildNodes[0].Attributes["Impuesto"].Value;
                                     }
                                     else
                                     {
-                                        comp.ImpuestoDRIva = nodo.ChildNodes[0].ChildNodes[0].Attributes["Impuesto"].Value.ToString();
+                                        comp.ImpuestoDRIva = nodo.ChildNodes[0].ChildNodes[0].Attributes["Impuesto"].Value;
                                     }
                                 }
                             }
@@ -266,7 +266,7 @@ public partial class Facturacion : ContentView
                     {
                         if (item.OuterHtml.Contains("tddata"))
                         {
-                            lineas += item.InnerText.ToString() + "\n";
+                            lineas += item.InnerText + "\n";
                         }
                     }
                     for (int i = 0; i + 4 < lineas.Split('\n').Length; i++)

@@ -278,7 +278,7 @@ public partial class Facturacion : ContentView
                 {
                     Numerosdeoperacion = Numerosdeoperacion + NuevoConcepto.Serie + NuevoConcepto.Folio + ",";
                 }
-                subtotal += decimal.Parse(DoctoRelacionado.Attributes["ImpPagado"].Value.ToString());
+                subtotal += decimal.Parse(DoctoRelacionado.Attributes["ImpPagado"].Value);
 
                 if (!string.IsNullOrEmpty(NuevoConcepto.ImporteDRRet) || !string.IsNullOrEmpty(NuevoConcepto.ImporteDRIva))
                 {
@@ -311,7 +311,7 @@ public partial class Facturacion : ContentView
 
                         RetencionesDR.AppendChild(RetencionDR);
                         ImpuestosDR.AppendChild(RetencionesDR);
-                        RET += decimal.Parse(RetencionDR.Attributes["ImporteDR"].Value.ToString());
+                        RET += decimal.Parse(RetencionDR.Attributes["ImporteDR"].Value);
                     }
                     if (!string.IsNullOrEmpty(NuevoConcepto.ImporteDRIva))
                     {
@@ -340,7 +340,7 @@ public partial class Facturacion : ContentView
 
                         TrasladosDR.AppendChild(TrasladoDR);
                         ImpuestosDR.AppendChild(TrasladosDR);
-                        TTI += decimal.Parse(TrasladoDR.Attributes["ImporteDR"].Value.ToString());
+                        TTI += decimal.Parse(TrasladoDR.Attributes["ImporteDR"].Value);
                     }
                     DoctoRelacionado.AppendChild(ImpuestosDR);
                 }
@@ -414,7 +414,7 @@ public partial class Facturacion : ContentView
             TrasladoP.Attributes.Append(attribute);
 
             attribute = xmlDocument.CreateAttribute("BaseP");
-            attribute.Value = (decimal.Parse(TrasladoP.Attributes["ImporteP"].Value.ToString()) / decimal.Parse(TrasladoP.Attributes["TasaOCuotaP"].Value.ToString())).ToString("0.00");
+            attribute.Value = (decimal.Parse(TrasladoP.Attributes["ImporteP"].Value) / decimal.Parse(TrasladoP.Attributes["TasaOCuotaP"].Value)).ToString("0.00");
             TrasladoP.Attributes.Append(attribute);
         }
 
@@ -436,8 +436,8 @@ public partial class Facturacion : ContentView
                    Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads");
                     XmlDocument Documento = new();
                     Documento.LoadXml(respuesta.xml);
-                    string uuid = Documento.LastChild.ChildNodes[4].FirstChild.Attributes["UUID"].Value.ToString();
-                    string filename = uuid + "_" + string.Join("_", Receptor.Attributes["Nombre"].Value.ToString().Split(System.IO.Path.GetInvalidFileNameChars())).Replace(" ", "_") + "_" + rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_");
+                    string uuid = Documento.LastChild.ChildNodes[4].FirstChild.Attributes["UUID"].Value;
+                    string filename = uuid + "_" + string.Join("_", Receptor.Attributes["Nombre"].Value.Split(System.IO.Path.GetInvalidFileNameChars())).Replace(" ", "_") + "_" + rootNode.Attributes["Fecha"].Value.Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_");
 
                     using (FileStream stream = new FileStream(directoryPath + System.IO.Path.DirectorySeparatorChar + filename + ".xml", FileMode.Create, FileAccess.ReadWrite))
                     {
@@ -480,8 +480,8 @@ public partial class Facturacion : ContentView
                    Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads");
                     XmlDocument Documento = new();
                     Documento.LoadXml(respuesta.xml);
-                    string uuid = Documento.LastChild.ChildNodes[4].FirstChild.Attributes["UUID"].Value.ToString();
-                    string filename = uuid + "_" + string.Join("_", Receptor.Attributes["Nombre"].Value.ToString().Split(System.IO.Path.GetInvalidFileNameChars())).Replace(" ", "_") + "_" + rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_");
+                    string uuid = Documento.LastChild.ChildNodes[4].FirstChild.Attributes["UUID"].Value;
+                    string filename = uuid + "_" + string.Join("_", Receptor.Attributes["Nombre"].Value.Split(System.IO.Path.GetInvalidFileNameChars())).Replace(" ", "_") + "_" + rootNode.Attributes["Fecha"].Value.Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_");
 
                     using (FileStream stream = new FileStream(directoryPath + System.IO.Path.DirectorySeparatorChar + filename + ".xml", FileMode.Create, FileAccess.ReadWrite))
                     {

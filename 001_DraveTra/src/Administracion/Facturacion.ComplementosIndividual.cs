@@ -303,7 +303,7 @@ private async Task TimbrarComplementosIndividual()
                         noOperacion = noOperacion + conc.Serie + conc.Folio + ",";
                     }
 
-                    subtotal += decimal.Parse(pago20_DoctoRelacionado.Attributes["ImpPagado"].Value.ToString());
+                    subtotal += decimal.Parse(pago20_DoctoRelacionado.Attributes["ImpPagado"].Value);
 
                     if (!string.IsNullOrEmpty(conc.ImporteDRRet) || !string.IsNullOrEmpty(conc.ImporteDRIva))
                     {
@@ -336,7 +336,7 @@ private async Task TimbrarComplementosIndividual()
 
                             Retenciones.AppendChild(Retencion);
                             Impuestos.AppendChild(Retenciones);
-                            subtotalret += decimal.Parse(Retencion.Attributes["ImporteDR"].Value.ToString());
+                            subtotalret += decimal.Parse(Retencion.Attributes["ImporteDR"].Value);
                         }
 
                         if (!string.IsNullOrEmpty(conc.ImporteDRIva))
@@ -366,7 +366,7 @@ private async Task TimbrarComplementosIndividual()
 
                             Ivas.AppendChild(Trasladoiva);
                             Impuestos.AppendChild(Ivas);
-                            subtotaliva += decimal.Parse(Trasladoiva.Attributes["ImporteDR"].Value.ToString());
+                            subtotaliva += decimal.Parse(Trasladoiva.Attributes["ImporteDR"].Value);
                         }
 
                         pago20_DoctoRelacionado.AppendChild(Impuestos);
@@ -442,7 +442,7 @@ private async Task TimbrarComplementosIndividual()
                 pago20_TrasladoP.Attributes.Append(attribute);
 
                 attribute = doc.CreateAttribute("BaseP");
-                attribute.Value = (decimal.Parse(pago20_TrasladoP.Attributes["ImporteP"].Value.ToString()) / decimal.Parse(pago20_TrasladoP.Attributes["TasaOCuotaP"].Value.ToString())).ToString("0.00");
+                attribute.Value = (decimal.Parse(pago20_TrasladoP.Attributes["ImporteP"].Value) / decimal.Parse(pago20_TrasladoP.Attributes["TasaOCuotaP"].Value)).ToString("0.00");
                 pago20_TrasladoP.Attributes.Append(attribute);
             }
 
@@ -467,8 +467,8 @@ private async Task TimbrarComplementosIndividual()
                         string downloadsFolder = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads");
                         XmlDocument doc2 = new XmlDocument();
                         doc2.LoadXml(result.xml);
-                        string FolioFiscalOriginal = doc2.LastChild.ChildNodes[4].FirstChild.Attributes["UUID"].Value.ToString();
-                        string nombreFiscal = $"{FolioFiscalOriginal}_{string.Join("_", Receptor.Attributes["Nombre"].Value.ToString().Split(System.IO.Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
+                        string FolioFiscalOriginal = doc2.LastChild.ChildNodes[4].FirstChild.Attributes["UUID"].Value;
+                        string nombreFiscal = $"{FolioFiscalOriginal}_{string.Join("_", Receptor.Attributes["Nombre"].Value.Split(System.IO.Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
 
                         using (FileStream archivo = new FileStream(downloadsFolder + System.IO.Path.DirectorySeparatorChar + nombreFiscal + ".xml", FileMode.Create, FileAccess.ReadWrite))
                         {
@@ -516,8 +516,8 @@ private async Task TimbrarComplementosIndividual()
                         string downloadsFolder = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads");
                         XmlDocument doc2 = new XmlDocument();
                         doc2.LoadXml(result.xml);
-                        string FolioFiscalOriginal = doc2.LastChild.ChildNodes[4].FirstChild.Attributes["UUID"].Value.ToString();
-                        string nombreFiscal = $"{FolioFiscalOriginal}_{string.Join("_", Receptor.Attributes["Nombre"].Value.ToString().Split(System.IO.Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
+                        string FolioFiscalOriginal = doc2.LastChild.ChildNodes[4].FirstChild.Attributes["UUID"].Value;
+                        string nombreFiscal = $"{FolioFiscalOriginal}_{string.Join("_", Receptor.Attributes["Nombre"].Value.Split(System.IO.Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
                         using (FileStream archivo = new FileStream(downloadsFolder + System.IO.Path.DirectorySeparatorChar + nombreFiscal + ".xml", FileMode.Create, FileAccess.ReadWrite))
                         {
                             byte[] file = Encoding.UTF8.GetBytes(result.xml);

@@ -161,14 +161,14 @@ public partial class Facturacion {
             attribute.Value = decimal.Parse(DataAplication.GetInstance().dtConfig.Rows[0]["sisiva"].ToString()).ToString("0.000000");
             Traslado.Attributes.Append(attribute);
             attribute = doc.CreateAttribute("Importe");
-            attribute.Value = (decimal.Parse(Traslado.Attributes["Base"].Value.ToString()) * decimal.Parse(Traslado.Attributes["TasaOCuota"].Value.ToString())).ToString("0.00");
+            attribute.Value = (decimal.Parse(Traslado.Attributes["Base"].Value) * decimal.Parse(Traslado.Attributes["TasaOCuota"].Value)).ToString("0.00");
             Traslado.Attributes.Append(attribute);
             Traslados.AppendChild(Traslado);
             Impuestos.AppendChild(Traslados);
-            subtotal += decimal.Parse(Traslado.Attributes["Base"].Value.ToString());
-            totaltrasladado += decimal.Parse(Traslado.Attributes["Importe"].Value.ToString());
+            subtotal += decimal.Parse(Traslado.Attributes["Base"].Value);
+            totaltrasladado += decimal.Parse(Traslado.Attributes["Importe"].Value);
 
-            if (cConcepto.Attributes["ObjetoImp"].Value.ToString() == "02") {
+            if (cConcepto.Attributes["ObjetoImp"].Value == "02") {
                 XmlNode Retenciones = doc.CreateNode(XmlNodeType.Element, "cfdi", "Retenciones", "http://www.sat.gob.mx/cfd/4");
                 XmlNode Retencion = doc.CreateNode(XmlNodeType.Element, "cfdi", "Retencion", "http://www.sat.gob.mx/cfd/4");
                 attribute = doc.CreateAttribute("Base");
@@ -184,12 +184,12 @@ public partial class Facturacion {
                 attribute.Value = decimal.Parse(DataAplication.GetInstance().dtConfig.Rows[0]["sisret"].ToString()).ToString("0.000000");
                 Retencion.Attributes.Append(attribute);
                 attribute = doc.CreateAttribute("Importe");
-                attribute.Value = (decimal.Parse(Retencion.Attributes["Base"].Value.ToString()) * decimal.Parse(Retencion.Attributes["TasaOCuota"].Value.ToString())).ToString("0.00");
+                attribute.Value = (decimal.Parse(Retencion.Attributes["Base"].Value) * decimal.Parse(Retencion.Attributes["TasaOCuota"].Value)).ToString("0.00");
                 Retencion.Attributes.Append(attribute);
                 Retenciones.AppendChild(Retencion);
                 Impuestos.AppendChild(Retenciones);
 
-                totalretenido += decimal.Parse(Retencion.Attributes["Importe"].Value.ToString());
+                totalretenido += decimal.Parse(Retencion.Attributes["Importe"].Value);
             }
 
             cConcepto.AppendChild(Impuestos);
@@ -254,8 +254,8 @@ public partial class Facturacion {
                     string dlPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads");
                     XmlDocument docUuid = new XmlDocument();
                     docUuid.LoadXml(result.xml);
-                    string UUID = docUuid.LastChild.LastChild.FirstChild.Attributes["UUID"].Value.ToString();
-                    string saveFile = $"{UUID}_{string.Join("_", Receptor.Attributes["Nombre"].Value.ToString().Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
+                    string UUID = docUuid.LastChild.LastChild.FirstChild.Attributes["UUID"].Value;
+                    string saveFile = $"{UUID}_{string.Join("_", Receptor.Attributes["Nombre"].Value.Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
                     using (FileStream file1 = new FileStream(dlPath + Path.DirectorySeparatorChar + saveFile + ".xml", FileMode.Create, System.IO.FileAccess.ReadWrite)) {
                         byte[] bytes = System.Text.Encoding.UTF8.GetBytes(result.xml);
                         file1.Write(bytes, 0, bytes.Length);
@@ -293,8 +293,8 @@ public partial class Facturacion {
                     string dlPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads");
                     XmlDocument docUuid = new XmlDocument();
                     docUuid.LoadXml(result.xml);
-                    string UUID = docUuid.LastChild.LastChild.FirstChild.Attributes["UUID"].Value.ToString();
-                    string saveFile = $"{UUID}_{string.Join("_", Receptor.Attributes["Nombre"].Value.ToString().Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
+                    string UUID = docUuid.LastChild.LastChild.FirstChild.Attributes["UUID"].Value;
+                    string saveFile = $"{UUID}_{string.Join("_", Receptor.Attributes["Nombre"].Value.Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
                     using (FileStream file1 = new FileStream(dlPath + Path.DirectorySeparatorChar + saveFile + ".xml", FileMode.Create, System.IO.FileAccess.ReadWrite)) {
                         byte[] bytes = System.Text.Encoding.UTF8.GetBytes(result.xml);
                         file1.Write(bytes, 0, bytes.Length);

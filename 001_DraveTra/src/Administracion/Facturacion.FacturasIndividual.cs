@@ -176,16 +176,16 @@ public partial class Facturacion : ContentView
                         atributo.Value = decimal.Parse(DataAplication.GetInstance().dtConfig.Rows[0]["sisiva"].ToString()).ToString("0.000000");
                         traslado.Attributes.Append(atributo);
                         atributo = xmldocraiz.CreateAttribute("Importe");
-                        atributo.Value = (decimal.Parse(traslado.Attributes["Base"].Value.ToString()) * decimal.Parse(traslado.Attributes["TasaOCuota"].Value.ToString())).ToString("0.00");
+                        atributo.Value = (decimal.Parse(traslado.Attributes["Base"].Value) * decimal.Parse(traslado.Attributes["TasaOCuota"].Value)).ToString("0.00");
                         traslado.Attributes.Append(atributo);
 
                         traslados.AppendChild(traslado);
                         impuestos.AppendChild(traslados);
 
-                        subtotal += decimal.Parse(traslado.Attributes["Base"].Value.ToString());
-                        totaltrasladado += decimal.Parse(traslado.Attributes["Importe"].Value.ToString());
+                        subtotal += decimal.Parse(traslado.Attributes["Base"].Value);
+                        totaltrasladado += decimal.Parse(traslado.Attributes["Importe"].Value);
 
-                        if (Concepto.Attributes["ObjetoImp"].Value.ToString() == "02")
+                        if (Concepto.Attributes["ObjetoImp"].Value == "02")
                         {
                               XmlNode retenciones = xmldocraiz.CreateNode(XmlNodeType.Element, "cfdi", "Retenciones", "http://www.sat.gob.mx/cfd/4");
                               XmlNode retencion = xmldocraiz.CreateNode(XmlNodeType.Element, "cfdi", "Retencion", "http://www.sat.gob.mx/cfd/4");
@@ -202,11 +202,11 @@ public partial class Facturacion : ContentView
                               atributo.Value = decimal.Parse(DataAplication.GetInstance().dtConfig.Rows[0]["sisret"].ToString()).ToString("0.000000");
                               retencion.Attributes.Append(atributo);
                               atributo = xmldocraiz.CreateAttribute("Importe");
-                              atributo.Value = (decimal.Parse(retencion.Attributes["Base"].Value.ToString()) * decimal.Parse(retencion.Attributes["TasaOCuota"].Value.ToString())).ToString("0.00");
+                              atributo.Value = (decimal.Parse(retencion.Attributes["Base"].Value) * decimal.Parse(retencion.Attributes["TasaOCuota"].Value)).ToString("0.00");
                               retencion.Attributes.Append(atributo);
                               retenciones.AppendChild(retencion);
                               impuestos.AppendChild(retenciones);
-                              totalretenido += decimal.Parse(retencion.Attributes["Importe"].Value.ToString());
+                              totalretenido += decimal.Parse(retencion.Attributes["Importe"].Value);
                         }
 
                         Concepto.AppendChild(impuestos);
@@ -282,8 +282,8 @@ public partial class Facturacion : ContentView
 
                                           XmlDocument xml = new XmlDocument();
                                           xml.LoadXml(timbrado.xml);
-                                          var uuid = xml.LastChild.LastChild.FirstChild.Attributes["UUID"].Value.ToString();
-                                          string filename = $"{uuid}_{string.Join("_", receptor.Attributes["Nombre"].Value.ToString().Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
+                                          var uuid = xml.LastChild.LastChild.FirstChild.Attributes["UUID"].Value;
+                                          string filename = $"{uuid}_{string.Join("_", receptor.Attributes["Nombre"].Value.Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
 
                                           using (FileStream fs = new FileStream(pathDownload + Path.DirectorySeparatorChar + filename + ".xml", FileMode.Create, FileAccess.ReadWrite))
                                           {
@@ -335,8 +335,8 @@ public partial class Facturacion : ContentView
 
                                           XmlDocument xml = new XmlDocument();
                                           xml.LoadXml(timbrado.xml);
-                                          var uuid = xml.LastChild.LastChild.FirstChild.Attributes["UUID"].Value.ToString();
-                                          string filename = $"{uuid}_{string.Join("_", receptor.Attributes["Nombre"].Value.ToString().Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
+                                          var uuid = xml.LastChild.LastChild.FirstChild.Attributes["UUID"].Value;
+                                          string filename = $"{uuid}_{string.Join("_", receptor.Attributes["Nombre"].Value.Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
 
                                           using (FileStream fs = new FileStream(pathDownload + Path.DirectorySeparatorChar + filename + ".xml", FileMode.Create, FileAccess.ReadWrite))
                                           {
