@@ -75,7 +75,7 @@ private async Task TimbrarComplementosIndividual()
             rootNode.Attributes.Append(attribute);
 
             attribute = doc.CreateAttribute("Fecha");
-            attribute.Value = DateTime.Parse(fechatimbrado.Text).ToString($@"{"yyyy"}-{"MM"}-{"dd"}T{"HH"}:{"mm"}:{"ss"}");
+            attribute.Value = DateTime.Parse(fechatimbrado.Text).ToString("yyyy-MM-ddTHH:mm:ss");
 
             rootNode.Attributes.Append(attribute);
 
@@ -224,7 +224,7 @@ private async Task TimbrarComplementosIndividual()
 
             XmlNode pago20_Pago = doc.CreateNode(XmlNodeType.Element, "pago20", "Pago", "http://www.sat.gob.mx/Pagos20");
             attribute = doc.CreateAttribute("FechaPago");
-            attribute.Value = DateTime.Parse(fechapago.Text).ToString($@"{"yyyy"}-{"MM"}-{"dd"}T{"HH"}:{"mm"}:{"ss"}");
+            attribute.Value = DateTime.Parse(fechapago.Text).ToString("yyyy-MM-ddTHH:mm:ss");
             pago20_Pago.Attributes.Append(attribute);
 
             attribute = doc.CreateAttribute("FormaDePagoP");
