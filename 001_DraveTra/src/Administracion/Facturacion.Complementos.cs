@@ -437,7 +437,7 @@ public partial class Facturacion : ContentView
                     XmlDocument Documento = new();
                     Documento.LoadXml(respuesta.xml);
                     string uuid = Documento.LastChild.ChildNodes[4].FirstChild.Attributes["UUID"].Value;
-                    string filename = uuid + "_" + string.Join("_", Receptor.Attributes["Nombre"].Value.Split(System.IO.Path.GetInvalidFileNameChars())).Replace(" ", "_") + "_" + rootNode.Attributes["Fecha"].Value.Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_");
+                    string filename = uuid + "_" + string.Join("_", Receptor.Attributes["Nombre"].Value.Split(System.IO.Path.GetInvalidFileNameChars())).Replace(" ", "_") + "_" + rootNode.Attributes["Fecha"].Value.Replace("-", "_").Replace("T", "_").Replace(":", "_");
 
                     using (FileStream stream = new FileStream(directoryPath + System.IO.Path.DirectorySeparatorChar + filename + ".xml", FileMode.Create, FileAccess.ReadWrite))
                     {
@@ -481,7 +481,7 @@ public partial class Facturacion : ContentView
                     XmlDocument Documento = new();
                     Documento.LoadXml(respuesta.xml);
                     string uuid = Documento.LastChild.ChildNodes[4].FirstChild.Attributes["UUID"].Value;
-                    string filename = uuid + "_" + string.Join("_", Receptor.Attributes["Nombre"].Value.Split(System.IO.Path.GetInvalidFileNameChars())).Replace(" ", "_") + "_" + rootNode.Attributes["Fecha"].Value.Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_");
+                    string filename = uuid + "_" + string.Join("_", Receptor.Attributes["Nombre"].Value.Split(System.IO.Path.GetInvalidFileNameChars())).Replace(" ", "_") + "_" + rootNode.Attributes["Fecha"].Value.Replace("-", "_").Replace("T", "_").Replace(":", "_");
 
                     using (FileStream stream = new FileStream(directoryPath + System.IO.Path.DirectorySeparatorChar + filename + ".xml", FileMode.Create, FileAccess.ReadWrite))
                     {

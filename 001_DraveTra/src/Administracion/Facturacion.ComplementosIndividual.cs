@@ -468,7 +468,7 @@ private async Task TimbrarComplementosIndividual()
                         XmlDocument doc2 = new XmlDocument();
                         doc2.LoadXml(result.xml);
                         string FolioFiscalOriginal = doc2.LastChild.ChildNodes[4].FirstChild.Attributes["UUID"].Value;
-                        string nombreFiscal = $"{FolioFiscalOriginal}_{string.Join("_", Receptor.Attributes["Nombre"].Value.Split(System.IO.Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
+                        string nombreFiscal = $"{FolioFiscalOriginal}_{string.Join("_", Receptor.Attributes["Nombre"].Value.Split(System.IO.Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.Replace("-", "_").Replace("T", "_").Replace(":", "_")}";
 
                         using (FileStream archivo = new FileStream(downloadsFolder + System.IO.Path.DirectorySeparatorChar + nombreFiscal + ".xml", FileMode.Create, FileAccess.ReadWrite))
                         {
@@ -517,7 +517,7 @@ private async Task TimbrarComplementosIndividual()
                         XmlDocument doc2 = new XmlDocument();
                         doc2.LoadXml(result.xml);
                         string FolioFiscalOriginal = doc2.LastChild.ChildNodes[4].FirstChild.Attributes["UUID"].Value;
-                        string nombreFiscal = $"{FolioFiscalOriginal}_{string.Join("_", Receptor.Attributes["Nombre"].Value.Split(System.IO.Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
+                        string nombreFiscal = $"{FolioFiscalOriginal}_{string.Join("_", Receptor.Attributes["Nombre"].Value.Split(System.IO.Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.Replace("-", "_").Replace("T", "_").Replace(":", "_")}";
                         using (FileStream archivo = new FileStream(downloadsFolder + System.IO.Path.DirectorySeparatorChar + nombreFiscal + ".xml", FileMode.Create, FileAccess.ReadWrite))
                         {
                             byte[] file = Encoding.UTF8.GetBytes(result.xml);

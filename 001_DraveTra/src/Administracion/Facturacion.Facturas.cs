@@ -255,7 +255,7 @@ public partial class Facturacion {
                     XmlDocument docUuid = new XmlDocument();
                     docUuid.LoadXml(result.xml);
                     string UUID = docUuid.LastChild.LastChild.FirstChild.Attributes["UUID"].Value;
-                    string saveFile = $"{UUID}_{string.Join("_", Receptor.Attributes["Nombre"].Value.Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
+                    string saveFile = $"{UUID}_{string.Join("_", Receptor.Attributes["Nombre"].Value.Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.Replace("-", "_").Replace("T", "_").Replace(":", "_")}";
                     using (FileStream file1 = new FileStream(dlPath + Path.DirectorySeparatorChar + saveFile + ".xml", FileMode.Create, System.IO.FileAccess.ReadWrite)) {
                         byte[] bytes = System.Text.Encoding.UTF8.GetBytes(result.xml);
                         file1.Write(bytes, 0, bytes.Length);
@@ -294,7 +294,7 @@ public partial class Facturacion {
                     XmlDocument docUuid = new XmlDocument();
                     docUuid.LoadXml(result.xml);
                     string UUID = docUuid.LastChild.LastChild.FirstChild.Attributes["UUID"].Value;
-                    string saveFile = $"{UUID}_{string.Join("_", Receptor.Attributes["Nombre"].Value.Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
+                    string saveFile = $"{UUID}_{string.Join("_", Receptor.Attributes["Nombre"].Value.Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.Replace("-", "_").Replace("T", "_").Replace(":", "_")}";
                     using (FileStream file1 = new FileStream(dlPath + Path.DirectorySeparatorChar + saveFile + ".xml", FileMode.Create, System.IO.FileAccess.ReadWrite)) {
                         byte[] bytes = System.Text.Encoding.UTF8.GetBytes(result.xml);
                         file1.Write(bytes, 0, bytes.Length);

@@ -283,7 +283,7 @@ public partial class Facturacion : ContentView
                                           XmlDocument xml = new XmlDocument();
                                           xml.LoadXml(timbrado.xml);
                                           var uuid = xml.LastChild.LastChild.FirstChild.Attributes["UUID"].Value;
-                                          string filename = $"{uuid}_{string.Join("_", receptor.Attributes["Nombre"].Value.Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
+                                          string filename = $"{uuid}_{string.Join("_", receptor.Attributes["Nombre"].Value.Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.Replace("-", "_").Replace("T", "_").Replace(":", "_")}";
 
                                           using (FileStream fs = new FileStream(pathDownload + Path.DirectorySeparatorChar + filename + ".xml", FileMode.Create, FileAccess.ReadWrite))
                                           {
@@ -336,7 +336,7 @@ public partial class Facturacion : ContentView
                                           XmlDocument xml = new XmlDocument();
                                           xml.LoadXml(timbrado.xml);
                                           var uuid = xml.LastChild.LastChild.FirstChild.Attributes["UUID"].Value;
-                                          string filename = $"{uuid}_{string.Join("_", receptor.Attributes["Nombre"].Value.Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
+                                          string filename = $"{uuid}_{string.Join("_", receptor.Attributes["Nombre"].Value.Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.Replace("-", "_").Replace("T", "_").Replace(":", "_")}";
 
                                           using (FileStream fs = new FileStream(pathDownload + Path.DirectorySeparatorChar + filename + ".xml", FileMode.Create, FileAccess.ReadWrite))
                                           {
