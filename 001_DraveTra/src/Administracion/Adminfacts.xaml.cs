@@ -35,7 +35,7 @@ public partial class Adminfacts : ContentView
 	{
 		sourceGrid = new();
 
-		var controlDaConexion = new CapaDeNegocio.CapaDeNegocio
+		var negocios = new CapaDeNegocio.CapaDeNegocio
 		{
 			dataCommand = new Dictionary<string, object>
 			{
@@ -48,7 +48,7 @@ public partial class Adminfacts : ContentView
 			commandText = "FacturasDorbeno",
 		};
 
-		dt = controlDaConexion.ProcesarSolicitudes();
+		dt = negocios.ProcesarSolicitudes();
 
 		headerTabla.ItemsSource = new List<string> { "" };
 		bodytable.ItemsSource = dt.AsEnumerable().ToList();
@@ -136,16 +136,16 @@ public partial class Adminfacts : ContentView
 
         if (sourceGrid.Count > 1)
         {
-			foreach (Label item in ((Grid)sourceGrid[1]).Children)
+			foreach (Label item in sourceGrid[1].Children)
 			{
 				double maxWidth = 0;
 
 				foreach (Grid grid in sourceGrid)
 				{
-					if (((Label)grid.Children[((Grid)sourceGrid[1]).Children.IndexOf(item)]).Width > 0 &&
-						((Label)grid.Children[((Grid)sourceGrid[1]).Children.IndexOf(item)]).Width > maxWidth)
+					if (((Label)grid.Children[sourceGrid[1].Children.IndexOf(item)]).Width > 0 &&
+						((Label)grid.Children[sourceGrid[1].Children.IndexOf(item)]).Width > maxWidth)
 					{
-						maxWidth = ((Label)grid.Children[((Grid)sourceGrid[1]).Children.IndexOf(item)]).Width;
+						maxWidth = ((Label)grid.Children[sourceGrid[1].Children.IndexOf(item)]).Width;
 					}
 				}
 
@@ -153,7 +153,7 @@ public partial class Adminfacts : ContentView
 				{
 					if (maxWidth > 0)
 					{
-						((Label)grid.Children[((Grid)sourceGrid[1]).Children.IndexOf(item)]).WidthRequest = maxWidth;
+						((Label)grid.Children[sourceGrid[1].Children.IndexOf(item)]).WidthRequest = maxWidth;
 					}
 				}
 			}

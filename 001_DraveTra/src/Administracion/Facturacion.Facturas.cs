@@ -110,8 +110,8 @@ public partial class Facturacion {
 
         XmlNode Conceptos = doc.CreateNode(XmlNodeType.Element, "cfdi", "Conceptos", "http://www.sat.gob.mx/cfd/4");
         decimal subtotal = decimal.Parse("0.0");
-        decimal impusto = decimal.Parse("0.0");
-        decimal retorno = decimal.Parse("0.0");
+        decimal totaltrasladado = decimal.Parse("0.0");
+        decimal totalretenido = decimal.Parse("0.0");
         foreach (ConceptosFactura concepto in list) {
             if (list.IndexOf(concepto) == 0)
                 continue;
@@ -161,14 +161,14 @@ public partial class Facturacion {
             attribute.Value = decimal.Parse(DataAplication.GetInstance().dtConfig.Rows[0]["sisiva"].ToString()).ToString("0.000000");
             Traslado.Attributes.Append(attribute);
             attribute = doc.CreateAttribute("Importe");
-            attribute.Value = (decimal.Parse(Traslado.Attributes["Base"].Value.ToString()) * decimal.Parse(Traslado.Attributes["TasaOCuota"].Value.ToString())).ToString("0.00");
+            attribute.Value = (decimal.Parse(Traslado.Attributes["Base"].Value) * decimal.Parse(Traslado.Attributes["TasaOCuota"].Value)).ToString("0.00");
             Traslado.Attributes.Append(attribute);
             Traslados.AppendChild(Traslado);
             Impuestos.AppendChild(Traslados);
-            subtotal += decimal.Parse(Traslado.Attributes["Base"].Value.ToString());
-            impusto += decimal.Parse(Traslado.Attributes["Importe"].Value.ToString());
+            subtotal += decimal.Parse(Traslado.Attributes["Base"].Value);
+            totaltrasladado += decimal.Parse(Traslado.Attributes["Importe"].Value);
 
-            if (cConcepto.Attributes["ObjetoImp"].Value.ToString() == "02") {
+            if (cConcepto.Attributes["ObjetoImp"].Value == "02") {
                 XmlNode Retenciones = doc.CreateNode(XmlNodeType.Element, "cfdi", "Retenciones", "http://www.sat.gob.mx/cfd/4");
                 XmlNode Retencion = doc.CreateNode(XmlNodeType.Element, "cfdi", "Retencion", "http://www.sat.gob.mx/cfd/4");
                 attribute = doc.CreateAttribute("Base");
@@ -184,12 +184,12 @@ public partial class Facturacion {
                 attribute.Value = decimal.Parse(DataAplication.GetInstance().dtConfig.Rows[0]["sisret"].ToString()).ToString("0.000000");
                 Retencion.Attributes.Append(attribute);
                 attribute = doc.CreateAttribute("Importe");
-                attribute.Value = (decimal.Parse(Retencion.Attributes["Base"].Value.ToString()) * decimal.Parse(Retencion.Attributes["TasaOCuota"].Value.ToString())).ToString("0.00");
+                attribute.Value = (decimal.Parse(Retencion.Attributes["Base"].Value) * decimal.Parse(Retencion.Attributes["TasaOCuota"].Value)).ToString("0.00");
                 Retencion.Attributes.Append(attribute);
                 Retenciones.AppendChild(Retencion);
                 Impuestos.AppendChild(Retenciones);
 
-                retorno += decimal.Parse(Retencion.Attributes["Importe"].Value.ToString());
+                totalretenido += decimal.Parse(Retencion.Attributes["Importe"].Value);
             }
 
             cConcepto.AppendChild(Impuestos);
@@ -200,17 +200,17 @@ public partial class Facturacion {
         attribute.Value = subtotal.ToString("0.00");
         rootNode.Attributes.Append(attribute);
         attribute = doc.CreateAttribute("Total");
-        attribute.Value = (subtotal + impusto - retorno).ToString("0.00");
+        attribute.Value = (subtotal + totaltrasladado - totalretenido).ToString("0.00");
         rootNode.Attributes.Append(attribute);
         rootNode.AppendChild(Conceptos);
 
         XmlNode Impuestos0 = doc.CreateNode(XmlNodeType.Element, "cfdi", "Impuestos", "http://www.sat.gob.mx/cfd/4");
         attribute = doc.CreateAttribute("TotalImpuestosRetenidos");
-        attribute.Value = retorno.ToString("0.00");
-        if (retorno > decimal.Zero)
+        attribute.Value = totalretenido.ToString("0.00");
+        if (totalretenido > decimal.Zero)
             Impuestos0.Attributes.Append(attribute);
         attribute = doc.CreateAttribute("TotalImpuestosTrasladados");
-        attribute.Value = impusto.ToString("0.00");
+        attribute.Value = totaltrasladado.ToString("0.00");
         Impuestos0.Attributes.Append(attribute);
         XmlNode Traslados0 = doc.CreateNode(XmlNodeType.Element, "cfdi", "Traslados", "http://www.sat.gob.mx/cfd/4");
         XmlNode Traslado0 = doc.CreateNode(XmlNodeType.Element, "cfdi", "Traslado", "http://www.sat.gob.mx/cfd/4");
@@ -227,7 +227,7 @@ public partial class Facturacion {
         attribute.Value = decimal.Parse(DataAplication.GetInstance().dtConfig.Rows[0]["sisiva"].ToString()).ToString("0.000000");
         Traslado0.Attributes.Append(attribute);
         attribute = doc.CreateAttribute("Importe");
-        attribute.Value = impusto.ToString("0.00");
+        attribute.Value = totaltrasladado.ToString("0.00");
         Traslado0.Attributes.Append(attribute);
         Traslados0.AppendChild(Traslado0);
         Impuestos0.AppendChild(Traslados0);
@@ -237,10 +237,10 @@ public partial class Facturacion {
         attribute.Value = ((Catalogos)impuestotraslado.SelectedItem).clave;
         Retencion0.Attributes.Append(attribute);
         attribute = doc.CreateAttribute("Importe");
-        attribute.Value = retorno.ToString("0.00");
+        attribute.Value = totalretenido.ToString("0.00");
         Retencion0.Attributes.Append(attribute);
         Retenciones0.AppendChild(Retencion0);
-        if (retorno > decimal.Zero)
+        if (totalretenido > decimal.Zero)
             Impuestos0.AppendChild(Retenciones0);
 
         rootNode.AppendChild(Impuestos0);
@@ -254,8 +254,8 @@ public partial class Facturacion {
                     string dlPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads");
                     XmlDocument docUuid = new XmlDocument();
                     docUuid.LoadXml(result.xml);
-                    string UUID = docUuid.LastChild.LastChild.FirstChild.Attributes["UUID"].Value.ToString();
-                    string saveFile = $"{UUID}_{string.Join("_", Receptor.Attributes["Nombre"].Value.ToString().Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
+                    string UUID = docUuid.LastChild.LastChild.FirstChild.Attributes["UUID"].Value;
+                    string saveFile = $"{UUID}_{string.Join("_", Receptor.Attributes["Nombre"].Value.Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.Replace("-", "_").Replace("T", "_").Replace(":", "_")}";
                     using (FileStream file1 = new FileStream(dlPath + Path.DirectorySeparatorChar + saveFile + ".xml", FileMode.Create, System.IO.FileAccess.ReadWrite)) {
                         byte[] bytes = System.Text.Encoding.UTF8.GetBytes(result.xml);
                         file1.Write(bytes, 0, bytes.Length);
@@ -293,8 +293,8 @@ public partial class Facturacion {
                     string dlPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads");
                     XmlDocument docUuid = new XmlDocument();
                     docUuid.LoadXml(result.xml);
-                    string UUID = docUuid.LastChild.LastChild.FirstChild.Attributes["UUID"].Value.ToString();
-                    string saveFile = $"{UUID}_{string.Join("_", Receptor.Attributes["Nombre"].Value.ToString().Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
+                    string UUID = docUuid.LastChild.LastChild.FirstChild.Attributes["UUID"].Value;
+                    string saveFile = $"{UUID}_{string.Join("_", Receptor.Attributes["Nombre"].Value.Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.Replace("-", "_").Replace("T", "_").Replace(":", "_")}";
                     using (FileStream file1 = new FileStream(dlPath + Path.DirectorySeparatorChar + saveFile + ".xml", FileMode.Create, System.IO.FileAccess.ReadWrite)) {
                         byte[] bytes = System.Text.Encoding.UTF8.GetBytes(result.xml);
                         file1.Write(bytes, 0, bytes.Length);
@@ -329,8 +329,7 @@ public partial class Facturacion {
                     }
                 }
             } catch (Exception ex) {
-                string error = ex.Message;
-                await App.Current.MainPage.DisplayAlert("FACTURAS DORBENO", error, "OK");
+                await App.Current.MainPage.DisplayAlert("FACTURAS DORBENO", ex.Message, "OK");
             }
         }
         timbrando.IsVisible = false;

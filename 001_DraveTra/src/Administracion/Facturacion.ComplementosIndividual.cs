@@ -75,7 +75,7 @@ private async Task TimbrarComplementosIndividual()
             rootNode.Attributes.Append(attribute);
 
             attribute = doc.CreateAttribute("Fecha");
-            attribute.Value = DateTime.Parse(fechatimbrado.Text).ToString($@"{"yyyy"}-{"MM"}-{"dd"}T{"HH"}:{"mm"}:{"ss"}");
+            attribute.Value = DateTime.Parse(fechatimbrado.Text).ToString("yyyy-MM-ddTHH:mm:ss");
 
             rootNode.Attributes.Append(attribute);
 
@@ -224,7 +224,7 @@ private async Task TimbrarComplementosIndividual()
 
             XmlNode pago20_Pago = doc.CreateNode(XmlNodeType.Element, "pago20", "Pago", "http://www.sat.gob.mx/Pagos20");
             attribute = doc.CreateAttribute("FechaPago");
-            attribute.Value = DateTime.Parse(fechapago.Text).ToString($@"{"yyyy"}-{"MM"}-{"dd"}T{"HH"}:{"mm"}:{"ss"}");
+            attribute.Value = DateTime.Parse(fechapago.Text).ToString("yyyy-MM-ddTHH:mm:ss");
             pago20_Pago.Attributes.Append(attribute);
 
             attribute = doc.CreateAttribute("FormaDePagoP");
@@ -303,7 +303,7 @@ private async Task TimbrarComplementosIndividual()
                         noOperacion = noOperacion + conc.Serie + conc.Folio + ",";
                     }
 
-                    subtotal += decimal.Parse(pago20_DoctoRelacionado.Attributes["ImpPagado"].Value.ToString());
+                    subtotal += decimal.Parse(pago20_DoctoRelacionado.Attributes["ImpPagado"].Value);
 
                     if (!string.IsNullOrEmpty(conc.ImporteDRRet) || !string.IsNullOrEmpty(conc.ImporteDRIva))
                     {
@@ -336,37 +336,37 @@ private async Task TimbrarComplementosIndividual()
 
                             Retenciones.AppendChild(Retencion);
                             Impuestos.AppendChild(Retenciones);
-                            subtotalret += decimal.Parse(Retencion.Attributes["ImporteDR"].Value.ToString());
+                            subtotalret += decimal.Parse(Retencion.Attributes["ImporteDR"].Value);
                         }
 
                         if (!string.IsNullOrEmpty(conc.ImporteDRIva))
                         {
                             XmlNode Ivas = doc.CreateNode(XmlNodeType.Element, "pago20", "TrasladosDR", "http://www.sat.gob.mx/Pagos20");
-                            XmlNode Trasladosive = doc.CreateNode(XmlNodeType.Element, "pago20", "TrasladoDR", "http://www.sat.gob.mx/Pagos20");
+                            XmlNode Trasladoiva = doc.CreateNode(XmlNodeType.Element, "pago20", "TrasladoDR", "http://www.sat.gob.mx/Pagos20");
 
                             attribute = doc.CreateAttribute("ImpuestoDR");
                             attribute.Value = conc.ImpuestoDRIva;
-                            Trasladosive.Attributes.Append(attribute);
+                            Trasladoiva.Attributes.Append(attribute);
 
                             attribute = doc.CreateAttribute("TasaOCuotaDR");
                             attribute.Value = conc.TasaOCuotaDRIva;
-                            Trasladosive.Attributes.Append(attribute);
+                            Trasladoiva.Attributes.Append(attribute);
 
                             attribute = doc.CreateAttribute("ImporteDR");
                             attribute.Value = conc.ImporteDRIva;
-                            Trasladosive.Attributes.Append(attribute);
+                            Trasladoiva.Attributes.Append(attribute);
 
                             attribute = doc.CreateAttribute("TipoFactorDR");
                             attribute.Value = "Tasa";
-                            Trasladosive.Attributes.Append(attribute);
+                            Trasladoiva.Attributes.Append(attribute);
 
                             attribute = doc.CreateAttribute("BaseDR");
                             attribute.Value = ((decimal.Parse(conc.ImporteDRIva) * 100) / (100 * decimal.Parse(conc.TasaOCuotaDRIva))).ToString("0.00");
-                            Trasladosive.Attributes.Append(attribute);
+                            Trasladoiva.Attributes.Append(attribute);
 
-                            Ivas.AppendChild(Trasladosive);
+                            Ivas.AppendChild(Trasladoiva);
                             Impuestos.AppendChild(Ivas);
-                            subtotaliva += decimal.Parse(Trasladosive.Attributes["ImporteDR"].Value.ToString());
+                            subtotaliva += decimal.Parse(Trasladoiva.Attributes["ImporteDR"].Value);
                         }
 
                         pago20_DoctoRelacionado.AppendChild(Impuestos);
@@ -442,7 +442,7 @@ private async Task TimbrarComplementosIndividual()
                 pago20_TrasladoP.Attributes.Append(attribute);
 
                 attribute = doc.CreateAttribute("BaseP");
-                attribute.Value = (decimal.Parse(pago20_TrasladoP.Attributes["ImporteP"].Value.ToString()) / decimal.Parse(pago20_TrasladoP.Attributes["TasaOCuotaP"].Value.ToString())).ToString("0.00");
+                attribute.Value = (decimal.Parse(pago20_TrasladoP.Attributes["ImporteP"].Value) / decimal.Parse(pago20_TrasladoP.Attributes["TasaOCuotaP"].Value)).ToString("0.00");
                 pago20_TrasladoP.Attributes.Append(attribute);
             }
 
@@ -467,8 +467,8 @@ private async Task TimbrarComplementosIndividual()
                         string downloadsFolder = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads");
                         XmlDocument doc2 = new XmlDocument();
                         doc2.LoadXml(result.xml);
-                        string FolioFiscalOriginal = doc2.LastChild.ChildNodes[4].FirstChild.Attributes["UUID"].Value.ToString();
-                        string nombreFiscal = $"{FolioFiscalOriginal}_{string.Join("_", Receptor.Attributes["Nombre"].Value.ToString().Split(System.IO.Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
+                        string FolioFiscalOriginal = doc2.LastChild.ChildNodes[4].FirstChild.Attributes["UUID"].Value;
+                        string nombreFiscal = $"{FolioFiscalOriginal}_{string.Join("_", Receptor.Attributes["Nombre"].Value.Split(System.IO.Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.Replace("-", "_").Replace("T", "_").Replace(":", "_")}";
 
                         using (FileStream archivo = new FileStream(downloadsFolder + System.IO.Path.DirectorySeparatorChar + nombreFiscal + ".xml", FileMode.Create, FileAccess.ReadWrite))
                         {
@@ -516,8 +516,8 @@ private async Task TimbrarComplementosIndividual()
                         string downloadsFolder = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads");
                         XmlDocument doc2 = new XmlDocument();
                         doc2.LoadXml(result.xml);
-                        string FolioFiscalOriginal = doc2.LastChild.ChildNodes[4].FirstChild.Attributes["UUID"].Value.ToString();
-                        string nombreFiscal = $"{FolioFiscalOriginal}_{string.Join("_", Receptor.Attributes["Nombre"].Value.ToString().Split(System.IO.Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
+                        string FolioFiscalOriginal = doc2.LastChild.ChildNodes[4].FirstChild.Attributes["UUID"].Value;
+                        string nombreFiscal = $"{FolioFiscalOriginal}_{string.Join("_", Receptor.Attributes["Nombre"].Value.Split(System.IO.Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.Replace("-", "_").Replace("T", "_").Replace(":", "_")}";
                         using (FileStream archivo = new FileStream(downloadsFolder + System.IO.Path.DirectorySeparatorChar + nombreFiscal + ".xml", FileMode.Create, FileAccess.ReadWrite))
                         {
                             byte[] file = Encoding.UTF8.GetBytes(result.xml);
@@ -559,8 +559,7 @@ private async Task TimbrarComplementosIndividual()
                 }
                 catch (Exception ex)
                 {
-                    string error = ex.Message;
-                    await App.Current.MainPage.DisplayAlert("FACTURAS DORBENO", error, "OK");
+                    await App.Current.MainPage.DisplayAlert("FACTURAS DORBENO", ex.Message, "OK");
                 }
             }
         }

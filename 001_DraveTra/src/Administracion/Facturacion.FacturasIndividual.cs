@@ -126,7 +126,7 @@ public partial class Facturacion : ContentView
 
 
                         decimal subtotal = decimal.Parse("0.0");
-                        decimal totaltrsfrin = decimal.Parse("0.0");
+                        decimal totaltrasladado = decimal.Parse("0.0");
                         decimal totalretenido = decimal.Parse("0.0");
 
                         XmlNode Concepto = xmldocraiz.CreateNode(XmlNodeType.Element, "cfdi", "Concepto", "http://www.sat.gob.mx/cfd/4");
@@ -176,16 +176,16 @@ public partial class Facturacion : ContentView
                         atributo.Value = decimal.Parse(DataAplication.GetInstance().dtConfig.Rows[0]["sisiva"].ToString()).ToString("0.000000");
                         traslado.Attributes.Append(atributo);
                         atributo = xmldocraiz.CreateAttribute("Importe");
-                        atributo.Value = (decimal.Parse(traslado.Attributes["Base"].Value.ToString()) * decimal.Parse(traslado.Attributes["TasaOCuota"].Value.ToString())).ToString("0.00");
+                        atributo.Value = (decimal.Parse(traslado.Attributes["Base"].Value) * decimal.Parse(traslado.Attributes["TasaOCuota"].Value)).ToString("0.00");
                         traslado.Attributes.Append(atributo);
 
                         traslados.AppendChild(traslado);
                         impuestos.AppendChild(traslados);
 
-                        subtotal += decimal.Parse(traslado.Attributes["Base"].Value.ToString());
-                        totaltrsfrin += decimal.Parse(traslado.Attributes["Importe"].Value.ToString());
+                        subtotal += decimal.Parse(traslado.Attributes["Base"].Value);
+                        totaltrasladado += decimal.Parse(traslado.Attributes["Importe"].Value);
 
-                        if (Concepto.Attributes["ObjetoImp"].Value.ToString() == "02")
+                        if (Concepto.Attributes["ObjetoImp"].Value == "02")
                         {
                               XmlNode retenciones = xmldocraiz.CreateNode(XmlNodeType.Element, "cfdi", "Retenciones", "http://www.sat.gob.mx/cfd/4");
                               XmlNode retencion = xmldocraiz.CreateNode(XmlNodeType.Element, "cfdi", "Retencion", "http://www.sat.gob.mx/cfd/4");
@@ -202,11 +202,11 @@ public partial class Facturacion : ContentView
                               atributo.Value = decimal.Parse(DataAplication.GetInstance().dtConfig.Rows[0]["sisret"].ToString()).ToString("0.000000");
                               retencion.Attributes.Append(atributo);
                               atributo = xmldocraiz.CreateAttribute("Importe");
-                              atributo.Value = (decimal.Parse(retencion.Attributes["Base"].Value.ToString()) * decimal.Parse(retencion.Attributes["TasaOCuota"].Value.ToString())).ToString("0.00");
+                              atributo.Value = (decimal.Parse(retencion.Attributes["Base"].Value) * decimal.Parse(retencion.Attributes["TasaOCuota"].Value)).ToString("0.00");
                               retencion.Attributes.Append(atributo);
                               retenciones.AppendChild(retencion);
                               impuestos.AppendChild(retenciones);
-                              totalretenido += decimal.Parse(retencion.Attributes["Importe"].Value.ToString());
+                              totalretenido += decimal.Parse(retencion.Attributes["Importe"].Value);
                         }
 
                         Concepto.AppendChild(impuestos);
@@ -219,7 +219,7 @@ public partial class Facturacion : ContentView
                         rootNode.Attributes.Append(atributo);
 
                         atributo = xmldocraiz.CreateAttribute("Total");
-                        atributo.Value = (subtotal + totaltrsfrin - totalretenido).ToString("0.00");
+                        atributo.Value = (subtotal + totaltrasladado - totalretenido).ToString("0.00");
                         rootNode.Attributes.Append(atributo);
 
                         rootNode.AppendChild(conceptos);
@@ -229,7 +229,7 @@ public partial class Facturacion : ContentView
                         if (totalretenido > decimal.Zero)
                               impuestosFC.Attributes.Append(atributo);
                         atributo = xmldocraiz.CreateAttribute("TotalImpuestosTrasladados");
-                        atributo.Value = totaltrsfrin.ToString("0.00");
+                        atributo.Value = totaltrasladado.ToString("0.00");
                         impuestosFC.Attributes.Append(atributo);
                         XmlNode trasladosFC = xmldocraiz.CreateNode(XmlNodeType.Element, "cfdi", "Traslados", "http://www.sat.gob.mx/cfd/4");
                         XmlNode trasladoFC = xmldocraiz.CreateNode(XmlNodeType.Element, "cfdi", "Traslado", "http://www.sat.gob.mx/cfd/4");
@@ -246,7 +246,7 @@ public partial class Facturacion : ContentView
                         atributo.Value = decimal.Parse(DataAplication.GetInstance().dtConfig.Rows[0]["sisiva"].ToString()).ToString("0.000000");
                         trasladoFC.Attributes.Append(atributo);
                         atributo = xmldocraiz.CreateAttribute("Importe");
-                        atributo.Value = totaltrsfrin.ToString("0.00");
+                        atributo.Value = totaltrasladado.ToString("0.00");
                         trasladoFC.Attributes.Append(atributo);
                         trasladosFC.AppendChild(trasladoFC);
 
@@ -282,8 +282,8 @@ public partial class Facturacion : ContentView
 
                                           XmlDocument xml = new XmlDocument();
                                           xml.LoadXml(timbrado.xml);
-                                          var uuid = xml.LastChild.LastChild.FirstChild.Attributes["UUID"].Value.ToString();
-                                          string filename = $"{uuid}_{string.Join("_", receptor.Attributes["Nombre"].Value.ToString().Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
+                                          var uuid = xml.LastChild.LastChild.FirstChild.Attributes["UUID"].Value;
+                                          string filename = $"{uuid}_{string.Join("_", receptor.Attributes["Nombre"].Value.Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.Replace("-", "_").Replace("T", "_").Replace(":", "_")}";
 
                                           using (FileStream fs = new FileStream(pathDownload + Path.DirectorySeparatorChar + filename + ".xml", FileMode.Create, FileAccess.ReadWrite))
                                           {
@@ -335,8 +335,8 @@ public partial class Facturacion : ContentView
 
                                           XmlDocument xml = new XmlDocument();
                                           xml.LoadXml(timbrado.xml);
-                                          var uuid = xml.LastChild.LastChild.FirstChild.Attributes["UUID"].Value.ToString();
-                                          string filename = $"{uuid}_{string.Join("_", receptor.Attributes["Nombre"].Value.ToString().Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.ToString().Replace("-", "_").Replace("_", "_").Replace("T", "_").Replace(":", "_")}";
+                                          var uuid = xml.LastChild.LastChild.FirstChild.Attributes["UUID"].Value;
+                                          string filename = $"{uuid}_{string.Join("_", receptor.Attributes["Nombre"].Value.Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{rootNode.Attributes["Fecha"].Value.Replace("-", "_").Replace("T", "_").Replace(":", "_")}";
 
                                           using (FileStream fs = new FileStream(pathDownload + Path.DirectorySeparatorChar + filename + ".xml", FileMode.Create, FileAccess.ReadWrite))
                                           {
@@ -385,8 +385,7 @@ public partial class Facturacion : ContentView
                               catch (Exception exp)
                               {
 
-                                    var dfg = exp.Message;
-                                    await App.Current.MainPage.DisplayAlert("FACTURAS DORBENO", dfg, "OK");
+                                    await App.Current.MainPage.DisplayAlert("FACTURAS DORBENO", exp.Message, "OK");
                               }
                         }
 
