@@ -352,7 +352,7 @@ public partial class BusquedaServiciosDorbeno : ContentView
 
     private void busqueda_SizeChanged(object? sender, EventArgs e)
     {
-        HeightRequest = (double)dsinicio.Height - ((ImageButton)dsinicio.FindByName("VerMenus")).Height - 40;
+        HeightRequest = dsinicio.Height - ((ImageButton)dsinicio.FindByName("VerMenus")).Height - 40;
     }
 
     private void tableGrd_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -127,7 +127,7 @@ public partial class DiferenciasDorbeno : ContentPage
         catch (Exception ex)
         {
 
-            DisplayAlert("GRUAS DORBENO", ex.Message.ToString(), "OK");
+            DisplayAlert("GRUAS DORBENO", ex.Message, "OK");
         }
 
 

@@ -82,7 +82,7 @@ public partial class EconomicosDorbeno : ContentPage
                         { "sExtras", sExtras.Text.Replace(" ", "")},
                         { "damnt", damnt.Text.Replace("$", "").Replace(",", "").Replace(" ", "") },
                         { "iUI", usr.dt.Rows[0]["usr_id"].ToString()},
-                        {"sDifDX", $"{(sDifDX.Text == null && (Diferencias)difs.SelectedItem == null ?"" : $"{((Diferencias)difs.SelectedItem).dif_dx}: {sDifDX.Text}")}"},
+                        {"sDifDX", $"{(sDifDX.Text == null && difs.SelectedItem == null ?"" : $"{((Diferencias)difs.SelectedItem).dif_dx}: {sDifDX.Text}")}"},
                         {"iEntryId", iEntryId },
                         {"iId", iIdE }
                     }
@@ -168,7 +168,7 @@ public partial class EconomicosDorbeno : ContentPage
 
                 Label lbl = new Label();
 
-                lbl.Text = col.ColumnName.ToString();
+                lbl.Text = col.ColumnName;
                 lbl.FontAttributes = FontAttributes.Bold;
                 lbl.BackgroundColor = Colors.LightGray;
                 lbl.Padding = new Thickness(5, 0, 0, 5);

@@ -122,7 +122,7 @@ public partial class MonitorDorbeno : ContentPage
     {
         if (updateAlerts && listaServs != null)
         {
-            if ((List<Dictionary<string, object>>)servicios1.ItemsSource != null)
+            if (servicios1.ItemsSource != null)
             {
                 int listaCantidad = ((List<Dictionary<string, object>>)servicios1.ItemsSource).Count;
                 if (listaServs.Count >= listaCantidad)
@@ -606,7 +606,7 @@ public partial class MonitorDorbeno : ContentPage
                                         double addwidth = 0;
                                         try
                                         {
-                                            addwidth = double.Parse(resInput.ToString());
+                                            addwidth = double.Parse(resInput);
                                         }
                                         catch { }
                                         if (addwidth > 0)
@@ -725,7 +725,7 @@ public partial class MonitorDorbeno : ContentPage
         {
             if (Preferences.Get("BACKCOLOR", "") != "")
             {
-                BackgroundImageSource = (ImageSource)null;
+                BackgroundImageSource = null;
                 BackgroundColor = (Newtonsoft.Json.JsonConvert.DeserializeObject<ColoresFondo>(Preferences.Get("BACKCOLOR", "")))._color;
             }
         }
