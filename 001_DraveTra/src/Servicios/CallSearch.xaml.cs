@@ -348,8 +348,6 @@ public partial class CallSearch : ContentView
 
         try
         {
-            DateTime conFec = DateTime.Parse(hora.Text);
-            conFec.ToString("dd/MM/yyyy HH:mm");
             cal.SelectedDate = DateTime.Parse(hora.Text);
         }
         catch

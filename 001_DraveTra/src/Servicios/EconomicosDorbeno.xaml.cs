@@ -87,7 +87,7 @@ public partial class EconomicosDorbeno : ContentPage
                         {"iId", iIdE }
                     }
                 };
-                var json = sl.ProcesarSolicitudes();
+                sl.ProcesarSolicitudes();
 
                 GetEconomicos();
 

@@ -175,10 +175,9 @@ public partial class HojaCalidad : ContentView
         {
             try
             {
-                View Item = item as View;
                 if ((Fila.Children[1] as Label).Text != "CLIENTE" && item.GetType().Name == "HorizontalStackLayout")
                 {
-                    (((HorizontalStackLayout)Item).Children[1] as CheckBox).IsChecked = items["CON DOCUMENTO"].ToString() == "1";
+                    (((HorizontalStackLayout)item).Children[1] as CheckBox).IsChecked = items["CON DOCUMENTO"].ToString() == "1";
                 }
             }
             catch { }

@@ -72,9 +72,8 @@ public partial class MonitorDorbeno : ContentPage
                     }
                     catch (Exception ex)
                     {
-                        string msg = ex.Message;
                         IsEnabled = true;
-                        if (runProcess) await DisplayAlert("MONITOR DORBENO", msg, "OK");
+                        if (runProcess) await DisplayAlert("MONITOR DORBENO", ex.Message, "OK");
                         refrescando = false;
                     }
                     relojlbl.Text = DateTime.Now.ToString("HH:mm:ss");
@@ -500,8 +499,7 @@ public partial class MonitorDorbeno : ContentPage
     {
         if (hideOperadores == 1)
         {
-            CollectionView cv = operadores1;
-            cv.IsVisible = !await DisplayAlert("MONITOR DORBENO", "¿OCULTAR LOS OPERADORES?", "SI", "NO");
+            operadores1.IsVisible = !await DisplayAlert("MONITOR DORBENO", "¿OCULTAR LOS OPERADORES?", "SI", "NO");
         }
         hideOperadores++;
         if (hideOperadores > 1)

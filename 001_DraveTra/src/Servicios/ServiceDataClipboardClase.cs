@@ -270,7 +270,6 @@ namespace DraveTra.Servicios
                                                 else
                                                 {
 
-                                                    var fecha = DateTime.Now;
                                                     var fecha2 = DateTime.Now.Add(TimeSpan.FromSeconds(2));
                                                     while (serviciosDorbeno.sugerenciasColoniaOrigen == null || serviciosDorbeno.sugerenciasColoniaOrigen.Count == 0)
                                                     {
@@ -313,7 +312,6 @@ namespace DraveTra.Servicios
                                                 else
                                                 {
 
-                                                    var fecha3 = DateTime.Now;
                                                     var fecha4 = DateTime.Now.Add(TimeSpan.FromSeconds(2));
                                                     while (serviciosDorbeno.sugerenciasCalleOrigen == null || serviciosDorbeno.sugerenciasCalleOrigen.Count == 0)
                                                     {
@@ -354,7 +352,6 @@ namespace DraveTra.Servicios
                                                 }
                                                 else
                                                 {
-                                                    var fecha5 = DateTime.Now;
                                                     var fecha6 = DateTime.Now.Add(TimeSpan.FromSeconds(2));
                                                     while (serviciosDorbeno.sugerenciasColoniaDestino == null || serviciosDorbeno.sugerenciasColoniaDestino.Count == 0)
                                                     {
@@ -398,7 +395,6 @@ namespace DraveTra.Servicios
                                                 }
                                                 else
                                                 {
-                                                    var fecha7 = DateTime.Now;
                                                     var fecha8 = DateTime.Now.Add(TimeSpan.FromSeconds(2));
                                                     while (serviciosDorbeno.sugerenciasCalleDestino == null || serviciosDorbeno.sugerenciasCalleDestino.Count == 0)
                                                     {
@@ -1076,20 +1072,18 @@ namespace DraveTra.Servicios
 
             foreach (var item in data_fields_2)
             {
-                var match = item;
-                var View_aux = (View)serviciosDorbeno.FindByName(match[1]);
+                var View_aux = (View)serviciosDorbeno.FindByName(item[1]);
 
                 if (View_aux != null)
                 {
                     switch (View_aux.GetType().Name)
                     {
                         case "Entry":
-                            ((Entry)View_aux).Text = match[0];
+                            ((Entry)View_aux).Text = item[0];
                             break;
 
                         case "Picker":
-                            var index = ((Picker)View_aux).Items.IndexOf(((Picker)View_aux).Items.FirstOrDefault(opcion => match[0].Contains(opcion)));
-                            ((Picker)View_aux).SelectedIndex = index;
+                            ((Picker)View_aux).SelectedIndex = ((Picker)View_aux).Items.IndexOf(((Picker)View_aux).Items.FirstOrDefault(opcion => item[0].Contains(opcion)));
 
                             break;
                     }

@@ -141,9 +141,8 @@ public partial class ServicesReportDorbeno : ContentView
                 operadores.ItemsSource = tabla;
             });
         }
-        catch (Exception u)
+        catch (Exception)
         {
-            string s = u.Message;
         }
 
     }
