@@ -46,10 +46,10 @@ public partial class AsignarOpServicio : ContentPage
         this.operador.ItemsSource = listaOp;
 
         requestData.commandText = "getPows";
-        DataTable data2 = requestData.ProcesarSolicitudes();
+        DataTable dataGruas = requestData.ProcesarSolicitudes();
 
         listaGrua = new List<Gruas>();
-        foreach (DataRow item in data2.Rows)
+        foreach (DataRow item in dataGruas.Rows)
         {
             Gruas grua = new Gruas();
             grua.veh_id = item["veh_id"].ToString();

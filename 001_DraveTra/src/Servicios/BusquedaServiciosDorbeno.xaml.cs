@@ -211,9 +211,9 @@ public partial class BusquedaServiciosDorbeno : ContentView
         {
             if (gridClick == 0)
             {
-                HorizontalStackLayout Ehs = (HorizontalStackLayout)((Label)sender).Parent;
+                HorizontalStackLayout fila = (HorizontalStackLayout)((Label)sender).Parent;
 
-                if (((Label)Ehs.Children[0]).Text != "Id")
+                if (((Label)fila.Children[0]).Text != "Id")
                 {
                     if (labelSelected != null)
                     {
@@ -224,9 +224,9 @@ public partial class BusquedaServiciosDorbeno : ContentView
                         }
                     }
                     labelSelected = new ArrayList();
-                    if (Ehs != null)
+                    if (fila != null)
                     {
-                        foreach (Label item in Ehs)
+                        foreach (Label item in fila)
                         {
                             MainThread.BeginInvokeOnMainThread(() => {
                                 item.BackgroundColor = Colors.Blue;
@@ -264,10 +264,10 @@ public partial class BusquedaServiciosDorbeno : ContentView
                         clientId = item.Id;
                 }
 
-                ServociosDorbeno sVencumiento = new ServociosDorbeno();
-                sVencumiento.client_id = clientId;
-                ((Entry)sVencumiento.FindByName("sExpediente")).Text = lServ.Text;
-                var window = new Window { Page = sVencumiento };
+                ServociosDorbeno servicio = new ServociosDorbeno();
+                servicio.client_id = clientId;
+                ((Entry)servicio.FindByName("sExpediente")).Text = lServ.Text;
+                var window = new Window { Page = servicio };
                 Microsoft.Maui.Controls.Application.Current?.OpenWindow(window);
             }
             gridClick++;

@@ -48,12 +48,12 @@ public partial class CallSearch : ContentView
             // so one handler serves all results.
             tapgr.Tapped += Tapgr_Tapped;
 
-            CalendarView.MAUI.CalendarView changeHora1 = new CalendarView.MAUI.CalendarView();
-            changeHora1.SelectionChanged += Calhora1_SelectionChanged;
-            changeHora1.IsVisible = false;
+            CalendarView.MAUI.CalendarView calendario = new CalendarView.MAUI.CalendarView();
+            calendario.SelectionChanged += Calhora1_SelectionChanged;
+            calendario.IsVisible = false;
             // The calendar becomes Children[1] of hora1, after the hora entry. The hora handlers
             // and the 📅 tap all reach it by that index, so nothing may be inserted before it.
-            hora1.Children.Add(changeHora1);
+            hora1.Children.Add(calendario);
 
             // The "dd/MM/yyyy HH:mm" form is exactly 16 characters, which is hora's MaxLength.
             hora.Text = DateTime.Now.ToString("dd/MM/yyyy HH:mm");
@@ -121,15 +121,15 @@ public partial class CallSearch : ContentView
         {
             // The number of dashes picks the mode: two means EXT-DATE-TIME, one means EXT plus a
             // single fragment, and anything else shows a prompt.
-            var coun = 0;
+            var guiones = 0;
             for(int i=0;i<calsearchentry.Text.Length;i++)
             {
                 if (calsearchentry.Text[i].ToString() == "-")
                 {
-                    coun++;
+                    guiones++;
                 }
             }
-            if (coun == 2)
+            if (guiones == 2)
             {
                 // For "111-yyyyMMdd-0730", valSearch becomes "yyyyMMdd-0730" and extensionSearch
                 // becomes "111".
@@ -172,7 +172,7 @@ public partial class CallSearch : ContentView
                                 .ToDictionary(col => col.ColumnName, col => row[col.ColumnName].ToString()))
                                 .ToList();
             }
-            else if (coun == 1)
+            else if (guiones == 1)
             {
                 // With one dash, such as "111-yyyyMMdd", only the date part is matched, so every
                 // recording of that day is a candidate.

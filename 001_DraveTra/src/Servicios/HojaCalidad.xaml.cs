@@ -243,10 +243,10 @@ public partial class HojaCalidad : ContentView
         TieneDocc.IsChecked = (TieneDocc.BindingContext as Dictionary<string, string>)["CON DOCUMENTO"].ToString() == "1";
     }
 
-    private int ItAP = 0;
+    private int nToques = 0;
     private async void TapGR_Tapped(object sender, TappedEventArgs e)
     {
-        if (ItAP == 1)
+        if (nToques == 1)
         {
             try
             {
@@ -285,9 +285,9 @@ public partial class HojaCalidad : ContentView
                 }
             }
             catch { }
-            ItAP = -1;
+            nToques = -1;
         }
-        ItAP++;
+        nToques++;
     }
 
     private void buscar_HC_Clicked(object sender, EventArgs e)

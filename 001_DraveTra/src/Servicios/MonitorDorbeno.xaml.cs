@@ -19,7 +19,7 @@ public partial class MonitorDorbeno : ContentPage
     Label labelpreselected;
     Color colorselected;
     Color colorpreselected;
-    int ntappet = 0;
+    int nToques = 0;
     int hideOperadores = 0;
     PointerGestureRecognizer pointerRec = new PointerGestureRecognizer();
     Dictionary<int, double> tamColsGridServs;
@@ -91,7 +91,7 @@ public partial class MonitorDorbeno : ContentPage
             }
         });
     }
-    async Task GridAlertTick(Grid serviciosMonitor)
+    async Task RegistrarFila(Grid serviciosMonitor)
     {
 
         if (updateAlerts)
@@ -256,7 +256,7 @@ public partial class MonitorDorbeno : ContentPage
                            dataCn.commandText = "getOnGoingServicesStandAloneTestAc";
                            return dataCn.ProcesarSolicitudes();
                        });
-        DataTable dt1 = await Task.Run(() =>
+        DataTable dtOperadores = await Task.Run(() =>
                        {
                            CapaDeNegocio.CapaDeNegocio dataCn = new();
                            dataCn.dataCommand = new Dictionary<string, object>()
@@ -351,7 +351,7 @@ public partial class MonitorDorbeno : ContentPage
                                            lbl.GestureRecognizers.Add(tapRecog);
                                            lbl.GestureRecognizers.Add(pointerRec);
                                        }
-                                       GridAlertTick(serviciosMonitor);
+                                       RegistrarFila(serviciosMonitor);
                                        return serviciosMonitor;
                                    });
                 }
@@ -431,10 +431,10 @@ public partial class MonitorDorbeno : ContentPage
                             ColumnSpacing = 1
                         };
                         operadores.RowDefinitions.Add(new RowDefinition() { Height = GridLength.Auto });
-                        foreach (DataColumn dc in dt1.Columns)
+                        foreach (DataColumn dc in dtOperadores.Columns)
                         {
                             ColumnDefinition cDef = new();
-                            switch (dt1.Columns.IndexOf(dc))
+                            switch (dtOperadores.Columns.IndexOf(dc))
                             {
                                 case 0:
 
@@ -471,11 +471,11 @@ public partial class MonitorDorbeno : ContentPage
             try
             {
                 List<Dictionary<string, object>> listaOperadores = new List<Dictionary<string, object>>();
-                foreach (DataRow dr in dt1.Rows)
+                foreach (DataRow dr in dtOperadores.Rows)
                 {
 
                     Dictionary<string, object> fila = new Dictionary<string, object>();
-                    foreach (DataColumn dc in dt1.Columns)
+                    foreach (DataColumn dc in dtOperadores.Columns)
                     {
 
                         fila.Add($"{dc.ColumnName.Replace(".", "").Replace(" ", "")}", dc.ColumnName != "Inicia" ? dr[dc.ColumnName].ToString() : DateTime.Parse(dr[dc.ColumnName].ToString()).ToString("HH:mm"));
@@ -512,7 +512,7 @@ public partial class MonitorDorbeno : ContentPage
         try
         {
             Dictionary<string, object> dicionaryService = (Dictionary<string, object>)((Grid)((Label)sender).Parent).BindingContext;
-            if (ntappet == 0)
+            if (nToques == 0)
             {
                 if (dicionaryService.ContainsKey("filacb"))
                 {
@@ -538,7 +538,7 @@ public partial class MonitorDorbeno : ContentPage
             }
 
 
-            else if (ntappet == 1)
+            else if (nToques == 1)
             {
                 try
                 {
@@ -639,14 +639,14 @@ public partial class MonitorDorbeno : ContentPage
 
                 catch { }
             }
-            ntappet++;
-            if (ntappet == 2)
+            nToques++;
+            if (nToques == 2)
             {
-                ntappet = 0;
+                nToques = 0;
             }
 
             await Task.Delay(400);
-            ntappet = 0;
+            nToques = 0;
 
         }
         catch { }

@@ -29,11 +29,11 @@ public partial class SeguimientoService : ContentPage
         CapaDeNegocio.commandText = "getObsByEntryId";
         DataTable table = CapaDeNegocio.ProcesarSolicitudes();
 
-        var str = new string[] { "Operador:","Numero de unidad:", "Expediente:", "Contacto:", "Termino: ", "Costo:", "Extras DX:", "Extras:", "Extend DX:", "Extendido:", "Diferencia:", "Comision:", "Observaciones:" , "Cliente:", "Subcliente:", "Total:" };
+        var etiquetas = new string[] { "Operador:","Numero de unidad:", "Expediente:", "Contacto:", "Termino: ", "Costo:", "Extras DX:", "Extras:", "Extend DX:", "Extendido:", "Diferencia:", "Comision:", "Observaciones:" , "Cliente:", "Subcliente:", "Total:" };
         string seguimientoView = @"<body style=""font-family:Arial;"">" + WebUtility.HtmlEncode(table.Rows[0][0].ToString()) + "</body>";
-        foreach(string strview in str)
+        foreach(string etiqueta in etiquetas)
         {
-            seguimientoView = seguimientoView.Replace(strview,"<b>"+strview+"</b>");
+            seguimientoView = seguimientoView.Replace(etiqueta,"<b>"+etiqueta+"</b>");
         }
         seguimientoView = @"<div>" + seguimientoView.Replace("\n", "</div><div>");
         seguimientoedit.Source = new HtmlWebViewSource { Html = seguimientoView };

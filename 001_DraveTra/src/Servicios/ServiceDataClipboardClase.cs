@@ -270,10 +270,10 @@ namespace DraveTra.Servicios
                                                 else
                                                 {
 
-                                                    var fecha2 = DateTime.Now.Add(TimeSpan.FromSeconds(2));
+                                                    var limite = DateTime.Now.Add(TimeSpan.FromSeconds(2));
                                                     while (serviciosDorbeno.sugerenciasColoniaOrigen == null || serviciosDorbeno.sugerenciasColoniaOrigen.Count == 0)
                                                     {
-                                                        if (DateTime.Now >= fecha2)
+                                                        if (DateTime.Now >= limite)
                                                         {
                                                             break;
                                                         }
@@ -312,10 +312,10 @@ namespace DraveTra.Servicios
                                                 else
                                                 {
 
-                                                    var fecha4 = DateTime.Now.Add(TimeSpan.FromSeconds(2));
+                                                    var limite = DateTime.Now.Add(TimeSpan.FromSeconds(2));
                                                     while (serviciosDorbeno.sugerenciasCalleOrigen == null || serviciosDorbeno.sugerenciasCalleOrigen.Count == 0)
                                                     {
-                                                        if (DateTime.Now >= fecha4)
+                                                        if (DateTime.Now >= limite)
                                                         {
                                                             break;
                                                         }
@@ -352,10 +352,10 @@ namespace DraveTra.Servicios
                                                 }
                                                 else
                                                 {
-                                                    var fecha6 = DateTime.Now.Add(TimeSpan.FromSeconds(2));
+                                                    var limite = DateTime.Now.Add(TimeSpan.FromSeconds(2));
                                                     while (serviciosDorbeno.sugerenciasColoniaDestino == null || serviciosDorbeno.sugerenciasColoniaDestino.Count == 0)
                                                     {
-                                                        if (DateTime.Now >= fecha6)
+                                                        if (DateTime.Now >= limite)
                                                         {
                                                             break;
                                                         }
@@ -395,10 +395,10 @@ namespace DraveTra.Servicios
                                                 }
                                                 else
                                                 {
-                                                    var fecha8 = DateTime.Now.Add(TimeSpan.FromSeconds(2));
+                                                    var limite = DateTime.Now.Add(TimeSpan.FromSeconds(2));
                                                     while (serviciosDorbeno.sugerenciasCalleDestino == null || serviciosDorbeno.sugerenciasCalleDestino.Count == 0)
                                                     {
-                                                        if (DateTime.Now >= fecha8)
+                                                        if (DateTime.Now >= limite)
                                                         {
                                                             break;
                                                         }

@@ -41,7 +41,7 @@ public partial class ServicesReportDorbeno : ContentView
     private void UpdateReports()
     {
         GetOperadoresService();
-        GetServicesDayli();
+        GetServicesDaily();
     }
     private void ClientesLista()
     {
@@ -71,9 +71,9 @@ public partial class ServicesReportDorbeno : ContentView
         {
             DataTable dt = await Task.Run(() =>
             {
-                DataAplication win = DataAplication.GetInstance();
+                DataAplication userData = DataAplication.GetInstance();
                 CapaDeNegocio.CapaDeNegocio sp = new CapaDeNegocio.CapaDeNegocio { dataCommand = new Dictionary<string, object>() };
-                sp.dataCommand.Add("iUi", win.dt.Rows[0]["usr_id"].ToString());
+                sp.dataCommand.Add("iUi", userData.dt.Rows[0]["usr_id"].ToString());
                 sp.commandText = "monitor_get_operators_Services";
                 return sp.ProcesarSolicitudes();
             });
@@ -126,17 +126,17 @@ public partial class ServicesReportDorbeno : ContentView
                         cell.Add("FontAttributes", FontAttributes.Bold);
                         tabla.Add(cell);
                     }
-                    Dictionary<string, object> row2 = new Dictionary<string, object>();
+                    Dictionary<string, object> fila = new Dictionary<string, object>();
                     foreach (DataColumn column in dt.Columns)
                     {
-                        row2.Add(column.ColumnName.Replace(".", "").Replace(" ", "").Replace("#", ""), row[column.ColumnName].ToString());
+                        fila.Add(column.ColumnName.Replace(".", "").Replace(" ", "").Replace("#", ""), row[column.ColumnName].ToString());
                         if (dt.Columns.IndexOf(column) == 0 || dt.Columns.IndexOf(column) == 2)
                         {
-                            row2.Add(column.ColumnName.Replace(".", "").Replace(" ", "").Replace("#", "") + "ha", TextAlignment.Center);
+                            fila.Add(column.ColumnName.Replace(".", "").Replace(" ", "").Replace("#", "") + "ha", TextAlignment.Center);
                         }
                     }
-                    row2.Add("FontAttributes", "");
-                    tabla.Add(row2);
+                    fila.Add("FontAttributes", "");
+                    tabla.Add(fila);
                 }
                 operadores.ItemsSource = tabla;
             });
@@ -149,33 +149,33 @@ public partial class ServicesReportDorbeno : ContentView
     private async void GridOpes_BindingContextChanged(object sender, EventArgs e)
     {
         await Task.Delay(600);
-        Grid firs = operadoreslista[0];
-        foreach (Label lab in firs.Children)
+        Grid primera = operadoreslista[0];
+        foreach (Label lab in primera.Children)
         {
             double maxW = 0;
             foreach (Grid gri in operadoreslista)
             {
-                if ((gri.Children[firs.Children.IndexOf(lab)] as Label).Width > maxW)
+                if ((gri.Children[primera.Children.IndexOf(lab)] as Label).Width > maxW)
                 {
-                    maxW = (gri.Children[firs.Children.IndexOf(lab)] as Label).Width;
+                    maxW = (gri.Children[primera.Children.IndexOf(lab)] as Label).Width;
                 }
             }
             foreach (Grid gri in operadoreslista)
             {
-                (gri.Children[firs.Children.IndexOf(lab)] as Label).WidthRequest = maxW;
+                (gri.Children[primera.Children.IndexOf(lab)] as Label).WidthRequest = maxW;
             }
         }
         double sW = 0;
-        foreach (Label lab in firs.Children) { sW += lab.Width; }
+        foreach (Label lab in primera.Children) { sW += lab.Width; }
         operadores.WidthRequest = sW;
     }
-    private async void GetServicesDayli()
+    private async void GetServicesDaily()
     {
         try
         {
             DataTable dt = await Task.Run(() =>
             {
-                DataAplication win = DataAplication.GetInstance();
+                DataAplication userData = DataAplication.GetInstance();
                 CapaDeNegocio.CapaDeNegocio sp = new CapaDeNegocio.CapaDeNegocio { dataCommand = new Dictionary<string, object>() };
                 sp.dataCommand.Add("dtStart", dtStart.Date?.ToString("yyyy-MM-dd 00:00:00"));
                 sp.dataCommand.Add("dtEnd", dtEnd.Date?.ToString("yyyy-MM-dd 23:59:59"));
@@ -237,21 +237,21 @@ public partial class ServicesReportDorbeno : ContentView
                         cell.Add("BackgroundColor", Microsoft.Maui.Graphics.Color.FromRgb(240, 240, 240));
                         tabla.Add(cell);
                     }
-                    Dictionary<string, object> row2 = new Dictionary<string, object>();
+                    Dictionary<string, object> fila = new Dictionary<string, object>();
                     foreach (DataColumn column in dt.Columns)
                     {
                         if (dt.Columns.IndexOf(column) < 5)
                         {
-                            row2.Add(column.ColumnName.Replace(".", "").Replace(" ", "").Replace("#", ""), row[column.ColumnName].ToString());
+                            fila.Add(column.ColumnName.Replace(".", "").Replace(" ", "").Replace("#", ""), row[column.ColumnName].ToString());
                             if (dt.Columns.IndexOf(column) == 2 || dt.Columns.IndexOf(column) == 3)
                             {
-                                row2.Add(column.ColumnName.Replace(".", "").Replace(" ", "").Replace("#", "") + "ha", TextAlignment.Center);
+                                fila.Add(column.ColumnName.Replace(".", "").Replace(" ", "").Replace("#", "") + "ha", TextAlignment.Center);
                             }
                         }
                     }
-                    row2.Add("BackgroundColor", row["color_code"].ToString().StartsWith("ff") ? Color.FromHex("#" + row["color_code"].ToString()) : Color.Parse(row["color_code"].ToString()));
-                    row2.Add("FontAttributes", FontAttributes.Bold);
-                    tabla.Add(row2);
+                    fila.Add("BackgroundColor", row["color_code"].ToString().StartsWith("ff") ? Color.FromHex("#" + row["color_code"].ToString()) : Color.Parse(row["color_code"].ToString()));
+                    fila.Add("FontAttributes", FontAttributes.Bold);
+                    tabla.Add(fila);
                 }
                 servicios.ItemsSource = tabla;
             });
