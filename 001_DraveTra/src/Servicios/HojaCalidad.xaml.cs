@@ -175,10 +175,9 @@ public partial class HojaCalidad : ContentView
         {
             try
             {
-                View Item = item as View;
                 if ((Fila.Children[1] as Label).Text != "CLIENTE" && item.GetType().Name == "HorizontalStackLayout")
                 {
-                    (((HorizontalStackLayout)Item).Children[1] as CheckBox).IsChecked = items["CON DOCUMENTO"].ToString() == "1";
+                    (((HorizontalStackLayout)item).Children[1] as CheckBox).IsChecked = items["CON DOCUMENTO"].ToString() == "1";
                 }
             }
             catch { }
@@ -244,10 +243,10 @@ public partial class HojaCalidad : ContentView
         TieneDocc.IsChecked = (TieneDocc.BindingContext as Dictionary<string, string>)["CON DOCUMENTO"].ToString() == "1";
     }
 
-    private int ItAP = 0;
+    private int nToques = 0;
     private async void TapGR_Tapped(object sender, TappedEventArgs e)
     {
-        if (ItAP == 1)
+        if (nToques == 1)
         {
             try
             {
@@ -286,9 +285,9 @@ public partial class HojaCalidad : ContentView
                 }
             }
             catch { }
-            ItAP = -1;
+            nToques = -1;
         }
-        ItAP++;
+        nToques++;
     }
 
     private void buscar_HC_Clicked(object sender, EventArgs e)
