@@ -1,8 +1,0 @@
-using Microsoft.Maui.Controls;
-
-namespace DraveTra.Servicios
-{
-    public partial class ServociosDorbeno : ContentPage
-    {
-    }
-}
