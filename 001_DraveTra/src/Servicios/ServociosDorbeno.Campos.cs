@@ -304,7 +304,7 @@ public partial class ServociosDorbeno : ContentPage
         
     }
 
-    private void ClaculateTotal1()
+    private void CalculateTotal1()
     {
         try
         {
@@ -364,12 +364,12 @@ public partial class ServociosDorbeno : ContentPage
 
     private void Pentry_costo_Unfocused(object sender, FocusEventArgs e)
     {
-        ClaculateTotal1();
+        CalculateTotal1();
     }
 
     private void Pentry_xtended_total_TextChanged(object sender, TextChangedEventArgs e)
     {
-        ClaculateTotal1();
+        CalculateTotal1();
     }
 
     private async void Pentry_autoriza_Unfocused(object sender, FocusEventArgs e)

@@ -61,7 +61,7 @@ public partial class ServociosDorbeno : ContentPage
         pentry_horaEntry.Text = Pentry_fecha_hora.Time.ToString().Substring(0, 5);
     }
 
-    void EntryTiempoMuero() {
+    void EntryTiempoMuerto() {
         Entry_tiempomuerto_hora.Text = Pentry_tiempomuerto_hora.Time.ToString().Substring(0, 5);
     }
 

@@ -71,7 +71,7 @@ public partial class ServociosDorbeno : ContentPage
 
 	private void Pentry_tiempomuerto_hora_Unfocused(object sender, FocusEventArgs e) {
 		try
-		{ Entry_tiempomuerto_hora.IsVisible = true; EntryTiempoMuero(); } catch { }
+		{ Entry_tiempomuerto_hora.IsVisible = true; EntryTiempoMuerto(); } catch { }
 	}
 
 	private async void Entry_tiempomuerto_hora_Focused(object sender, EventArgs e) {
@@ -81,7 +81,7 @@ public partial class ServociosDorbeno : ContentPage
 		FuncionesExternas.keybd_event(13, 0, 0U, (UIntPtr)0U);
 		// Simula la liberación de la tecla "Enter"
 		FuncionesExternas.keybd_event(13, 0, 0x0002, UIntPtr.Zero); // Liberar tecla
-		EntryTiempoMuero();
+		EntryTiempoMuerto();
 	}
 
 	private void Pentry_contact_time_hora_Unfocused(object sender, FocusEventArgs e) {

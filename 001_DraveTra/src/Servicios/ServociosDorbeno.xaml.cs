@@ -115,7 +115,7 @@ public partial class ServociosDorbeno
                 Pentry_t_reglam_hora.Time = TimeSpan.FromHours(DateTime.Now.Hour) + TimeSpan.FromMinutes(DateTime.Now.Minute);
                 Pentry_open_hora.Text = DateTime.Now.ToString("HH:mm");
                 EntryFecha();
-                EntryTiempoMuero();
+                EntryTiempoMuerto();
                 EntryContacto();
                 EntryTermino();
                 EntryReglamentario();
