@@ -210,7 +210,7 @@ public partial class ServociosDorbeno : ContentPage
     {
         if (!portalIA.IsToggled)
         {
-            var dttemp = Pentry_id;
+            var entryId = Pentry_id;
             Pentry_id = -1;
             seguimientobtn.IsVisible = Pentry_id > 0 ? true : false;
             try
@@ -221,7 +221,7 @@ public partial class ServociosDorbeno : ContentPage
             {
 
             }
-            Pentry_id = dttemp;
+            Pentry_id = entryId;
             seguimientobtn.IsVisible = Pentry_id > 0 ? true : false;
         }
         else

@@ -35,10 +35,10 @@ public partial class ServociosDorbeno
                 costohl.IsVisible = false;
             }
             this.Window.Title = "";
-            CapaDeNegocio.CapaDeNegocio apEnadc = new CapaDeNegocio.CapaDeNegocio();
-            apEnadc.dataCommand = new Dictionary<string, object> { { "client_id", client_id } };
-            apEnadc.commandText = "getClientData";
-            DataTable result = apEnadc.ProcesarSolicitudes();
+            CapaDeNegocio.CapaDeNegocio oCapaDeNegocio = new CapaDeNegocio.CapaDeNegocio();
+            oCapaDeNegocio.dataCommand = new Dictionary<string, object> { { "client_id", client_id } };
+            oCapaDeNegocio.commandText = "getClientData";
+            DataTable result = oCapaDeNegocio.ProcesarSolicitudes();
             ClientData = result.Rows[0];
 
             var Col= Colors.Transparent;
@@ -358,12 +358,12 @@ public partial class ServociosDorbeno
         }
     }
     void GetSecondBenef() {
-        CapaDeNegocio.CapaDeNegocio cpEnadc = new CapaDeNegocio.CapaDeNegocio();
+        CapaDeNegocio.CapaDeNegocio oCapaDeNegocio = new CapaDeNegocio.CapaDeNegocio();
 
-        cpEnadc.commandText = "getSecondBenef";
-        cpEnadc.dataCommand = new Dictionary<string,object>() { { "iEntryId", Pentry_id } };
+        oCapaDeNegocio.commandText = "getSecondBenef";
+        oCapaDeNegocio.dataCommand = new Dictionary<string,object>() { { "iEntryId", Pentry_id } };
 
-        DataTable tables = cpEnadc.ProcesarSolicitudes();
+        DataTable tables = oCapaDeNegocio.ProcesarSolicitudes();
 
         hissecondbenef.RowDefinitions.Clear();
         hissecondbenef.ColumnDefinitions.Clear();
