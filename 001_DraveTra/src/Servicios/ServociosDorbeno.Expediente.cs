@@ -248,8 +248,7 @@ public partial class ServociosDorbeno : ContentPage
 		}
 		else
 		{
-			int tmp_aspnet_usrid = int.Parse(DataAplication.GetInstance().dt.Rows[0]["usr_id"].ToString());
-			switch (tmp_aspnet_usrid)
+			switch (int.Parse(DataAplication.GetInstance().dt.Rows[0]["usr_id"].ToString()))
 			{
 				case 2:
 				case 100:

@@ -88,7 +88,7 @@ public partial class ServociosDorbeno : ContentPage
                 ncn.dataCommand.Add("iId",Pentry_id);
                 ncn.dataCommand.Add("iClientId", client_id);
                 ncn.dataCommand.Add("sExp", sExpediente.Text);
-                ncn.dataCommand.Add("dtTS", ((string)dtTS.BindingContext).ToString());
+                ncn.dataCommand.Add("dtTS", (string)dtTS.BindingContext);
                 ncn.dataCommand.Add("sCaller", sCaller.Text);
                 ncn.dataCommand.Add("sComments", sComments.Text);
                 ncn.dataCommand.Add("iUi", DataAplication.GetInstance().dt.Rows[0]["usr_id"].ToString());
