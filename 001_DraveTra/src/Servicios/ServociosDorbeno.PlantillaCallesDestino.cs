@@ -1,7 +1,5 @@
 /*
- * On construction the page queries the database for the current organization and shows its name in
- * a label. A tap handler builds a report document and writes it as a PDF under a configured
- * pictures folder. A row template shows each item's street_dx value and sends taps on any row to
+ * A row template shows each item's street_dx value and sends taps on any row to
  * one shared handler.
  */
 using System.Data;
