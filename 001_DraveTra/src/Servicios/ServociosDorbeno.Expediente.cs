@@ -328,12 +328,12 @@ public partial class ServociosDorbeno : ContentPage
 	}
 
 	private async void ReopenEntry() {
-		DataAplication aspnbt_aplication = DataAplication.GetInstance(); //Get data of Local User
+		DataAplication dataAplication = DataAplication.GetInstance(); //Get data of Local User
 
 		CapaDeNegocio tmp_cn = new CapaDeNegocio();
 		tmp_cn.dataCommand = new();
 		tmp_cn.dataCommand.Add("iEntryId", Pentry_id);
-		tmp_cn.dataCommand.Add("iUi", aspnbt_aplication.dt.Rows[0]["usr_id"].ToString());
+		tmp_cn.dataCommand.Add("iUi", dataAplication.dt.Rows[0]["usr_id"].ToString());
 		tmp_cn.commandText = "entry_ReOpen";
 
 		DataTable temporal = tmp_cn.ProcesarSolicitudes();
@@ -365,7 +365,7 @@ public partial class ServociosDorbeno : ContentPage
             sExpediente.Text = sExpediente.Text.Replace("--", "-");
         }
 
-        DataAplication aspnbt_aplication = DataAplication.GetInstance();
+        DataAplication dataAplication = DataAplication.GetInstance();
 
 
         CapaDeNegocio oCapaDeNegocio = new CapaDeNegocio();
@@ -374,7 +374,7 @@ public partial class ServociosDorbeno : ContentPage
         {            
             { "sOldExp" , sExpediente.Text},
             { "sNewExp" , sExpediente.Text},
-            { "iUi" , aspnbt_aplication.dt.Rows[0]["usr_id"].ToString()},
+            { "iUi" , dataAplication.dt.Rows[0]["usr_id"].ToString()},
             {"iType" , 0},
             {"sOldFolio" , 0},
             {"sNewFolio" , 0},
@@ -397,15 +397,15 @@ public partial class ServociosDorbeno : ContentPage
     public void GetDataService()
     {
 
-		DataAplication aspnbt_aplication = DataAplication.GetInstance(); //Get data of Local User
+		DataAplication dataAplication = DataAplication.GetInstance(); //Get data of Local User
 		try
 		{
             CapaDeNegocio tmp_cn = new CapaDeNegocio();
             tmp_cn.dataCommand = new();
             tmp_cn.dataCommand.Add("sExp", sExpediente.Text != null ? sExpediente.Text : "");
             tmp_cn.dataCommand.Add("iClient", client_id);
-            tmp_cn.dataCommand.Add("iUi", aspnbt_aplication.dt.Rows[0]["usr_id"].ToString());
-            tmp_cn.dataCommand.Add("sIP", aspnbt_aplication.ipUser);
+            tmp_cn.dataCommand.Add("iUi", dataAplication.dt.Rows[0]["usr_id"].ToString());
+            tmp_cn.dataCommand.Add("sIP", dataAplication.ipUser);
             tmp_cn.dataCommand.Add("sVer", "");
 
             tmp_cn.commandText = "entry_get_DataN";
@@ -423,8 +423,8 @@ public partial class ServociosDorbeno : ContentPage
                     tmp_cn.dataCommand = new();
                     tmp_cn.dataCommand.Add("sExp", sExpediente.Text != null ? "04" + sExpediente.Text : "");
                     tmp_cn.dataCommand.Add("iClient", client_id);
-                    tmp_cn.dataCommand.Add("iUi", aspnbt_aplication.dt.Rows[0]["usr_id"].ToString());
-                    tmp_cn.dataCommand.Add("sIP", aspnbt_aplication.ipUser);
+                    tmp_cn.dataCommand.Add("iUi", dataAplication.dt.Rows[0]["usr_id"].ToString());
+                    tmp_cn.dataCommand.Add("sIP", dataAplication.ipUser);
                     tmp_cn.dataCommand.Add("sVer", "");
 
                     tmp_cn.commandText = "entry_get_DataN";
@@ -440,7 +440,7 @@ public partial class ServociosDorbeno : ContentPage
         }
 		catch
 		{
-			String Cadena = "call entry_get_DataN('" + this.sExpediente.Text + "', '" + client_id + "', '" + aspnbt_aplication.dt.Rows[0]["usr_id"].ToString() + "', '" + aspnbt_aplication.ipUser + "','')";
+			String Cadena = "call entry_get_DataN('" + this.sExpediente.Text + "', '" + client_id + "', '" + dataAplication.dt.Rows[0]["usr_id"].ToString() + "', '" + dataAplication.ipUser + "','')";
 		}
 	}
 
@@ -448,7 +448,7 @@ public partial class ServociosDorbeno : ContentPage
 	private void SaveAutoEconFact() {
 		if (!string.IsNullOrEmpty(sExtras) && !string.IsNullOrEmpty(damnt))
 		{
-			DataAplication aspnbt_aplication = DataAplication.GetInstance(); //Get data of Local User
+			DataAplication dataAplication = DataAplication.GetInstance(); //Get data of Local User
 			CapaDeNegocio tmp_cn = new CapaDeNegocio();
 			tmp_cn.commandText = "entry_save_Xtended";
 			tmp_cn.dataCommand = new();
@@ -460,7 +460,7 @@ public partial class ServociosDorbeno : ContentPage
 			tmp_cn.dataCommand.Add("sExtras", sExtras.Replace(" ", ""));
 			tmp_cn.dataCommand.Add("damnt",
 				damnt.Replace("$", "").Replace(",", "").Replace(" ", ""));
-			tmp_cn.dataCommand.Add("iUI", aspnbt_aplication.dt.Rows[0]["usr_id"].ToString());
+			tmp_cn.dataCommand.Add("iUI", dataAplication.dt.Rows[0]["usr_id"].ToString());
 			tmp_cn.dataCommand.Add("sDifDX", "GRUA");
 			tmp_cn.dataCommand.Add("iEntryId", Pentry_id);
 			tmp_cn.dataCommand.Add("iId", "-1");

@@ -117,7 +117,7 @@ public partial class ServociosDorbeno : ContentPage
         sDictionary.Add("Pentry_vin", Pentry_vin.Text);
         sDictionary.Add("Pentry_falla", Pentry_falla.Text);
 
-        string sWriter = "0";
+        string sOperador = "0";
 
         if(Pentry_operador_id.Text != null && Pentry_operador_id.Text != "" && sugerenciaOperadores != null)
         {
@@ -125,11 +125,11 @@ public partial class ServociosDorbeno : ContentPage
 
             if(filter != null && filter.ToList().Count > 0)
             {
-                sWriter = filter.ToList()[0].emp_id;
+                sOperador = filter.ToList()[0].emp_id;
             }
         }
 
-        string sWheel = "0";
+        string sGrua = "0";
         
         if (Pentry_operador_id.Text != null && Pentry_operador_id.Text != "" && sugerenciaGruas != null)
         {
@@ -137,11 +137,11 @@ public partial class ServociosDorbeno : ContentPage
 
             if (filter != null && filter.ToList().Count > 0)
             {
-                sWheel = filter.ToList()[0].veh_id;
+                sGrua = filter.ToList()[0].veh_id;
             }
         }
-        sDictionary.Add("Pentry_operador_id", Pentry_operador_id.Text == null || Pentry_operador_id.Text == "" ? 0 : sWriter);
-        sDictionary.Add("Pentry_veh_id", Pentry_operador_id.Text == null || Pentry_operador_id.Text == "" ? 0 : sWheel);
+        sDictionary.Add("Pentry_operador_id", Pentry_operador_id.Text == null || Pentry_operador_id.Text == "" ? 0 : sOperador);
+        sDictionary.Add("Pentry_veh_id", Pentry_operador_id.Text == null || Pentry_operador_id.Text == "" ? 0 : sGrua);
         sDictionary.Add("Pentry_op_has_cash", Pentry_op_has_cash.Text == null ? 0 : Pentry_op_has_cash.Text);
         sDictionary.Add("Pentry_contacto", Pentry_contacto.Text);
         sDictionary.Add("Pentry_contact_time", Pentry_contact_timeSw.IsToggled ? (Pentry_contact_time.Date?.ToString("yyyy-MM-dd") + " " + Pentry_contact_time_hora.Time.ToString()) : "1900-01-01 00:00:00");
