@@ -58,7 +58,7 @@ public partial class ServociosDorbeno : ContentPage
 		Pentry_fecha_hora.Time = TimeSpan.FromHours(DateTime.Parse(pentry_horaEntry.Text).Hour) + TimeSpan.FromMinutes(DateTime.Parse(pentry_horaEntry.Text).Minute);
 		Pentry_fecha_hora.IsVisible = true;
 		Pentry_fecha_hora.Focus();
-		FuncionesExternas.keybd_event(13, 0, 0U, (UIntPtr)0U);
+		FuncionesExternas.keybd_event(13, 0, 0U, UIntPtr.Zero);
 		// Simula la liberación de la tecla "Enter"
 		FuncionesExternas.keybd_event(13, 0, 0x0002, UIntPtr.Zero); // Liberar tecla
 		EntryFecha();
@@ -78,7 +78,7 @@ public partial class ServociosDorbeno : ContentPage
 		Pentry_tiempomuerto_hora.Time = TimeSpan.FromHours(DateTime.Parse(Entry_tiempomuerto_hora.Text).Hour) + TimeSpan.FromMinutes(DateTime.Parse(Entry_tiempomuerto_hora.Text).Minute);
 		Pentry_tiempomuerto_hora.IsVisible = true;
 		Pentry_tiempomuerto_hora.Focus();
-		FuncionesExternas.keybd_event(13, 0, 0U, (UIntPtr)0U);
+		FuncionesExternas.keybd_event(13, 0, 0U, UIntPtr.Zero);
 		// Simula la liberación de la tecla "Enter"
 		FuncionesExternas.keybd_event(13, 0, 0x0002, UIntPtr.Zero); // Liberar tecla
 		EntryTiempoMuerto();
@@ -93,7 +93,7 @@ public partial class ServociosDorbeno : ContentPage
 		Pentry_contact_time_hora.Time = TimeSpan.FromHours(DateTime.Parse(Entry_contact_time_hora.Text).Hour) + TimeSpan.FromMinutes(DateTime.Parse(Entry_contact_time_hora.Text).Minute);
 		Pentry_contact_time_hora.IsVisible = true;
 		Pentry_contact_time_hora.Focus();
-		FuncionesExternas.keybd_event(13, 0, 0U, (UIntPtr)0U);
+		FuncionesExternas.keybd_event(13, 0, 0U, UIntPtr.Zero);
 		// Simula la liberación de la tecla "Enter"
 		FuncionesExternas.keybd_event(13, 0, 0x0002, UIntPtr.Zero); // Liberar tecla
 		EntryContacto();
@@ -109,7 +109,7 @@ public partial class ServociosDorbeno : ContentPage
 		Pentry_t_reglam_hora.Time = TimeSpan.FromHours(DateTime.Parse(Entry_t_reglam_hora.Text).Hour) + TimeSpan.FromMinutes(DateTime.Parse(Entry_t_reglam_hora.Text).Minute);
 		Pentry_t_reglam_hora.IsVisible = true;
 		Pentry_t_reglam_hora.Focus();
-		FuncionesExternas.keybd_event(13, 0, 0U, (UIntPtr)0U);
+		FuncionesExternas.keybd_event(13, 0, 0U, UIntPtr.Zero);
 		// Simula la liberación de la tecla "Enter"
 		FuncionesExternas.keybd_event(13, 0, 0x0002, UIntPtr.Zero); // Liberar tecla
 		EntryReglamentario();
@@ -119,7 +119,7 @@ public partial class ServociosDorbeno : ContentPage
 		Pentry_termino_hora.Time = TimeSpan.FromHours(DateTime.Parse(Entry_termino_hora.Text).Hour) + TimeSpan.FromMinutes(DateTime.Parse(Entry_termino_hora.Text).Minute);
 		Pentry_termino_hora.IsVisible = true;
 		Pentry_termino_hora.Focus();
-		FuncionesExternas.keybd_event(13, 0, 0U, (UIntPtr)0U);
+		FuncionesExternas.keybd_event(13, 0, 0U, UIntPtr.Zero);
 		// Simula la liberación de la tecla "Enter"
 		FuncionesExternas.keybd_event(13, 0, 0x0002, UIntPtr.Zero); // Liberar tecla
 		EntryTermino();
