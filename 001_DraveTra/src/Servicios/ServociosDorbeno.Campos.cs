@@ -478,8 +478,7 @@ public partial class ServociosDorbeno : ContentPage
                         try
                         {
                             HttpClient oHttpClient = new HttpClient();
-                            string conteo = oHttpClient.GetStringAsync("https://maps.app.goo.gl/nsgZsQA82Untrq4o9").Result;
-                            document.LoadHtml(conteo);
+                            document.LoadHtml(oHttpClient.GetStringAsync("https://maps.app.goo.gl/nsgZsQA82Untrq4o9").Result);
                             foreach (HtmlAgilityPack.HtmlNode node in document.DocumentNode.SelectNodes("//script [contains(@nonce,a)]"))
                             {
                                 try
@@ -591,8 +590,7 @@ public partial class ServociosDorbeno : ContentPage
                         try
                         {
                             HttpClient oHttpClient = new HttpClient();
-                            string conteo = oHttpClient.GetStringAsync("https://maps.app.goo.gl/nsgZsQA82Untrq4o9").Result;
-                            document.LoadHtml(conteo);
+                            document.LoadHtml(oHttpClient.GetStringAsync("https://maps.app.goo.gl/nsgZsQA82Untrq4o9").Result);
                             foreach (HtmlAgilityPack.HtmlNode node in document.DocumentNode.SelectNodes("//script [contains(@nonce,a)]"))
                             {
                                 try
