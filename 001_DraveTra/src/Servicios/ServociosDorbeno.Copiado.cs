@@ -547,8 +547,8 @@ public partial class ServociosDorbeno : ContentPage
                 registrosp.dataCommand.Add("_kms_type", Pentry_Auxilio_Vial.IsToggled ? "1" : "2");
                 registrosp.dataCommand.Add("_kms_kilometros", Pentry_kms.Text);
 
-                DataTable dtoUsuario = registrosp.ProcesarSolicitudes();
-                if (showAlerts) DisplayAlert("GRUAS DORBENO", dtoUsuario.Rows[0][0].ToString(), "OK");
+                DataTable dtoCostos = registrosp.ProcesarSolicitudes();
+                if (showAlerts) DisplayAlert("GRUAS DORBENO", dtoCostos.Rows[0][0].ToString(), "OK");
             }
             else
             {
