@@ -29,10 +29,10 @@ public partial class ServociosDorbeno : ContentPage
                         {
                             try
                             {
-                                Vehiculos colonia = sugerenciasVehiculo.FirstOrDefault(items => Regex.IsMatch(items.car_dx, palabra.Replace('°'.ToString(), ".*")));
-                                if (colonia != null)
+                                Vehiculos vehiculo = sugerenciasVehiculo.FirstOrDefault(items => Regex.IsMatch(items.car_dx, palabra.Replace('°'.ToString(), ".*")));
+                                if (vehiculo != null)
                                 {
-                                    vehiculos.Add(colonia);
+                                    vehiculos.Add(vehiculo);
                                 }
                             }
                             catch (Exception erre)
@@ -46,11 +46,11 @@ public partial class ServociosDorbeno : ContentPage
                     {
                         if (Pentry_brand_id.SelectedIndex > 0)
                         {
-                            Brands cities = (Brands)Pentry_brand_id.SelectedItem;
-                            Vehiculos ved = vehiculos.FirstOrDefault(item => !item.car_dx.Contains(cities.brand_dx) && valor.Contains(item.car_dx));
+                            Brands marca = (Brands)Pentry_brand_id.SelectedItem;
+                            Vehiculos ved = vehiculos.FirstOrDefault(item => !item.car_dx.Contains(marca.brand_dx) && valor.Contains(item.car_dx));
                             if (ved == null)
                             {
-                                ved = vehiculos.FirstOrDefault(item => !item.car_dx.Contains(cities.brand_dx));
+                                ved = vehiculos.FirstOrDefault(item => !item.car_dx.Contains(marca.brand_dx));
                             }
                             Pentry_vehiculo.Text = (ved != null ? ved.car_dx : vehiculos[0].car_dx);
                         }
