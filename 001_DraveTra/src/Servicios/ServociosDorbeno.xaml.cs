@@ -253,7 +253,6 @@ public partial class ServociosDorbeno
         }
 
         RecargarPagina = false;
-        var x = this.Content;
     }
     private void evento_ocultarLista(object sender, EventArgs e)
     {
