@@ -58,7 +58,7 @@ public partial class ServociosDorbeno : ContentPage
 		Pentry_fecha_hora.Time = TimeSpan.FromHours(DateTime.Parse(pentry_horaEntry.Text).Hour) + TimeSpan.FromMinutes(DateTime.Parse(pentry_horaEntry.Text).Minute);
 		Pentry_fecha_hora.IsVisible = true;
 		Pentry_fecha_hora.Focus();
-		FuncionesExternas.keybd_event(13, 0, 0U, (UIntPtr)0U);
+		FuncionesExternas.keybd_event(13, 0, 0U, UIntPtr.Zero);
 		// Simula la liberación de la tecla "Enter"
 		FuncionesExternas.keybd_event(13, 0, 0x0002, UIntPtr.Zero); // Liberar tecla
 		EntryFecha();
@@ -71,17 +71,17 @@ public partial class ServociosDorbeno : ContentPage
 
 	private void Pentry_tiempomuerto_hora_Unfocused(object sender, FocusEventArgs e) {
 		try
-		{ Entry_tiempomuerto_hora.IsVisible = true; EntryTiempoMuero(); } catch { }
+		{ Entry_tiempomuerto_hora.IsVisible = true; EntryTiempoMuerto(); } catch { }
 	}
 
 	private async void Entry_tiempomuerto_hora_Focused(object sender, EventArgs e) {
 		Pentry_tiempomuerto_hora.Time = TimeSpan.FromHours(DateTime.Parse(Entry_tiempomuerto_hora.Text).Hour) + TimeSpan.FromMinutes(DateTime.Parse(Entry_tiempomuerto_hora.Text).Minute);
 		Pentry_tiempomuerto_hora.IsVisible = true;
 		Pentry_tiempomuerto_hora.Focus();
-		FuncionesExternas.keybd_event(13, 0, 0U, (UIntPtr)0U);
+		FuncionesExternas.keybd_event(13, 0, 0U, UIntPtr.Zero);
 		// Simula la liberación de la tecla "Enter"
 		FuncionesExternas.keybd_event(13, 0, 0x0002, UIntPtr.Zero); // Liberar tecla
-		EntryTiempoMuero();
+		EntryTiempoMuerto();
 	}
 
 	private void Pentry_contact_time_hora_Unfocused(object sender, FocusEventArgs e) {
@@ -93,7 +93,7 @@ public partial class ServociosDorbeno : ContentPage
 		Pentry_contact_time_hora.Time = TimeSpan.FromHours(DateTime.Parse(Entry_contact_time_hora.Text).Hour) + TimeSpan.FromMinutes(DateTime.Parse(Entry_contact_time_hora.Text).Minute);
 		Pentry_contact_time_hora.IsVisible = true;
 		Pentry_contact_time_hora.Focus();
-		FuncionesExternas.keybd_event(13, 0, 0U, (UIntPtr)0U);
+		FuncionesExternas.keybd_event(13, 0, 0U, UIntPtr.Zero);
 		// Simula la liberación de la tecla "Enter"
 		FuncionesExternas.keybd_event(13, 0, 0x0002, UIntPtr.Zero); // Liberar tecla
 		EntryContacto();
@@ -109,7 +109,7 @@ public partial class ServociosDorbeno : ContentPage
 		Pentry_t_reglam_hora.Time = TimeSpan.FromHours(DateTime.Parse(Entry_t_reglam_hora.Text).Hour) + TimeSpan.FromMinutes(DateTime.Parse(Entry_t_reglam_hora.Text).Minute);
 		Pentry_t_reglam_hora.IsVisible = true;
 		Pentry_t_reglam_hora.Focus();
-		FuncionesExternas.keybd_event(13, 0, 0U, (UIntPtr)0U);
+		FuncionesExternas.keybd_event(13, 0, 0U, UIntPtr.Zero);
 		// Simula la liberación de la tecla "Enter"
 		FuncionesExternas.keybd_event(13, 0, 0x0002, UIntPtr.Zero); // Liberar tecla
 		EntryReglamentario();
@@ -119,7 +119,7 @@ public partial class ServociosDorbeno : ContentPage
 		Pentry_termino_hora.Time = TimeSpan.FromHours(DateTime.Parse(Entry_termino_hora.Text).Hour) + TimeSpan.FromMinutes(DateTime.Parse(Entry_termino_hora.Text).Minute);
 		Pentry_termino_hora.IsVisible = true;
 		Pentry_termino_hora.Focus();
-		FuncionesExternas.keybd_event(13, 0, 0U, (UIntPtr)0U);
+		FuncionesExternas.keybd_event(13, 0, 0U, UIntPtr.Zero);
 		// Simula la liberación de la tecla "Enter"
 		FuncionesExternas.keybd_event(13, 0, 0x0002, UIntPtr.Zero); // Liberar tecla
 		EntryTermino();
@@ -248,8 +248,7 @@ public partial class ServociosDorbeno : ContentPage
 		}
 		else
 		{
-			int tmp_aspnet_usrid = int.Parse(DataAplication.GetInstance().dt.Rows[0]["usr_id"].ToString());
-			switch (tmp_aspnet_usrid)
+			switch (int.Parse(DataAplication.GetInstance().dt.Rows[0]["usr_id"].ToString()))
 			{
 				case 2:
 				case 100:
@@ -329,12 +328,12 @@ public partial class ServociosDorbeno : ContentPage
 	}
 
 	private async void ReopenEntry() {
-		DataAplication aspnbt_aplication = DataAplication.GetInstance(); //Get data of Local User
+		DataAplication dataAplication = DataAplication.GetInstance(); //Get data of Local User
 
 		CapaDeNegocio tmp_cn = new CapaDeNegocio();
 		tmp_cn.dataCommand = new();
 		tmp_cn.dataCommand.Add("iEntryId", Pentry_id);
-		tmp_cn.dataCommand.Add("iUi", aspnbt_aplication.dt.Rows[0]["usr_id"].ToString());
+		tmp_cn.dataCommand.Add("iUi", dataAplication.dt.Rows[0]["usr_id"].ToString());
 		tmp_cn.commandText = "entry_ReOpen";
 
 		DataTable temporal = tmp_cn.ProcesarSolicitudes();
@@ -366,7 +365,7 @@ public partial class ServociosDorbeno : ContentPage
             sExpediente.Text = sExpediente.Text.Replace("--", "-");
         }
 
-        DataAplication aspnbt_aplication = DataAplication.GetInstance();
+        DataAplication dataAplication = DataAplication.GetInstance();
 
 
         CapaDeNegocio oCapaDeNegocio = new CapaDeNegocio();
@@ -375,7 +374,7 @@ public partial class ServociosDorbeno : ContentPage
         {            
             { "sOldExp" , sExpediente.Text},
             { "sNewExp" , sExpediente.Text},
-            { "iUi" , aspnbt_aplication.dt.Rows[0]["usr_id"].ToString()},
+            { "iUi" , dataAplication.dt.Rows[0]["usr_id"].ToString()},
             {"iType" , 0},
             {"sOldFolio" , 0},
             {"sNewFolio" , 0},
@@ -398,15 +397,15 @@ public partial class ServociosDorbeno : ContentPage
     public void GetDataService()
     {
 
-		DataAplication aspnbt_aplication = DataAplication.GetInstance(); //Get data of Local User
+		DataAplication dataAplication = DataAplication.GetInstance(); //Get data of Local User
 		try
 		{
             CapaDeNegocio tmp_cn = new CapaDeNegocio();
             tmp_cn.dataCommand = new();
             tmp_cn.dataCommand.Add("sExp", sExpediente.Text != null ? sExpediente.Text : "");
             tmp_cn.dataCommand.Add("iClient", client_id);
-            tmp_cn.dataCommand.Add("iUi", aspnbt_aplication.dt.Rows[0]["usr_id"].ToString());
-            tmp_cn.dataCommand.Add("sIP", aspnbt_aplication.ipUser);
+            tmp_cn.dataCommand.Add("iUi", dataAplication.dt.Rows[0]["usr_id"].ToString());
+            tmp_cn.dataCommand.Add("sIP", dataAplication.ipUser);
             tmp_cn.dataCommand.Add("sVer", "");
 
             tmp_cn.commandText = "entry_get_DataN";
@@ -424,8 +423,8 @@ public partial class ServociosDorbeno : ContentPage
                     tmp_cn.dataCommand = new();
                     tmp_cn.dataCommand.Add("sExp", sExpediente.Text != null ? "04" + sExpediente.Text : "");
                     tmp_cn.dataCommand.Add("iClient", client_id);
-                    tmp_cn.dataCommand.Add("iUi", aspnbt_aplication.dt.Rows[0]["usr_id"].ToString());
-                    tmp_cn.dataCommand.Add("sIP", aspnbt_aplication.ipUser);
+                    tmp_cn.dataCommand.Add("iUi", dataAplication.dt.Rows[0]["usr_id"].ToString());
+                    tmp_cn.dataCommand.Add("sIP", dataAplication.ipUser);
                     tmp_cn.dataCommand.Add("sVer", "");
 
                     tmp_cn.commandText = "entry_get_DataN";
@@ -441,7 +440,7 @@ public partial class ServociosDorbeno : ContentPage
         }
 		catch
 		{
-			String Cadena = "call entry_get_DataN('" + this.sExpediente.Text + "', '" + client_id + "', '" + aspnbt_aplication.dt.Rows[0]["usr_id"].ToString() + "', '" + aspnbt_aplication.ipUser + "','')";
+			String Cadena = "call entry_get_DataN('" + this.sExpediente.Text + "', '" + client_id + "', '" + dataAplication.dt.Rows[0]["usr_id"].ToString() + "', '" + dataAplication.ipUser + "','')";
 		}
 	}
 
@@ -449,7 +448,7 @@ public partial class ServociosDorbeno : ContentPage
 	private void SaveAutoEconFact() {
 		if (!string.IsNullOrEmpty(sExtras) && !string.IsNullOrEmpty(damnt))
 		{
-			DataAplication aspnbt_aplication = DataAplication.GetInstance(); //Get data of Local User
+			DataAplication dataAplication = DataAplication.GetInstance(); //Get data of Local User
 			CapaDeNegocio tmp_cn = new CapaDeNegocio();
 			tmp_cn.commandText = "entry_save_Xtended";
 			tmp_cn.dataCommand = new();
@@ -461,7 +460,7 @@ public partial class ServociosDorbeno : ContentPage
 			tmp_cn.dataCommand.Add("sExtras", sExtras.Replace(" ", ""));
 			tmp_cn.dataCommand.Add("damnt",
 				damnt.Replace("$", "").Replace(",", "").Replace(" ", ""));
-			tmp_cn.dataCommand.Add("iUI", aspnbt_aplication.dt.Rows[0]["usr_id"].ToString());
+			tmp_cn.dataCommand.Add("iUI", dataAplication.dt.Rows[0]["usr_id"].ToString());
 			tmp_cn.dataCommand.Add("sDifDX", "GRUA");
 			tmp_cn.dataCommand.Add("iEntryId", Pentry_id);
 			tmp_cn.dataCommand.Add("iId", "-1");

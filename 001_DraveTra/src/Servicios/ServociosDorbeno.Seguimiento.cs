@@ -88,7 +88,7 @@ public partial class ServociosDorbeno : ContentPage
                 ncn.dataCommand.Add("iId",Pentry_id);
                 ncn.dataCommand.Add("iClientId", client_id);
                 ncn.dataCommand.Add("sExp", sExpediente.Text);
-                ncn.dataCommand.Add("dtTS", ((string)dtTS.BindingContext).ToString());
+                ncn.dataCommand.Add("dtTS", (string)dtTS.BindingContext);
                 ncn.dataCommand.Add("sCaller", sCaller.Text);
                 ncn.dataCommand.Add("sComments", sComments.Text);
                 ncn.dataCommand.Add("iUi", DataAplication.GetInstance().dt.Rows[0]["usr_id"].ToString());
@@ -210,7 +210,7 @@ public partial class ServociosDorbeno : ContentPage
     {
         if (!portalIA.IsToggled)
         {
-            var dttemp = Pentry_id;
+            var entryId = Pentry_id;
             Pentry_id = -1;
             seguimientobtn.IsVisible = Pentry_id > 0 ? true : false;
             try
@@ -221,7 +221,7 @@ public partial class ServociosDorbeno : ContentPage
             {
 
             }
-            Pentry_id = dttemp;
+            Pentry_id = entryId;
             seguimientobtn.IsVisible = Pentry_id > 0 ? true : false;
         }
         else
