@@ -1,5 +1,5 @@
 // Stand-in for the generated proxy (Connected Service) of the PAC's stamping service
-// (test): namespace TestTimbrado, with only the members Facturacion.7 calls.
+// (test): namespace TestTimbrado, with only the members Facturacion.Timbrado.cs calls.
 // It calls no service: the CFDI is stamped locally (ServiciosPAC.PacLocal: UUID computed from
 // the XML, TimbreFiscalDigital added where Facturacion reads it).
 namespace TestTimbrado

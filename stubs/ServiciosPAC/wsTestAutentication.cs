@@ -1,5 +1,5 @@
 // Stand-in for the generated proxy (Connected Service) of the PAC's authentication web service
-// (test): namespace wsTestAutentication, with only the members Facturacion.7 calls.
+// (test): namespace wsTestAutentication, with only the members Facturacion.Timbrado.cs calls.
 // It calls no service: the token is made locally from the credentials (ServiciosPAC.PacLocal).
 namespace wsTestAutentication
 {

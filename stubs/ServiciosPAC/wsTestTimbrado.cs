@@ -1,5 +1,5 @@
 // Stand-in for the generated proxy (Connected Service) of the PAC's stamp-and-PDF web service
-// (test): namespace wsTestTimbrado, with only the members Facturacion.7 calls and the
+// (test): namespace wsTestTimbrado, with only the members Facturacion.Timbrado.cs calls and the
 // response type Facturacion reads (xml, pdf).
 // It calls no service: the XML is stamped locally if it is not yet, and a plain one-page PDF is
 // made from it (ServiciosPAC.PacLocal).
