@@ -330,9 +330,9 @@ namespace DraveTra.WebPortales;
             var modelo = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaInformacionReporteGrua .row label\")[14].innerText");
             var color = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaInformacionReporteGrua .row label\")[15].innerText");
 
-            var tececlas = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaInformacionReporteGrua .row label\")[4].innerText");
+            var contacto = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaInformacionReporteGrua .row label\")[4].innerText");
             var calle = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaInformacionReporteGrua .row label\")[8].innerText");
-            var colorgen = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaInformacionReporteGrua .row label\")[7].innerText");
+            var colonia = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaInformacionReporteGrua .row label\")[7].innerText");
             var latitud = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaInformacionReporteGrua .row label\")[11].innerText");
             var longitud = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaInformacionReporteGrua .row label\")[12].innerText");
 
@@ -354,9 +354,9 @@ namespace DraveTra.WebPortales;
             ((Entry)serviciosgmt.FindByName("Pentry_autoriza")).Text = "PORTAL";
             ((Entry)serviciosgmt.FindByName("Pentry_titular")).Text = titular;
             ((Entry)serviciosgmt.FindByName("Pentry_ubicacion")).Text = $"{latitud}, {longitud}";
-            ((Entry)serviciosgmt.FindByName("Pentry_colonia_dx")).Text = colorgen;
+            ((Entry)serviciosgmt.FindByName("Pentry_colonia_dx")).Text = colonia;
             ((Entry)serviciosgmt.FindByName("Pentry_calle_dx")).Text = calle;
-            ((Entry)serviciosgmt.FindByName("Pentry_contacto")).Text = tececlas;
+            ((Entry)serviciosgmt.FindByName("Pentry_contacto")).Text = contacto;
 
             // Runs only after every field has been copied. If any read above throws, this click is
             // skipped and the report stays open.
@@ -395,12 +395,12 @@ namespace DraveTra.WebPortales;
             var modelo = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[3].innerText");
             var color = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[4].innerText");
 
-            var tececlas1 = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[7].innerText");
-            var tececlas2 = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[8].innerText");
+            var contacto1 = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[7].innerText");
+            var contacto2 = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[8].innerText");
 
             var delmun = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[10].innerText");
             var calle = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[11].innerText");
-            var colorgen = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[13].innerText");
+            var colonia = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[13].innerText");
             var latitud = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[18].innerText");
             var longitud = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[19].innerText");
 
@@ -408,7 +408,7 @@ namespace DraveTra.WebPortales;
 
             var delmungd = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[20].innerText");
             var called = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[27].innerText");
-            var colorgend = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[21].innerText");
+            var dcolonia = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[21].innerText");
             var titular = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[30].innerText");
             serviciosgmt.SeleccionItems("Pentry_tiempo_arribo_id", "60");
             serviciosgmt.SeleccionItems("Pentry_brand_id", vehiculo);
@@ -424,11 +424,11 @@ namespace DraveTra.WebPortales;
             ((Entry)serviciosgmt.FindByName("Pentry_autoriza")).Text = autoriza;
             ((Entry)serviciosgmt.FindByName("Pentry_titular")).Text = titular;
             ((Entry)serviciosgmt.FindByName("Pentry_ubicacion")).Text = $"{latitud}, {longitud}";
-            ((Entry)serviciosgmt.FindByName("Pentry_colonia_dx")).Text = colorgen;
+            ((Entry)serviciosgmt.FindByName("Pentry_colonia_dx")).Text = colonia;
             ((Entry)serviciosgmt.FindByName("Pentry_calle_dx")).Text = calle;
-            ((Entry)serviciosgmt.FindByName("Pentry_d_colonia_dx")).Text = colorgend;
+            ((Entry)serviciosgmt.FindByName("Pentry_d_colonia_dx")).Text = dcolonia;
             ((Entry)serviciosgmt.FindByName("Pentry_d_calle_dx")).Text = called;
-            ((Entry)serviciosgmt.FindByName("Pentry_contacto")).Text = $"{tececlas1} {tececlas2}";
+            ((Entry)serviciosgmt.FindByName("Pentry_contacto")).Text = $"{contacto1} {contacto2}";
 
             // Same closing click as for client 16, taken from the first link in #formaDetalle's
             // grandparent.
@@ -532,9 +532,9 @@ namespace DraveTra.WebPortales;
                                 var modelo = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaInformacionReporteGrua .row label\")[14].innerText");
                                 var color = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaInformacionReporteGrua .row label\")[15].innerText");
 
-                                var tececlas = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaInformacionReporteGrua .row label\")[4].innerText");
+                                var contacto = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaInformacionReporteGrua .row label\")[4].innerText");
                                 var calle = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaInformacionReporteGrua .row label\")[8].innerText");
-                                var colorgen = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaInformacionReporteGrua .row label\")[7].innerText");
+                                var colonia = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaInformacionReporteGrua .row label\")[7].innerText");
                                 var latitud = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaInformacionReporteGrua .row label\")[11].innerText");
                                 var longitud = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaInformacionReporteGrua .row label\")[12].innerText");
 
@@ -550,9 +550,9 @@ namespace DraveTra.WebPortales;
                                 ((Entry)serviciosgmt.FindByName("Pentry_autoriza")).Text = "PORTAL";
                                 ((Entry)serviciosgmt.FindByName("Pentry_titular")).Text = titular;
                                 ((Entry)serviciosgmt.FindByName("Pentry_ubicacion")).Text = $"{latitud}, {longitud}";
-                                ((Entry)serviciosgmt.FindByName("Pentry_colonia_dx")).Text = colorgen;
+                                ((Entry)serviciosgmt.FindByName("Pentry_colonia_dx")).Text = colonia;
                                 ((Entry)serviciosgmt.FindByName("Pentry_calle_dx")).Text = calle;
-                                ((Entry)serviciosgmt.FindByName("Pentry_contacto")).Text = tececlas;
+                                ((Entry)serviciosgmt.FindByName("Pentry_contacto")).Text = contacto;
 
                                 ((Entry)serviciosgmt.FindByName("Pentry_vehiculo")).Focus();
                                 // Focus moves to the vehicle entry and then the holder entry, with
@@ -647,12 +647,12 @@ namespace DraveTra.WebPortales;
                                 var modelo = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[3].innerText");
                                 var color = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[4].innerText");
 
-                                var tececlas1 = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[7].innerText");
-                                var tececlas2 = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[8].innerText");
+                                var contacto1 = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[7].innerText");
+                                var contacto2 = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[8].innerText");
 
                                 var delmun = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[10].innerText");
                                 var calle = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[11].innerText");
-                                var colorgen = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[13].innerText");
+                                var colonia = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[13].innerText");
                                 var latitud = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[18].innerText");
                                 var longitud = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[19].innerText");
 
@@ -660,7 +660,7 @@ namespace DraveTra.WebPortales;
 
                                 var delmungd = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[20].innerText");
                                 var called = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[27].innerText");
-                                var colorgend = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[21].innerText");
+                                var dcolonia = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[21].innerText");
                                 var titular = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\"#formaDetalle label\")[30].innerText");
                                 serviciosgmt.SeleccionItems("Pentry_tiempo_arribo_id", "60");
                                 serviciosgmt.SeleccionItems("Pentry_brand_id", vehiculo);
@@ -674,11 +674,11 @@ namespace DraveTra.WebPortales;
                                 ((Entry)serviciosgmt.FindByName("Pentry_autoriza")).Text = autoriza;
                                 ((Entry)serviciosgmt.FindByName("Pentry_titular")).Text = titular;
                                 ((Entry)serviciosgmt.FindByName("Pentry_ubicacion")).Text = $"{latitud}, {longitud}";
-                                ((Entry)serviciosgmt.FindByName("Pentry_colonia_dx")).Text = colorgen;
+                                ((Entry)serviciosgmt.FindByName("Pentry_colonia_dx")).Text = colonia;
                                 ((Entry)serviciosgmt.FindByName("Pentry_calle_dx")).Text = calle;
-                                ((Entry)serviciosgmt.FindByName("Pentry_d_colonia_dx")).Text = colorgend;
+                                ((Entry)serviciosgmt.FindByName("Pentry_d_colonia_dx")).Text = dcolonia;
                                 ((Entry)serviciosgmt.FindByName("Pentry_d_calle_dx")).Text = called;
-                                ((Entry)serviciosgmt.FindByName("Pentry_contacto")).Text = $"{tececlas1} {tececlas2}";
+                                ((Entry)serviciosgmt.FindByName("Pentry_contacto")).Text = $"{contacto1} {contacto2}";
 
                                 ((Entry)serviciosgmt.FindByName("Pentry_vehiculo")).Focus();
                                 await Task.Delay(900);
@@ -757,7 +757,7 @@ namespace DraveTra.WebPortales;
                 var dreferenciasAdicionales = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelector(\"input[id='destino.referenciasAdicionales'\").value");
 
                 var nombreUsuario = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelector(\"#nombreUsuario\").value");
-                var tel2 = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelector(\"#telefonoUsuario\").value");
+                var telefono = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelector(\"#telefonoUsuario\").value");
                 // Mapping: the coordinator goes to the authorizer, the make to the brand picker,
                 // the model text to the vehicle entry and the year to the model picker. The
                 // origin's additional references go to Pentry_ubicacion and the destination's to
@@ -782,7 +782,7 @@ namespace DraveTra.WebPortales;
                 ((Entry)serviciosgmt.FindByName("Pentry_d_num")).Text = dnumeroInterior;
                 ((Entry)serviciosgmt.FindByName("Pentry_destino")).Text = dreferenciasAdicionales;
                 ((Entry)serviciosgmt.FindByName("Pentry_titular")).Text = nombreUsuario;
-                ((Entry)serviciosgmt.FindByName("Pentry_contacto")).Text = tel2;
+                ((Entry)serviciosgmt.FindByName("Pentry_contacto")).Text = telefono;
 
                 // After the form is filled, the link in #headingTwo3_36 is clicked, and 3 seconds
                 // later OcultarCampos runs.
@@ -1052,11 +1052,11 @@ namespace DraveTra.WebPortales;
                 // Selects every space-separated word containing U+FFFD in the origin and destination.
                 // The word lists are built from the text as first read, so replacements made in
                 // the loop do not change which words are visited.
-                var ogg = origen.Split(' ').ToList().Where(item => item.Contains('\uFFFD')); ;
+                var palabrasori = origen.Split(' ').ToList().Where(item => item.Contains('\uFFFD')); ;
                 var palabrasdes = destino.Split(' ').ToList().Where(item => item.Contains('\uFFFD'));
-                if (ogg.Count() > 0)
+                if (palabrasori.Count() > 0)
                 {
-                    foreach (var item in ogg)
+                    foreach (var item in palabrasori)
                     {
                         var palabra = item;
                         try
@@ -1065,8 +1065,8 @@ namespace DraveTra.WebPortales;
                             // real line breaks, are removed before the word is sent for
                             // correction. The corrected word then replaces every occurrence of the
                             // original in origen, and a failure leaves the word as it was.
-                            var iio = await SpellClase.instance.Correcciones1(palabra.Replace("\\n", "").Replace("\\t", ""));
-                            origen = origen.Replace(palabra, iio);
+                            var correccion = await SpellClase.instance.Correcciones1(palabra.Replace("\\n", "").Replace("\\t", ""));
+                            origen = origen.Replace(palabra, correccion);
                         }
                         catch
                         {
@@ -1083,8 +1083,8 @@ namespace DraveTra.WebPortales;
                         var palabra = item;
                         try
                         {
-                            var iip = await SpellClase.instance.Correcciones1(palabra.Replace("\\n", "").Replace("\\t", ""));
-                            destino = destino.Replace(palabra, iip);
+                            var correccion = await SpellClase.instance.Correcciones1(palabra.Replace("\\n", "").Replace("\\t", ""));
+                            destino = destino.Replace(palabra, correccion);
                         }
                         catch
                         {
@@ -1285,11 +1285,10 @@ namespace DraveTra.WebPortales;
                         Button nuevobtn = (Button)serviciosgmt.FindByName("nuevobtn");
                         serviciosgmt.nuevobtn_Clicked(nuevobtn, new EventArgs());
                         await Task.Delay(2900);
-                        var ch2 = expCheck;
-                        ((Entry)serviciosgmt.FindByName("sExpediente")).Text = ch2;
+                        ((Entry)serviciosgmt.FindByName("sExpediente")).Text = expCheck;
                         // Opened with the same substring match as the manual routine, but with 4
                         // seconds before reading instead of 6.
-                        await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\".pull-left.ng-binding\").forEach(items=>{if(items.innerText.includes(" + JsString(ch2) + ")){items.parentElement.click();}});");
+                        await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\".pull-left.ng-binding\").forEach(items=>{if(items.innerText.includes(" + JsString(expCheck) + ")){items.parentElement.click();}});");
                         await Task.Delay(4000);
                         var origen = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\".table.table-bordered.table-striped\")[0].querySelectorAll(\"td\")[5].innerText");
                         var coorigen = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelectorAll(\".table.table-bordered.table-striped\")[0].querySelectorAll(\"td\")[7].innerText");
@@ -1574,7 +1573,7 @@ namespace DraveTra.WebPortales;
                             var dreferenciasAdicionales = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelector(\"input[id='destino.referenciasAdicionales'\").value");
 
                             var nombreUsuario = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelector(\"#nombreUsuario\").value");
-                            var tel2 = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelector(\"#telefonoUsuario\").value");
+                            var telefono = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelector(\"#telefonoUsuario\").value");
 
                             ((Entry)serviciosgmt.FindByName("Pentry_costo")).Text = dtval.Rows[0]["ban_costo"].ToString();
                             // The cost entry set just above takes ban_costo from the quote row.
@@ -1599,7 +1598,7 @@ namespace DraveTra.WebPortales;
                             ((Entry)serviciosgmt.FindByName("Pentry_d_num")).Text = dnumeroInterior;
                             ((Entry)serviciosgmt.FindByName("Pentry_destino")).Text = dreferenciasAdicionales;
                             ((Entry)serviciosgmt.FindByName("Pentry_titular")).Text = nombreUsuario;
-                            ((Entry)serviciosgmt.FindByName("Pentry_contacto")).Text = tel2;
+                            ((Entry)serviciosgmt.FindByName("Pentry_contacto")).Text = telefono;
 
                             // The link in #headingTwo3_36 is clicked after filling, and 3 seconds
                             // pass before the focus steps.
@@ -1701,7 +1700,7 @@ namespace DraveTra.WebPortales;
                             var dreferenciasAdicionales = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelector(\"input[id='destino.referenciasAdicionales'\").value");
 
                             var nombreUsuario = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelector(\"#nombreUsuario\").value");
-                            var tel2 = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelector(\"#telefonoUsuario\").value");
+                            var telefono = await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelector(\"#telefonoUsuario\").value");
 
 
                             // When #campoC1372 holds a value other than "NULL" in any letter case,
@@ -1735,7 +1734,7 @@ namespace DraveTra.WebPortales;
                             ((Entry)serviciosgmt.FindByName("Pentry_d_num")).Text = dnumeroInterior;
                             ((Entry)serviciosgmt.FindByName("Pentry_destino")).Text = dreferenciasAdicionales;
                             ((Entry)serviciosgmt.FindByName("Pentry_titular")).Text = nombreUsuario;
-                            ((Entry)serviciosgmt.FindByName("Pentry_contacto")).Text = tel2;
+                            ((Entry)serviciosgmt.FindByName("Pentry_contacto")).Text = telefono;
 
                             await navegadorwebgmt.EvaluateJavaScriptAsync("document.querySelector(\"#headingTwo3_36\").querySelector(\"a\").click()");
                             await Task.Delay(3000);
@@ -1837,17 +1836,17 @@ namespace DraveTra.WebPortales;
 
                                 var referencias = await navegadorwebgmt.EvaluateJavaScriptAsync("document.getElementById(" + JsString("grua" + expCheck) + ").querySelectorAll(\".tab-pane\")[1].querySelectorAll(\".ng-binding\")[2].innerText");
 
-                                var ogg = origen.Split(' ').ToList().Where(item => item.Contains('\uFFFD')); ;
+                                var palabrasori = origen.Split(' ').ToList().Where(item => item.Contains('\uFFFD')); ;
                                 var palabrasdes = destino.Split(' ').ToList().Where(item => item.Contains('\uFFFD'));
-                                if (ogg.Count() > 0)
+                                if (palabrasori.Count() > 0)
                                 {
-                                    foreach (var item1 in ogg)
+                                    foreach (var item1 in palabrasori)
                                     {
                                         var palabra = item1;
                                         try
                                         {
-                                            var iio = await SpellClase.instance.Correcciones1(palabra.Replace("\\n", "").Replace("\\t", ""));
-                                            origen = origen.Replace(palabra, iio);
+                                            var correccion = await SpellClase.instance.Correcciones1(palabra.Replace("\\n", "").Replace("\\t", ""));
+                                            origen = origen.Replace(palabra, correccion);
                                         }
                                         catch
                                         {
@@ -1863,8 +1862,8 @@ namespace DraveTra.WebPortales;
                                         var palabra = item1;
                                         try
                                         {
-                                            var iip = await SpellClase.instance.Correcciones1(palabra.Replace("\\n", "").Replace("\\t", ""));
-                                            destino = destino.Replace(palabra, iip);
+                                            var correccion = await SpellClase.instance.Correcciones1(palabra.Replace("\\n", "").Replace("\\t", ""));
+                                            destino = destino.Replace(palabra, correccion);
                                         }
                                         catch
                                         {
