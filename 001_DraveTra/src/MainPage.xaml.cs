@@ -94,7 +94,7 @@ namespace DraveTra
                         {
 
 
-                            if (dr["usr_can_test"].ToString().ToString() == "1")
+                            if (dr["usr_can_test"].ToString() == "1")
                             {
                                 testlbl.IsVisible = true;
                                 testsw.IsVisible = true;
@@ -281,8 +281,7 @@ Newtonsoft.Json.JsonConvert.DeserializeObject<DraveTra.Usuarios.ColoresFondo>(Pr
             ClavesDeRegistroClase cr = new();
             string usuario = cr.GetRegKeys("Login", "LastUserConnected");
             ususariotxt.Text = usuario;
-            string extension = cr.GetRegKeys("Login", "LastExtConnected");
-            extensiontxt.Text = extension;
+            extensiontxt.Text = cr.GetRegKeys("Login", "LastExtConnected");
             if (usuario != "")
             {
                 ususariotxt_Unfocused(ususariotxt, new FocusEventArgs(passwordtxt, false));
@@ -318,8 +317,7 @@ Newtonsoft.Json.JsonConvert.DeserializeObject<DraveTra.Usuarios.ColoresFondo>(Pr
                 var response = await httpClient.GetAsync("https://updates.example/dravetra-version");
                 if (response.IsSuccessStatusCode)
                 {
-                    var content = response.Content.ReadAsStringAsync();
-                    var result = await content;
+                    var result = await response.Content.ReadAsStringAsync();
                 }
 
                 // Obtén el directorio base de la aplicación

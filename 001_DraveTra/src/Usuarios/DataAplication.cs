@@ -26,8 +26,7 @@ namespace DraveTra.Usuarios
         private string GetIpUser()
         {
             string ip = "";
-            string sup = Dns.GetHostName();
-            IPAddress[] localIp = Dns.GetHostAddresses(sup);
+            IPAddress[] localIp = Dns.GetHostAddresses(Dns.GetHostName());
 
             foreach (IPAddress address in localIp)
             {

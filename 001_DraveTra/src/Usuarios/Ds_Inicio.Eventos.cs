@@ -234,7 +234,7 @@ namespace DraveTra.Usuarios
                     create_exp.dataCommand.Add("iClient", (((DraveTra.Servicios.Clientes)iOldClient.SelectedItem)).Id);
                     create_exp.dataCommand.Add("iUi", $"{userdt.dt.Rows[0]["usr_id"]}");
                     create_exp.dataCommand.Add("sIP", userdt.ipUser);
-                    create_exp.dataCommand.Add("sVer", $"");
+                    create_exp.dataCommand.Add("sVer", "");
 
                     create_exp.commandText = "entry_get_DataN";
                     var result = create_exp.ProcesarSolicitudes();

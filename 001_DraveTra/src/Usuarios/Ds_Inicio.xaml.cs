@@ -349,7 +349,6 @@ public partial class Ds_Inicio : Microsoft.Maui.Controls.ContentPage
         };
 
         btnwnd.BindingContext = wnd;
-        Button btnw = btnwnd;
 
         Button btnclosw = new Button()
         {
@@ -364,21 +363,20 @@ public partial class Ds_Inicio : Microsoft.Maui.Controls.ContentPage
         };
 
         btnclosw.BindingContext = wnd;
-        Button btnc = btnclosw;
 
-        btnw.Clicked += Btnwnd_Clicked;
-        btnc.Clicked += Btnclosewnd_Clicked;
+        btnwnd.Clicked += Btnwnd_Clicked;
+        btnclosw.Clicked += Btnclosewnd_Clicked;
 
 
         // A view whose own BindingContext reads "botoneracv" is the default work view, and its X
         // is hidden so it can never be removed from the bar.
         if (wnd.BindingContext.ToString() == "botoneracv")
         {
-            btnc.IsVisible = false;
+            btnclosw.IsVisible = false;
         }
 
-        hstack.Children.Add(btnw);
-        hstack.Children.Add(btnc);
+        hstack.Children.Add(btnwnd);
+        hstack.Children.Add(btnclosw);
         windowsopened.Children.Add(hstack);
 
 
@@ -406,7 +404,7 @@ public partial class Ds_Inicio : Microsoft.Maui.Controls.ContentPage
     {
         Button btncl = (Button)sender;
         //CAMBIAR EL TRABAJO EN LA VENTANA O QUITAR BOTONERA
-        var clikbtn = (Microsoft.Maui.Controls.ContentView)((Microsoft.Maui.Controls.Layout)botoneraIni).Children[0];
+        var clikbtn = (Microsoft.Maui.Controls.ContentView)botoneraIni.Children[0];
         // When the default view is already showing and its own button is clicked again, only focus
         // moves, and the view is not detached and re-added.
         if (clikbtn.BindingContext.ToString() == "botoneracv" && ((Microsoft.Maui.Controls.ContentView)btncl.BindingContext).BindingContext.ToString() == "botoneracv")

@@ -71,11 +71,11 @@ namespace DraveTra.Usuarios
                     var dicUserExiste = listaDeMensajes.FirstOrDefault(item => item.ContainsKey(dicMensaje["para"].ToString().Replace(" ", "_")));
                     if (dicUserExiste != null && dicUserExiste.Count > 0)
                     {
-                        dicUserExiste[dicMensaje["para"].ToString().Replace(" ", "_")] = dicUserExiste[dicMensaje["para"].ToString().Replace(" ", "_")]?.ToString() + "[" + _mensaje.ToString() + "]¬";
+                        dicUserExiste[dicMensaje["para"].ToString().Replace(" ", "_")] = dicUserExiste[dicMensaje["para"].ToString().Replace(" ", "_")]?.ToString() + "[" + _mensaje + "]¬";
                     }
                     else
                     {
-                        listaDeMensajes.Add(new Dictionary<string, object> { { dicMensaje["para"].ToString().Replace(" ", "_"), "[" + _mensaje.ToString() + "]¬" } });
+                        listaDeMensajes.Add(new Dictionary<string, object> { { dicMensaje["para"].ToString().Replace(" ", "_"), "[" + _mensaje + "]¬" } });
                     }
 
                     var bordo = new Microsoft.Maui.Controls.Border
@@ -249,7 +249,7 @@ namespace DraveTra.Usuarios
             listaUsers = new List<object>();
 
             // Definir el template para cada elemento
-            usersChat.ItemTemplate = new Microsoft.Maui.Controls.DataTemplate((Func<object>)(() =>
+            usersChat.ItemTemplate = new Microsoft.Maui.Controls.DataTemplate(() =>
             {
                 // Crear un VerticalStackLayout para contener los labels
                 var stackLayout = new Microsoft.Maui.Controls.VerticalStackLayout
@@ -272,7 +272,7 @@ namespace DraveTra.Usuarios
                 }
 
                 return stackLayout;
-            }));
+            });
 
             usersChat.ItemsSource = new List<string>
             {

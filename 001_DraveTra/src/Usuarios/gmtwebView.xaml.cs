@@ -111,12 +111,12 @@ internal class gps_gmtclase
                             XmlNode xmlLatitudOperador = ((XmlNode)item).ChildNodes[4];
                             XmlNode xmlUnidadOperador = ((XmlNode)item).ChildNodes[5];
 
-                            if (coordserv1[0].Success && xmlUnidadOperador.InnerText.ToString().Contains(" "))
+                            if (coordserv1[0].Success && xmlUnidadOperador.InnerText.Contains(" "))
                             {
-                                if (xmlUnidadOperador.InnerText.ToString()
-                                        .Substring(0, xmlUnidadOperador.InnerText.ToString().IndexOf(" ")) == dr["veh_economy"].ToString())
+                                if (xmlUnidadOperador.InnerText
+                                        .Substring(0, xmlUnidadOperador.InnerText.IndexOf(" ")) == dr["veh_economy"].ToString())
                                 {
-                                    dr["coordenadas"] =  (xmlLongitudOperador.InnerText.ToString() + "," + xmlLatitudOperador.InnerText.ToString());
+                                    dr["coordenadas"] =  (xmlLongitudOperador.InnerText + "," + xmlLatitudOperador.InnerText);
                                         //fórmula para calcular distancia entre coordenadas que no toma en cuenta la curvatura del planeta...
                                         string c1 = coordserv1[1].Value;
                                         string c2 = coordserv1[2].Value;
