@@ -39,11 +39,11 @@ namespace DraveTra.Usuarios
         public async void busquedallamadas_click()
         {
             if (MiCollectionView.IsVisible) VerMenus_Clicked(VerMenus, new EventArgs());
-            CallSearch window_hoja_callsearch = new CallSearch();
-            window_hoja_callsearch.dsinicio = this;
-            window_hoja_callsearch.HeightRequest = this.Height - VerMenus.Height - 40;
+            CallSearch window_callsearch = new CallSearch();
+            window_callsearch.dsinicio = this;
+            window_callsearch.HeightRequest = this.Height - VerMenus.Height - 40;
             botoneraIni.Children.Clear();
-            botoneraIni.Children.Add(window_hoja_callsearch);
+            botoneraIni.Children.Add(window_callsearch);
         }
         public void facturacionToolStripMenuItem_click()
         {
@@ -155,11 +155,11 @@ namespace DraveTra.Usuarios
         public void permisosYFaltasToolStripMenuItem_click()
         {
             if (MiCollectionView.IsVisible) VerMenus_Clicked(VerMenus, new EventArgs());
-            PermisosFaltas window_nav_maps = new PermisosFaltas();
-            window_nav_maps.dsinicio = this;
-            window_nav_maps.HeightRequest = this.Height - VerMenus.Height - 40;
+            PermisosFaltas window_permisos = new PermisosFaltas();
+            window_permisos.dsinicio = this;
+            window_permisos.HeightRequest = this.Height - VerMenus.Height - 40;
             botoneraIni.Children.Clear();
-            botoneraIni.Children.Add(window_nav_maps);
+            botoneraIni.Children.Add(window_permisos);
         }
         private void AbrirResumenServiciosDiarios()
         {
@@ -186,7 +186,7 @@ namespace DraveTra.Usuarios
         public async void correctExp_click()
         {
             if (MiCollectionView.IsVisible) VerMenus_Clicked(VerMenus, new EventArgs());
-            CapaDeNegocio.CapaDeNegocio getInterlocutors;
+            CapaDeNegocio.CapaDeNegocio getClients;
 
             DraveTra.Servicios.CorregirExp capturaview = new DraveTra.Servicios.CorregirExp();
             capturaview.BackgroundColor = Color.FromRgba(200, 200, 200, 0.5);
@@ -297,22 +297,22 @@ namespace DraveTra.Usuarios
 
             });
 
-            getInterlocutors = new CapaDeNegocio.CapaDeNegocio();
-            getInterlocutors.commandText = "getAllClients";
-            var resultValoresClients = getInterlocutors.ProcesarSolicitudes();
+            getClients = new CapaDeNegocio.CapaDeNegocio();
+            getClients.commandText = "getAllClients";
+            var resultValoresClients = getClients.ProcesarSolicitudes();
             List<DraveTra.Servicios.Clientes> LClientsOld = new List<Servicios.Clientes>();
 
             List<DraveTra.Servicios.Clientes> LClientsNew = new List<Servicios.Clientes>();
-            foreach (DataRow dt in resultValoresClients.Rows)
+            foreach (DataRow row in resultValoresClients.Rows)
             {
-                DraveTra.Servicios.Clientes val = new DraveTra.Servicios.Clientes();
-                val.Id = dt["Id"].ToString();
-                val.Descripcion = dt["Descripcion"].ToString();
-                LClientsOld.Add(val);
-                DraveTra.Servicios.Clientes val2 = new DraveTra.Servicios.Clientes();
-                val2.Id = dt["Id"].ToString();
-                val2.Descripcion = dt["Descripcion"].ToString();
-                LClientsNew.Add(val2);
+                DraveTra.Servicios.Clientes clienteOld = new DraveTra.Servicios.Clientes();
+                clienteOld.Id = row["Id"].ToString();
+                clienteOld.Descripcion = row["Descripcion"].ToString();
+                LClientsOld.Add(clienteOld);
+                DraveTra.Servicios.Clientes clienteNew = new DraveTra.Servicios.Clientes();
+                clienteNew.Id = row["Id"].ToString();
+                clienteNew.Descripcion = row["Descripcion"].ToString();
+                LClientsNew.Add(clienteNew);
             }
 
             iOldClient.ItemsSource = LClientsOld;

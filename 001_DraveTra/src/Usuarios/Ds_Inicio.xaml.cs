@@ -65,22 +65,22 @@ public partial class Ds_Inicio : Microsoft.Maui.Controls.ContentPage
         Window.Title = "GRUAS, MANIOBRAS Y TRASLADOS - " + daplication.dt.Rows[0]["usr_show_name"].ToString();
 
         //************************CARGA MENUS
-        DataTable dtmenu = DataAplication.GetInstance().dt;
+        DataTable dtusuario = DataAplication.GetInstance().dt;
         CapaDeNegocio.CapaDeNegocio cndMenu = new CapaDeNegocio.CapaDeNegocio();
         cndMenu.commandText = "getAllMenus";
         // The user id from the session row filters getAllMenus, so each user only gets their own
         // menu rows.
-        cndMenu.dataCommand = new Dictionary<string, object> { { "iUsrId", dtmenu.Rows[0]["usr_id"].ToString() } };
-        DataTable dtBusqueda = cndMenu.ProcesarSolicitudes();
-        CrearMenus(dtBusqueda);
+        cndMenu.dataCommand = new Dictionary<string, object> { { "iUsrId", dtusuario.Rows[0]["usr_id"].ToString() } };
+        DataTable dtmenus = cndMenu.ProcesarSolicitudes();
+        CrearMenus(dtmenus);
 
         //************************FIN CARGA MENUS
 
-        inicioBotonera pren = new inicioBotonera();
+        inicioBotonera vistaInicio = new inicioBotonera();
         // Gives the default work view a reference back to this page.
-        pren.dsinicio = this;
+        vistaInicio.dsinicio = this;
         botoneraIni.Children.Clear();
-        botoneraIni.Children.Add(pren);
+        botoneraIni.Children.Add(vistaInicio);
 
         // One shared recognizer: tapping the work area, taskbar or footer closes the menu panel,
         // and does nothing when the panel is already hidden.
@@ -404,10 +404,10 @@ public partial class Ds_Inicio : Microsoft.Maui.Controls.ContentPage
     {
         Button btncl = (Button)sender;
         //CAMBIAR EL TRABAJO EN LA VENTANA O QUITAR BOTONERA
-        var clikbtn = (Microsoft.Maui.Controls.ContentView)botoneraIni.Children[0];
+        var vistaActual = (Microsoft.Maui.Controls.ContentView)botoneraIni.Children[0];
         // When the default view is already showing and its own button is clicked again, only focus
         // moves, and the view is not detached and re-added.
-        if (clikbtn.BindingContext.ToString() == "botoneracv" && ((Microsoft.Maui.Controls.ContentView)btncl.BindingContext).BindingContext.ToString() == "botoneracv")
+        if (vistaActual.BindingContext.ToString() == "botoneracv" && ((Microsoft.Maui.Controls.ContentView)btncl.BindingContext).BindingContext.ToString() == "botoneracv")
         {
             btncl.Focus();
             return;
@@ -459,11 +459,11 @@ public partial class Ds_Inicio : Microsoft.Maui.Controls.ContentPage
     }
     private void FooterIni()
     {
-        var ajxsettings = CapaDeNegocio.SettingsClase.GetInstance();
-        var someting = DataAplication.GetInstance();
+        var settings = CapaDeNegocio.SettingsClase.GetInstance();
+        var daplication = DataAplication.GetInstance();
         // Test decides the colour and the label, red for test and green for production, before the
         // remote or local mode is appended.
-        if (ajxsettings.Test)
+        if (settings.Test)
         {
             footerLbl.TextColor = Colors.Red;
             footerLbl.Text = "GRUAS, MANIOBRAS Y TRASLADOS: PRUEBA -";
@@ -474,7 +474,7 @@ public partial class Ds_Inicio : Microsoft.Maui.Controls.ContentPage
             footerLbl.Text = "GRUAS, MANIOBRAS Y TRASLADOS: PROD. -";
         }
 
-        if (ajxsettings.Remote)
+        if (settings.Remote)
         {
             footerLbl.Text += " REMOTO,";
         }
@@ -510,10 +510,10 @@ public partial class Ds_Inicio : Microsoft.Maui.Controls.ContentPage
 
         // Appends user name, extension, optional version and the current time; the month name in
         // MMM follows the current culture.
-        footerLbl.Text += $" {someting.dt.Rows[0]["usr_name"]} EXT:{someting.dt.Rows[0]["usr_default_ext"]}{strver} {DateTime.Now.ToString("dd 'DE' MMM 'DEL' yyyy HH:mm")}";
+        footerLbl.Text += $" {daplication.dt.Rows[0]["usr_name"]} EXT:{daplication.dt.Rows[0]["usr_default_ext"]}{strver} {DateTime.Now.ToString("dd 'DE' MMM 'DEL' yyyy HH:mm")}";
         // Upper-cases the whole footer, including the user name and month name.
         footerLbl.Text = footerLbl.Text.ToUpper();
-        userChat.Text = someting.dt.Rows[0]["usr_full_name"].ToString();
+        userChat.Text = daplication.dt.Rows[0]["usr_full_name"].ToString();
     }
     /// <summary>
     /// The sender can be an ImageButton, a Label or a VerticalStackLayout, each bound to a client

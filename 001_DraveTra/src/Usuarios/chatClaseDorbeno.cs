@@ -26,15 +26,15 @@ namespace DraveTra.Usuarios
         public async Task<string> ConectarAlchat()
         {
             String xRespuesta = "";
-            bool mostrarmensaje = true;
+            bool conectar = true;
 
             if (_cliente != null && _cliente.State == System.Net.WebSockets.WebSocketState.Open)
             {
-                mostrarmensaje = false;
+                conectar = false;
                 xRespuesta = "CLIENTE CONECTADO";
             }
 
-            if (mostrarmensaje)
+            if (conectar)
             {
                 _cliente = new System.Net.WebSockets.ClientWebSocket();
 
@@ -292,8 +292,8 @@ namespace DraveTra.Usuarios
                 );
             if (dicUserExiste != null)
             {
-                char[] delimitersPunto = ['¬'];
-                foreach (String mensjCadaUno in dicUserExiste[userChatTo.Text.Replace(" ", "_")].ToString().TrimEnd('¬').Split(delimitersPunto))
+                char[] delimitadores = ['¬'];
+                foreach (String mensjCadaUno in dicUserExiste[userChatTo.Text.Replace(" ", "_")].ToString().TrimEnd('¬').Split(delimitadores))
                 {
                     Newtonsoft.Json.Linq.JArray listas = Newtonsoft.Json.Linq.JArray.Parse(mensjCadaUno);
                     if (listas[0]["deuser"] == null)

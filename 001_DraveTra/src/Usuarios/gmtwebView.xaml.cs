@@ -140,11 +140,11 @@ internal class gps_gmtclase
         //hacemos un ciclo e ingresamos ordenados los operadores en la lista
         if (dtConsultaOperadores.Columns.Contains("distancia"))
         {
-            foreach (DataRow toU in dtConsultaOperadores.Rows)
+            foreach (DataRow fila in dtConsultaOperadores.Rows)
             {
-                if (string.IsNullOrEmpty(toU["distancia"].ToString()))
+                if (string.IsNullOrEmpty(fila["distancia"].ToString()))
                 {
-                    toU["distancia"] = "500";
+                    fila["distancia"] = "500";
                 }
             }
             dtConsultaOperadores.DefaultView.Sort = "distancia asc";

@@ -12,7 +12,7 @@ public partial class inicioBotonera : ContentView
 	bool isControl;
 	public Ds_Inicio dsinicio { get; set; }
 	bool pageCreate = true;
-	int valor = 150;
+	int altoImagen = 150;
 	ContentView logocClientes = new ContentView();
 	public inicioBotonera()
 	{
@@ -36,11 +36,11 @@ public partial class inicioBotonera : ContentView
             {
 				Border bor = (Border)vs;
 				VerticalStackLayout vt = (VerticalStackLayout)bor.Content;
-				Label lb = (Label)vt.Children.Last();
-				Label lb2 = (Label)vt.Children[1];
-				string asistencia = lb2.Text.Replace("'", "''");
-				lb.Text = dt.Select("Asistencia = '" + asistencia +"'").Length > 0 ? "SERVS: " + dt.Select("Asistencia = '" + asistencia +"'")[0]["Expedientes"].ToString() : "SERVS :0";
-				lb.TextColor = dt.Select("Asistencia = '" + asistencia +"'").Length > 0 && dt.Select("Asistencia = '" + asistencia +"'")[0]["Expedientes"].ToString() != "0"  ? Colors.Blue: Colors.Red;
+				Label lblServs = (Label)vt.Children.Last();
+				Label lblNombre = (Label)vt.Children[1];
+				string asistencia = lblNombre.Text.Replace("'", "''");
+				lblServs.Text = dt.Select("Asistencia = '" + asistencia +"'").Length > 0 ? "SERVS: " + dt.Select("Asistencia = '" + asistencia +"'")[0]["Expedientes"].ToString() : "SERVS :0";
+				lblServs.TextColor = dt.Select("Asistencia = '" + asistencia +"'").Length > 0 && dt.Select("Asistencia = '" + asistencia +"'")[0]["Expedientes"].ToString() != "0"  ? Colors.Blue: Colors.Red;
             }
         }
 	}
@@ -49,7 +49,7 @@ public partial class inicioBotonera : ContentView
     {
 
 		System.Data.DataTable dtu =  DataAplication.GetInstance().dt;
-		valor = int.Parse(Microsoft.Maui.Storage.Preferences.Get("sizeImg", "150"));
+		altoImagen = int.Parse(Microsoft.Maui.Storage.Preferences.Get("sizeImg", "150"));
 		
 		if (dtu.Rows[0]["usr_showButtons"].ToString() == "1")
 		{
@@ -121,7 +121,7 @@ public partial class inicioBotonera : ContentView
 
 
             if (Logo.Length!=0) { ic.Source = ImageSource.FromStream(() => new MemoryStream(Logo)); }
-			ic.HeightRequest = valor;
+			ic.HeightRequest = altoImagen;
 			ic.Aspect = Aspect.AspectFit;
 			
 			Label ld = new Label();
