@@ -62,12 +62,12 @@ public partial class NavegadorMaps : ContentView
 
     async Task< Dictionary<string, object>> DataServices()
     {
-        CapaDeNegocio.CapaDeNegocio txc = new CapaDeNegocio.CapaDeNegocio();
-        txc.dataCommand = new Dictionary<string, object>();
-        txc.dataCommand.Add("iUi", Usuarios.DataAplication.GetInstance().dt.Rows[0]["usr_id"].ToString());
-        txc.commandText = "getOnGoingServicesStandAloneTestAc";
+        CapaDeNegocio.CapaDeNegocio cn = new CapaDeNegocio.CapaDeNegocio();
+        cn.dataCommand = new Dictionary<string, object>();
+        cn.dataCommand.Add("iUi", Usuarios.DataAplication.GetInstance().dt.Rows[0]["usr_id"].ToString());
+        cn.commandText = "getOnGoingServicesStandAloneTestAc";
     
-        DataTable dt = txc.ProcesarSolicitudes();
+        DataTable dt = cn.ProcesarSolicitudes();
         Dictionary<string, object> dicServices = new Dictionary<string, object>();
         foreach (DataRow item in dt.Rows)
         {
@@ -109,11 +109,11 @@ public partial class NavegadorMaps : ContentView
             Dictionary<string, object> dicServices = await DataServices();
             if (dicServices.ContainsKey("filacb"))
             {
-                CapaDeNegocio.CapaDeNegocio txc = new CapaDeNegocio.CapaDeNegocio();
-                txc.dataCommand = new Dictionary<string, object>();
-                txc.dataCommand.Add("iEntryId", ((DataRow)dicServices["filacb"])["Id"].ToString());
-                txc.commandText = "getData4Clipboard";
-                DataTable dt = txc.ProcesarSolicitudes();
+                CapaDeNegocio.CapaDeNegocio cn = new CapaDeNegocio.CapaDeNegocio();
+                cn.dataCommand = new Dictionary<string, object>();
+                cn.dataCommand.Add("iEntryId", ((DataRow)dicServices["filacb"])["Id"].ToString());
+                cn.commandText = "getData4Clipboard";
+                DataTable dt = cn.ProcesarSolicitudes();
                 if (dt.Rows.Count > 0)
                 {
                     Microsoft.Maui.ApplicationModel.DataTransfer.Clipboard.SetTextAsync(dt.Rows[0]["ClipBoard"].ToString());

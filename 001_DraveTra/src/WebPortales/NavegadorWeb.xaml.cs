@@ -171,14 +171,14 @@ namespace DraveTra.WebPortales;
                 // The second entry of the form's ClientData gives the client name shown in the
                 // message.
                 string cliente = serviciosgmt.ClientData[1].ToString();
-                var vx = new Dictionary<string, object>();
-                vx.Add("mensaje", $"EL PORTAL DEL CLIENTE {cliente} CERRO SESION");
+                var msj = new Dictionary<string, object>();
+                msj.Add("mensaje", $"EL PORTAL DEL CLIENTE {cliente} CERRO SESION");
                 // The sender is the full name in the first row of the signed-in user's table. An
                 // empty table throws here, and the caller's try block then ends that auto pass.
-                vx.Add("user", us.dt.Rows[0]["usr_full_name"].ToString());
+                msj.Add("user", us.dt.Rows[0]["usr_full_name"].ToString());
                 // The two-key dictionary (mensaje, user) is sent as JSON text through the chat
                 // singleton.
-                chat.EnviarMnesaje(JsonConvert.SerializeObject(vx));
+                chat.EnviarMnesaje(JsonConvert.SerializeObject(msj));
                 // Cleared after sending, so repeated checks every 12 seconds do not resend while
                 // the login page stays up.
                 enviarMensaje = false;

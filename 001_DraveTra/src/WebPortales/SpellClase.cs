@@ -44,8 +44,8 @@ namespace DraveTra.WebPortales
             var client = new HttpClient();
             var response = await client.GetAsync((Environment.GetEnvironmentVariable("DRAVETRA_LANGUAGETOOL") ?? "https://api.languagetool.org") + "/v2/check?language=es&text=" + palabra);
             var content = await response.Content.ReadAsStringAsync();
-            JObject rss = JObject.Parse(content);
-            JArray Matches = rss["matches"] as JArray;
+            JObject respuesta = JObject.Parse(content);
+            JArray Matches = respuesta["matches"] as JArray;
             List<string> lstreemplazos = new List<string>();
             foreach (var match in Matches)
             {
