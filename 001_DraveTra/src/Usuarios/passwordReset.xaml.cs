@@ -26,14 +26,14 @@ public partial class passwordReset : ContentPage
 				if (newpsw.Text.Length >= 8)
 				{
 
-					ArrayList arc = new ArrayList();
-					arc.Add(".");
-					arc.Add("@");
-					arc.Add("/");
+					ArrayList caracteres = new ArrayList();
+					caracteres.Add(".");
+					caracteres.Add("@");
+					caracteres.Add("/");
 
 					bool contiene = false;
 
-					foreach (string c in arc)
+					foreach (string c in caracteres)
 					{
 						if (newpsw.Text.Contains(c))
 						{
