@@ -26,15 +26,15 @@ namespace DraveTra.Usuarios
         public async Task<string> ConectarAlchat()
         {
             String xRespuesta = "";
-            bool mostrarmensaje = true;
+            bool conectar = true;
 
             if (_cliente != null && _cliente.State == System.Net.WebSockets.WebSocketState.Open)
             {
-                mostrarmensaje = false;
+                conectar = false;
                 xRespuesta = "CLIENTE CONECTADO";
             }
 
-            if (mostrarmensaje)
+            if (conectar)
             {
                 _cliente = new System.Net.WebSockets.ClientWebSocket();
 
@@ -71,11 +71,11 @@ namespace DraveTra.Usuarios
                     var dicUserExiste = listaDeMensajes.FirstOrDefault(item => item.ContainsKey(dicMensaje["para"].ToString().Replace(" ", "_")));
                     if (dicUserExiste != null && dicUserExiste.Count > 0)
                     {
-                        dicUserExiste[dicMensaje["para"].ToString().Replace(" ", "_")] = dicUserExiste[dicMensaje["para"].ToString().Replace(" ", "_")]?.ToString() + "[" + _mensaje.ToString() + "]¬";
+                        dicUserExiste[dicMensaje["para"].ToString().Replace(" ", "_")] = dicUserExiste[dicMensaje["para"].ToString().Replace(" ", "_")]?.ToString() + "[" + _mensaje + "]¬";
                     }
                     else
                     {
-                        listaDeMensajes.Add(new Dictionary<string, object> { { dicMensaje["para"].ToString().Replace(" ", "_"), "[" + _mensaje.ToString() + "]¬" } });
+                        listaDeMensajes.Add(new Dictionary<string, object> { { dicMensaje["para"].ToString().Replace(" ", "_"), "[" + _mensaje + "]¬" } });
                     }
 
                     var bordo = new Microsoft.Maui.Controls.Border
@@ -249,7 +249,7 @@ namespace DraveTra.Usuarios
             listaUsers = new List<object>();
 
             // Definir el template para cada elemento
-            usersChat.ItemTemplate = new Microsoft.Maui.Controls.DataTemplate((Func<object>)(() =>
+            usersChat.ItemTemplate = new Microsoft.Maui.Controls.DataTemplate(() =>
             {
                 // Crear un VerticalStackLayout para contener los labels
                 var stackLayout = new Microsoft.Maui.Controls.VerticalStackLayout
@@ -272,7 +272,7 @@ namespace DraveTra.Usuarios
                 }
 
                 return stackLayout;
-            }));
+            });
 
             usersChat.ItemsSource = new List<string>
             {
@@ -292,8 +292,8 @@ namespace DraveTra.Usuarios
                 );
             if (dicUserExiste != null)
             {
-                char[] delimitersPunto = ['¬'];
-                foreach (String mensjCadaUno in dicUserExiste[userChatTo.Text.Replace(" ", "_")].ToString().TrimEnd('¬').Split(delimitersPunto))
+                char[] delimitadores = ['¬'];
+                foreach (String mensjCadaUno in dicUserExiste[userChatTo.Text.Replace(" ", "_")].ToString().TrimEnd('¬').Split(delimitadores))
                 {
                     Newtonsoft.Json.Linq.JArray listas = Newtonsoft.Json.Linq.JArray.Parse(mensjCadaUno);
                     if (listas[0]["deuser"] == null)
