@@ -415,7 +415,7 @@ namespace DraveTra.Usuarios
             dataPost.Add("para", userChatTo.Text);
             
 
-            _chatClaseDorbeno.EnviarMnesaje(JsonConvert.SerializeObject(dataPost));
+            _chatClaseDorbeno.EnviarMensaje(JsonConvert.SerializeObject(dataPost));
 
             chatmessage.Text = "";            
 
@@ -446,7 +446,7 @@ namespace DraveTra.Usuarios
             if (resultado == "CLIENTE CONECTADO")
             {
                 ConectarMensaje();
-                _chatClaseDorbeno.RecibirMnesaje();
+                _chatClaseDorbeno.RecibirMensaje();
             }
         }
 

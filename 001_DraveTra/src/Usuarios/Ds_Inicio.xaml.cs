@@ -225,7 +225,7 @@ public partial class Ds_Inicio : Microsoft.Maui.Controls.ContentPage
             if (fconect == "CLIENTE CONECTADO")
             {
                 ConectarMensaje();
-                _chatClaseDorbeno.RecibirMnesaje();
+                _chatClaseDorbeno.RecibirMensaje();
             }
             // Users without usr_can_test equal to "1" lose the test toggle, but the switch still
             // shows the current Test setting.
@@ -251,7 +251,7 @@ public partial class Ds_Inicio : Microsoft.Maui.Controls.ContentPage
         var msj = new Dictionary<string, object> { };
         msj.Add("mensaje", "conectar");
         msj.Add("user", daplication.dt.Rows[0]["usr_full_name"].ToString());
-        _chatClaseDorbeno.EnviarMnesaje(Newtonsoft.Json.JsonConvert.SerializeObject(msj));
+        _chatClaseDorbeno.EnviarMensaje(Newtonsoft.Json.JsonConvert.SerializeObject(msj));
 
     }
 

@@ -59,7 +59,7 @@ namespace DraveTra.Usuarios
             }
             return xRespuesta;
         }
-        public async void EnviarMnesaje(String _mensaje)
+        public async void EnviarMensaje(String _mensaje)
         {
             var buffer = System.Text.Encoding.UTF8.GetBytes(_mensaje);
             if (_cliente.State == System.Net.WebSockets.WebSocketState.Open)
@@ -104,7 +104,7 @@ namespace DraveTra.Usuarios
             }
         }
 
-        public async void RecibirMnesaje()
+        public async void RecibirMensaje()
         {
             try
             {
@@ -234,7 +234,7 @@ namespace DraveTra.Usuarios
                 if (Respuesta != "" && _cliente.State == System.Net.WebSockets.WebSocketState.Open)
                 {
                     Respuesta = "";
-                    RecibirMnesaje();
+                    RecibirMensaje();
                 }
             }
         }

@@ -178,7 +178,7 @@ namespace DraveTra.WebPortales;
                 msj.Add("user", us.dt.Rows[0]["usr_full_name"].ToString());
                 // The two-key dictionary (mensaje, user) is sent as JSON text through the chat
                 // singleton.
-                chat.EnviarMnesaje(JsonConvert.SerializeObject(msj));
+                chat.EnviarMensaje(JsonConvert.SerializeObject(msj));
                 // Cleared after sending, so repeated checks every 12 seconds do not resend while
                 // the login page stays up.
                 enviarMensaje = false;
